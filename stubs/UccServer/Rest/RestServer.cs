@@ -1,13 +1,15 @@
 // Stand-in for the UC server's REST endpoint (what the client's IO.Swagger DefaultApi talks to): an HttpListener on
 // 127.0.0.1:--rest-port, any base path before the resources (e.g. http://127.0.0.1:7280/api). Login with the nonce
 // of GET /login and the secret the client builds from it, then every request carries the session in the authToken
-// header. Answers are JSON with camelCase names; errors are {"message": ...} with the HTTP status.
+// header (a password change proves the user like a login and needs no session). Answers are JSON with camelCase
+// names; errors are {"message": ...} with the HTTP status.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -79,7 +81,7 @@ namespace UccServer
         private readonly HttpListener m_listener = new HttpListener();
         private readonly List<Route> m_routes = new List<Route>();
         private readonly Dictionary<string, string> m_sessions = new Dictionary<string, string>();   // token -> login
-        private readonly HashSet<string> m_usedNonces = new HashSet<string>();
+        private readonly HashSet<string> m_nonces = new HashSet<string>();            // issued, not used yet
 
         public RestServer(ServerState state, int port)
         {
@@ -90,6 +92,7 @@ namespace UccServer
             Map("GET", "login", GetLogin, true);
             Map("POST", "login", PostLogin, true);
             Map("POST", "logout", Logout);
+            Map("PUT", "password", ChangePassword, true);
             MapUsers();
             MapAddressBook();
             MapFunctionKeys();
@@ -225,30 +228,53 @@ namespace UccServer
 
         private object GetLogin(RestCall call)
         {
-            return new { loginType = "Internal", nonce = Guid.NewGuid().ToString() };
+            string nonce = Guid.NewGuid().ToString();
+            lock (m_state.Sync)
+                m_nonces.Add(nonce);
+            return new { loginType = "Internal", nonce };
         }
 
-        // The secret names no user: the one whose stored password gives the same secret for this nonce is logged in.
-        // A nonce counts once, whether the server or the client made it.
+        // The secret is what the client's PasswordEncryption.GetRestSecret builds for an internal login:
+        // loginId + ":" + hex(HMAC-SHA256(key = UTF-8(password), data = UTF-8(nonce + ":" + loginId))), lower case.
+        // The server computes it from the stored password and a nonce it issued; a nonce serves one login.
+        // Call inside lock (m_state.Sync).
+        private User CheckSecret(JToken login)
+        {
+            string nonce = (string)login["nonce"] ?? string.Empty;
+            string secret = (string)login["secret"] ?? string.Empty;
+            string loginId = secret.Substring(0, Math.Max(0, secret.LastIndexOf(':')));
+            if (!m_nonces.Remove(nonce))
+                throw new RestError(401, "Unknown or used nonce");
+            User user = m_state.FindUser(loginId);
+            string expected;
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(user == null ? string.Empty : user.Password ?? string.Empty)))
+                expected = loginId + ":" + string.Concat(hmac.ComputeHash(Encoding.UTF8.GetBytes(nonce + ":" + loginId)).Select(b => b.ToString("x2")));
+            if (user == null || secret != expected)
+                throw new RestError(401, "Access denied: wrong login or password");
+            return user;
+        }
+
         private object PostLogin(RestCall call)
         {
             JToken login = call.Json;
-            string nonce = (string)login["nonce"];
-            string secret = (string)login["secret"];
-            bool activeDirectory = (string)login["loginType"] == "ActiveDirectory";
-            if (string.IsNullOrEmpty(nonce) || string.IsNullOrEmpty(secret))
-                throw new RestError(400, "nonce and secret are required");
             lock (m_state.Sync)
             {
-                if (!m_usedNonces.Add(nonce))
-                    throw new RestError(401, "Nonce already used");
-                User user = m_state.Users.FirstOrDefault(u => RestSecret.Compute(u.Login, nonce, u.Password, activeDirectory) == secret);
-                if (user == null)
-                    throw new RestError(401, "Access denied: wrong login or password");
                 string token = Guid.NewGuid().ToString("N");
-                m_sessions[token] = user.Login;
+                m_sessions[token] = CheckSecret(login).Login;
                 return new { token };
             }
+        }
+
+        // A password change proves the user like a login does, so it needs no session.
+        private object ChangePassword(RestCall call)
+        {
+            JToken change = call.Json;
+            string password = (string)change["newPassword"];
+            if (string.IsNullOrEmpty(password))
+                throw new RestError(400, "The new password must not be empty");
+            lock (m_state.Sync)
+                CheckSecret(change).Password = password;
+            return null;
         }
 
         private object Logout(RestCall call)

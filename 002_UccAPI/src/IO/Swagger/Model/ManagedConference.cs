@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+
+namespace IO.Swagger.Model
+{
+    /// <summary>
+    /// A conference managed by a user.
+    /// </summary>
+    [DataContract]
+    public partial class ManagedConference
+    {
+        /// <summary>
+        /// Gets or Sets ConferenceId
+        /// </summary>
+        [DataMember(Name="conferenceId", EmitDefaultValue=false)]
+        public int? ConferenceId { get; set; }
+
+        /// <summary>
+        /// Gets or Sets Name
+        /// </summary>
+        [DataMember(Name="name", EmitDefaultValue=false)]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or Sets StartTime
+        /// </summary>
+        [DataMember(Name="startTime", EmitDefaultValue=false)]
+        public long? StartTime { get; set; }
+
+        /// <summary>
+        /// Gets or Sets Participants
+        /// </summary>
+        [DataMember(Name="participants", EmitDefaultValue=false)]
+        public List<ManagedConferenceParticipant> Participants { get; set; }
+    }
+}
