@@ -2,7 +2,7 @@
 // and serving them on loopback:
 //   UCI (telephony, the stubs/Uci client library's line-delimited JSON protocol) on --uci-port (default 7222)
 //   REST (HttpListener, written in Rest/) on --rest-port (default 7280)
-//   --sip-port (default 5060) is only handed to soft phones as their registrar port (no SIP is served here).
+//   SIP registrar of the soft phones (the stubs/UccSipPhone engine's line protocol, written in Sip/) on --sip-port (default 5060)
 // Start: mono UccServer.exe [--uci-port N] [--rest-port N] [--sip-port N] [--data path/to/data.json]
 //
 // REST side: implement in Rest/ (same namespace UccServer)
@@ -41,6 +41,8 @@ namespace UccServer
             UciServer uci = new UciServer(state, uciPort);
             uci.Start();
             Console.WriteLine("UCI on 127.0.0.1:{0}, {1} users from {2}", uciPort, state.Users.Count, dataFile);
+            new SipRegistrar(state, sipPort).Start();
+            Console.WriteLine("SIP registrar on 127.0.0.1:{0}", sipPort);
 
             // ---- REST side starts here (Rest/, issue 'REST client and REST side of the server stand-in') ----
             StartRest(state, restPort);

@@ -6,7 +6,8 @@
 //   caller OUTGOING -> RINGBACK (callee alerting, RINGING) -> both CONNECTED on answer (a consultation call: CONSULT)
 //   hold: PARKED on the holding side; hangup: HANGUP on both sides, and each side with an owner gets a call list entry.
 // A leg without owner is the far end of an outside number (rings until hung up), a voicemail box or a room dial-out.
-// Phones do not exist here: the user's phone answering is the UCI "device answer" message (see Wire.cs).
+// Desk phones do not exist here: the user's phone answering is the UCI "device answer" message (see Wire.cs); a registered
+// soft phone is called through state.Sip (Sip/SipRegistrar.cs), which Push keeps informed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +49,7 @@ namespace UccServer
         public Box Box;                        // this leg is a voicemail box answering
         public User BoxOwner;
         public string Dtmf = "";
+        public string SipCallId;               // the soft phone's SIP call realising this leg (Sip/SipRegistrar.cs)
     }
 
     internal class Room
@@ -124,6 +126,7 @@ namespace UccServer
 
         private void Push(Leg l)
         {
+            m_state.Sip?.Follow(l);
             if (l.Owner != null)
                 m_uci.Events<UciCallEvents>(l.Owner).receiveCallState(ToCall(l));
         }
@@ -159,6 +162,8 @@ namespace UccServer
             c.setDuration(l.ConnectedAt.HasValue ? (long)(DateTime.UtcNow - l.ConnectedAt.Value).TotalMilliseconds : 0);
             if (l.PhoneId != null && l.State != CallState.HANGUP)
                 c.getChannelNames().add(l.PhoneId + "-" + l.Channel.ToString("x8"));
+            if (l.SipCallId != null)
+                c.getSipCallIds().add(l.SipCallId);
             if (!string.IsNullOrEmpty(l.PeerName))
                 c.getPeerNames().add(l.PeerName);
             return c;
@@ -200,7 +205,8 @@ namespace UccServer
             a.State = CallState.OUTGOING;
             a.PeerNumber = number;
             Push(a);
-            Dial(a, number);
+            if (m_state.Sip == null || !m_state.Sip.Originate(a, () => Dial(a, number)))
+                Dial(a, number);
             return a.Id;
         }
 
@@ -581,7 +587,8 @@ namespace UccServer
             c.State = CallState.OUTGOING;
             c.PeerNumber = number;
             Push(c);
-            Dial(c, number);
+            if (m_state.Sip == null || !m_state.Sip.Originate(c, () => Dial(c, number)))
+                Dial(c, number);
             return c.Id;
         }
 
@@ -651,6 +658,7 @@ namespace UccServer
                 throw new InvalidOperationException("no other phone");
             l.PhoneId = phones[(phones.IndexOf(l.PhoneId) + 1) % phones.Count];
             l.Channel = ++m_channel;
+            m_state.Sip?.SwitchPhone(l);
             Push(l);
         }
 
