@@ -49,6 +49,11 @@ namespace UccAPI
 
         internal List<UccSkinCategory> Categories => m_categories.Values.ToList();
 
+        /// <summary>
+        /// The named colours of UccSkin.xml.
+        /// </summary>
+        internal List<XmlSkinColor> Colors { get; } = new List<XmlSkinColor>();
+
         internal UccSkinCategory GetCategory(string categoryName)
         {
             UccSkinCategory category = null;
@@ -165,6 +170,8 @@ namespace UccAPI
         #region public readonly properties
 
         internal string Name => m_elementName;
+
+        internal string FilePath => m_filePath;
 
         #endregion
 

@@ -6,7 +6,6 @@ using de.cyteren.integration.uci.java.v30.ipbx;
 using java.util;
 using String = System.String;
 using de.cyteren.integration.uci.java.v30.types;
-using NLog4UccApi;
 using System.Linq;
 using System.Data.SQLite;
 using java.sql;

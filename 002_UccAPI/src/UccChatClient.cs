@@ -71,6 +71,16 @@ namespace UccAPI
         public string OwnPresenceMessage { get; private set; } = string.Empty;
 
         /// <summary>
+        /// Presence text sent with the unavailable presence at logout
+        /// </summary>
+        public string OwnOfflineMessage { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Did the connection break (instead of being closed by logout)? Cleared by the next login
+        /// </summary>
+        public bool IsConnectionClosedOnError { get; private set; }
+
+        /// <summary>
         /// The real XMPP connection 
         /// </summary>
         private XMPPConnection m_xmppConnection;
@@ -486,6 +496,7 @@ namespace UccAPI
                     m_awaitedXmppPingResultPacketId = string.Empty;
                     m_lastXmppPingToServerTimestamp = DateTime.MinValue;
 
+                    IsConnectionClosedOnError = false;
                     IsLoggedIn = true;
                     m_logger.Info("done");
                 }
@@ -545,6 +556,12 @@ namespace UccAPI
                         m_xmppConnection.removeConnectionListener(this);
                         m_xmppConnection.removePacketListener(this);
                         RosterManager.UnInitialize();
+                        if (m_xmppConnection.isConnected())
+                        {
+                            var offlinePresence = new Presence(Presence.Type.unavailable);
+                            offlinePresence.setStatus(OwnOfflineMessage);
+                            m_xmppConnection.sendPacket(offlinePresence);
+                        }
                         m_xmppConnection.disconnect();
                         SendOnChatClientLoggedInEvent(UccXmppPresenceState.Unavailable, OwnPresenceMessage);
 
@@ -2134,6 +2151,7 @@ namespace UccAPI
         public void connectionClosedOnError(java.lang.Exception e)
         {
             m_logger.ErrorException("connectionClosedOnError", e);
+            IsConnectionClosedOnError = true;
             lock (m_jabberIdToChatSessions)
             {
                 try

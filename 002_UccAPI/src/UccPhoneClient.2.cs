@@ -651,76 +651,10 @@ namespace UccAPI
 
         #region Internal Variables
 
-        private readonly NLog.Logger m_logger;
-
-        private bool m_logCdr;
-        private bool m_logPresence;
-
-        private UccServerConnection m_serverConnection;
-
-        /// <summary>
-        /// UCI-Prxoy
-        /// </summary>
-        private de.cyteren.integration.uci.v30.client.UciProxy m_proxy;
-        private bool m_allRequestsInitialized;
-
-        private BusyLightWrapper m_busyLightWrapper;
-
-        /// <summary>
-        /// Local SIP-Client
-        /// </summary>
-        private UccSipClient m_sipClient;
-
-        private JabraDeviceServiceWrapper m_jabraDeviceServiceWrapper;
-        private PlantronicsWrapper m_plantronicsWrapper;
-
-        private UccSoundPlayer m_ringingSoundPlayer;
-        private string m_ringingSound;
-        private bool m_isRinging;
-
-        private UccSoundPlayer m_voicemailRecordingsPlayer;
-        private UccSoundPlayer m_notificationSoundPlayer;
-        private UccSoundPlayer m_testWavePlayer;
-
-        private string m_currentVoicemailPlaybackFile;
-        private Timer m_voicemailPlaybackProgressTimer;
-        private Timer m_AudioLinkDelayTimer;
-
-        private List<UccCallInternal> m_activeUciCalls;
-        private Dictionary<string, UccCallInternal> m_uciCallIdDictionary;
-        private string m_currentVideoCallUciCallId = string.Empty;
-
-        private List<UccSipCallInfo> m_activeSipCalls;
-        private Dictionary<string, UccSipCallInfo> m_sipCallId2SipCallInfoDictionary;
-        private Dictionary<string, UccSipCallInfo> m_uciCallId2SipCallInfoDictionary;
-
         private object m_activeCallsLock = new object();
-
-        private List<UccConferenceRoomInternal> m_conferenceRooms;
-        private Dictionary<string, UccConferenceRoomInternal> m_conferenceRoomDictionary;
-
-        private List<UccMailbox> m_mailboxInfos;
-
-        private List<UccGroupSetting> m_groupSettings;
-        private HashSet<int> m_groupIds;
-        private Dictionary<string, string> m_groupNameDictionary;
-
-        private List<UccRedialInfo> m_redialList;
-        private HashSet<string> m_redialNumbersMap;
-
-        private Dictionary<string, UccFax> m_sentFaxes;
-
-        private ConcurrentDictionary<string, string> m_tempFaxPdfFiles;
-        private ConcurrentDictionary<string, string> m_tempFaxTextFiles;
 
         private string m_lastRequestedPlaybackFileId = string.Empty;
         private UccRecordingFileType m_lastRequestedPlaybackFileType = UccRecordingFileType.None;
-
-        private UccPhoneNumberConverter m_phoneNumberConverter;
-        private UccPhoneNumberFormat m_tapiCallerIdFormat;
-
-        private string m_primaryPhone;
-        private List<string> m_phoneIds;
         #endregion
     }
 }

@@ -358,7 +358,7 @@ namespace UccAPI
 
                     try
                     {
-                        m_logger.Info<UInt32>("hangupCall({0})", call.UciCallId);
+                        m_logger.Info("hangupCall({0})", call.UciCallId);
                         m_callRequests.hangupCall(call.UciCallId);
                     }
                     catch (Exception e)
@@ -560,7 +560,7 @@ namespace UccAPI
                     {
                         if (call.HasLocalSipPhoneCall)
                         {
-                            m_logger.Trace<UInt32>("Keep call {0} with local SIP call", call.UciCallId);
+                            m_logger.Trace("Keep call {0} with local SIP call", call.UciCallId);
                         }
                         else
                         {

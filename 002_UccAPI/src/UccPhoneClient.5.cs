@@ -12,7 +12,6 @@ using de.cyteren.integration.uci.java.v30.values;
 using java.util;
 using Microsoft.Win32;
 using NLog;
-using UccCti;
 using UccNlog;
 using UccSettingsUtils;
 using UccSipPhone;
@@ -982,7 +981,7 @@ namespace UccAPI
         /// In async mode the call is queued and the requested id is returned, which may be null or
         /// empty since none is generated here; in sync mode the id from the server is returned.
         /// </summary>
-        internal string PlaceCallEx(string phoneNumber, string phoneId, UccPhoneNumberSource phoneNumberSource, bool async, string requestedUciCallId)
+        internal string PlaceCallEx(string phoneNumber, string phoneId, UccPhoneNumberSource phoneNumberSource, bool async = false, string requestedUciCallId = "")
         {
             if (async)
             {

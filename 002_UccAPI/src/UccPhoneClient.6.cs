@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UccNlog;
+using UccSipPhone;
 
 namespace UccAPI
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using UccNlog;
+using de.cyteren.integration.uci.java.v30.messages.events;
 using UccSipPhone;
 
 namespace UccAPI
@@ -56,7 +57,7 @@ namespace UccAPI
                             else
                             {
                                 // HANG UP 
-                                RemoveVideoIfRequired(uciCallId, redial: true);
+                                RemoveVideoIfRequired(uciCallId, isFromHangup: true);
 
                                 m_serverConnection.RemoteControlAdapter.DisableRemoteControlByPeer(foundCall.PeerJabberId);
                                 m_serverConnection.RemoteControlAdapter.RemoveVideoCallPeer(foundCall.PeerJabberId);

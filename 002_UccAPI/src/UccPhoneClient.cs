@@ -54,6 +54,8 @@ namespace UccAPI
         #endregion
 
         private UccConnectionSettings m_connectionSettings;
+        // Password for the soft phone's account on the server, in the encrypted form PasswordEncryption.Decrypt reads; empty: none.
+        internal string EncryptedPassword { get; set; } = string.Empty;
         private BusyLightWrapper m_busyLightWrapper;
         private UccSipClient m_sipClient;
         private JabraDeviceServiceWrapper m_jabraDeviceServiceWrapper;
@@ -79,7 +81,7 @@ namespace UccAPI
 
         private List<UccCallInternal> m_activeUciCalls;
         private Dictionary<string, UccCallInternal> m_uciCallIdDictionary;
-        private string m_currentVideoCallUciCallId;
+        private string m_currentVideoCallUciCallId = string.Empty;
         private string m_currentVideoCallSipCallId;
 
         // to avoid timing issues when trying to accept multiple calls at the same time
@@ -744,7 +746,7 @@ namespace UccAPI
             return m_currentVideoCallUciCallId == uciCallId;
         }
 
-        internal void RemoveVideoIfRequired(string uciCallId, bool isFromHangup)
+        internal void RemoveVideoIfRequired(string uciCallId, bool isFromHangup = false)
         {
             if (string.IsNullOrEmpty(m_currentVideoCallUciCallId))
                 return;

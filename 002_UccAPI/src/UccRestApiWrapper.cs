@@ -572,6 +572,14 @@ namespace UccAPI
         }
 
         /// <summary>
+        /// Retrieves the list of addressbook tags; the handler receives a RestApiResultGetTags.
+        /// </summary>
+        public void GetTagsAsync(CallbackAsyncRestApiResult handler, string languageId)
+        {
+            GetTagsAsync((tagList, ex, errorCode, errorMessage) => handler?.Invoke(new RestApiResultGetTags(tagList, ex, errorCode, errorMessage)), languageId);
+        }
+
+        /// <summary>
         /// This reads all address book tags and replaces their aliases with localized texts. The UI
         /// thread's culture for this call is set from languageId. When withEvent is false, nothing
         /// is reported to the handler and only the returned list counts. If the client is not
@@ -840,6 +848,14 @@ namespace UccAPI
         }
 
         /// <summary>
+        /// Retrieves a contacts detail record on a contact ID; the handler receives a RestApiResultAddressBookEntry.
+        /// </summary>
+        public void GetContactDetailsAsync(string contactId, CallbackAsyncRestApiResult handler)
+        {
+            GetContactDetailsAsync(contactId, (id, contact, ex, errorCode, errorMessage) => handler?.Invoke(new RestApiResultAddressBookEntry(id, contact, false, ex, errorCode, errorMessage)));
+        }
+
+        /// <summary>
         /// Retrieves a contacts detail record on a contact ID.
         /// </summary>
         /// <param name="contactId">The contactId, usually a GUID</param>
@@ -975,6 +991,14 @@ namespace UccAPI
             {
                 PutContactDetails(addressbookEntry, createNewContact, handler);
             }, "PutContactDetails", false);
+        }
+
+        /// <summary>
+        /// Saves a contacts detail record; the handler receives a RestApiResultAddressBookEntry.
+        /// </summary>
+        public void PutContactDetailsAsync(UccAddressbookEntry addressbookEntry, bool createNewContact, CallbackAsyncRestApiResult handler)
+        {
+            PutContactDetailsAsync(addressbookEntry, createNewContact, (id, contact, ex, errorCode, errorMessage) => handler?.Invoke(new RestApiResultAddressBookEntry(id, contact, false, ex, errorCode, errorMessage)));
         }
 
         /// <summary>
@@ -1134,6 +1158,18 @@ namespace UccAPI
             {
                 CreateContact(contactId, firstName, lastName, phoneNumber, searchForExistingContact, tagId, out addressbookEntry, handler, languageId);
             }, "CreateContact", false);
+        }
+
+        /// <summary>
+        /// Creates a contacts detail record; the handler receives a RestApiResultAddressBookEntry.
+        /// </summary>
+        public void CreateContactAsync(string contactId, string firstName, string lastName, string phoneNumber,
+                                        bool searchForExistingContact, string tagId, CallbackAsyncRestApiResult handler,
+                                        string languageId)
+        {
+            CreateContactAsync(contactId, firstName, lastName, phoneNumber, searchForExistingContact, tagId,
+                               (id, contact, isExistingContact, ex, errorCode, errorMessage) => handler?.Invoke(new RestApiResultAddressBookEntry(id, contact, isExistingContact, ex, errorCode, errorMessage)),
+                               languageId);
         }
 
         /// <summary>
@@ -2828,6 +2864,44 @@ namespace UccAPI
             {
                 PutUserAndAvatar(userId, user, currentPassword, avatarFilePath, deleteAvatar, handler);
             }, "PutUser", false);
+        }
+
+        /// <summary>
+        /// Changes the user's password. The old password proves the user through a fresh login
+        /// nonce, so no session is needed: the server may demand the change before any login.
+        /// </summary>
+        /// <param name="loginId">The login ID of the user</param>
+        /// <param name="oldPassword">The current password</param>
+        /// <param name="newPassword">The new password</param>
+        /// <param name="handler">Response handler</param>
+        public void ChangePasswordAsync(string loginId, SecureString oldPassword, SecureString newPassword, CallbackAsyncRestApiResult handler)
+        {
+            m_logger.Trace($"Login id: {loginId}");
+            EnqueueSequentialAction(() =>
+            {
+                RestApiResult restApiResult;
+                try
+                {
+                    var defaultApi = new IO.Swagger.Api.DefaultApi(m_lastRestInterfacePath);
+                    defaultApi.Configuration.AddDefaultHeader("X-Version", "2");
+                    defaultApi.Configuration.AddDefaultHeader("accept", "application/json");
+                    var loginObj = defaultApi.GetLogin();
+                    var activeDirectory = (loginObj.LoginType == Login.LoginTypeEnum.ActiveDirectory);
+                    defaultApi.ChangePassword(new PasswordChange()
+                    {
+                        Nonce = loginObj.Nonce,
+                        Secret = UcClient.PasswordEncryption.GetRestSecret(loginId, loginObj.Nonce, oldPassword, activeDirectory),
+                        NewPassword = UcClient.PasswordEncryption.SecureStringToString(newPassword)
+                    });
+                    restApiResult = new RestApiResult();
+                }
+                catch (Exception exception)
+                {
+                    m_logger.ErrorException("", exception);
+                    restApiResult = new RestApiResult(exception);
+                }
+                handler?.Invoke(restApiResult);
+            }, "ChangePassword", false);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml.Serialization;
@@ -13,6 +14,38 @@ namespace UccAPI
     {
         [XmlElement("SkinCategory")]
         public List<XmlSkinCategory> SkinCategories { get; set; }
+
+        [XmlElement("SkinColor")]
+        public List<XmlSkinColor> SkinColors { get; set; }
+    }
+
+    /// <summary>
+    /// A named colour of the skin, e.g. &lt;SkinColor Name="White" Color="#FFFFFF"/&gt;. A colour
+    /// that cannot be read is black.
+    /// </summary>
+    public class XmlSkinColor
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlAttribute("Color")]
+        public string ColorString { get; set; }
+
+        [XmlIgnore]
+        public Color Color
+        {
+            get
+            {
+                try
+                {
+                    return ColorTranslator.FromHtml(ColorString);
+                }
+                catch (Exception)
+                {
+                    return Color.Black;
+                }
+            }
+        }
     }
 
     public class XmlSkinCategory

@@ -124,6 +124,10 @@ namespace UccAPI
                         {
                             elementType = UccSkinElementType.UccSkinElementJpg;
                         }
+                        else if (elementExtension == ".svg")
+                        {
+                            elementType = UccSkinElementType.UccSkinElementSvg;
+                        }
 
                         // only known types
                         if (elementType == UccSkinElementType.UccSkinElementUnknown)
@@ -346,6 +350,166 @@ namespace UccAPI
                 result = m_fallbackFormat;
             }
 
+            return result;
+        }
+
+        /// <summary>
+        /// The named colours of the selected skin (UccSkin.xml SkinColor elements); empty before
+        /// loading.
+        /// </summary>
+        public static List<XmlSkinColor> Colors
+        {
+            get
+            {
+                return m_selectedSkin != null ? m_selectedSkin.Colors : new List<XmlSkinColor>();
+            }
+        }
+
+        /// <summary>
+        /// The skin's colour of this name, else the system colour of the name, else the default
+        /// fore colour.
+        /// </summary>
+        public static Color GetColor(UccColors uccColor)
+        {
+            string name = uccColor.ToString();
+            foreach (XmlSkinColor xmlSkinColor in Colors)
+            {
+                if (string.Equals(xmlSkinColor.Name, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return xmlSkinColor.Color;
+                }
+            }
+            Color namedColor = Color.FromName(name);
+            return namedColor.IsKnownColor ? namedColor : GetFormat("default", "default").ForeColor;
+        }
+
+        /// <summary>
+        /// Screen pixels per design pixel (96 dpi), read once from the screen; 1 when there is none.
+        /// </summary>
+        private static float ScaleFactor
+        {
+            get
+            {
+                if (m_scaleFactor == 0)
+                {
+                    try
+                    {
+                        using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+                        {
+                            m_scaleFactor = Math.Max(1f, graphics.DpiX / 96f);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        m_scaleFactor = 1f;
+                    }
+                }
+                return m_scaleFactor;
+            }
+        }
+        private static float m_scaleFactor = 0;
+
+        /// <summary>
+        /// A design length in screen pixels; roundUp rounds up instead of to the nearest pixel.
+        /// </summary>
+        public static int UpScale(int value, bool roundUp = false)
+        {
+            float scaled = value * ScaleFactor;
+            return (int)(roundUp ? Math.Ceiling(scaled) : Math.Round(scaled));
+        }
+
+        public static Size UpScaleSize(int width, int height, bool roundUp = false)
+        {
+            return new Size(UpScale(width, roundUp), UpScale(height, roundUp));
+        }
+
+        public static Point UpScalePoint(int x, int y)
+        {
+            return new Point(UpScale(x), UpScale(y));
+        }
+
+        public static Padding UpScalePadding(int left, int top, int right, int bottom)
+        {
+            return new Padding(UpScale(left), UpScale(top), UpScale(right), UpScale(bottom));
+        }
+
+        /// <summary>
+        /// GetPng, drawn grey when disabled, and scaled to the screen when upScale is set.
+        /// </summary>
+        public static Bitmap GetPng(string categoryName, string elementName, bool disabled, bool upScale)
+        {
+            Bitmap result = GetPng(categoryName, elementName);
+            if (result == null || (!disabled && !upScale))
+            {
+                return result;
+            }
+            Size size = upScale ? UpScaleSize(result.Width, result.Height) : result.Size;
+            Bitmap copy = new Bitmap(result, size);
+            return disabled ? ToDisabled(copy) : copy;
+        }
+
+        /// <summary>
+        /// Draws an SVG element of the skin in its own colours, grey when disabled. Null when the
+        /// element is missing or cannot be drawn.
+        /// </summary>
+        public static Bitmap RenderSvg(string categoryName, string elementName, Size size, bool disabled)
+        {
+            Bitmap result = RenderSvg(categoryName, elementName, size, (Color?)null);
+            return (result != null && disabled) ? ToDisabled(result) : result;
+        }
+
+        /// <summary>
+        /// Draws an SVG element of the skin in one colour.
+        /// </summary>
+        public static Bitmap RenderSvg(string categoryName, string elementName, Size size, Color color)
+        {
+            return RenderSvg(categoryName, elementName, size, (Color?)color);
+        }
+
+        public static Bitmap RenderSvg(string categoryName, string elementName, Size size, UccColors color)
+        {
+            return RenderSvg(categoryName, elementName, size, (Color?)GetColor(color));
+        }
+
+        private static Bitmap RenderSvg(string categoryName, string elementName, Size size, Color? color)
+        {
+            UccSkinElement element = m_selectedSkin?.GetCategory(categoryName)?.GetElement(elementName);
+            if (element == null)
+            {
+                return null;
+            }
+            try
+            {
+                return UccSvgRenderer.Render(element.FilePath, size, color);
+            }
+            catch (Exception ex)
+            {
+                m_logger.ErrorException("RenderSvg " + element.FilePath, ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The bitmap in grey at half opacity, drawn over itself.
+        /// </summary>
+        private static Bitmap ToDisabled(Bitmap bitmap)
+        {
+            ColorMatrix grey = new ColorMatrix(new float[][]
+            {
+                new float[] { 0.3f, 0.3f, 0.3f, 0, 0 },
+                new float[] { 0.59f, 0.59f, 0.59f, 0, 0 },
+                new float[] { 0.11f, 0.11f, 0.11f, 0, 0 },
+                new float[] { 0, 0, 0, 0.5f, 0 },
+                new float[] { 0, 0, 0, 0, 1 }
+            });
+            Bitmap result = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
+            using (Graphics graphics = Graphics.FromImage(result))
+            using (ImageAttributes attributes = new ImageAttributes())
+            {
+                attributes.SetColorMatrix(grey);
+                graphics.DrawImage(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel, attributes);
+            }
+            bitmap.Dispose();
             return result;
         }
 

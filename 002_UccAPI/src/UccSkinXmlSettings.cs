@@ -65,6 +65,11 @@ namespace UccAPI
                     return false;
                 }
 
+                if (xmlSkin.SkinColors != null)
+                {
+                    uccSkin.Colors.AddRange(xmlSkin.SkinColors);
+                }
+
                 // If the file has no SkinCategory elements, the list may be null. The resulting
                 // exception is caught below and the load counts as failed.
                 foreach (var skinCategory in xmlSkin.SkinCategories)

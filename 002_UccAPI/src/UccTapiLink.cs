@@ -101,7 +101,7 @@ namespace UccAPI
             var uciCallId = commandNode.Attributes["uciCallId"].Value;
             var number = commandNode.Attributes["number"].Value;
             
-            m_serverConnection.PlaceConsultationCallEx(uciCallId, number, UccPhoneNumberSource.IsFromTapi);
+            m_serverConnection.PlaceConsultationCallEx(number, uciCallId, UccPhoneNumberSource.IsFromTapi);
             break;
           }
           case "playDtmf":

@@ -20,6 +20,8 @@ namespace org.jivesoftware.smack.packet
             PresenceType = type;
         }
 
+        public Type getType() => PresenceType;
+
         public void setStatus(string status) => m_status = status;
 
         public void setPriority(int priority)
