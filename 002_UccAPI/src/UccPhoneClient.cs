@@ -54,7 +54,7 @@ namespace UccAPI
         #endregion
 
         private UccConnectionSettings m_connectionSettings;
-        // Password for the soft phone's account on the server, in the encrypted form PasswordEncryption.Decrypt reads; empty: none.
+        // The user's password, sent with the soft phone registration, in the old encrypted form PasswordEncryption.Decrypt reads.
         internal string EncryptedPassword { get; set; } = string.Empty;
         private BusyLightWrapper m_busyLightWrapper;
         private UccSipClient m_sipClient;

@@ -234,9 +234,17 @@ namespace UccAPI
             else
             {
                 bool fromPbx = phoneNumberSource == UccPhoneNumberSource.IsUciCallerId || phoneNumberSource == UccPhoneNumberSource.IsFromTapi;
-                if (!string.IsNullOrEmpty(PublicAccessPrefix) && number.StartsWith(PublicAccessPrefix) && number.Length > InternalNumberLength)
+                // Numbers from the PBX carry the prefix of the outside line; in other numbers
+                // the same digits are taken for the prefix only when a national or international
+                // prefix follows (with prefix "0", "0721..." is national, "00721..." is not).
+                var rest = !string.IsNullOrEmpty(PublicAccessPrefix) && number.StartsWith(PublicAccessPrefix) && number.Length > InternalNumberLength
+                    ? number.Substring(PublicAccessPrefix.Length)
+                    : null;
+                if (rest != null && (fromPbx
+                    || (!string.IsNullOrEmpty(own.LongDistanceCallPrefix) && rest.StartsWith(own.LongDistanceCallPrefix))
+                    || (!string.IsNullOrEmpty(own.InternationalCallPrefix) && rest.StartsWith(own.InternationalCallPrefix))))
                 {
-                    number = number.Substring(PublicAccessPrefix.Length);
+                    number = rest;
                 }
                 else if (fromPbx || IsInternalNumber(number))
                 {

@@ -285,6 +285,8 @@ namespace UccAPI
         {
             m_isSipLoggingOut = false;
             SetSipConnectionState(UccSipConnectionState.Connecting, string.Empty, 0);
+            // The old password form: Base64 of the UTF-8 bytes.
+            PhoneClient.EncryptedPassword = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(SecureStringToString(settings.SecurePassword)));
             bool started;
             try
             {

@@ -328,10 +328,12 @@ namespace UccAPI
             {
                 return encoded;
             }
+            // Only emoticons standing alone count, so "Note:Done" stays as it is.
             foreach (var emoticon in m_emoticons)
             {
-                var escaped = emoticon.Key.Replace("<", "&lt;");
-                encoded = encoded.Replace(escaped, $"<size={Math.Max(1, emoticonSize * 3 / 4)}>{emoticon.Value}</size>");
+                var escaped = System.Text.RegularExpressions.Regex.Escape(emoticon.Key.Replace("<", "&lt;"));
+                encoded = System.Text.RegularExpressions.Regex.Replace(encoded, $@"(?<=^|\s){escaped}(?=$|\s|[.,!?])",
+                    $"<size={Math.Max(1, emoticonSize * 3 / 4)}>{emoticon.Value}</size>");
             }
             return encoded;
         }

@@ -87,6 +87,7 @@ namespace UccServer
         {
             m_state = state;
             m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            m_listener.Prefixes.Add("http://localhost:" + port + "/");
             LoadData(DataFilePath());
 
             Map("GET", "login", GetLogin, true);
