@@ -2867,44 +2867,6 @@ namespace UccAPI
         }
 
         /// <summary>
-        /// Changes the user's password. The old password proves the user through a fresh login
-        /// nonce, so no session is needed: the server may demand the change before any login.
-        /// </summary>
-        /// <param name="loginId">The login ID of the user</param>
-        /// <param name="oldPassword">The current password</param>
-        /// <param name="newPassword">The new password</param>
-        /// <param name="handler">Response handler</param>
-        public void ChangePasswordAsync(string loginId, SecureString oldPassword, SecureString newPassword, CallbackAsyncRestApiResult handler)
-        {
-            m_logger.Trace($"Login id: {loginId}");
-            EnqueueSequentialAction(() =>
-            {
-                RestApiResult restApiResult;
-                try
-                {
-                    var defaultApi = new IO.Swagger.Api.DefaultApi(m_lastRestInterfacePath);
-                    defaultApi.Configuration.AddDefaultHeader("X-Version", "2");
-                    defaultApi.Configuration.AddDefaultHeader("accept", "application/json");
-                    var loginObj = defaultApi.GetLogin();
-                    var activeDirectory = (loginObj.LoginType == Login.LoginTypeEnum.ActiveDirectory);
-                    defaultApi.ChangePassword(new PasswordChange()
-                    {
-                        Nonce = loginObj.Nonce,
-                        Secret = UcClient.PasswordEncryption.GetRestSecret(loginId, loginObj.Nonce, oldPassword, activeDirectory),
-                        NewPassword = UcClient.PasswordEncryption.SecureStringToString(newPassword)
-                    });
-                    restApiResult = new RestApiResult();
-                }
-                catch (Exception exception)
-                {
-                    m_logger.ErrorException("", exception);
-                    restApiResult = new RestApiResult(exception);
-                }
-                handler?.Invoke(restApiResult);
-            }, "ChangePassword", false);
-        }
-
-        /// <summary>
         /// Save user profile
         /// Optionally allows setting the user's avatar image
         /// </summary>
@@ -3062,6 +3024,71 @@ namespace UccAPI
             }
         }
 
+        /// <summary>
+        /// Changes the user's password asynchron
+        /// </summary>
+        /// <param name="loginId">The login ID of the user</param>
+        /// <param name="oldPassword">The current password</param>
+        /// <param name="newPassword">The new password</param>
+        /// <param name="handler">Response handler</param>
+        public void ChangePasswordAsync(string loginId, SecureString oldPassword, SecureString newPassword, CallbackAsyncRestApiResult handler)
+        {
+            m_logger.Trace($"Login id: {loginId}");
+            EnqueueSequentialAction(() =>
+            {
+                ChangePassword(loginId, oldPassword, newPassword, handler);
+            }, "ChangePassword", false);
+        }
+
+        /// <summary>
+        /// Changes the user's password. The old password proves the user through a fresh login
+        /// nonce, so no session is needed: the server may demand the change before any login.
+        /// The current session and the password stored for re-logins stay as they are.
+        /// </summary>
+        /// <param name="loginId">The login ID of the user</param>
+        /// <param name="oldPassword">The current password</param>
+        /// <param name="newPassword">The new password</param>
+        /// <param name="handler">Response handler</param>
+        internal void ChangePassword(string loginId, SecureString oldPassword, SecureString newPassword, CallbackAsyncRestApiResult handler)
+        {
+            RestApiResult restApiResult = new RestApiResult();
+            try
+            {
+                var defaultApi = new IO.Swagger.Api.DefaultApi(m_lastRestInterfacePath);
+                defaultApi.Configuration.AddDefaultHeader("X-Version", "2");
+                defaultApi.Configuration.AddDefaultHeader("accept", "application/json");
+                Login loginObj = defaultApi.GetLogin();
+                var activeDirectory = (loginObj.LoginType == Login.LoginTypeEnum.ActiveDirectory);
+                defaultApi.ChangePassword(new PasswordChange()
+                {
+                    Nonce = loginObj.Nonce,
+                    Secret = UcClient.PasswordEncryption.GetRestSecret(loginId, loginObj.Nonce, oldPassword, activeDirectory),
+                    NewPassword = UcClient.PasswordEncryption.SecureStringToString(newPassword)
+                });
+            }
+            catch (IO.Swagger.Client.ApiException apiException)
+            {
+                m_logger.Error($"Error: {apiException.ErrorCode}, {apiException.Message}");
+                restApiResult = new RestApiResult(apiException);
+            }
+            catch (Exception exception)
+            {
+                m_logger.ErrorException("", exception);
+                restApiResult = new RestApiResult(exception);
+            }
+            try
+            {
+                if (handler != null)
+                {
+                    // Create a wrapper object and connect it to the event loop
+                    handler.Invoke(restApiResult);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         // RestSharp FileParameter wants a ContentLength
         internal FileParameter GetFileParameter(string name, string path, string contentType = null)
         {
@@ -3093,10 +3120,10 @@ namespace UccAPI
         public void GetManagedConferencesAsync(CallbackAsyncRestApiResult handler)
         {
             m_logger.Trace("");
-            EnqueueSequentialAction(() =>
+            EnqueueSequentialActionWithLoginRetry(() =>
             {
                 GetManagedConferences(handler);
-            }, "GetManagedConferences", false);
+            }, handler, "GetManagedConferences", false);
         }
 
         /// <summary>

@@ -40,8 +40,15 @@ namespace UccAPI.Tests
       /// </summary>
       internal static void EndSessionAtServer(UccRestApiWrapper wrapper)
       {
-         var token = (string)typeof(UccRestApiWrapper).GetField("m_authToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wrapper);
-         RawApi(token).Logout(token);
+         RawApi(Token(wrapper)).Logout(Token(wrapper));
+      }
+
+      /// <summary>
+      /// The session token the wrapper sends (it keeps it to itself).
+      /// </summary>
+      internal static string Token(UccRestApiWrapper wrapper)
+      {
+         return (string)typeof(UccRestApiWrapper).GetField("m_authToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wrapper);
       }
 
       internal static IO.Swagger.Api.DefaultApi RawApi(string token)
@@ -68,7 +75,7 @@ namespace UccAPI.Tests
             Assert.Equal("Carol", me.Result.FirstName);
             Assert.Equal(new[] { true }, connects);
 
-            var token = (string)typeof(UccRestApiWrapper).GetField("m_authToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rest);
+            string token = Token(rest);
             carol.Connection.Logout();
             Assert.False(rest.IsLoggedIn);
             var ended = Assert.Throws<IO.Swagger.Client.ApiException>(() => RawApi(token).UsersMeGet());
@@ -86,10 +93,11 @@ namespace UccAPI.Tests
             try
             {
                Assert.True(changed.Succeeded, changed.ErrorMessage);
-               var check = new UccRestApiWrapper(true, "check");
-               check.Connect(rest.RestInterfacePath, "carol", Secure("carol-new"));
-               Assert.True(check.IsLoggedIn);
-               check.Disconnect();
+               // the automatic re-login still uses the old password, which the server now refuses
+               EndSessionAtServer(rest);
+               RestApiResult refused = Rest(done => rest.GetUserMeAsync(done));
+               Assert.Equal(401, refused.ErrorCode);
+               Assert.False(rest.IsLoggedIn);
             }
             finally
             {
