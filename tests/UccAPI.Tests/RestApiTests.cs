@@ -9,6 +9,7 @@ using IO.Swagger.Model;
 using UccAPI;
 using UcClient;
 using Xunit;
+using DisplayKey = IO.Swagger.Model.Attribute.DisplayKeyEnum;
 
 namespace UccAPI.Tests
 {
@@ -90,9 +91,9 @@ namespace UccAPI.Tests
          {
             UccRestApiWrapper rest = carol.Connection.RestApiWrapper;
             RestApiResult changed = Rest(done => rest.ChangePasswordAsync("carol", Secure("carol123"), Secure("carol-new"), done));
+            Assert.True(changed.Succeeded, changed.ErrorMessage);
             try
             {
-               Assert.True(changed.Succeeded, changed.ErrorMessage);
                // the automatic re-login still uses the old password, which the server now refuses
                EndSessionAtServer(rest);
                RestApiResult refused = Rest(done => rest.GetUserMeAsync(done));
@@ -136,13 +137,13 @@ namespace UccAPI.Tests
             {
                var read = (RestApiResultAddressBookEntry)Rest(done => rest.GetContactDetailsAsync(created.ContactId, done));
                Assert.True(read.Succeeded, read.ErrorMessage);
-               Assert.Equal("Gold", Value(read.Contact, IO.Swagger.Model.Attribute.DisplayKeyEnum.SURNAME));
-               Assert.Equal("+49 40 5550199", Value(read.Contact, IO.Swagger.Model.Attribute.DisplayKeyEnum.OFFICEPHONENUMBER));
+               Assert.Equal("Gold", Value(read.Contact, DisplayKey.SURNAME));
+               Assert.Equal("+49 40 5550199", Value(read.Contact, DisplayKey.OFFICEPHONENUMBER));
 
-               read.Contact.Blocks.SelectMany(b => b.BlockAttributes).First(a => a.DisplayKey == IO.Swagger.Model.Attribute.DisplayKeyEnum.COMMENT).Value = "met at the fair";
+               read.Contact.Blocks.SelectMany(b => b.BlockAttributes).First(a => a.DisplayKey == DisplayKey.COMMENT).Value = "met at the fair";
                Assert.True(Rest(done => rest.PutContactDetailsAsync(read.Contact, false, done)).Succeeded);
                var reread = (RestApiResultAddressBookEntry)Rest(done => rest.GetContactDetailsAsync(created.ContactId, done));
-               Assert.Equal("met at the fair", Value(reread.Contact, IO.Swagger.Model.Attribute.DisplayKeyEnum.COMMENT));
+               Assert.Equal("met at the fair", Value(reread.Contact, DisplayKey.COMMENT));
 
                // the same number again finds the contact instead of creating one
                var existing = (RestApiResultAddressBookEntry)Rest(done => rest.CreateContactAsync(string.Empty, "Gina", "Gold", "040 5550199", true, null, done, "en"));
@@ -277,7 +278,7 @@ namespace UccAPI.Tests
          }
       }
 
-      internal static string Value(UccAddressbookEntry entry, IO.Swagger.Model.Attribute.DisplayKeyEnum displayKey)
+      internal static string Value(UccAddressbookEntry entry, DisplayKey displayKey)
       {
          return entry.Blocks.SelectMany(b => b.BlockAttributes).First(a => a.DisplayKey == displayKey).Value;
       }
