@@ -23,6 +23,7 @@ storage = "internal"
 
 modules_enabled = {
 	"roster";      -- contact lists
+	"groups";      -- shared roster groups from groups.txt: the UC server's groups (names, mutual presence subscription)
 	"saslauth";    -- SASL PLAIN
 	"legacyauth";  -- XEP-0078, used when the client switches SASL off
 	"disco";       -- XEP-0030 service discovery
@@ -33,6 +34,7 @@ modules_enabled = {
 	"posix";       -- pid file, running in the background
 }
 modules_disabled = { "s2s" }
+groups_file = "groups.txt" -- beside this file
 
 VirtualHost "localhost"
 

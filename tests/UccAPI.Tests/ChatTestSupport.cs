@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using org.jivesoftware.smack;
+using org.jivesoftware.smack.filter;
+using org.jivesoftware.smack.packet;
+
+namespace UccAPI.Tests
+{
+    /// <summary>
+    /// What the chat tests share: the XMPP domain, a private chat history folder and waiting for
+    /// states that no event reports.
+    /// </summary>
+    internal static class ChatTestSupport
+    {
+        public const string Domain = TestClient.Host;
+        public const string Alice = "alice@" + Domain;
+        public const string Bob = "bob@" + Domain;
+        public const string Carol = "carol@" + Domain;
+
+        /// <summary>
+        /// The chat history lives in the client's settings folder (Mono: $XDG_CONFIG_HOME), one
+        /// database per own JabberID: each test process gets its own folder, removed at its end.
+        /// </summary>
+        static ChatTestSupport()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "UccAPI.Tests-chat-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(folder, true); } catch (Exception) { } };
+        }
+
+        public static TestClient LoggedIn(string loginId)
+        {
+            return TestClient.LoggedIn(loginId, chat: true);
+        }
+
+        public static void Until(Func<bool> condition, string what, int timeoutMs = 15000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("not within " + timeoutMs + " ms: " + what);
+                }
+                Thread.Sleep(50);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The stanzas one client's XMPP connection receives, as XML, for checks of what a peer sent.
+    /// </summary>
+    internal sealed class ReceivedStanzas : PacketListener, PacketFilter
+    {
+        private readonly List<string> m_stanzas = new List<string>();
+
+        public ReceivedStanzas(TestClient client)
+        {
+            client.Connection.ChatClient.OpenFireConnection.addPacketListener(this, this);
+        }
+
+        public bool accept(Packet packet) => true;
+
+        public void processPacket(Packet packet)
+        {
+            lock (m_stanzas)
+            {
+                m_stanzas.Add(packet.toXML());
+            }
+        }
+
+        public string WaitFor(Func<string, bool> match, string what)
+        {
+            string found = null;
+            ChatTestSupport.Until(() =>
+            {
+                lock (m_stanzas)
+                {
+                    found = m_stanzas.FirstOrDefault(match);
+                }
+                return found != null;
+            }, what);
+            return found;
+        }
+    }
+}
