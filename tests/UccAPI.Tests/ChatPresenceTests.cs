@@ -7,7 +7,7 @@ using static UccAPI.Tests.ChatTestSupport;
 namespace UccAPI.Tests
 {
     [Collection("servers")]
-    public class ChatPresenceTests
+    public class ChatPresenceTests : IClassFixture<ChatHistoryFolder>
     {
         private static XElement PresenceOf(ReceivedStanzas stanzas, string from, string what)
         {

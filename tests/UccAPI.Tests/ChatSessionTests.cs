@@ -11,7 +11,7 @@ using static UccAPI.Tests.ChatTestSupport;
 namespace UccAPI.Tests
 {
     [Collection("servers")]
-    public class ChatSessionTests
+    public class ChatSessionTests : IClassFixture<ChatHistoryFolder>
     {
         private sealed class Receipts : ReceiptReceivedListener
         {

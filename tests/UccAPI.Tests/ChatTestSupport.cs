@@ -10,8 +10,29 @@ using org.jivesoftware.smack.packet;
 namespace UccAPI.Tests
 {
     /// <summary>
-    /// What the chat tests share: the XMPP domain, a private chat history folder and waiting for
-    /// states that no event reports.
+    /// The chat history lives in the client's settings folder (Mono: $XDG_CONFIG_HOME), one
+    /// database per own JabberID: each chat test class gets its own folder, removed after it.
+    /// </summary>
+    public sealed class ChatHistoryFolder : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "UccAPI.Tests-chat-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public ChatHistoryFolder()
+        {
+            Directory.CreateDirectory(m_folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_previous);
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    /// <summary>
+    /// What the chat tests share: the users' JabberIDs and waiting for states that no event reports.
     /// </summary>
     internal static class ChatTestSupport
     {
@@ -19,18 +40,6 @@ namespace UccAPI.Tests
         public const string Alice = "alice@" + Domain;
         public const string Bob = "bob@" + Domain;
         public const string Carol = "carol@" + Domain;
-
-        /// <summary>
-        /// The chat history lives in the client's settings folder (Mono: $XDG_CONFIG_HOME), one
-        /// database per own JabberID: each test process gets its own folder, removed at its end.
-        /// </summary>
-        static ChatTestSupport()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "UccAPI.Tests-chat-" + System.Diagnostics.Process.GetCurrentProcess().Id);
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(folder, true); } catch (Exception) { } };
-        }
 
         public static TestClient LoggedIn(string loginId)
         {

@@ -7,7 +7,7 @@ using static UccAPI.Tests.ChatTestSupport;
 namespace UccAPI.Tests
 {
     [Collection("servers")]
-    public class GroupChatTests
+    public class GroupChatTests : IClassFixture<ChatHistoryFolder>
     {
         private static UccChatSessionEvent Session(TestClient client, Func<UccChatSessionEvent, bool> match) => client.WaitFor(match);
 
