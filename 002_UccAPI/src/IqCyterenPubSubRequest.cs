@@ -30,7 +30,7 @@ namespace UccAPI
             // </iq>
 
             //<iq type="set" id="mj_8" to="plays.shakespeare.lit">
-            //    <pubsub xmlns="http://jabber.org/protocol/pubsub">
+            //    <pubsub xmlns="http://jabber.org/protocol/pubsub#owner">
             //    <delete node='princely_musings'/>
             //    </pubsub>
             //    </iq>
@@ -82,12 +82,13 @@ namespace UccAPI
 
                 switch (PubSubRequestType)
                 {
-                    // Node creation and deletion are written with a sender but no recipient.
+                    // Node creation and deletion are written with a sender but no recipient; deletion is an
+                    // owner request (XEP-0060 section 8.4).
                     case CyterenPubSubRequestType.CreateNode:
                     case CyterenPubSubRequestType.DeleteNode:
                         returnString = string.Format(
                             "<iq type=\"{0}\" id=\"{1}\" from=\"{2}\"><{3} xmlns=\"{4}\">{5}</{6}></iq>",
-                            iqType, getPacketID(), getFrom(), ElementName, ExtensionNameSpace, getChildElementXML(), ElementName);
+                            iqType, getPacketID(), getFrom(), ElementName, PubSubRequestType == CyterenPubSubRequestType.DeleteNode ? ExtensionNameSpace + "#owner" : ExtensionNameSpace, getChildElementXML(), ElementName);
                         break;
 
                     // Subscribe requests are the only ones that write a recipient.
