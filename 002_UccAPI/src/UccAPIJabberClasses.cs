@@ -202,10 +202,19 @@ namespace UccAPI
 
             // Both values come from the same 32-bit tick counter. After the counter wraps, the
             // last input can look newer than now, and the check below treats that as an error.
-            UInt32 ticks = GetTickCount();
-            if (!GetLastInputInfo(ref plii))
+            UInt32 ticks;
+            try
             {
-                // Error
+                ticks = GetTickCount();
+                if (!GetLastInputInfo(ref plii))
+                {
+                    // Error
+                    return 0U;
+                }
+            }
+            catch (TypeLoadException)
+            {
+                // No Windows input functions (e.g. Mono on Linux): cannot tell
                 return 0U;
             }
 

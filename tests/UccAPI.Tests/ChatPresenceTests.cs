@@ -20,29 +20,36 @@ namespace UccAPI.Tests
             using (var bob = LoggedIn("bob"))
             {
                 var atBob = new ReceivedStanzas(bob);
-                using (var alice = LoggedIn("alice"))
+                using (var alice = new TestClient("alice"))
                 {
+                    alice.Connection.Login(TestClient.Settings("alice", "alice123"), UccXmppPresenceState.DoNotDisturb, 3, "Busy");
+                    alice.WaitFor<UccServerConnectionStateEvent>(e => e.ChatConnected);
+                    var login = PresenceOf(atBob, Alice, "Busy");
+                    Assert.Equal("dnd", (string)login.Element("show"));
+                    Assert.Equal("3", (string)login.Element("priority"));
+                    Assert.Equal(UccXmppPresenceState.DoNotDisturb, alice.Connection.OwnPresenceState);
+                    Assert.Equal(string.Empty, alice.Connection.CreateChatSession(Bob, true));
+
                     var chat = alice.Connection.ChatClient;
                     Until(() => chat.RosterManager.GetDisplayNameForJabberId(Bob) == "Bob Brown", "alice's roster names bob");
                     Until(() => bob.Connection.ChatClient.RosterManager.GetPresencesForJabberid(Alice).Any(p => p.IsWinClient), "bob sees alice's client online");
 
-                    chat.SetOwnPresence(UccXmppPresenceState.DoNotDisturb, 5, "in a meeting");
-                    var dnd = PresenceOf(atBob, Alice, "in a meeting");
-                    Assert.Equal("dnd", (string)dnd.Element("show"));
-                    Assert.Equal("5", (string)dnd.Element("priority"));
-                    Assert.Equal(UccXmppPresenceState.DoNotDisturb, alice.Connection.OwnPresenceState);
+                    chat.SetOwnPresence(UccXmppPresenceState.Available, 3, "Busy");
+                    chat.SetOwnPresenceMessage("In a meeting");
+                    var available = PresenceOf(atBob, Alice, "In a meeting");
+                    Assert.Null(available.Element("show"));
+                    Assert.Equal("3", (string)available.Element("priority"));
 
                     chat.SetOwnPresencePrio(-1);
-                    var negative = PresenceOf(atBob, Alice, "<priority>-1</priority>");
-                    Assert.Equal("xa", (string)negative.Element("show"));
+                    Assert.Equal("xa", (string)PresenceOf(atBob, Alice, "<priority>-1</priority>").Element("show"));
+                    Assert.Equal(string.Empty, alice.Connection.CreateChatSession(Bob, true));
 
-                    chat.SetOwnPresence(UccXmppPresenceState.AppearOffline, 1, "away");
+                    chat.SetOwnPresence(UccXmppPresenceState.AppearOffline, 1, "Away");
                     Until(() => !bob.Connection.ChatClient.RosterManager.GetPresencesForJabberid(Alice).Any(), "bob sees alice offline");
 
-                    chat.OwnOfflineMessage = "gone home";
+                    chat.OwnOfflineMessage = "Gone home";
                 }
-                var offline = PresenceOf(atBob, Alice, "gone home");
-                Assert.Equal("unavailable", (string)offline.Attribute("type"));
+                Assert.Equal("unavailable", (string)PresenceOf(atBob, Alice, "Gone home").Attribute("type"));
             }
         }
     }

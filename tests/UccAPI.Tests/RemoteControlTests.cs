@@ -26,10 +26,13 @@ namespace UccAPI.Tests
                 fromAlice.SendMouseMoveEvent(Bob, 10, 20);
                 fromAlice.SendMouseButtonEvent(Bob, 10, 20, UccMouseButton.UccMouseButtonRight, true);
                 fromAlice.SendMouseWheelEvent(Bob, 0, -120);
-                fromAlice.SendKeypressEvent(Bob, true, 0x41, 0x1E0001, "a");
+                fromAlice.SendKeypressEvent(Bob, true, 0x10, 0x2A0001, string.Empty);
+                fromAlice.SendKeypressEvent(Bob, true, 0x41, 0x1E0001, "A");
+                fromAlice.SendKeypressEvent(Bob, false, 0x10, 0xC02A0001, string.Empty);
                 fromAlice.SendCommandEvent(Bob, "Minimize");
-                Until(() => { lock (input) return input.Count == 5; }, "bob gets the five inputs");
-                Assert.Equal(new[] { "move 10,20", "button 10,20 UccMouseButtonRight True", "wheel 0,-120", "key True 41 1E0001 a 0", "command minimize" }, input);
+                Until(() => { lock (input) return input.Count == 7; }, "bob gets the seven inputs");
+                Assert.Equal(new[] { "move 10,20", "button 10,20 UccMouseButtonRight True", "wheel 0,-120", "key True 10 2A0001 \u0010 20000",
+                                     "key True 41 1E0001 A 20000", "key False 10 C02A0001 \u0010 0", "command minimize" }, input);
 
                 var subscribed = new ReceivedStanzas(alice);
                 alice.Connection.RemoteControlAdapter.AddVideoCallPeer(Bob);
