@@ -17,7 +17,6 @@ namespace UccAPI.Tests
                 using (var alice = LoggedIn("alice"))
                 {
                     var history = alice.Connection.ChatClient.ChatHistoryManager;
-                    Until(() => alice.Connection.ChatClient.RosterManager.IsKnownJabberId(Bob), "alice's roster");
                     var sessionId = alice.Connection.CreateChatSession(Bob, true);
                     alice.Connection.ChatClient.SendChatMessageToSession(sessionId, "Kept for later", true);
                     var atBob = bob.WaitFor<UccChatMessageEvent>(e => e.ChatMessage.MessageText == "Kept for later").ChatMessage;
@@ -36,7 +35,6 @@ namespace UccAPI.Tests
                                  history.GetChatHistoryMessagesForSession(session.SessionKey).Select(m => m.MessageText + "|" + m.Outbound));
                     Assert.Empty(history.GetChatHistorySessionsForBuddy(buddy.BuddyKey, DateTime.MinValue, DateTime.MaxValue, "never written"));
                 }
-                bob.Connection.ChatClient.Logout();
             }
 
             using (var alice = LoggedIn("alice"))

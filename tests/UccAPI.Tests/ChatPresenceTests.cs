@@ -40,7 +40,7 @@ namespace UccAPI.Tests
                     Assert.Null(available.Element("show"));
                     Assert.Equal("3", (string)available.Element("priority"));
 
-                    chat.SetOwnPresencePrio(-1);
+                    alice.Connection.SetOwnPresencePrio(-1);
                     Assert.Equal("xa", (string)PresenceOf(atBob, Alice, "<priority>-1</priority>").Element("show"));
                     Assert.Equal(string.Empty, alice.Connection.CreateChatSession(Bob, true));
 

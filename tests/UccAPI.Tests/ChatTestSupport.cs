@@ -41,9 +41,14 @@ namespace UccAPI.Tests
         public const string Bob = "bob@" + Domain;
         public const string Carol = "carol@" + Domain;
 
+        /// <summary>
+        /// Logged in with chat, once the server's roster (every user is in a group) has arrived.
+        /// </summary>
         public static TestClient LoggedIn(string loginId)
         {
-            return TestClient.LoggedIn(loginId, chat: true);
+            var client = TestClient.LoggedIn(loginId, chat: true);
+            Until(() => client.Connection.ChatClient.RosterManager.GetRosterGroupNames().Count != 0, loginId + "'s roster");
+            return client;
         }
 
         public static void Until(Func<bool> condition, string what, int timeoutMs = 15000)
