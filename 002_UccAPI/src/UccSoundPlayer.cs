@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Media;
 using System.Threading;
 using NLog;
 
@@ -9,9 +8,9 @@ namespace UccAPI
 {
     /// <summary>
     /// Plays one wave file at a time (ringing, notifications, voicemail recordings) with pause,
-    /// resume and the play position. The device ids are the ones of the SIP client's device
-    /// lists; the system player used here plays on the default device. PlaybackStopped is raised
-    /// only when a file ends by itself, not on Stop.
+    /// resume and the play position, on a device of the SIP client's device lists (0: the
+    /// default one) through the SIP engine's wave player. PlaybackStopped is raised only when a
+    /// file ends by itself, not on Stop.
     /// </summary>
     public class UccSoundPlayer
     {
@@ -19,7 +18,6 @@ namespace UccAPI
 
         private readonly object m_lock = new object();
         private readonly UccSipClient m_sipClient;
-        private SoundPlayer m_player;
         private Timer m_endTimer;
         private byte[] m_waveHeader;
         private byte[] m_waveData;
@@ -47,6 +45,7 @@ namespace UccAPI
             lock (m_lock)
             {
                 StopPlayer();
+                m_state = UccWavePlaybackState.PlaybackStopped;
                 m_deviceId = deviceId;
                 m_loop = loop;
                 ReadWaveFile(waveFile);
@@ -181,40 +180,25 @@ namespace UccAPI
             Array.Copy(BitConverter.GetBytes(wave.Length - 8), 0, wave, 4, 4);
             Array.Copy(BitConverter.GetBytes(length), 0, wave, m_waveHeader.Length - 4, 4);
 
-            m_player = new SoundPlayer(new MemoryStream(wave));
+            m_sipClient.SipUserAgent.PlayWave(wave, m_deviceId);
             m_startOffset = from;
             m_state = UccWavePlaybackState.Playing;
             m_playTime.Restart();
-            try
-            {
-                if (m_loop)
-                {
-                    m_player.PlayLooping();
-                }
-                else
-                {
-                    m_player.Play();
-                }
-            }
-            catch (Exception e)
-            {
-                // No sound device: the position still runs, so the caller's progress and end
-                // handling behave the same.
-                m_logger.Warn("Playing wave on device {0} failed: {1}", m_deviceId, e.Message);
-            }
 
             if (!m_loop)
             {
-                var player = m_player;
-                m_endTimer = new Timer(_ => OnPlaybackEnded(player), null, m_totalTime - from, Timeout.InfiniteTimeSpan);
+                Timer endTimer = null;
+                endTimer = new Timer(_ => OnPlaybackEnded(endTimer), null, Timeout.Infinite, Timeout.Infinite);
+                m_endTimer = endTimer;
+                endTimer.Change(m_totalTime - from, Timeout.InfiniteTimeSpan);
             }
         }
 
-        private void OnPlaybackEnded(SoundPlayer player)
+        private void OnPlaybackEnded(Timer endTimer)
         {
             lock (m_lock)
             {
-                if (player != m_player || m_state != UccWavePlaybackState.Playing)
+                if (endTimer != m_endTimer || m_state != UccWavePlaybackState.Playing)
                 {
                     return;
                 }
@@ -229,18 +213,6 @@ namespace UccAPI
             m_endTimer?.Dispose();
             m_endTimer = null;
             m_playTime.Stop();
-            if (m_player != null)
-            {
-                try
-                {
-                    m_player.Stop();
-                }
-                catch (Exception)
-                {
-                }
-                m_player.Dispose();
-                m_player = null;
-            }
         }
     }
 }

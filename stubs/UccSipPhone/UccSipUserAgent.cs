@@ -1,5 +1,6 @@
 // Stand-in for the native SIP user agent (namespace UccSipPhone), with the members and events the
-// client's SIP layer uses. No media: levels and RTP counters read 0 and previews open no window.
+// client's SIP layer uses. No media: levels and RTP counters read 0, previews open no window and waves
+// played on a speaker are only checked.
 //
 // Signalling: each account keeps one TCP connection to its registrar (the server address and SIP
 // port the client passes, loopback here), one message a line, fields split by tabs:
@@ -688,6 +689,20 @@ namespace UccSipPhone
                 testResult = testResult ?? new UccSipAudioTestResult();
                 return m_audioDevices.Any(d => (playDevice == 0 || d.DeviceId == playDevice) && d.HasSpeaker)
                     && m_audioDevices.Any(d => (recordDevice == 0 || d.DeviceId == recordDevice) && d.HasMicrophone);
+            }
+        }
+
+        /// <summary>
+        /// Plays a wave (a whole RIFF file in memory) on a speaker device, 0 meaning the default one.
+        /// No media here: the wave and the device are checked, nothing sounds; the caller keeps time.
+        /// </summary>
+        public void PlayWave(byte[] wave, int deviceId)
+        {
+            if (wave == null || wave.Length < 12 || Encoding.ASCII.GetString(wave, 0, 4) != "RIFF" || Encoding.ASCII.GetString(wave, 8, 4) != "WAVE")
+                throw new ArgumentException("Not a wave file", nameof(wave));
+            lock (m_lock)
+            {
+                GetAudioDevice(deviceId, false);
             }
         }
 
