@@ -402,7 +402,7 @@ namespace UccAPI
         public bool UseBusyLight
         {
             get { return m_busyLightWrapper.UseBusylight; }
-            set { m_busyLightWrapper.UseBusylight = value; }
+            set { m_busyLightWrapper.UseBusylight = value; DetermineRequiredBusyLightState(); }
         }
 
         public string BusyLightRingingSound

@@ -32,6 +32,14 @@ namespace UccAPI.Tests
          Connection.EventQueue.AddEventHandler(OnEvent);
       }
 
+      /// <summary>A desktop client (not headless): only there do headsets and the ringing sound work.</summary>
+      public TestClient(string loginId, bool headless)
+      {
+         LoginId = loginId;
+         Connection = new UccServerConnection("UccAPI.Tests", new Version(1, 0), 0, false, false, false, headless, "UccAPI.Tests." + loginId);
+         Connection.EventQueue.AddEventHandler(OnEvent);
+      }
+
       public string LoginId { get; }
 
       public UccServerConnection Connection { get; }
