@@ -100,5 +100,40 @@ namespace UccAPI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Saving several redirections sends the whole list with the changes applied; a setting that matches no
+        /// known rule is dropped. Only the own number's "always" rule means do not disturb, not a group's.
+        /// </summary>
+        [Fact]
+        public void SavingSeveralRedirectionsSendsTheWholeList()
+        {
+            using (var carol = TestClient.LoggedIn("carol", chat: false))
+            {
+                List<UccRedirectSetting> all = carol.WaitFor<UccRedirectionsChangedEvent>(e => !e.IsUpdate).Redirections;
+                UccRedirectSetting busy = all.Single(r => !r.IsGroupRedirect && r.RedirectType == UccRedirectSettingType.UCCRedirectSettingBusy);
+                UccRedirectSetting groupAlways = all.Single(r => r.IsGroupRedirect && r.RedirectType == UccRedirectSettingType.UCCRedirectSettingAlways);
+                var changedBusy = new UccRedirectSetting(busy) { IsEnabled = true, Destination = "102" };
+                var changedGroup = new UccRedirectSetting(groupAlways) { IsEnabled = true, Destination = "0301234" };
+                var stray = new UccRedirectSetting(busy) { CalledNumber = "999", Destination = "555" };
+                try
+                {
+                    carol.Connection.Redirections.SetRedirectSettings(new List<UccRedirectSetting> { changedBusy, changedGroup, stray });
+                    List<UccRedirectSetting> sent = carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate).Redirections;
+                    Assert.Equal(6, sent.Count);
+                    Assert.DoesNotContain(sent, r => r.CalledNumber == "999" || r.Destination == "555");
+                    Assert.True(sent.Single(r => r.CalledNumber == "103" && r.RedirectType == UccRedirectSettingType.UCCRedirectSettingBusy).IsEqual(changedBusy));
+                    Assert.Equal("0301234", sent.Single(r => r.IsGroupRedirect && r.IsEnabled).LastDestinationNumber);
+                    Assert.True(carol.Connection.Redirections.GetCachedRedirectSettings().Single(r => r.IsGroupRedirect && r.IsEnabled).IsEqual(changedGroup));
+                    Assert.False(carol.Connection.IsTelephonyDnd);
+                }
+                finally
+                {
+                    carol.ClearEvents();
+                    carol.Connection.Redirections.SetRedirectSettings(new List<UccRedirectSetting> { busy, groupAlways });
+                    carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate && e.Redirections.All(r => !r.IsEnabled));
+                }
+            }
+        }
     }
 }

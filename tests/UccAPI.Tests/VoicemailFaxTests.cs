@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
 using UccAPI;
 using Xunit;
 
@@ -149,6 +152,98 @@ namespace UccAPI.Tests
                 alice.WaitFor<UccMonitorListChangedEvent>(e => e.DeletedMonitorIds != null && e.DeletedMonitorIds.Contains(recording.MonitorId));
                 Assert.DoesNotContain(alice.Connection.GetMonitorList(To, From, UccMonitorListEntryProperties.Monitortimestart, UccOrderDirection.OrderDescending, 0, 10),
                     m => m.MonitorId == recording.MonitorId);
+            }
+        }
+
+        /// <summary>The server's list entries as the client shows them: folder, the peer's number and name, group name, duration.</summary>
+        [Fact]
+        public void ListEntriesMapTheServersEntries()
+        {
+            var groups = new Dictionary<string, string> { { "1", "Sales" } };
+            var time = new java.util.Date(1700000000000L);
+
+            var voicemail = new UccVoicemailListEntry(new VoicemailListEntry("7", time, 75, VoicemailListEntryFolder.Private, " 0301234 ", "8101",
+                "---", "1", "1101", "Alice"), groups);
+            Assert.Equal(new object[] { UccVoicemailFolder.VoicemailPrivate, "0301234", false, "Sales", "1:15", false },
+                new object[] { voicemail.Folder, voicemail.PhoneNumber, voicemail.HasName, voicemail.GroupName, voicemail.FormattedDuration, voicemail.IsNew });
+            Assert.Equal(UccUtils.ConvertUciTimestampWithAdjustment(time), voicemail.Timestamp);
+            var unknownGroup = new UccVoicemailListEntry(new VoicemailListEntry("8", time, 5, VoicemailListEntryFolder.INBOX, "102", "8101",
+                "Bob Brown", "9", "1101", "Alice"), groups);
+            Assert.Equal(new object[] { true, string.Empty, true }, new object[] { unknownGroup.HasName, unknownGroup.GroupName, unknownGroup.IsNew });
+
+            var sent = new UccFaxListEntry(new FaxListEntry("9", time, FaxListEntryFolder.SENT, "101", "102", "Bob Brown", null, 3, false), groups);
+            var received = new UccFaxListEntry(new FaxListEntry("10", time, FaxListEntryFolder.PRIVATE, "102", "101", "Bob Brown", "1", 2, true), groups);
+            Assert.Equal(new object[] { false, "102", UccFaxFolder.FaxSent }, new object[] { sent.IsIncomingFax, sent.PhoneNumber, sent.Folder });
+            Assert.Equal(new object[] { true, "102", UccFaxFolder.FaxPrivate, "Sales", true },
+                new object[] { received.IsIncomingFax, received.PhoneNumber, received.Folder, received.GroupName, received.IsPartial });
+
+            var recorded = new UccMonitorListEntry(new MonitorListEntry("11", time, new java.util.Date(1700000090000L), 90, "102", "101", "", "/x.wav"));
+            var calledBack = new UccMonitorListEntry(new MonitorListEntry("12", time, time, 0, "102", "101", "0301234", "/y.wav"));
+            Assert.Equal(new object[] { "102", "1:30", TimeSpan.FromSeconds(90) }, new object[] { recorded.PhoneNumber, recorded.FormattedDuration, recorded.EndTimestamp - recorded.Timestamp });
+            Assert.Equal("0301234", calledBack.PhoneNumber);
+        }
+
+        /// <summary>A fax to a number without fax fails; its temporary PDF is removed all the same. No fax goes out for an empty or missing PDF.</summary>
+        [Fact]
+        public void FaxToAnUnknownNumberFailsAndEmptyPdfsAreRefused()
+        {
+            string pdf = WritePdf(1), empty = Path.ChangeExtension(pdf, ".empty.pdf");
+            File.WriteAllText(empty, string.Empty);
+            try
+            {
+                using (var alice = TestClient.LoggedIn("alice", chat: false))
+                {
+                    Assert.Empty(alice.Connection.SendFax("102", string.Empty, null, empty, false));
+                    Assert.Empty(alice.Connection.SendFax("102", string.Empty, null, pdf + ".missing", false));
+                    Assert.Empty(alice.Connection.SendFax(" ", string.Empty, null, pdf, false));
+
+                    string faxId = "fax-" + Guid.NewGuid().ToString("N");
+                    alice.Connection.SendFaxAsync("0999", faxId, null, pdf, true);
+                    alice.WaitFor<UccNewFaxEvent>(e => e.Fax.FaxId == faxId);
+                    alice.WaitFor<UccFaxRemovedEvent>(e => e.FaxId == faxId);
+                    Assert.Equal(UccFaxState.FaxFailed, alice.Events<UccFaxStateChangedEvent>().Last(e => e.Fax.FaxId == faxId).Fax.State);
+                    Assert.False(File.Exists(pdf));
+                    Assert.Single(alice.Events<UccNewFaxEvent>());
+                }
+            }
+            finally
+            {
+                File.Delete(pdf);
+                File.Delete(empty);
+            }
+        }
+
+        /// <summary>A paused recording resumes where it stopped when it is played again; stop reports the position reached.</summary>
+        [Fact]
+        public void PausedRecordingResumesWhenPlayedAgain()
+        {
+            string wave = SoftPhoneTests.WriteWave(3000);
+            try
+            {
+                using (var alice = TestClient.LoggedIn("alice", chat: false))
+                {
+                    UccPhoneClient phone = alice.Connection.PhoneClient;
+                    phone.PlayRecording("local-1", UccRecordingFileType.UccRecordingFileVoicemail, wave);
+                    alice.WaitFor<UccWavePlaybackStateEvent>(e => e.PlaybackState == UccWavePlaybackState.Playing && e.CurrentTime > TimeSpan.FromMilliseconds(300));
+                    phone.PauseVoicemailPlayback();
+                    UccWavePlaybackStateEvent paused = alice.WaitFor<UccWavePlaybackStateEvent>(e => e.PlaybackState == UccWavePlaybackState.Paused);
+                    Assert.True(phone.IsVoicemailPlaybackPaused());
+                    Assert.Equal(TimeSpan.FromSeconds(3), paused.TotalTime);
+
+                    alice.ClearEvents();
+                    phone.PlayRecording("local-1", UccRecordingFileType.UccRecordingFileVoicemail, wave);
+                    UccWavePlaybackStateEvent resumed = alice.WaitFor<UccWavePlaybackStateEvent>(e => e.PlaybackState == UccWavePlaybackState.Playing);
+                    Assert.True(resumed.CurrentTime >= paused.CurrentTime);
+                    phone.StopVoicemailPlayback(true);
+                    UccWavePlaybackStateEvent stopped = alice.WaitFor<UccWavePlaybackStateEvent>(e => e.PlaybackState == UccWavePlaybackState.PlaybackStopped);
+                    Assert.Equal("local-1", stopped.EntryId);
+                    Assert.True(stopped.CurrentTime < stopped.TotalTime);
+                    Assert.False(phone.IsVoicemailPlaybackPaused());
+                }
+            }
+            finally
+            {
+                File.Delete(wave);
             }
         }
     }
