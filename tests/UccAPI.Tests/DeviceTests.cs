@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using BusylightSDK;
+using Interop.Plantronics;
 using JabraHidTelephonyApi;
 using Microsoft.Win32;
 using UccAPI;
@@ -58,30 +61,99 @@ namespace UccAPI.Tests
         }
 
         /// <summary>
-        /// A Jabra headset on alice's desktop client: it rings with a call to her soft phone, its hook button
-        /// answers the call and ends it. The client finds the SDK by its registry flag and its DLL.
+        /// The Sennheiser SDK process stand-in, started from the build's output and put where the client looks for
+        /// it; it reports what it is asked and takes the user's actions on its standard input.
+        /// </summary>
+        private sealed class SennheiserSdk : IDisposable
+        {
+            private readonly Process m_process;
+            private readonly List<string> m_lines = new List<string>();
+            private readonly string m_copy;
+
+            public SennheiserSdk()
+            {
+                string sdk = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                    "../../../../../stubs/Devices/SennheiserSdk/bin/Debug/net48/SenncomSDK.exe"));
+                m_copy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sennheiser", "SenncomSDK.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(m_copy));
+                File.Copy(sdk, m_copy, true);
+                m_process = new Process { StartInfo = new ProcessStartInfo("mono", "\"" + sdk + "\"")
+                    { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true } };
+                m_process.OutputDataReceived += (sender, e) =>
+                {
+                    lock (m_lines)
+                    {
+                        m_lines.Add(e.Data ?? string.Empty);
+                    }
+                };
+                m_process.Start();
+                m_process.BeginOutputReadLine();
+                Until(() => Said("Listening"), "Sennheiser SDK listens");
+            }
+
+            /// <summary>At least that many lines of its output start with text.</summary>
+            public bool Said(string text, int times = 1)
+            {
+                lock (m_lines)
+                {
+                    return m_lines.FindAll(l => l.StartsWith(text)).Count >= times;
+                }
+            }
+
+            public void Press(string action)
+            {
+                m_process.StandardInput.WriteLine(action);
+            }
+
+            public void Dispose()
+            {
+                Press("quit");
+                m_process.WaitForExit(10000);
+                File.Delete(m_copy);
+            }
+        }
+
+        /// <summary>Sets (value 1) or, with null, removes a value of the client's machine key; returns the value before.</summary>
+        private static object SetClientFlag(string name, object value)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CYTEREN\UC_CLIENT"))
+            {
+                object before = key.GetValue(name);
+                if (value == null)
+                {
+                    key.DeleteValue(name, false);
+                }
+                else
+                {
+                    key.SetValue(name, value, RegistryValueKind.DWord);
+                }
+                return before;
+            }
+        }
+
+        /// <summary>
+        /// Jabra, Plantronics and Sennheiser headsets on alice's desktop client ring with a call to her soft phone;
+        /// the buttons of each answer the call or end it. The client finds the SDKs by their registry flags and files.
         /// </summary>
         [Fact]
-        public void JabraHookAnswersAndEndsASoftPhoneCall()
+        public void HeadsetButtonsAnswerAndEndSoftPhoneCalls()
         {
-            const string clientKey = @"SOFTWARE\CYTEREN\UC_CLIENT";
             string marker = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JabraHidTelephonyApi.dll");
             bool ownMarker = !File.Exists(marker);
-            object installed;
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(clientKey))
-            {
-                installed = key.GetValue("InstalledGnNetcomSDK");
-                key.SetValue("InstalledGnNetcomSDK", 1, RegistryValueKind.DWord);
-            }
             if (ownMarker)
             {
                 File.WriteAllBytes(marker, new byte[0]);
             }
-            HidTelephonyDevice headset = HidTelephonyDevice.Plug("Jabra Evolve 65");
+            object jabraFlag = SetClientFlag("InstalledGnNetcomSDK", 1);
+            object plantronicsFlag = SetClientFlag("InstalledPlantronicsSDK", 1);
+            object sennheiserFlag = SetClientFlag("InstalledSennheiserSDK", 1);
+            HidTelephonyDevice jabra = HidTelephonyDevice.Plug("Jabra Evolve 65");
+            COMSessionManager.AttachHeadset("Plantronics Voyager");
             string wave = SoftPhoneTests.WriteWave(2000);
             TestClient alice = null;
             try
             {
+                using (var sennheiser = new SennheiserSdk())
                 using (var bob = TestClient.LoggedIn("bob", chat: false))
                 {
                     alice = new TestClient("alice", headless: false);
@@ -93,22 +165,42 @@ namespace UccAPI.Tests
                     alice.Connection.SetRingingSound(true, wave, wave);
                     alice.Connection.PhoneClient.SetPrimaryPhoneId("SIP/101-soft");
                     alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/101-soft");
+                    Until(() => sennheiser.Said("-> EvtHeadsetConnected"), "Sennheiser SDK connected");
 
                     string callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
-                    Until(() => headset.IsLocked && headset.IsRinging && !headset.IsOffHook, "headset rings");
+                    Until(() => jabra.IsLocked && jabra.IsRinging && !jabra.IsOffHook, "Jabra rings");
+                    Until(() => COMSessionManager.RingingCallId != -1 && COMSessionManager.CallerId == "Bob Brown", "Plantronics rings");
+                    Until(() => sennheiser.Said("<- ReqIncomingCall"), "Sennheiser rings");
                     // The ringing sound plays: notifications keep quiet meanwhile.
                     alice.Connection.PhoneClient.PlayNotificationSound(wave);
                     Assert.False(alice.Connection.PhoneClient.IsNotificationSoundPlaying());
 
-                    headset.Press(ButtonId.HookSwitch, true);
+                    jabra.Press(ButtonId.HookSwitch, true);
                     bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateConnected);
-                    Until(() => headset.IsOffHook && !headset.IsRinging, "headset in the call");
+                    Until(() => jabra.IsOffHook && !jabra.IsRinging, "Jabra in the call");
+                    Until(() => COMSessionManager.ActiveCallId != -1 && COMSessionManager.RingingCallId == -1, "Plantronics in the call");
                     alice.Connection.PhoneClient.PlayNotificationSound(wave);
                     Assert.True(alice.Connection.PhoneClient.IsNotificationSoundPlaying());
-
-                    headset.Press(ButtonId.HookSwitch, false);
+                    COMSessionManager.PressEnd();
                     bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
-                    Until(() => !headset.IsOffHook, "headset back on hook");
+                    Until(() => !jabra.IsOffHook && COMSessionManager.ActiveCallId == -1, "headsets idle");
+
+                    callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
+                    Until(() => COMSessionManager.RingingCallId != -1 && jabra.IsRinging, "ringing again");
+                    sennheiser.Press("accept");
+                    bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateConnected);
+                    Until(() => jabra.IsOffHook, "Jabra in the second call");
+                    jabra.Press(ButtonId.HookSwitch, false);
+                    bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
+
+                    callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
+                    Until(() => COMSessionManager.RingingCallId != -1, "ringing a third time");
+                    COMSessionManager.PressAccept();
+                    bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateConnected);
+                    // Each call answered has been reported to the Sennheiser headset as accepted.
+                    Until(() => sennheiser.Said("<- ReqInCallAccepted", 3), "Sennheiser in the third call");
+                    sennheiser.Press("end");
+                    bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
                 }
             }
             finally
@@ -120,23 +212,16 @@ namespace UccAPI.Tests
                     alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/101");
                     alice.Dispose();
                 }
-                headset.Unplug();
+                jabra.Unplug();
+                COMSessionManager.DetachHeadset();
                 File.Delete(wave);
                 if (ownMarker)
                 {
                     File.Delete(marker);
                 }
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(clientKey))
-                {
-                    if (installed == null)
-                    {
-                        key.DeleteValue("InstalledGnNetcomSDK", false);
-                    }
-                    else
-                    {
-                        key.SetValue("InstalledGnNetcomSDK", installed);
-                    }
-                }
+                SetClientFlag("InstalledGnNetcomSDK", jabraFlag);
+                SetClientFlag("InstalledPlantronicsSDK", plantronicsFlag);
+                SetClientFlag("InstalledSennheiserSDK", sennheiserFlag);
             }
         }
     }
