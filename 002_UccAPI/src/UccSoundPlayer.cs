@@ -2,20 +2,18 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using NLog;
 
 namespace UccAPI
 {
     /// <summary>
     /// Plays one wave file at a time (ringing, notifications, voicemail recordings) with pause,
     /// resume and the play position, on a device of the SIP client's device lists (0: the
-    /// default one) through the SIP engine's wave player. PlaybackStopped is raised only when a
-    /// file ends by itself, not on Stop.
+    /// default one) through the SIP engine's wave player; Start throws for a file that is no wave
+    /// or a device that cannot play. PlaybackStopped is raised only when a file ends by itself,
+    /// not on Stop.
     /// </summary>
     public class UccSoundPlayer
     {
-        private static readonly Logger m_logger = LogManager.GetCurrentClassLogger();
-
         private readonly object m_lock = new object();
         private readonly UccSipClient m_sipClient;
         private Timer m_endTimer;
