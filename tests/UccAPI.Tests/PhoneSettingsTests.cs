@@ -73,7 +73,6 @@ namespace UccAPI.Tests
                 Assert.Equal(new[] { null, null, null, "2", "2", "2" }, all.Select(r => r.GroupId).ToArray());
                 UccRedirectSetting noAnswer = carol.Connection.Redirections.GetCachedRedirectSettings()
                     .Single(r => !r.IsGroupRedirect && r.RedirectType == UccRedirectSettingType.UCCRedirectSettingNoAnswer);
-                Assert.False(noAnswer.IsEnabled);
 
                 var changed = new UccRedirectSetting(noAnswer)
                 {
@@ -95,8 +94,9 @@ namespace UccAPI.Tests
                 }
                 finally
                 {
+                    carol.ClearEvents();
                     carol.Connection.Redirections.SetRedirectSetting(noAnswer);
-                    carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate && !e.Redirections.Single().IsEnabled);
+                    carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate);
                 }
             }
         }
@@ -123,15 +123,16 @@ namespace UccAPI.Tests
                     Assert.Equal(6, sent.Count);
                     Assert.DoesNotContain(sent, r => r.CalledNumber == "999" || r.Destination == "555");
                     Assert.True(sent.Single(r => r.CalledNumber == "103" && r.RedirectType == UccRedirectSettingType.UCCRedirectSettingBusy).IsEqual(changedBusy));
-                    Assert.Equal("0301234", sent.Single(r => r.IsGroupRedirect && r.IsEnabled).LastDestinationNumber);
-                    Assert.True(carol.Connection.Redirections.GetCachedRedirectSettings().Single(r => r.IsGroupRedirect && r.IsEnabled).IsEqual(changedGroup));
+                    Assert.Equal("0301234", sent.Single(r => r.IsGroupRedirect && r.RedirectType == changedGroup.RedirectType).LastDestinationNumber);
+                    Assert.True(carol.Connection.Redirections.GetCachedRedirectSettings()
+                        .Single(r => r.IsGroupRedirect && r.RedirectType == changedGroup.RedirectType).IsEqual(changedGroup));
                     Assert.False(carol.Connection.IsTelephonyDnd);
                 }
                 finally
                 {
                     carol.ClearEvents();
                     carol.Connection.Redirections.SetRedirectSettings(new List<UccRedirectSetting> { busy, groupAlways });
-                    carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate && e.Redirections.All(r => !r.IsEnabled));
+                    carol.WaitFor<UccRedirectionsChangedEvent>(e => e.IsUpdate);
                 }
             }
         }

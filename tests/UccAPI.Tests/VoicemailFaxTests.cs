@@ -64,6 +64,10 @@ namespace UccAPI.Tests
                 alice.WaitFor<UccVoicemailListChangedEvent>(e => e.DeletedVoicemailIds != null && e.DeletedVoicemailIds.Contains(kept.VoicemailId));
                 Assert.DoesNotContain(alice.Connection.GetVoicemailList(To, From, null, UccVoicemailFolder.VoicemailPrivate,
                     UccVoicemailListEntryProperties.StartTime, UccOrderDirection.OrderDescending, 0, 10), v => v.VoicemailId == kept.VoicemailId);
+
+                alice.ClearEvents();
+                alice.Connection.PhoneClient.GetCurrentMessageWaitingState();
+                Assert.Equal("Alice", alice.WaitFor<UccMessageWaitingIndicationInfoEvent>().VoiceMailboxName);
             }
         }
 
