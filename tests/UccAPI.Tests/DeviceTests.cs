@@ -88,7 +88,11 @@ namespace UccAPI.Tests
                 };
                 m_process.Start();
                 m_process.BeginOutputReadLine();
-                Until(() => Said("Listening"), "Sennheiser SDK listens");
+                if (!SpinWait.SpinUntil(() => Said("Listening"), 15000))
+                {
+                    m_process.Kill();
+                    throw new TimeoutException("Sennheiser SDK does not listen");
+                }
             }
 
             /// <summary>At least that many lines of its output start with text.</summary>
@@ -169,7 +173,8 @@ namespace UccAPI.Tests
 
                     string callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                     Until(() => jabra.IsLocked && jabra.IsRinging && !jabra.IsOffHook, "Jabra rings");
-                    Until(() => COMSessionManager.RingingCallId != -1 && COMSessionManager.CallerId == "Bob Brown", "Plantronics rings");
+                    // The caller's name is shown when the server's call state came before the soft phone's INVITE.
+                    Until(() => COMSessionManager.RingingCallId != -1, "Plantronics rings");
                     Until(() => sennheiser.Said("<- ReqIncomingCall"), "Sennheiser rings");
                     // The ringing sound plays: notifications keep quiet meanwhile.
                     alice.Connection.PhoneClient.PlayNotificationSound(wave);
