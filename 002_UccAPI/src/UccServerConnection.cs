@@ -22,7 +22,7 @@ namespace UccAPI
     /// Login and the handling of a lost UCI connection run one after the other on this object's
     /// worker; Logout runs at once on the caller's thread.
     /// </summary>
-    public partial class UccServerConnection : UccSequentialActionProcessor
+    public class UccServerConnection : UccSequentialActionProcessor
     {
         /// <summary>UCI request interface behind each permission name the client asks for.</summary>
         private static readonly Dictionary<string, Type> PermissionRequests = new Dictionary<string, Type>

@@ -27,9 +27,9 @@ namespace UccAPI.Tests
             string callId = alice.Connection.PlaceCallWithPhoneEx("8101", "SIP/101-soft", UccPhoneNumberSource.IsFromUnknownSource, false);
             alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateVoicemailMain
                 && e.Call.HasLocalSipPhoneCall);
-            alice.Connection.SetTxMute(callId, true);
+            alice.Connection.PhoneClient.SetTxMute(callId, true);
             Assert.True(alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.IsSipCallMuted).Call.IsSipCallMuted);
-            alice.Connection.SetRxLevel(callId, 0.5f);
+            alice.Connection.PhoneClient.SetRxLevel(callId, 0.5f);
             Assert.True(alice.Connection.PhoneClient.GetRtpStats(callId, out uint txPackets, out uint rxPackets, out uint txLoss, out uint rxLoss));
             alice.Connection.HangupCall(callId);
             alice.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);

@@ -21,7 +21,7 @@ namespace UccAPI.Tests
             using (var alice = TestClient.LoggedIn("alice", chat: false))
             using (var bob = TestClient.LoggedIn("bob", chat: false))
             {
-                UccMailbox mailbox = alice.Connection.GetMailboxes().Single();
+                UccMailbox mailbox = alice.Connection.PhoneClient.GetMailboxes().Single();
                 Assert.Equal("1101", mailbox.MailboxId);
 
                 string callId = bob.Connection.PlaceCallEx("8101", UccPhoneNumberSource.IsFromUnknownSource, false);
@@ -35,7 +35,7 @@ namespace UccAPI.Tests
                 UccMessageWaitingIndicationInfoEvent mwi = alice.WaitFor<UccMessageWaitingIndicationInfoEvent>(e => e.NewMessagesCount > 0);
                 Assert.Equal("1101", mwi.VoiceMailboxId);
 
-                var inbox = alice.Connection.GetVoicemailList(To, From, "1101", UccVoicemailFolder.VoicemailInbox,
+                var inbox = alice.Connection.PhoneClient.GetVoicemailList(To, From, "1101", UccVoicemailFolder.VoicemailInbox,
                     UccVoicemailListEntryProperties.StartTime, UccOrderDirection.OrderDescending, 0, 10);
                 Assert.Contains(inbox, v => v.VoicemailId == left.VoicemailId);
 
@@ -45,24 +45,24 @@ namespace UccAPI.Tests
                 alice.WaitFor<UccWavePlaybackStateEvent>(e => e.EntryId == left.VoicemailId && e.PlaybackState == UccWavePlaybackState.PlaybackStopped
                     && e.CurrentTime == e.TotalTime && e.TotalTime >= TimeSpan.FromSeconds(1));
 
-                alice.Connection.MoveVoicemailListEntry(left.VoicemailId, UccVoicemailFolder.VoicemailPrivate);
+                alice.Connection.PhoneClient.MoveVoicemailListEntry(left.VoicemailId, UccVoicemailFolder.VoicemailPrivate);
                 UccVoicemailListChangedEvent moved = alice.WaitFor<UccVoicemailListChangedEvent>(e => e.OldVoicemailIds != null && e.OldVoicemailIds.Contains(left.VoicemailId));
                 UccVoicemailListEntry kept = moved.MovedEntries.Single();
                 Assert.Equal(UccVoicemailFolder.VoicemailPrivate, kept.Folder);
-                using (FileStream recording = alice.Connection.GetVoicemailFile(kept.VoicemailId))
+                using (FileStream recording = alice.Connection.PhoneClient.GetVoicemailFile(kept.VoicemailId))
                 {
                     Assert.True(recording.Length > 44);
                 }
 
-                alice.Connection.CallMailboxWithPhone(mailbox.MailboxId, "SIP/101");
+                alice.Connection.PhoneClient.CallMailboxWithPhone(mailbox.MailboxId, "SIP/101");
                 UccCall listening = alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.CallState == UccCallState.CallStateVoicemailMain).Call;
                 Assert.Equal("8101", listening.PeerNumber);
                 alice.Connection.HangupCall(listening.UciCallId);
                 alice.WaitFor<UccCallRemovedEvent>(e => e.CallId == listening.UciCallId);
 
-                alice.Connection.DeleteVoicemailListEntry(kept.VoicemailId);
+                alice.Connection.PhoneClient.DeleteVoicemailListEntry(kept.VoicemailId);
                 alice.WaitFor<UccVoicemailListChangedEvent>(e => e.DeletedVoicemailIds != null && e.DeletedVoicemailIds.Contains(kept.VoicemailId));
-                Assert.DoesNotContain(alice.Connection.GetVoicemailList(To, From, null, UccVoicemailFolder.VoicemailPrivate,
+                Assert.DoesNotContain(alice.Connection.PhoneClient.GetVoicemailList(To, From, null, UccVoicemailFolder.VoicemailPrivate,
                     UccVoicemailListEntryProperties.StartTime, UccOrderDirection.OrderDescending, 0, 10), v => v.VoicemailId == kept.VoicemailId);
 
                 alice.ClearEvents();
@@ -89,7 +89,7 @@ namespace UccAPI.Tests
             using (var alice = TestClient.LoggedIn("alice", chat: false))
             using (var bob = TestClient.LoggedIn("bob", chat: false))
             {
-                string faxId = alice.Connection.SendFax("102", "fax-" + Guid.NewGuid().ToString("N"), text, pdf, true);
+                string faxId = alice.Connection.PhoneClient.SendFax("102", "fax-" + Guid.NewGuid().ToString("N"), text, pdf, true);
                 Assert.NotEmpty(faxId);
                 Assert.Equal(UccFaxState.FaxProceeding, alice.WaitFor<UccNewFaxEvent>(e => e.Fax.FaxId == faxId).Fax.State);
                 alice.WaitFor<UccFaxRemovedEvent>(e => e.FaxId == faxId);
@@ -110,21 +110,21 @@ namespace UccAPI.Tests
                 Assert.Equal("101", received.PhoneNumber);
                 Assert.Equal("Alice Adams", received.Name);
                 Assert.Equal(3, received.Pages);
-                Assert.Contains(bob.Connection.GetFaxList(To, From, UccFaxFolder.FaxNew, null, UccFaxListEntryProperties.receptionTime,
+                Assert.Contains(bob.Connection.PhoneClient.GetFaxList(To, From, UccFaxFolder.FaxNew, null, UccFaxListEntryProperties.receptionTime,
                     UccOrderDirection.OrderDescending, 0, 10), f => f.FaxId == received.FaxId);
-                using (var reader = new StreamReader(bob.Connection.GetFaxFile(received.FaxId)))
+                using (var reader = new StreamReader(bob.Connection.PhoneClient.GetFaxFile(received.FaxId)))
                 {
                     Assert.StartsWith("%PDF", reader.ReadToEnd());
                 }
 
-                bob.Connection.MoveFaxListEntry(received.FaxId, UccFaxFolder.FaxOld);
+                bob.Connection.PhoneClient.MoveFaxListEntry(received.FaxId, UccFaxFolder.FaxOld);
                 UccFaxListEntry filed = bob.WaitFor<UccFaxListChangedEvent>(e => e.MovedEntries != null).MovedEntries.Single();
                 Assert.Equal(UccFaxFolder.FaxOld, filed.Folder);
-                bob.Connection.DeleteFaxListEntry(filed.FaxId);
+                bob.Connection.PhoneClient.DeleteFaxListEntry(filed.FaxId);
                 bob.WaitFor<UccFaxListChangedEvent>(e => e.DeletedFaxIds != null && e.DeletedFaxIds.Contains(filed.FaxId));
-                alice.Connection.DeleteFaxListEntry(outgoing.FaxId);
+                alice.Connection.PhoneClient.DeleteFaxListEntry(outgoing.FaxId);
                 alice.WaitFor<UccFaxListChangedEvent>(e => e.DeletedFaxIds != null && e.DeletedFaxIds.Contains(outgoing.FaxId));
-                Assert.Empty(bob.Connection.GetFaxList(To, From, UccFaxFolder.FaxOld, null, UccFaxListEntryProperties.receptionTime,
+                Assert.Empty(bob.Connection.PhoneClient.GetFaxList(To, From, UccFaxFolder.FaxOld, null, UccFaxListEntryProperties.receptionTime,
                     UccOrderDirection.OrderDescending, 0, 10).Where(f => f.FaxId == filed.FaxId));
             }
         }
@@ -143,7 +143,7 @@ namespace UccAPI.Tests
 
                 UccMonitorListEntry recording = alice.WaitFor<UccMonitorListChangedEvent>(e => e.NewEntry != null).NewEntry;
                 Assert.Equal("8101", recording.PhoneNumber);
-                Assert.Contains(alice.Connection.GetMonitorList(To, From, UccMonitorListEntryProperties.Monitortimestart, UccOrderDirection.OrderDescending, 0, 10),
+                Assert.Contains(alice.Connection.PhoneClient.GetMonitorList(To, From, UccMonitorListEntryProperties.Monitortimestart, UccOrderDirection.OrderDescending, 0, 10),
                     m => m.MonitorId == recording.MonitorId);
 
                 alice.Connection.PhoneClient.PlayRecording(recording.MonitorId, UccRecordingFileType.UccRecordingFileMonitor);
@@ -152,9 +152,9 @@ namespace UccAPI.Tests
                 alice.Connection.PhoneClient.StopVoicemailPlayback(true);
                 alice.WaitFor<UccWavePlaybackStateEvent>(e => e.EntryId == recording.MonitorId && e.PlaybackState == UccWavePlaybackState.PlaybackStopped);
 
-                alice.Connection.DeleteMonitorListEntry(recording.MonitorId);
+                alice.Connection.PhoneClient.DeleteMonitorListEntry(recording.MonitorId);
                 alice.WaitFor<UccMonitorListChangedEvent>(e => e.DeletedMonitorIds != null && e.DeletedMonitorIds.Contains(recording.MonitorId));
-                Assert.DoesNotContain(alice.Connection.GetMonitorList(To, From, UccMonitorListEntryProperties.Monitortimestart, UccOrderDirection.OrderDescending, 0, 10),
+                Assert.DoesNotContain(alice.Connection.PhoneClient.GetMonitorList(To, From, UccMonitorListEntryProperties.Monitortimestart, UccOrderDirection.OrderDescending, 0, 10),
                     m => m.MonitorId == recording.MonitorId);
             }
         }
@@ -197,12 +197,12 @@ namespace UccAPI.Tests
             {
                 using (var alice = TestClient.LoggedIn("alice", chat: false))
                 {
-                    Assert.Empty(alice.Connection.SendFax("102", string.Empty, null, empty, false));
-                    Assert.Empty(alice.Connection.SendFax("102", string.Empty, null, pdf + ".missing", false));
-                    Assert.Empty(alice.Connection.SendFax(" ", string.Empty, null, pdf, false));
+                    Assert.Empty(alice.Connection.PhoneClient.SendFax("102", string.Empty, null, empty, false));
+                    Assert.Empty(alice.Connection.PhoneClient.SendFax("102", string.Empty, null, pdf + ".missing", false));
+                    Assert.Empty(alice.Connection.PhoneClient.SendFax(" ", string.Empty, null, pdf, false));
 
                     string faxId = "fax-" + Guid.NewGuid().ToString("N");
-                    alice.Connection.SendFaxAsync("0999", faxId, null, pdf, true);
+                    alice.Connection.PhoneClient.SendFaxAsync("0999", faxId, null, pdf, true);
                     alice.WaitFor<UccNewFaxEvent>(e => e.Fax.FaxId == faxId);
                     alice.WaitFor<UccFaxRemovedEvent>(e => e.FaxId == faxId);
                     Assert.Equal(UccFaxState.FaxFailed, alice.Events<UccFaxStateChangedEvent>().Last(e => e.Fax.FaxId == faxId).Fax.State);
