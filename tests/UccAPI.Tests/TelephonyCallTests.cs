@@ -23,12 +23,13 @@ namespace UccAPI.Tests
          return (callerId, calleeId);
       }
 
-      /// <summary>The newest call ringing at callee from caller's number.</summary>
+      /// <summary>The call ringing at callee from caller's number (none gone or renamed since).</summary>
       internal static UccCall Ringing(TestClient callee, TestClient caller)
       {
          string number = Numbers[caller.LoginId];
          return callee.WaitFor<UccNewCallEvent>(e => e.Call.CallState == UccCallState.CallStateRinging && e.Call.PeerNumber == number
-            && !callee.Events<UccCallRemovedEvent>().Any(r => r.CallId == e.Call.UciCallId)).Call;
+            && !callee.Events<UccCallRemovedEvent>().Any(r => r.CallId == e.Call.UciCallId)
+            && !callee.Events<UccCallIdChangedEvent>().Any(r => r.OldCallId == e.Call.UciCallId)).Call;
       }
 
       internal static UccCall WaitState(TestClient client, string callId, UccCallState state)
@@ -80,6 +81,7 @@ namespace UccAPI.Tests
          {
             string withPhone = alice.Connection.PlaceCallWithPhoneEx("102", "SIP/101-soft", UccPhoneNumberSource.IsFromUnknownSource, false);
             string bobId = Ringing(bob, alice).UciCallId;
+            WaitState(alice, withPhone, UccCallState.CallStateRingback);
             alice.Connection.HangupCall(withPhone);
             WaitRemoved(bob, bobId);
 
@@ -91,6 +93,7 @@ namespace UccAPI.Tests
 
             string withNumber = alice.Connection.PhoneClient.PlaceCallWithNumber("102", "+4917012345", string.Empty);
             UccCall atBob = bob.WaitFor<UccNewCallEvent>(e => e.Call.PeerNumber == "+4917012345").Call;
+            WaitState(alice, withNumber, UccCallState.CallStateRingback);
             alice.Connection.HangupCall(withNumber);
             WaitRemoved(bob, atBob.UciCallId);
          }
@@ -191,9 +194,12 @@ namespace UccAPI.Tests
             alice.Connection.Transfer(toCarol, toBob);
             WaitRemoved(alice, toBob);
             WaitRemoved(alice, toCarol);
+            // the held party's call goes on under a new id
+            bobId = bob.WaitFor<UccCallIdChangedEvent>(e => e.OldCallId == bobId).NewCallId;
             UccCall bobNow = bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == bobId && e.Call.PeerNumber == "103").Call;
             Assert.Equal(UccForwardType.TRANSFER, bobNow.ForwardType);
             Assert.Equal("101", bobNow.ForwarderNumber);
+            Assert.Equal(new[] { bobId }, bob.Connection.PhoneClient.GetCallIds());
             bob.Connection.HangupCall(bobId);
             WaitRemoved(carol, carolId);
 
@@ -220,7 +226,7 @@ namespace UccAPI.Tests
          using (var bob = TestClient.LoggedIn("bob", chat: false))
          using (var carol = TestClient.LoggedIn("carol", chat: false))
          {
-            var (toBob, bobId) = Connect(alice, bob, "102");
+            (string toBob, string bobId) = Connect(alice, bob, "102");
             alice.Connection.PlaceConsultationCallEx("103", toBob, UccPhoneNumberSource.IsFromUnknownSource);
             WaitState(alice, toBob, UccCallState.CallStateParked);
             UccCall consult = alice.WaitFor<UccNewCallEvent>(e => e.Call.IsConsultationCall).Call;
@@ -232,6 +238,7 @@ namespace UccAPI.Tests
             alice.Connection.PhoneClient.TransferConsultationCall(consult.UciCallId);
             WaitRemoved(alice, consult.UciCallId);
             WaitRemoved(alice, toBob);
+            bobId = bob.WaitFor<UccCallIdChangedEvent>(e => e.OldCallId == bobId).NewCallId;
             Assert.Equal("103", bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == bobId && e.Call.ForwardType == UccForwardType.TRANSFER).Call.PeerNumber);
             carol.Connection.HangupCall(carolId);
             WaitRemoved(bob, bobId);

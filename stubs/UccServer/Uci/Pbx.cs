@@ -5,6 +5,7 @@
 // A call is two legs, one per side; each leg has its own id and state as its owner sees it:
 //   caller OUTGOING -> RINGBACK (callee alerting, RINGING) -> both CONNECTED on answer (a consultation call: CONSULT)
 //   hold: PARKED on the holding side; hangup: HANGUP on both sides, and each side with an owner gets a call list entry.
+//   transfer: the held party's leg moves into the bridge of the active call and takes a new id (callChangesIdEvent).
 // A leg without owner is the far end of an outside number (rings until hung up), a voicemail box or a room dial-out.
 // Desk phones do not exist here: the user's phone answering is the UCI "device answer" message (see Wire.cs); a registered
 // soft phone is called through state.Sip (Sip/SipRegistrar.cs), which Push keeps informed.
@@ -526,6 +527,12 @@ namespace UccServer
                     l.ConnectedAt = l.ConnectedAt ?? DateTime.UtcNow;
                 }
             }
+            string oldId = y.Id;
+            m_legs.Remove(oldId);
+            y.Id = m_state.NewId();
+            m_legs[y.Id] = y;
+            if (y.Owner != null)
+                m_uci.Events<UciCallEvents>(y.Owner).callChangesIdEvent(new CallIdChanges(oldId, y.Id));
             Push(x);
             Push(y);
             End(a);
