@@ -863,9 +863,10 @@ namespace UccAPI
                     m_redialList.Clear();
                     m_redialNumbersMap.Clear();
                     // Entries are added one by one through the normal add path, which inserts each
-                    // at the top; the loaded order therefore comes out reversed, duplicates
-                    // collapse and the 30 entry cap applies. Lock re-entry is allowed because the
-                    // same thread already holds it.
+                    // at the top; the file holds the newest first, so it is read from its end to
+                    // keep the saved order. Duplicates collapse and the 30 entry cap applies. Lock
+                    // re-entry is allowed because the same thread already holds it.
+                    redialListStore.RedialListEntries.Reverse();
                     foreach (var entry in redialListStore.RedialListEntries)
                     {
                         AddRedialListEntry(entry.PhoneNumber, entry.Name, false, false);

@@ -42,13 +42,15 @@ namespace UccServer
 
         // ---- UciCallListRequests ----
 
+        // groupId: empty gives every entry, "NON_GROUP" the entries of no group, otherwise that group's entries.
+
         public CallList getCallList(java.util.Date endDate, java.util.Date startDate, CallListEntryDirection direction, CallListEntryResult result,
             string groupId, CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count)
         {
             List<CallListItem> items = User.CallList.Where(i => InRange(i.Start, startDate, endDate)
                 && (direction == null || direction == CallListEntryDirection.BOTH || i.Outgoing == (direction == CallListEntryDirection.OUTBOUND))
                 && (result == null || result == CallListEntryResult.BOTH || i.Connected == (result == CallListEntryResult.ANSWERED))
-                && (string.IsNullOrEmpty(groupId) || i.GroupId == groupId)).ToList();
+                && (string.IsNullOrEmpty(groupId) || i.GroupId == (groupId == "NON_GROUP" ? null : groupId))).ToList();
             Func<CallListItem, object> key;
             switch (orderBy?.toString())
             {
@@ -171,7 +173,7 @@ namespace UccServer
             FaxListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count)
         {
             List<ListItem> items = User.Faxes.Where(i => InRange(i.Time, startDate, endDate) && (folder == null || i.Folder == folder.toString())
-                && (string.IsNullOrEmpty(groupId) || i.GroupId == groupId)).ToList();
+                && (string.IsNullOrEmpty(groupId) || i.GroupId == (groupId == "NON_GROUP" ? null : groupId))).ToList();
             string property = orderBy?.toString();
             return new FaxList(Page(items, i => ItemKey(i, property), orderDirection, startOffset, count, i => ToFaxEntry(User, i)), items.Count);
         }
