@@ -116,7 +116,7 @@ namespace UccAPI.Tests
          using (var bob = TestClient.LoggedIn("bob", chat: false))
          using (var carol = TestClient.LoggedIn("carol", chat: false))
          {
-            alice.Connection.SetDialParameters("0", "89", "49", 3, UccPhoneNumberFormat.PhoneNumberNational, false);
+            alice.Connection.SetDialParameters("0", "89", "DE", 3, UccPhoneNumberFormat.PhoneNumberNational, false);
             string softPhone = alice.Connection.PhoneClient.SipDeviceNameWithPrefix;
             alice.Connection.PhoneClient.SetPrimaryPhoneId(softPhone);
             alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == softPhone);

@@ -56,7 +56,7 @@ namespace UccAPI.Tests
             Assert.Equal("Bob Brown", WaitState(alice, aliceId, UccCallState.CallStateConnected).PeerName);
 
             alice.Connection.Hold(aliceId);
-            WaitState(alice, aliceId, UccCallState.CallStateParked);
+            Assert.Equal("102", WaitState(alice, aliceId, UccCallState.CallStateParked).PeerNumber);
             alice.Connection.Resume(aliceId, string.Empty);
             alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == aliceId && e.Call.CallState == UccCallState.CallStateConnected
                && alice.Events<UccCallStateChangedEvent>().Any(p => p.Call.CallState == UccCallState.CallStateParked));

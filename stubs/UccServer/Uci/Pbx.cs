@@ -138,10 +138,11 @@ namespace UccServer
             c.setId(l.Id);
             c.setState(l.State);
             c.setCaller(new java.lang.Boolean(l.Caller));
-            c.setCallerNumber(l.Caller ? l.Number : l.PeerNumber);
-            c.setCallerName(l.Caller ? l.Name : l.PeerName);
-            c.setCalledNumber(l.Caller ? l.PeerNumber : l.Number);
-            c.setCalledName(l.Caller ? l.PeerName : l.Name);
+            bool ownIsCaller = l.Caller != (l.State == CallState.PARKED);    // a held call reports caller and called switched
+            c.setCallerNumber(ownIsCaller ? l.Number : l.PeerNumber);
+            c.setCallerName(ownIsCaller ? l.Name : l.PeerName);
+            c.setCalledNumber(ownIsCaller ? l.PeerNumber : l.Number);
+            c.setCalledName(ownIsCaller ? l.PeerName : l.Name);
             c.setForwardType(l.Forward);
             c.setForwarderCallerIdNumber(l.ForwarderNumber);
             c.setForwarderCallerIdName(l.ForwarderName);
