@@ -6,8 +6,9 @@ using NLog;
 namespace UccAPI
 {
     /// <summary>
-    /// Runs queued actions one after another on one worker thread, in the order they were queued.
-    /// After Dispose has begun only essential actions still run; the others are dropped.
+    /// Runs queued actions one after another on one worker thread, in the order they were queued;
+    /// queued events likewise on a second worker. After Dispose has begun only essential actions
+    /// still run; the others are dropped.
     /// </summary>
     public class UccSequentialActionProcessor : IDisposable
     {
@@ -18,6 +19,7 @@ namespace UccAPI
         private readonly object m_actionsLock = new object();
         private Thread m_workerThread;
         private volatile bool m_isTerminating;
+        private UccSequentialActionProcessor m_eventProcessor;
 
         public UccSequentialActionProcessor()
         {
@@ -62,12 +64,18 @@ namespace UccAPI
         }
 
         /// <summary>
-        /// Events from the servers share the queue with the actions, so they are handled in the
-        /// order they arrive, after the actions queued before them.
+        /// Events from the servers have their own queue and worker and are handled in the order
+        /// they arrive, also while an action runs: an action that waits for a call state (e.g.
+        /// HoldOrDisconnectPrimaryCall) sees the events that arrive meanwhile.
         /// </summary>
         public void EnqueueSequentialEvent(Action action, string info, bool isEssential = false)
         {
-            EnqueueSequentialAction(action, info, isEssential);
+            UccSequentialActionProcessor events;
+            lock (m_actionsLock)
+            {
+                events = m_eventProcessor ?? (m_eventProcessor = new UccSequentialActionProcessor { m_isTerminating = m_isTerminating });
+            }
+            events.EnqueueSequentialAction(action, info, isEssential);
         }
 
         private void ProcessActions()
@@ -125,6 +133,7 @@ namespace UccAPI
             {
                 worker.Join(5000);
             }
+            m_eventProcessor?.Dispose();
         }
     }
 }

@@ -100,10 +100,11 @@ namespace UccAPI.Tests
       }
 
       [Fact]
-      public void AcceptOnSoftPhoneAndSwitchPhone()
+      public void AcceptOnSoftPhoneHoldsTheCallBeforeAndSwitchPhone()
       {
          using (var alice = TestClient.LoggedIn("alice", chat: false, softPhone: true))
          using (var bob = TestClient.LoggedIn("bob", chat: false, softPhone: true))
+         using (var carol = TestClient.LoggedIn("carol", chat: false))
          {
             string softPhone = bob.Connection.PhoneClient.SipDeviceNameWithPrefix;
             bob.Connection.PhoneClient.SetPrimaryPhoneId(softPhone);
@@ -111,12 +112,18 @@ namespace UccAPI.Tests
             try
             {
                string aliceId = alice.Connection.PlaceCallEx("102", UccPhoneNumberSource.IsFromUnknownSource, false);
-               UccCall ringing = Ringing(bob, alice);
-               bob.WaitFor<UccEventBase>(e => ((e as UccNewCallEvent)?.Call ?? (e as UccCallStateChangedEvent)?.Call) is UccCall c
-                  && c.UciCallId == ringing.UciCallId && c.HasLocalSipPhoneCall);
-               bob.Connection.AcceptCall(ringing.UciCallId);
+               string first = AcceptOnSoftPhone(bob, alice);
                WaitState(alice, aliceId, UccCallState.CallStateConnected);
-               WaitState(bob, ringing.UciCallId, UccCallState.CallStateConnected);
+
+               // a call placed from the queue (as the TAPI link does) while talking on the soft phone puts that call on hold first
+               bob.Connection.PhoneClient.PlaceCallEx("103", string.Empty, UccPhoneNumberSource.IsFromUnknownSource, true, "second-of-bob");
+               WaitState(bob, first, UccCallState.CallStateParked);
+               string carolId = Ringing(carol, bob).UciCallId;
+               bob.Connection.HangupCall("second-of-bob");
+               WaitRemoved(carol, carolId);
+               bob.Connection.Resume(first, string.Empty);
+               bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == first && e.Call.CallState == UccCallState.CallStateConnected
+                  && bob.Events<UccCallRemovedEvent>().Any(r => r.CallId == "second-of-bob"));
 
                // alice's call moves from her desk phone to her soft phone, which takes it
                Assert.False(alice.Connection.PhoneClient.GetCallState(aliceId).HasLocalSipPhoneCall);
@@ -125,7 +132,7 @@ namespace UccAPI.Tests
                alice.Connection.AcceptCall(aliceId);
                alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == aliceId && e.Call.HasLocalSipPhoneCall && !e.Call.CanAcceptSwitchPhone);
                alice.Connection.HangupCall(aliceId);
-               WaitRemoved(bob, ringing.UciCallId);
+               WaitRemoved(bob, first);
             }
             finally
             {
@@ -133,6 +140,17 @@ namespace UccAPI.Tests
                bob.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/102");
             }
          }
+      }
+
+      /// <summary>callee takes the call ringing on its soft phone from caller; returns its id once connected.</summary>
+      private static string AcceptOnSoftPhone(TestClient callee, TestClient caller)
+      {
+         string id = Ringing(callee, caller).UciCallId;
+         callee.WaitFor<UccEventBase>(e => ((e as UccNewCallEvent)?.Call ?? (e as UccCallStateChangedEvent)?.Call) is UccCall c
+            && c.UciCallId == id && c.HasLocalSipPhoneCall);
+         callee.Connection.AcceptCall(id);
+         WaitState(callee, id, UccCallState.CallStateConnected);
+         return id;
       }
 
       [Fact]

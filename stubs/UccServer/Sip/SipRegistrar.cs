@@ -8,8 +8,10 @@
 //    message "answer" does, its BYE hangs the leg up as the UCI hangupCall does;
 //  - a call placed with the soft phone first calls the soft phone (INVITE with auto answer) and dials the number once
 //    the agent has answered; a switch to the soft phone alerts it with the call's id as uciCallIdSwitchPhone;
-//  - a bound leg hung up (or moved to another phone) at the server is a BYE to the agent, a hold by either side of
-//    the call HOLD and its resume RESUME; the agent's DTMF is played into the leg as UCI playDtmf.
+//  - a bound leg hung up, held (PARKED: the server keeps the call, the phone is free) or moved to another phone at the
+//    server is a BYE to the agent; a talking leg without SIP call (resumed, joined to a room) calls the phone again
+//    with auto answer; the held party's phone gets HOLD and RESUME; the agent's DTMF is played into the leg as UCI
+//    playDtmf.
 // Calls placed by the agent itself (agent INVITE) are not routed: they get BYE 501.
 // Everything runs under state.Sync, as the Pbx does.
 using System;
@@ -267,10 +269,10 @@ namespace UccServer
             Binding b;
             if (l.SipCallId == null || !m_calls.TryGetValue(l.SipCallId, out b))
             {
-                if (l.State == CallState.RINGING)
-                    Invite(l, false, null, null);
+                if (l.State == CallState.RINGING || Pbx.IsTalking(l))
+                    Invite(l, l.State != CallState.RINGING, null, null);
             }
-            else if (l.State == CallState.HANGUP || l.PhoneId != b.Agent.PhoneId)
+            else if (l.State == CallState.HANGUP || l.State == CallState.PARKED || l.PhoneId != b.Agent.PhoneId)
             {
                 Drop(b);
                 b.Agent.Send("BYE", b.SipCallId, b.Answered ? "200" : "487", NormalClearing.ToString());

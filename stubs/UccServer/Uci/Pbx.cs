@@ -163,11 +163,12 @@ namespace UccServer
             c.setRecorded(new java.lang.Boolean(l.Recorded || l.Recorder));
             c.setDuration(l.ConnectedAt.HasValue ? (long)(DateTime.UtcNow - l.ConnectedAt.Value).TotalMilliseconds : 0);
             if (l.PhoneId != null && l.State != CallState.HANGUP)
+            {
                 c.getChannelNames().add(l.PhoneId + "-" + l.Channel.ToString("x8"));
+                c.getPeerNames().add(l.PhoneId);      // the SIP peer (phone) the leg runs on
+            }
             if (l.SipCallId != null)
                 c.getSipCallIds().add(l.SipCallId);
-            if (!string.IsNullOrEmpty(l.PeerName))
-                c.getPeerNames().add(l.PeerName);
             return c;
         }
 
