@@ -166,6 +166,7 @@ namespace UccAPI.Tests
                   bridge.Send($"<forwardCall uciCallId='{ringing}' number='103'/>");
                   bridge.WaitFor("CallRemoved", e => (string)e.Attribute("uciCallId") == ringing);
                   TelephonyCallTests.Ringing(carol, bob);
+                  TelephonyCallTests.WaitState(bob, toAlice, UccCallState.CallStateRingback);
                   bob.Connection.HangupCall(toAlice);
                   TelephonyCallTests.WaitRemoved(bob, toAlice);
 

@@ -119,6 +119,7 @@ namespace UccAPI.Tests
                bob.Connection.PhoneClient.PlaceCallEx("103", string.Empty, UccPhoneNumberSource.IsFromUnknownSource, true, "second-of-bob");
                WaitState(bob, first, UccCallState.CallStateParked);
                string carolId = Ringing(carol, bob).UciCallId;
+               WaitState(bob, "second-of-bob", UccCallState.CallStateRingback);
                bob.Connection.HangupCall("second-of-bob");
                WaitRemoved(carol, carolId);
                bob.Connection.Resume(first, string.Empty);
@@ -170,6 +171,7 @@ namespace UccAPI.Tests
                && e.Call.PeerNumber == "103").Call;
             Assert.Equal("103", picked.PeerNumber);
             Assert.Equal(UccForwardType.PICKUP, picked.ForwardType);
+            WaitState(carol, carolId, UccCallState.CallStateConnected);
             carol.Connection.HangupCall(carolId);
             WaitRemoved(bob, bobId);
          }
