@@ -155,7 +155,7 @@ namespace UccAPI.Tests
                   bridge.Send($"<transferCall uciCallId='{consultId}' uciCallOnHoldId='tapi-1'/>");
                   bridge.WaitFor("CallRemoved", e => (string)e.Attribute("uciCallId") == "tapi-1");
                   bridge.WaitFor("CallRemoved", e => (string)e.Attribute("uciCallId") == consultId);
-                  string bobId = bob.Connection.GetActiveCalls().Single().UciCallId;
+                  string bobId = bob.WaitFor<UccCallIdChangedEvent>().NewCallId;
                   carol.Connection.HangupCall(carolId);
                   TelephonyCallTests.WaitRemoved(bob, bobId);
 
