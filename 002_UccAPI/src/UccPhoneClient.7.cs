@@ -663,29 +663,34 @@ namespace UccAPI
 
             // The light follows the overall telephony user state. DND is only shown while the user
             // is otherwise available.
-            switch (m_serverConnection.OwnTelephonyUserState)
+            // Called after each call event and, on another thread, after the own state changed: reading the
+            // state and setting the light under one lock leaves the light with the newest state.
+            lock (m_busyLightWrapper)
             {
-                case UccTelephonyUserState.Ringing:
-                    m_logger.Trace("Over all: Ringing");
-                    m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusyLightRinging;
-                    break;
-                case UccTelephonyUserState.Active:
-                    m_logger.Trace("Over all: In a call");
-                    m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusylightBusy;
-                    break;
-                case UccTelephonyUserState.QueuePause:
-                    m_logger.Trace("Over all: In a call");
-                    m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusyLightQueuePause;
-                    break;
-                case UccTelephonyUserState.Available:
-                    m_busyLightWrapper.BusyLightMode = m_serverConnection.IsTelephonyDnd
-                                ? UccBusyLightMode.UccBusyLightDoNotDisturb
-                                : UccBusyLightMode.UccBusyLightAvailable;
-                    break;
-                case UccTelephonyUserState.Unavailable:
-                default:
-                    m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusylightOff;
-                    break;
+                switch (m_serverConnection.OwnTelephonyUserState)
+                {
+                    case UccTelephonyUserState.Ringing:
+                        m_logger.Trace("Over all: Ringing");
+                        m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusyLightRinging;
+                        break;
+                    case UccTelephonyUserState.Active:
+                        m_logger.Trace("Over all: In a call");
+                        m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusylightBusy;
+                        break;
+                    case UccTelephonyUserState.QueuePause:
+                        m_logger.Trace("Over all: In a call");
+                        m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusyLightQueuePause;
+                        break;
+                    case UccTelephonyUserState.Available:
+                        m_busyLightWrapper.BusyLightMode = m_serverConnection.IsTelephonyDnd
+                                    ? UccBusyLightMode.UccBusyLightDoNotDisturb
+                                    : UccBusyLightMode.UccBusyLightAvailable;
+                        break;
+                    case UccTelephonyUserState.Unavailable:
+                    default:
+                        m_busyLightWrapper.BusyLightMode = UccBusyLightMode.UccBusylightOff;
+                        break;
+                }
             }
         }
 
