@@ -43,7 +43,6 @@ namespace UccServer
         // ---- UciCallListRequests ----
 
         // groupId: empty gives every entry, "NON_GROUP" the entries of no group, otherwise that group's entries.
-
         public CallList getCallList(java.util.Date endDate, java.util.Date startDate, CallListEntryDirection direction, CallListEntryResult result,
             string groupId, CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count)
         {
@@ -173,7 +172,7 @@ namespace UccServer
             FaxListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count)
         {
             List<ListItem> items = User.Faxes.Where(i => InRange(i.Time, startDate, endDate) && (folder == null || i.Folder == folder.toString())
-                && (string.IsNullOrEmpty(groupId) || i.GroupId == (groupId == "NON_GROUP" ? null : groupId))).ToList();
+                && (string.IsNullOrEmpty(groupId) || i.GroupId == groupId)).ToList();
             string property = orderBy?.toString();
             return new FaxList(Page(items, i => ItemKey(i, property), orderDirection, startOffset, count, i => ToFaxEntry(User, i)), items.Count);
         }
