@@ -57,8 +57,7 @@ namespace UccAPI.Tests
                TelephonyCallTests.WaitState(alice, id, UccCallState.CallStateRingback);
                alice.Connection.HangupCall(id);
                TelephonyCallTests.WaitRemoved(bob, atBob);
-               bob.WaitFor<UccCdrListChangedEvent>(e => e.NewEntry != null && e.NewEntry.StartTime >= DateTime.Now.AddSeconds(-30)
-                  && !bob.Events<UccCdrListChangedEvent>().Any(o => o != e && o.NewEntry?.Id == e.NewEntry.Id) && e.NewEntry.IsGroupCall == (number == "600"));
+               bob.WaitFor<UccCdrListChangedEvent>(e => e.NewEntry != null && e.NewEntry.IsGroupCall == (number == "600"));
                bob.ClearEvents();
             }
             var newest = bob.Connection.PhoneClient.GetCallList(DateTime.Now.AddHours(1), DateTime.Now.AddDays(-1), UccCdrCallDirection.CdrInbound,

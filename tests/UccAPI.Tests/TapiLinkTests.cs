@@ -191,6 +191,7 @@ namespace UccAPI.Tests
             finally
             {
                alice.Connection.StopTapiLink();
+               alice.ClearEvents();
                alice.Connection.PhoneClient.SetPrimaryPhoneId("SIP/101");
                alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/101");
             }

@@ -57,9 +57,9 @@ namespace UccAPI.Tests
 
             alice.Connection.Hold(aliceId);
             Assert.Equal("102", WaitState(alice, aliceId, UccCallState.CallStateParked).PeerNumber);
+            alice.ClearEvents();
             alice.Connection.Resume(aliceId, string.Empty);
-            alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == aliceId && e.Call.CallState == UccCallState.CallStateConnected
-               && alice.Events<UccCallStateChangedEvent>().Any(p => p.Call.CallState == UccCallState.CallStateParked));
+            WaitState(alice, aliceId, UccCallState.CallStateConnected);
             alice.Connection.PlayDtmf(aliceId, "12#");
             alice.Connection.PhoneClient.Monitor(aliceId);
             Assert.True(alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == aliceId && e.Call.IsRecorder).Call.IsRecordOwner);
@@ -122,9 +122,10 @@ namespace UccAPI.Tests
                WaitState(bob, "second-of-bob", UccCallState.CallStateRingback);
                bob.Connection.HangupCall("second-of-bob");
                WaitRemoved(carol, carolId);
+               WaitRemoved(bob, "second-of-bob");
+               bob.ClearEvents();
                bob.Connection.Resume(first, string.Empty);
-               bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == first && e.Call.CallState == UccCallState.CallStateConnected
-                  && bob.Events<UccCallRemovedEvent>().Any(r => r.CallId == "second-of-bob"));
+               WaitState(bob, first, UccCallState.CallStateConnected);
 
                // alice's call moves from her desk phone to her soft phone, which takes it
                Assert.False(alice.Connection.PhoneClient.GetCallState(aliceId).HasLocalSipPhoneCall);
@@ -137,6 +138,7 @@ namespace UccAPI.Tests
             }
             finally
             {
+               bob.ClearEvents();
                bob.Connection.PhoneClient.SetPrimaryPhoneId("SIP/102");
                bob.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/102");
             }
