@@ -42,13 +42,14 @@ namespace UccServer
 
         // ---- UciCallListRequests ----
 
+        // groupId: empty gives every entry, "NON_GROUP" the entries of no group, otherwise that group's entries.
         public CallList getCallList(java.util.Date endDate, java.util.Date startDate, CallListEntryDirection direction, CallListEntryResult result,
             string groupId, CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count)
         {
             List<CallListItem> items = User.CallList.Where(i => InRange(i.Start, startDate, endDate)
                 && (direction == null || direction == CallListEntryDirection.BOTH || i.Outgoing == (direction == CallListEntryDirection.OUTBOUND))
                 && (result == null || result == CallListEntryResult.BOTH || i.Connected == (result == CallListEntryResult.ANSWERED))
-                && (string.IsNullOrEmpty(groupId) || i.GroupId == groupId)).ToList();
+                && (string.IsNullOrEmpty(groupId) || i.GroupId == (groupId == "NON_GROUP" ? null : groupId))).ToList();
             Func<CallListItem, object> key;
             switch (orderBy?.toString())
             {

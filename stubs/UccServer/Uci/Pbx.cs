@@ -5,6 +5,7 @@
 // A call is two legs, one per side; each leg has its own id and state as its owner sees it:
 //   caller OUTGOING -> RINGBACK (callee alerting, RINGING) -> both CONNECTED on answer (a consultation call: CONSULT)
 //   hold: PARKED on the holding side; hangup: HANGUP on both sides, and each side with an owner gets a call list entry.
+//   transfer: the held party's leg moves into the bridge of the active call and takes a new id (callChangesIdEvent).
 // A leg without owner is the far end of an outside number (rings until hung up), a voicemail box or a room dial-out.
 // Desk phones do not exist here: the user's phone answering is the UCI "device answer" message (see Wire.cs); a registered
 // soft phone is called through state.Sip (Sip/SipRegistrar.cs), which Push keeps informed.
@@ -137,10 +138,11 @@ namespace UccServer
             c.setId(l.Id);
             c.setState(l.State);
             c.setCaller(new java.lang.Boolean(l.Caller));
-            c.setCallerNumber(l.Caller ? l.Number : l.PeerNumber);
-            c.setCallerName(l.Caller ? l.Name : l.PeerName);
-            c.setCalledNumber(l.Caller ? l.PeerNumber : l.Number);
-            c.setCalledName(l.Caller ? l.PeerName : l.Name);
+            bool ownIsCaller = l.Caller != (l.State == CallState.PARKED);    // a held call reports caller and called switched
+            c.setCallerNumber(ownIsCaller ? l.Number : l.PeerNumber);
+            c.setCallerName(ownIsCaller ? l.Name : l.PeerName);
+            c.setCalledNumber(ownIsCaller ? l.PeerNumber : l.Number);
+            c.setCalledName(ownIsCaller ? l.PeerName : l.Name);
             c.setForwardType(l.Forward);
             c.setForwarderCallerIdNumber(l.ForwarderNumber);
             c.setForwarderCallerIdName(l.ForwarderName);
@@ -161,11 +163,12 @@ namespace UccServer
             c.setRecorded(new java.lang.Boolean(l.Recorded || l.Recorder));
             c.setDuration(l.ConnectedAt.HasValue ? (long)(DateTime.UtcNow - l.ConnectedAt.Value).TotalMilliseconds : 0);
             if (l.PhoneId != null && l.State != CallState.HANGUP)
+            {
                 c.getChannelNames().add(l.PhoneId + "-" + l.Channel.ToString("x8"));
+                c.getPeerNames().add(l.PhoneId);      // the SIP peer (phone) the leg runs on
+            }
             if (l.SipCallId != null)
                 c.getSipCallIds().add(l.SipCallId);
-            if (!string.IsNullOrEmpty(l.PeerName))
-                c.getPeerNames().add(l.PeerName);
             return c;
         }
 
@@ -526,6 +529,12 @@ namespace UccServer
                     l.ConnectedAt = l.ConnectedAt ?? DateTime.UtcNow;
                 }
             }
+            string oldId = y.Id;
+            m_legs.Remove(oldId);
+            y.Id = m_state.NewId();
+            m_legs[y.Id] = y;
+            if (y.Owner != null)
+                m_uci.Events<UciCallEvents>(y.Owner).callChangesIdEvent(new CallIdChanges(oldId, y.Id));
             Push(x);
             Push(y);
             End(a);
