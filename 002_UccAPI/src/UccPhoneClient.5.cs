@@ -342,7 +342,7 @@ namespace UccAPI
         {
             // An empty group filter returns group calls as well; "NON_GROUP" leaves them out.
             var groupInformation = showGroupCalls ? string.Empty : "NON_GROUP";
-            UccUtils.GetStartAndEndDate(30, out var from, out var till);
+            GetStartAndEndDate(30, out var from, out var till);
 
             var phoneNumbers = new HashSet<string>();
 

@@ -112,33 +112,6 @@ namespace UccAPI
 
         #region Dates, durations, lists
 
-        /// <summary>
-        /// days 0: everything since 2000-01-01; 1: since today's midnight; otherwise that many
-        /// days back. The end is one hour ahead of now, so entries just written are included.
-        /// </summary>
-        public static void GetStartAndEndDate(int days, out DateTime from, out DateTime till)
-        {
-            var localEndDateTime = DateTime.Now + new TimeSpan(1, 0, 0);
-            var localStartDateTime = new DateTime(2000, 1, 1, 0, 0, 0);
-
-            if (days == 0)
-            {
-                till = localEndDateTime;
-                from = localStartDateTime;
-                return;
-            }
-
-            if (days == 1)
-            {
-                till = localEndDateTime;
-                from = new DateTime(localEndDateTime.Year, localEndDateTime.Month, localEndDateTime.Day, 0, 0, 0);
-                return;
-            }
-
-            till = localEndDateTime;
-            from = till - new TimeSpan(days, 0, 0, 0);
-        }
-
         /// <summary>"m:ss", or "h:mm:ss" from one hour on.</summary>
         public static string TimespanToString(TimeSpan timeSpan)
         {
