@@ -61,12 +61,7 @@ namespace UccAPI
                 }
             }
 
-            EnqueueSequentialEvent(() => Dispatch(uccEvent), uccEvent.EventType.ToString());
-        }
-
-        public bool IsPaused
-        {
-            get { lock (m_pausedEvents) { return m_isPaused; } }
+            EnqueueSequentialAction(() => Dispatch(uccEvent), uccEvent.EventType.ToString());
         }
 
         public void Pause(bool pause)

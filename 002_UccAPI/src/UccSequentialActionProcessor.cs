@@ -14,8 +14,7 @@ namespace UccAPI
     {
         private static readonly Logger m_sequentialLogger = LogManager.GetCurrentClassLogger();
 
-        private readonly Queue<KeyValuePair<Action, string>> m_actions = new Queue<KeyValuePair<Action, string>>();
-        private readonly Queue<bool> m_essentialFlags = new Queue<bool>();
+        private readonly Queue<(Action Action, string Info, bool IsEssential)> m_actions = new Queue<(Action Action, string Info, bool IsEssential)>();
         private readonly object m_actionsLock = new object();
         private Thread m_workerThread;
         private volatile bool m_isTerminating;
@@ -48,8 +47,7 @@ namespace UccAPI
                     return;
                 }
 
-                m_actions.Enqueue(new KeyValuePair<Action, string>(action, info));
-                m_essentialFlags.Enqueue(isEssential);
+                m_actions.Enqueue((action, info, isEssential));
 
                 if (m_workerThread == null)
                 {
@@ -82,8 +80,7 @@ namespace UccAPI
         {
             while (true)
             {
-                KeyValuePair<Action, string> next;
-                bool isEssential;
+                (Action Action, string Info, bool IsEssential) next;
                 lock (m_actionsLock)
                 {
                     while (m_actions.Count == 0)
@@ -96,21 +93,20 @@ namespace UccAPI
                         Monitor.Wait(m_actionsLock);
                     }
                     next = m_actions.Dequeue();
-                    isEssential = m_essentialFlags.Dequeue();
                 }
 
-                if (m_isTerminating && !isEssential)
+                if (m_isTerminating && !next.IsEssential)
                 {
                     continue;
                 }
 
                 try
                 {
-                    next.Key();
+                    next.Action();
                 }
                 catch (Exception e)
                 {
-                    m_sequentialLogger.ErrorException(next.Value, e);
+                    m_sequentialLogger.ErrorException(next.Info, e);
                 }
             }
         }

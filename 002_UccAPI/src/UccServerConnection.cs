@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.InteropServices;
-using System.Security;
 using System.Threading;
 using NLog;
 using de.cyteren.integration.uci.java.v30.exceptions;
@@ -47,7 +45,6 @@ namespace UccAPI
         private UccServerConnectionState m_connectionState = UccServerConnectionState.Disconnected;
         private UccSipConnectionState m_sipConnectionState = UccSipConnectionState.Disconnected;
         private bool m_uciConnected;
-        private bool m_sipConnected;
         private bool m_chatConnected;
         private bool m_isSipLoggingOut;
         private bool m_isLoggingOut;
@@ -201,12 +198,12 @@ namespace UccAPI
                 if (m_uciConnected && m_connectionSettings != null
                     && settings.NetworkHost == m_connectionSettings.NetworkHost
                     && settings.LoginId == m_connectionSettings.LoginId
-                    && SecureStringToString(settings.SecurePassword) == SecureStringToString(m_connectionSettings.SecurePassword))
+                    && UcClient.PasswordEncryption.SecureStringToString(settings.SecurePassword) == UcClient.PasswordEncryption.SecureStringToString(m_connectionSettings.SecurePassword))
                 {
                     m_logger.Info("Already logged in as {0}, update presence only", settings.LoginId);
                     if (settings.UseChatClient)
                     {
-                        ChatClient.LoginAsync(settings, ownPresenceState, chatPresencePriority, ownPresenceMessage, OwnDisplayName(settings), false);
+                        ChatClient.LoginAsync(settings, ownPresenceState, chatPresencePriority, ownPresenceMessage, OwnDisplayName(), false);
                     }
                     return;
                 }
@@ -223,7 +220,7 @@ namespace UccAPI
                 UciProxy proxy;
                 try
                 {
-                    proxy = new UciProxy(settings.NetworkHost, settings.UciServerPort, settings.LoginId, SecureStringToString(settings.SecurePassword));
+                    proxy = new UciProxy(settings.NetworkHost, settings.UciServerPort, settings.LoginId, UcClient.PasswordEncryption.SecureStringToString(settings.SecurePassword));
                 }
                 catch (UciIllegalAccessException e)
                 {
@@ -271,7 +268,7 @@ namespace UccAPI
 
                 if (settings.UseChatClient)
                 {
-                    ChatClient.LoginAsync(settings, ownPresenceState, chatPresencePriority, ownPresenceMessage, OwnDisplayName(settings), false);
+                    ChatClient.LoginAsync(settings, ownPresenceState, chatPresencePriority, ownPresenceMessage, OwnDisplayName(), false);
                 }
 
                 if (settings.UseSoftPhone && IsSoftPhoneLicensed)
@@ -286,7 +283,7 @@ namespace UccAPI
             m_isSipLoggingOut = false;
             SetSipConnectionState(UccSipConnectionState.Connecting, string.Empty, 0);
             // The old password form: Base64 of the UTF-8 bytes.
-            PhoneClient.EncryptedPassword = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(SecureStringToString(settings.SecurePassword)));
+            PhoneClient.EncryptedPassword = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(UcClient.PasswordEncryption.SecureStringToString(settings.SecurePassword)));
             bool started;
             try
             {
@@ -326,7 +323,6 @@ namespace UccAPI
 
             m_isSipLoggingOut = true;
             PhoneClient.SipLogout(false);
-            m_sipConnected = false;
             m_sipConnectionState = UccSipConnectionState.Disconnected;
 
             PhoneClient.DisconnectFromUci(true);
@@ -464,7 +460,6 @@ namespace UccAPI
             else if (m_isLoggingOut)
             {
                 // Logout reports the whole state once at its end.
-                m_sipConnected = false;
                 m_sipConnectionState = UccSipConnectionState.Disconnected;
             }
             else if (m_isSipLoggingOut)
@@ -493,7 +488,7 @@ namespace UccAPI
         {
             m_connectionState = connectionState;
             var connectionEvent = new UccServerConnectionStateEvent(connectionState, m_sipConnectionState, message, errorCode,
-                m_uciConnected, m_sipConnected, m_chatConnected);
+                m_uciConnected, m_sipConnectionState == UccSipConnectionState.LoggedIn, m_chatConnected);
             m_logger.Info("Connection state: {0}", connectionEvent);
             EventQueue.Enqueue(connectionEvent);
             m_uccTapiLink?.SendConnectionStateEvent();
@@ -502,37 +497,14 @@ namespace UccAPI
         private void SetSipConnectionState(UccSipConnectionState sipConnectionState, string message, int errorCode)
         {
             m_sipConnectionState = sipConnectionState;
-            m_sipConnected = sipConnectionState == UccSipConnectionState.LoggedIn;
             SetConnectionState(m_connectionState, message, errorCode);
         }
 
-        private string OwnDisplayName(UccConnectionSettings settings)
+        private string OwnDisplayName()
         {
             var user = RestApiWrapper.IsLoggedIn ? RestApiWrapper.GetCachedUserMe() : null;
             var name = user == null ? string.Empty : UccUtils.MakeDisplayName(user.FirstName, user.FamilyName, string.Empty, string.Empty);
-            return string.IsNullOrEmpty(name) ? settings.LoginId : name;
-        }
-
-        private static string SecureStringToString(SecureString secureString)
-        {
-            if (secureString == null || secureString.Length == 0)
-            {
-                return string.Empty;
-            }
-
-            var pointer = IntPtr.Zero;
-            try
-            {
-                pointer = Marshal.SecureStringToGlobalAllocUnicode(secureString);
-                return Marshal.PtrToStringUni(pointer);
-            }
-            finally
-            {
-                if (pointer != IntPtr.Zero)
-                {
-                    Marshal.ZeroFreeGlobalAllocUnicode(pointer);
-                }
-            }
+            return string.IsNullOrEmpty(name) ? LoginId : name;
         }
 
         #endregion
@@ -612,9 +584,8 @@ namespace UccAPI
             m_ownTelephonyUserState = state;
             PhoneClient.DetermineRequiredBusyLightState();
 
-            var user = RestApiWrapper.IsLoggedIn ? RestApiWrapper.GetCachedUserMe() : null;
-            var ownName = user == null ? LoginId : UccUtils.MakeDisplayName(user.FirstName, user.FamilyName, string.Empty, LoginId);
-            EventQueue.Enqueue(new UccOwnPresenceEvent(state, string.Empty, ownName, IsTelephonyDnd, IsTelephonyDnd));
+            var isDnd = IsTelephonyDnd;
+            EventQueue.Enqueue(new UccOwnPresenceEvent(state, string.Empty, OwnDisplayName(), isDnd, isDnd));
         }
 
         #endregion
@@ -662,7 +633,6 @@ namespace UccAPI
             {
                 m_logger.Warn("Unknown language: {0}", e.Message);
             }
-            UccUtils.LoadResources();
             EventQueue.Enqueue(new UccLanguageChangedEvent(languageCodeUi, languageCodeTimeAndDate));
         }
 
@@ -671,13 +641,8 @@ namespace UccAPI
             return new List<UccGroupSetting>(PhoneClient.GroupSettings);
         }
 
-        /// <summary>Raised by RequestPrintToFaxDialog: the fax printer asks the client to show its send dialog.</summary>
+        /// <summary>The fax printer asks the client to show its send dialog.</summary>
         public event PrintToFaxDialogHandler PrintToFaxDialogEvent;
-
-        public void RequestPrintToFaxDialog(string calledAddress, string faxId, string textFile, List<string> pdfFiles, bool deletePdfAfterSent)
-        {
-            PrintToFaxDialogEvent?.Invoke(calledAddress, faxId, textFile, pdfFiles ?? new List<string>(), deletePdfAfterSent);
-        }
 
         #endregion
 

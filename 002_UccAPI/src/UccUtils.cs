@@ -39,15 +39,10 @@ namespace UccAPI
 
         #region UCI conversions
 
-        /// <summary>
-        /// Difference server clock minus local clock; UCI timestamps are corrected by it.
-        /// </summary>
-        internal static TimeSpan ServerTimeOffset { get; set; } = TimeSpan.Zero;
-
-        /// <summary>Local time to a UCI timestamp (milliseconds since 1970 UTC on the server's clock).</summary>
+        /// <summary>Local time to a UCI timestamp (milliseconds since 1970 UTC).</summary>
         public static java.util.Date ConvertUciTimestampWithAdjustment(DateTime localTime)
         {
-            var utc = (localTime.Kind == DateTimeKind.Utc ? localTime : localTime.ToUniversalTime()) + ServerTimeOffset;
+            var utc = (localTime.Kind == DateTimeKind.Utc ? localTime : localTime.ToUniversalTime());
             return new java.util.Date(new DateTimeOffset(utc, TimeSpan.Zero).ToUnixTimeMilliseconds());
         }
 
@@ -58,7 +53,7 @@ namespace UccAPI
             {
                 return DateTime.MinValue;
             }
-            return (DateTimeOffset.FromUnixTimeMilliseconds(uciTime.getTime()).UtcDateTime - ServerTimeOffset).ToLocalTime();
+            return (DateTimeOffset.FromUnixTimeMilliseconds(uciTime.getTime()).UtcDateTime).ToLocalTime();
         }
 
         // The server's values are declared in the order of the client's enums, so the ordinal maps
