@@ -26,10 +26,8 @@ namespace UccAPI
     {
         public IQ parseIQ(XmlPullParser parser)
         {
-            while (parser.getEventType() != XmlPullParser.END_DOCUMENT
-                   && !(parser.getEventType() == XmlPullParser.END_TAG && parser.getName() == IqPingRequest.ElementName))
+            while (IqArchive.Next(parser, IqPingRequest.ElementName, out _))
             {
-                parser.next();
             }
             return new IqPingRequest();
         }

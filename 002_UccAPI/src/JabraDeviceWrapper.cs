@@ -38,12 +38,8 @@ namespace UccAPI
             m_device = device;
             m_service = service;
             m_deviceId = deviceId;
-            CallerId = string.Empty;
             m_device.ButtonInput += OnButtonInput;
         }
-
-        /// <summary>Caller shown for the ringing call (the headset has no display to show it on).</summary>
-        internal string CallerId { get; private set; }
 
         private void OnButtonInput(object sender, ButtonInputEventArgs e)
         {
@@ -151,9 +147,9 @@ namespace UccAPI
             Set(() => m_device.SetBusylight(busylightOn), nameof(SetBuslight));
         }
 
+        /// <summary>The headset has no display to show the ringing call's caller on.</summary>
         internal void SetCallerId(string callerId)
         {
-            CallerId = callerId ?? string.Empty;
         }
 
         /// <summary>The device takes settings only while locked for this soft phone.</summary>

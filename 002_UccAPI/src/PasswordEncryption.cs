@@ -212,7 +212,7 @@ namespace UcClient
             }
         }
 
-        private static string ToHex(byte[] bytes)
+        internal static string ToHex(byte[] bytes)
         {
             var builder = new StringBuilder(bytes.Length * 2);
             foreach (var b in bytes)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace UccAPI
 {
@@ -47,12 +46,7 @@ namespace UccAPI
                 string hash;
                 using (var sha1 = SHA1.Create())
                 {
-                    var builder = new StringBuilder();
-                    foreach (var b in sha1.ComputeHash(imageData))
-                    {
-                        builder.Append(b.ToString("x2"));
-                    }
-                    hash = builder.ToString();
+                    hash = UcClient.PasswordEncryption.ToHex(sha1.ComputeHash(imageData));
                 }
                 Bitmap bitmap;
                 using (var stream = new MemoryStream(imageData))

@@ -304,13 +304,8 @@ namespace UccAPI
             var packet = new IqRosterPacket();
             string jabberId = null, name = null, subscription = null;
             List<string> groups = null;
-            while (true)
+            while (IqArchive.Next(parser, IqRosterPacket.ElementName, out var eventType))
             {
-                var eventType = parser.next();
-                if (eventType == XmlPullParser.END_DOCUMENT || (eventType == XmlPullParser.END_TAG && parser.getName() == IqRosterPacket.ElementName))
-                {
-                    break;
-                }
                 if (eventType == XmlPullParser.START_TAG && parser.getName() == "item")
                 {
                     jabberId = parser.getAttributeValue("", "jid");

@@ -35,9 +35,6 @@ namespace UccAPI
             m_sipClient = sipClient;
         }
 
-        /// <summary>Device the last Start asked for.</summary>
-        public int DeviceId => m_deviceId;
-
         public void Start(string waveFile, int deviceId, bool loop)
         {
             lock (m_lock)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -18,10 +19,13 @@ namespace UccAPI
     /// </summary>
     internal static class UccSvgRenderer
     {
+        // Each file is read and parsed once, as the skin's other images are loaded once.
+        private static readonly ConcurrentDictionary<string, XElement> s_roots = new ConcurrentDictionary<string, XElement>();
+
         internal static Bitmap Render(string svgFilePath, Size size, Color? tint)
         {
             var bitmap = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height), PixelFormat.Format32bppArgb);
-            var root = XDocument.Load(svgFilePath).Root;
+            var root = s_roots.GetOrAdd(svgFilePath, path => XDocument.Load(path).Root);
             if (root == null)
             {
                 return bitmap;
