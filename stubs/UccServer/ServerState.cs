@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UccServer
 {
@@ -31,6 +32,7 @@ namespace UccServer
         public readonly List<User> Users;
         public readonly List<Group> Groups;
         public readonly string FilesDir;
+        public readonly JObject Data;           // data.json as loaded (the REST side reads its own sections from it)
         public readonly int SipPort;
         public Pbx Pbx;
 
@@ -42,7 +44,8 @@ namespace UccServer
         public ServerState(string dataFile, int sipPort)
         {
             SipPort = sipPort;
-            DataFile data = JsonConvert.DeserializeObject<DataFile>(File.ReadAllText(dataFile)) ?? new DataFile();
+            Data = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(dataFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) ?? new JObject();
+            DataFile data = Data.ToObject<DataFile>();
             Users = data.Users ?? new List<User>();
             Groups = data.Groups ?? new List<Group>();
             FilesDir = Path.Combine(Path.GetTempPath(), "UccServer-" + System.Diagnostics.Process.GetCurrentProcess().Id);

@@ -12,9 +12,7 @@
 // contacts in folder "users"; folder "all" holds every contact a user can see.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace UccServer
@@ -103,9 +101,9 @@ namespace UccServer
         private readonly Dictionary<string, List<JObject>> m_conferences = new Dictionary<string, List<JObject>>();
         private readonly Dictionary<string, List<RestKey>> m_provisionedKeys = new Dictionary<string, List<RestKey>>();   // phone id -> keys
 
-        private void LoadData(string dataFile)
+        private void LoadData()
         {
-            RestDataFile data = JsonConvert.DeserializeObject<RestDataFile>(File.ReadAllText(dataFile)) ?? new RestDataFile();
+            RestDataFile data = m_state.Data.ToObject<RestDataFile>();
             m_settings = data.Rest ?? new RestSettings();
             m_book = data.AddressBook ?? new RestAddressBook();
             lock (m_state.Sync)

@@ -88,7 +88,7 @@ namespace UccServer
             m_state = state;
             m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             m_listener.Prefixes.Add("http://localhost:" + port + "/");
-            LoadData(DataFilePath());
+            LoadData();
 
             Map("GET", "login", GetLogin, true);
             Map("POST", "login", PostLogin, true);
@@ -113,14 +113,6 @@ namespace UccServer
                     ThreadPool.QueueUserWorkItem(_ => Handle(context));
                 }
             }) { IsBackground = true, Name = "REST" }.Start();
-        }
-
-        // The data file is the one Program loaded (--data, else data.json beside the program).
-        private static string DataFilePath()
-        {
-            string[] args = Environment.GetCommandLineArgs();
-            int i = Array.IndexOf(args, "--data");
-            return i > 0 && i + 1 < args.Length ? args[i + 1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json");
         }
 
         private void Map(string method, string pattern, Func<RestCall, object> handler, bool anonymous = false)
