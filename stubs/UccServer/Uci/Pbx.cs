@@ -194,8 +194,9 @@ namespace UccServer
 
         // ---- placing and answering ----
 
-        /// <summary>ownNumber: call through another device of the user (no phone of the server, that number shown).</summary>
-        internal string PlaceCall(User u, string phoneId, string number, string requestedId, string ownNumber = null)
+        /// <summary>ownNumber: call through another device of the user (no phone of the server, that number shown);
+        /// referenceId: a consultation call of that call.</summary>
+        internal string PlaceCall(User u, string phoneId, string number, string requestedId, string ownNumber = null, string referenceId = null)
         {
             Leg a = NewLeg(u, requestedId, true);
             if (!string.IsNullOrEmpty(phoneId))
@@ -205,6 +206,8 @@ namespace UccServer
                 a.PhoneId = null;
                 a.Number = ownNumber;
             }
+            a.Consultation = referenceId != null;
+            a.Reference = referenceId;
             a.State = CallState.OUTGOING;
             a.PeerNumber = number;
             Push(a);
@@ -588,17 +591,7 @@ namespace UccServer
             Leg r = Own(u, referenceId);
             if (r.State == CallState.CONNECTED)
                 Hold(u, referenceId);
-            Leg c = NewLeg(u, requestedId, true);
-            if (!string.IsNullOrEmpty(phoneId))
-                c.PhoneId = phoneId;
-            c.Consultation = true;
-            c.Reference = referenceId;
-            c.State = CallState.OUTGOING;
-            c.PeerNumber = number;
-            Push(c);
-            if (m_state.Sip == null || !m_state.Sip.Originate(c, () => Dial(c, number)))
-                Dial(c, number);
-            return c.Id;
+            return PlaceCall(u, phoneId, number, requestedId, referenceId: referenceId);
         }
 
         internal void TransferConsultation(User u, string callId)
