@@ -93,7 +93,7 @@ namespace UccServer
         public java.util.List getAllConferenceCallsInRoom(string roomId)
         {
             Room room = Pbx.RoomsOf(User).FirstOrDefault(r => r.Id == roomId) ?? throw new InvalidOperationException("unknown conference room " + roomId);
-            return JList(room.Members.Select(m => new ConferenceCall(m.Id, m.RoomId, m.State, m.Number, m.Name, m.Muted, m.Listening, m.WantsToTalk, m.Admin)));
+            return JList(room.Members.Select(Pbx.ToConferenceCall));
         }
 
         public void transferToConference(string roomId, string callId) { Pbx.TransferToRoom(User, Pbx.Room(roomId), callId); }

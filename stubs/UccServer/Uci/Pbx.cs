@@ -180,7 +180,7 @@ namespace UccServer
                 return BitConverter.ToString(sha.ComputeHash(Convert.FromBase64String(u.Avatar))).Replace("-", "").ToLowerInvariant();
         }
 
-        private ConferenceCall ToConferenceCall(Leg m)
+        internal static ConferenceCall ToConferenceCall(Leg m)
         {
             return new ConferenceCall(m.Id, m.RoomId, m.State, m.Number, m.Name, m.Muted, m.Listening, m.WantsToTalk, m.Admin);
         }
