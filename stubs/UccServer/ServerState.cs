@@ -2,7 +2,7 @@
 //
 // Rules for both sides:
 //  - lock (state.Sync) around every read or change of Users, Groups and anything on them;
-//  - after changing a user's FmcPhones, Redirects, PrimaryPhoneId or the Groups, call state.Notify(user, topic)
+//  - after changing a user's FmcPhones, PrimaryPhoneId or the Groups, call state.Notify(user, topic)
 //    (user null = every user) with a Topics value, so the UCI side pushes the matching event to the logged-in
 //    clients; call it outside the lock.
 //  - FindUser/FindByNumber/CheckPassword are the lookups; NewId gives unique ids for any entry.
@@ -21,7 +21,6 @@ namespace UccServer
     public static class Topics
     {
         public const string FmcPhones = "fmc";
-        public const string Redirects = "redirect";
         public const string Groups = "groups";
         public const string Phones = "phones";
     }

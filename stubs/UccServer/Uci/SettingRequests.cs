@@ -113,19 +113,19 @@ namespace UccServer
 
         /// <summary>The user's redirections of that type (null: every type) for the user's own number (group "NON_GROUP",
         /// null or empty) or for one group: the stored ones, and a disabled one where none is stored.</summary>
-        internal static java.util.List Redirects(ServerState state, User u, RedirectSettingType type, string groupId, RedirectSettingProperties orderBy = null, OrderDirection direction = null)
+        public java.util.List getRedirectSettings(RedirectSettingType type, string groupId, RedirectSettingProperties orderBy, OrderDirection orderDirection)
         {
             List<(string group, string number)> targets = new List<(string, string)>();
             if (string.IsNullOrEmpty(groupId) || groupId == "NON_GROUP")
-                targets.Add((null, u.Number));
-            foreach (Group g in state.GroupsOf(u).Where(g => groupId == null || g.Id == groupId))
+                targets.Add((null, User.Number));
+            foreach (Group g in m_state.GroupsOf(User).Where(g => groupId == null || g.Id == groupId))
                 targets.Add((g.Id, g.Number));
             List<RedirectSetting> result = new List<RedirectSetting>();
             foreach (var target in targets)
             {
                 foreach (string t in type == null ? new[] { "ALWAYS", "BUSY", "TIMEOUT" } : new[] { type.toString() })
                 {
-                    Redirect r = u.Redirects.FirstOrDefault(x => x.Type == t && x.GroupId == target.group)
+                    Redirect r = User.Redirects.FirstOrDefault(x => x.Type == t && x.GroupId == target.group)
                         ?? new Redirect { Type = t, GroupId = target.group, CalledNumber = target.number, DestinationType = "PHONENUMBER", Destination = "" };
                     RedirectSetting s = new RedirectSetting();
                     s.setType((RedirectSettingType)typeof(RedirectSettingType).GetField(r.Type).GetValue(null));
@@ -147,12 +147,7 @@ namespace UccServer
                 case "timeout": key = s => s.getTimeout(); break;
                 default: key = s => s.getCalledNumber(); break;
             }
-            return JList(direction == OrderDirection.DESCENDING ? result.OrderByDescending(key) : result.OrderBy(key));
-        }
-
-        public java.util.List getRedirectSettings(RedirectSettingType type, string groupId, RedirectSettingProperties orderBy, OrderDirection orderDirection)
-        {
-            return Redirects(m_state, User, type, groupId, orderBy, orderDirection);
+            return JList(orderDirection == OrderDirection.DESCENDING ? result.OrderByDescending(key) : result.OrderBy(key));
         }
 
         public void setRedirectSettings(java.util.List redirectSettings)

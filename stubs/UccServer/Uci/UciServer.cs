@@ -68,9 +68,6 @@ namespace UccServer
                         case Topics.FmcPhones:
                             Events<UciFmcPhoneEvents>(u).fmcPhonesChangedEvent(UciSession.FmcPhones(u));
                             break;
-                        case Topics.Redirects:
-                            Events<UciRedirectEvents>(u).redirectSettingsChanged(UciSession.Redirects(m_state, u, null, null));
-                            break;
                         case Topics.Groups:
                             Events<UciGroupEvents>(u).groupSettingsChanged(UciSession.GroupSettings(m_state, u));
                             break;
