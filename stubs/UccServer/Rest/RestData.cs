@@ -99,7 +99,6 @@ namespace UccServer
         private readonly List<RestNumber> m_numbers = new List<RestNumber>();
         private readonly Dictionary<string, JObject> m_conferenceConfigurations = new Dictionary<string, JObject>();
         private readonly Dictionary<string, List<JObject>> m_conferences = new Dictionary<string, List<JObject>>();
-        private readonly Dictionary<string, List<RestKey>> m_provisionedKeys = new Dictionary<string, List<RestKey>>();   // phone id -> keys
 
         private void LoadData()
         {

@@ -185,7 +185,6 @@ namespace UccServer
                     User owner = SetOwner(call, call.Args[0]);
                     if (!owner.Phones.Any(p => p.Id == phone && !p.Soft))
                         throw new RestError(404, "No such desk phone of " + owner.Login + ": " + phone);
-                    m_provisionedKeys[phone] = keys.Select(k => new RestKey { Id = k.Id, Name = k.Name, Position = k.Position, Type = k.Type, Number = k.Number }).ToList();
                     Console.WriteLine("REST provisioned {0} function keys of {1} on phone {2}", keys.Count, owner.Login, phone);
                 }
                 return null;

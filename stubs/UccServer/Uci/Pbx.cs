@@ -49,7 +49,6 @@ namespace UccServer
         public DateTime RecordStart;
         public Box Box;                        // this leg is a voicemail box answering
         public User BoxOwner;
-        public string Dtmf = "";
         public string SipCallId;               // the soft phone's SIP call realising this leg (Sip/SipRegistrar.cs)
     }
 
@@ -620,7 +619,6 @@ namespace UccServer
             Leg l = Own(u, callId);
             if (!IsTalking(l) || string.IsNullOrEmpty(digits) || digits.Any(d => "0123456789*#ABCD".IndexOf(d) < 0))
                 throw new InvalidOperationException("cannot send '" + digits + "' into call " + callId);
-            l.Dtmf += digits;
         }
 
         internal void Monitor(User u, string callId)
