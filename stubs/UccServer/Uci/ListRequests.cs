@@ -219,7 +219,7 @@ namespace UccServer
             File.Copy(pdfFile.getAbsolutePath(), stored, true);
             int pages = Math.Max(1, Regex.Matches(File.ReadAllText(stored), @"/Type\s*/Page\b(?!s)").Count) + (textFile != null ? 1 : 0);
             User sender = User;
-            User recipient = m_state.Users.FirstOrDefault(u => u.Number == number);
+            User recipient = m_state.FindByNumber(number);
             SetFax(sender, new Fax(id, number, FaxState.PROCEEDING, 0, pages));
             Timer timer = null;
             int step = 0;

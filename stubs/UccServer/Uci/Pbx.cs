@@ -236,7 +236,7 @@ namespace UccServer
                 ConnectToBox(a, box.box, box.owner);
                 return;
             }
-            User callee = m_state.Users.FirstOrDefault(u => u.Number == number);
+            User callee = m_state.FindByNumber(number);
             Group group = m_state.Groups.FirstOrDefault(g => g.Number == number);
             a.Offered = new List<Leg>();
             a.State = CallState.RINGBACK;
