@@ -99,14 +99,14 @@ namespace UccServer
                     Friday = e.getFriday(), Saturday = e.getSaturday(), Sunday = e.getSunday(), TimeBegin = e.getTimeBegin(), TimeEnd = e.getTimeEnd(),
                 });
             }
-            m_server.Events<UciFmcPhoneEvents>(User).fmcPhonesChangedEvent(FmcPhones(User));
+            m_state.Notify(User, Topics.FmcPhones);
         }
 
         public void deleteFmcPhone(UciFmcPhone fmcPhone)
         {
             if (User.FmcPhones.RemoveAll(x => x.FmcId == fmcPhone.getFmcId()) == 0)
                 throw new InvalidOperationException("unknown FMC phone " + fmcPhone.getFmcId());
-            m_server.Events<UciFmcPhoneEvents>(User).fmcPhonesChangedEvent(FmcPhones(User));
+            m_state.Notify(User, Topics.FmcPhones);
         }
 
         // ---- UciRedirectRequests ----
