@@ -118,6 +118,7 @@ namespace UccServer
         public string Avatar;
         public List<Phone> Phones = new List<Phone>();
         public string PrimaryPhoneId;
+        public string SoftPhonePassword;        // set by registerSipPhone (null: Password)
         public List<Mailbox> Mailboxes = new List<Mailbox>();
         public List<FmcPhone> FmcPhones = new List<FmcPhone>();
         public List<Redirect> Redirects = new List<Redirect>();

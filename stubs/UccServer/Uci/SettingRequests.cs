@@ -20,10 +20,12 @@ namespace UccServer
             return JList(new[] { ((System.Net.IPEndPoint)m_client.Client.LocalEndPoint).Address.ToString() });
         }
 
-        /// <summary>Sets the password of the user's soft phone; users without one have no right to it.</summary>
+        /// <summary>Sets the password of the user's soft phone (the one its SIP registration must give); users without one
+        /// have no right to it.</summary>
         public SoftPhoneConfig registerSipPhone(SoftPhoneSetting setting)
         {
             Phone soft = User.Phones.FirstOrDefault(p => p.Soft) ?? throw new UciIllegalAccessException("no soft phone privilege for " + User.Login);
+            User.SoftPhonePassword = setting.getPassword();
             string sipUserId = soft.Id.StartsWith("SIP/") ? soft.Id.Substring(4) : soft.Id;
             m_server.Events<UciPhoneEvents>(User, this).newSoftPhoneRegisteredEvent(new SoftPhoneRegistrationInfo(sipUserId));
             return new SoftPhoneConfig("localhost", sipUserId, setting.getPassword(), m_state.SipPort);
