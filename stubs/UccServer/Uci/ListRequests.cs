@@ -22,18 +22,22 @@ namespace UccServer
             return list.FirstOrDefault(i => i.Id == id) ?? throw new InvalidOperationException("unknown entry " + id);
         }
 
-        private static object ItemKey(ListItem i, string property)
+        /// <summary>The sort key of an entry of u's voicemail, fax or monitor list: what its entry shows (To*Entry).</summary>
+        private static object ItemKey(User u, ListItem i, string property)
         {
+            Mailbox box = u.Mailboxes.FirstOrDefault(b => b.Id == i.MailboxId);     // voicemail only
             switch (property)
             {
                 case "id": return long.Parse(i.Id);
                 case "duration": return i.Duration;
                 case "folder": return i.Folder;
-                case "callerNumber": case "callercallerid": case "callbacknumber": return i.Number;
-                case "calledNumber": case "calledcallerid": return i.Outgoing ? i.Number : "";
+                case "callerNumber": case "callercallerid": return i.Outgoing ? u.Number : i.Number;
+                case "callbacknumber": return i.Number;
+                case "calledNumber": case "calledcallerid": return i.Outgoing ? i.Number : box?.Number ?? u.Number;
                 case "callDescription": return i.Name;
                 case "groupId": return i.GroupId;
-                case "mailboxId": case "mailboxName": return i.MailboxId;
+                case "mailboxId": return i.MailboxId;
+                case "mailboxName": return box?.Name;
                 case "file": return i.File;
                 case "monitortimeend": return i.Time.AddSeconds(i.Duration);
                 default: return i.Time;
@@ -89,7 +93,7 @@ namespace UccServer
             List<ListItem> items = User.Voicemails.Where(i => InRange(i.Time, startDate, endDate) && (string.IsNullOrEmpty(mailboxId) || i.MailboxId == mailboxId)
                 && (folder == null || i.Folder == folder.toString())).ToList();
             string property = orderBy?.toString();
-            return new VoicemailList(Page(items, i => ItemKey(i, property), orderDirection, startOffset, count, i => ToVoicemailEntry(User, i)), items.Count);
+            return new VoicemailList(Page(items, i => ItemKey(User, i, property), orderDirection, startOffset, count, i => ToVoicemailEntry(User, i)), items.Count);
         }
 
         public void deleteVoicemailListEntry(string voicemailId) { deleteVoicemailListEntries(JList(new[] { voicemailId })); }
@@ -174,7 +178,7 @@ namespace UccServer
             List<ListItem> items = User.Faxes.Where(i => InRange(i.Time, startDate, endDate) && (folder == null || i.Folder == folder.toString())
                 && (string.IsNullOrEmpty(groupId) || i.GroupId == groupId)).ToList();
             string property = orderBy?.toString();
-            return new FaxList(Page(items, i => ItemKey(i, property), orderDirection, startOffset, count, i => ToFaxEntry(User, i)), items.Count);
+            return new FaxList(Page(items, i => ItemKey(User, i, property), orderDirection, startOffset, count, i => ToFaxEntry(User, i)), items.Count);
         }
 
         public void deleteFaxListEntry(string faxId) { deleteFaxListEntries(JList(new[] { faxId })); }
@@ -281,7 +285,7 @@ namespace UccServer
         {
             List<ListItem> items = User.Monitors.Where(i => InRange(i.Time, startDate, endDate)).ToList();
             string property = orderBy?.toString();
-            return new MonitorList(Page(items, i => ItemKey(i, property), orderDirection, startOffset, count, i => ToMonitorEntry(User, i)), items.Count);
+            return new MonitorList(Page(items, i => ItemKey(User, i, property), orderDirection, startOffset, count, i => ToMonitorEntry(User, i)), items.Count);
         }
 
         public void deleteMonitorListEntry(string entryId) { deleteMonitorListEntries(JList(new[] { entryId })); }
