@@ -7,6 +7,7 @@ using de.cyteren.integration.uci.java.v30.exceptions;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
+using de.cyteren.integration.uci.v30.client;
 using UciFmcPhone = de.cyteren.integration.uci.java.v30.types.FmcPhone;
 
 namespace UccServer
@@ -130,7 +131,7 @@ namespace UccServer
                     Redirect r = User.Redirects.FirstOrDefault(x => x.Type == t && x.GroupId == target.group)
                         ?? new Redirect { Type = t, GroupId = target.group, CalledNumber = target.number, DestinationType = "PHONENUMBER", Destination = "" };
                     RedirectSetting s = new RedirectSetting();
-                    s.setType((RedirectSettingType)typeof(RedirectSettingType).GetField(r.Type).GetValue(null));
+                    s.setType((RedirectSettingType)JavaEnumConverter.EnumConstant(typeof(RedirectSettingType), r.Type));
                     s.setGroupId(r.GroupId);
                     s.setCalledNumber(r.CalledNumber ?? target.number);
                     s.setDestinationType(r.DestinationType == "VOICEMAIL" ? RedirectSettingDestinationType.VOICEMAIL : RedirectSettingDestinationType.PHONENUMBER);

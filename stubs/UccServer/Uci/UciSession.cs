@@ -214,12 +214,12 @@ namespace UccServer
 
         internal static VoicemailListEntryFolder VoicemailFolder(string name)
         {
-            return (VoicemailListEntryFolder)typeof(VoicemailListEntryFolder).GetField(name ?? "INBOX")?.GetValue(null) ?? VoicemailListEntryFolder.INBOX;
+            return (VoicemailListEntryFolder)JavaEnumConverter.EnumConstant(typeof(VoicemailListEntryFolder), name ?? "INBOX") ?? VoicemailListEntryFolder.INBOX;
         }
 
         internal static FaxListEntryFolder FaxFolder(string name)
         {
-            return (FaxListEntryFolder)typeof(FaxListEntryFolder).GetField(name ?? "NEW")?.GetValue(null) ?? FaxListEntryFolder.NEW;
+            return (FaxListEntryFolder)JavaEnumConverter.EnumConstant(typeof(FaxListEntryFolder), name ?? "NEW") ?? FaxListEntryFolder.NEW;
         }
     }
 }

@@ -137,10 +137,13 @@ namespace de.cyteren.integration.uci.v30.client
         {
             if (reader.TokenType == JsonToken.Null)
                 return null;
-            FieldInfo field = objectType.GetField((string)reader.Value, BindingFlags.Public | BindingFlags.Static);
-            if (field == null)
-                throw new JsonSerializationException("no " + objectType.Name + "." + reader.Value);
-            return field.GetValue(null);
+            return EnumConstant(objectType, (string)reader.Value) ?? throw new JsonSerializationException("no " + objectType.Name + "." + reader.Value);
+        }
+
+        /// <summary>The constant of that name of a Java enum type, null when it has none.</summary>
+        public static object EnumConstant(Type type, string name)
+        {
+            return type.GetField(name, BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
         }
     }
 
