@@ -2,7 +2,7 @@
 //
 // Rules for both sides:
 //  - lock (state.Sync) around every read or change of Users, Groups and anything on them;
-//  - after changing a user's FmcPhones, Redirects, PrimaryPhoneId or the Groups, call state.Notify(user, topic)
+//  - after changing a user's FmcPhones, PrimaryPhoneId or the Groups, call state.Notify(user, topic)
 //    (user null = every user) with a Topics value, so the UCI side pushes the matching event to the logged-in
 //    clients; call it outside the lock.
 //  - FindUser/FindByNumber/CheckPassword are the lookups; NewId gives unique ids for any entry.
@@ -14,13 +14,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UccServer
 {
     public static class Topics
     {
         public const string FmcPhones = "fmc";
-        public const string Redirects = "redirect";
         public const string Groups = "groups";
         public const string Phones = "phones";
     }
@@ -31,6 +31,7 @@ namespace UccServer
         public readonly List<User> Users;
         public readonly List<Group> Groups;
         public readonly string FilesDir;
+        public readonly JObject Data;           // data.json as loaded (the REST side reads its own sections from it)
         public readonly int SipPort;
         public Pbx Pbx;
 
@@ -42,7 +43,8 @@ namespace UccServer
         public ServerState(string dataFile, int sipPort)
         {
             SipPort = sipPort;
-            DataFile data = JsonConvert.DeserializeObject<DataFile>(File.ReadAllText(dataFile)) ?? new DataFile();
+            Data = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(dataFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) ?? new JObject();
+            DataFile data = Data.ToObject<DataFile>();
             Users = data.Users ?? new List<User>();
             Groups = data.Groups ?? new List<Group>();
             FilesDir = Path.Combine(Path.GetTempPath(), "UccServer-" + System.Diagnostics.Process.GetCurrentProcess().Id);

@@ -49,7 +49,6 @@ namespace UccServer
         public DateTime RecordStart;
         public Box Box;                        // this leg is a voicemail box answering
         public User BoxOwner;
-        public string Dtmf = "";
         public string SipCallId;               // the soft phone's SIP call realising this leg (Sip/SipRegistrar.cs)
     }
 
@@ -180,7 +179,7 @@ namespace UccServer
                 return BitConverter.ToString(sha.ComputeHash(Convert.FromBase64String(u.Avatar))).Replace("-", "").ToLowerInvariant();
         }
 
-        private ConferenceCall ToConferenceCall(Leg m)
+        internal static ConferenceCall ToConferenceCall(Leg m)
         {
             return new ConferenceCall(m.Id, m.RoomId, m.State, m.Number, m.Name, m.Muted, m.Listening, m.WantsToTalk, m.Admin);
         }
@@ -194,8 +193,9 @@ namespace UccServer
 
         // ---- placing and answering ----
 
-        /// <summary>ownNumber: call through another device of the user (no phone of the server, that number shown).</summary>
-        internal string PlaceCall(User u, string phoneId, string number, string requestedId, string ownNumber = null)
+        /// <summary>ownNumber: call through another device of the user (no phone of the server, that number shown);
+        /// referenceId: a consultation call of that call.</summary>
+        internal string PlaceCall(User u, string phoneId, string number, string requestedId, string ownNumber = null, string referenceId = null)
         {
             Leg a = NewLeg(u, requestedId, true);
             if (!string.IsNullOrEmpty(phoneId))
@@ -205,6 +205,8 @@ namespace UccServer
                 a.PhoneId = null;
                 a.Number = ownNumber;
             }
+            a.Consultation = referenceId != null;
+            a.Reference = referenceId;
             a.State = CallState.OUTGOING;
             a.PeerNumber = number;
             Push(a);
@@ -234,7 +236,7 @@ namespace UccServer
                 ConnectToBox(a, box.box, box.owner);
                 return;
             }
-            User callee = m_state.Users.FirstOrDefault(u => u.Number == number);
+            User callee = m_state.FindByNumber(number);
             Group group = m_state.Groups.FirstOrDefault(g => g.Number == number);
             a.Offered = new List<Leg>();
             a.State = CallState.RINGBACK;
@@ -588,17 +590,7 @@ namespace UccServer
             Leg r = Own(u, referenceId);
             if (r.State == CallState.CONNECTED)
                 Hold(u, referenceId);
-            Leg c = NewLeg(u, requestedId, true);
-            if (!string.IsNullOrEmpty(phoneId))
-                c.PhoneId = phoneId;
-            c.Consultation = true;
-            c.Reference = referenceId;
-            c.State = CallState.OUTGOING;
-            c.PeerNumber = number;
-            Push(c);
-            if (m_state.Sip == null || !m_state.Sip.Originate(c, () => Dial(c, number)))
-                Dial(c, number);
-            return c.Id;
+            return PlaceCall(u, phoneId, number, requestedId, referenceId: referenceId);
         }
 
         internal void TransferConsultation(User u, string callId)
@@ -627,7 +619,6 @@ namespace UccServer
             Leg l = Own(u, callId);
             if (!IsTalking(l) || string.IsNullOrEmpty(digits) || digits.Any(d => "0123456789*#ABCD".IndexOf(d) < 0))
                 throw new InvalidOperationException("cannot send '" + digits + "' into call " + callId);
-            l.Dtmf += digits;
         }
 
         internal void Monitor(User u, string callId)

@@ -7,6 +7,7 @@ using de.cyteren.integration.uci.java.v30.exceptions;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
+using de.cyteren.integration.uci.v30.client;
 using UciFmcPhone = de.cyteren.integration.uci.java.v30.types.FmcPhone;
 
 namespace UccServer
@@ -20,10 +21,12 @@ namespace UccServer
             return JList(new[] { ((System.Net.IPEndPoint)m_client.Client.LocalEndPoint).Address.ToString() });
         }
 
-        /// <summary>Sets the password of the user's soft phone; users without one have no right to it.</summary>
+        /// <summary>Sets the password of the user's soft phone (the one its SIP registration must give); users without one
+        /// have no right to it.</summary>
         public SoftPhoneConfig registerSipPhone(SoftPhoneSetting setting)
         {
             Phone soft = User.Phones.FirstOrDefault(p => p.Soft) ?? throw new UciIllegalAccessException("no soft phone privilege for " + User.Login);
+            User.SoftPhonePassword = setting.getPassword();
             string sipUserId = soft.Id.StartsWith("SIP/") ? soft.Id.Substring(4) : soft.Id;
             m_server.Events<UciPhoneEvents>(User, this).newSoftPhoneRegisteredEvent(new SoftPhoneRegistrationInfo(sipUserId));
             return new SoftPhoneConfig("localhost", sipUserId, setting.getPassword(), m_state.SipPort);
@@ -99,36 +102,36 @@ namespace UccServer
                     Friday = e.getFriday(), Saturday = e.getSaturday(), Sunday = e.getSunday(), TimeBegin = e.getTimeBegin(), TimeEnd = e.getTimeEnd(),
                 });
             }
-            m_server.Events<UciFmcPhoneEvents>(User).fmcPhonesChangedEvent(FmcPhones(User));
+            m_state.Notify(User, Topics.FmcPhones);
         }
 
         public void deleteFmcPhone(UciFmcPhone fmcPhone)
         {
             if (User.FmcPhones.RemoveAll(x => x.FmcId == fmcPhone.getFmcId()) == 0)
                 throw new InvalidOperationException("unknown FMC phone " + fmcPhone.getFmcId());
-            m_server.Events<UciFmcPhoneEvents>(User).fmcPhonesChangedEvent(FmcPhones(User));
+            m_state.Notify(User, Topics.FmcPhones);
         }
 
         // ---- UciRedirectRequests ----
 
         /// <summary>The user's redirections of that type (null: every type) for the user's own number (group "NON_GROUP",
         /// null or empty) or for one group: the stored ones, and a disabled one where none is stored.</summary>
-        internal static java.util.List Redirects(ServerState state, User u, RedirectSettingType type, string groupId, RedirectSettingProperties orderBy = null, OrderDirection direction = null)
+        public java.util.List getRedirectSettings(RedirectSettingType type, string groupId, RedirectSettingProperties orderBy, OrderDirection orderDirection)
         {
             List<(string group, string number)> targets = new List<(string, string)>();
             if (string.IsNullOrEmpty(groupId) || groupId == "NON_GROUP")
-                targets.Add((null, u.Number));
-            foreach (Group g in state.GroupsOf(u).Where(g => groupId == null || g.Id == groupId))
+                targets.Add((null, User.Number));
+            foreach (Group g in m_state.GroupsOf(User).Where(g => groupId == null || g.Id == groupId))
                 targets.Add((g.Id, g.Number));
             List<RedirectSetting> result = new List<RedirectSetting>();
             foreach (var target in targets)
             {
                 foreach (string t in type == null ? new[] { "ALWAYS", "BUSY", "TIMEOUT" } : new[] { type.toString() })
                 {
-                    Redirect r = u.Redirects.FirstOrDefault(x => x.Type == t && x.GroupId == target.group)
+                    Redirect r = User.Redirects.FirstOrDefault(x => x.Type == t && x.GroupId == target.group)
                         ?? new Redirect { Type = t, GroupId = target.group, CalledNumber = target.number, DestinationType = "PHONENUMBER", Destination = "" };
                     RedirectSetting s = new RedirectSetting();
-                    s.setType((RedirectSettingType)typeof(RedirectSettingType).GetField(r.Type).GetValue(null));
+                    s.setType((RedirectSettingType)JavaEnumConverter.EnumConstant(typeof(RedirectSettingType), r.Type));
                     s.setGroupId(r.GroupId);
                     s.setCalledNumber(r.CalledNumber ?? target.number);
                     s.setDestinationType(r.DestinationType == "VOICEMAIL" ? RedirectSettingDestinationType.VOICEMAIL : RedirectSettingDestinationType.PHONENUMBER);
@@ -147,12 +150,7 @@ namespace UccServer
                 case "timeout": key = s => s.getTimeout(); break;
                 default: key = s => s.getCalledNumber(); break;
             }
-            return JList(direction == OrderDirection.DESCENDING ? result.OrderByDescending(key) : result.OrderBy(key));
-        }
-
-        public java.util.List getRedirectSettings(RedirectSettingType type, string groupId, RedirectSettingProperties orderBy, OrderDirection orderDirection)
-        {
-            return Redirects(m_state, User, type, groupId, orderBy, orderDirection);
+            return JList(orderDirection == OrderDirection.DESCENDING ? result.OrderByDescending(key) : result.OrderBy(key));
         }
 
         public void setRedirectSettings(java.util.List redirectSettings)
