@@ -1,7 +1,6 @@
 // Stand-in for Smack's org.jivesoftware.smack.Chat: a one-to-one conversation (RFC 6121 section 5.1) with one
 // participant and one thread id.
 using System.Collections.Generic;
-using System.Linq;
 using org.jivesoftware.smack.packet;
 
 namespace org.jivesoftware.smack
@@ -34,19 +33,15 @@ namespace org.jivesoftware.smack
 
         public void addMessageListener(MessageListener listener)
         {
-            lock (m_listeners) if (listener != null && !m_listeners.Contains(listener)) m_listeners.Add(listener);
+            if (listener != null) ListenerList.Add(m_listeners, listener);
         }
 
-        public void removeMessageListener(MessageListener listener)
-        {
-            lock (m_listeners) m_listeners.Remove(listener);
-        }
+        public void removeMessageListener(MessageListener listener) => ListenerList.Remove(m_listeners, listener);
 
         /// <summary>Hands a received message to the listeners; chat-state listeners also get the state it carries.</summary>
         internal void Deliver(Message message)
         {
-            List<MessageListener> listeners;
-            lock (m_listeners) listeners = m_listeners.ToList();
+            var listeners = ListenerList.Snapshot(m_listeners);
             var state = m_manager.Connection.ChatStateManager != null ? smackx.ChatStateManager.StateOf(message) : null;
             foreach (var listener in listeners)
             {

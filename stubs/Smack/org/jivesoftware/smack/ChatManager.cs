@@ -25,15 +25,9 @@ namespace org.jivesoftware.smack
 
         public void setMatchMode(MatchMode matchMode) => m_matchMode = matchMode;
 
-        public void addChatListener(ChatManagerListener listener)
-        {
-            lock (m_listeners) if (!m_listeners.Contains(listener)) m_listeners.Add(listener);
-        }
+        public void addChatListener(ChatManagerListener listener) => ListenerList.Add(m_listeners, listener);
 
-        public void removeChatListener(ChatManagerListener listener)
-        {
-            lock (m_listeners) m_listeners.Remove(listener);
-        }
+        public void removeChatListener(ChatManagerListener listener) => ListenerList.Remove(m_listeners, listener);
 
         public Chat createChat(string userJID, MessageListener listener) => CreateChat(userJID, Packet.NextID(), listener, true);
 
@@ -42,9 +36,7 @@ namespace org.jivesoftware.smack
             var chat = new Chat(this, userJID, threadID);
             chat.addMessageListener(listener);
             lock (m_chats) m_chats.Add(chat);
-            List<ChatManagerListener> listeners;
-            lock (m_listeners) listeners = m_listeners.ToList();
-            foreach (var chatListener in listeners) chatListener.chatCreated(chat, createdLocally);
+            foreach (var chatListener in ListenerList.Snapshot(m_listeners)) chatListener.chatCreated(chat, createdLocally);
             return chat;
         }
 

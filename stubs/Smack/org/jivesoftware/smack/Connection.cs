@@ -171,7 +171,7 @@ namespace org.jivesoftware.smack
             {
             }
             Shutdown();
-            foreach (var listener in ConnectionListenersSnapshot()) listener.connectionClosed();
+            foreach (var listener in ListenerList.Snapshot(m_connectionListeners)) listener.connectionClosed();
         }
 
         private void Shutdown()
@@ -182,11 +182,6 @@ namespace org.jivesoftware.smack
             m_keepAlive = null;
             m_incoming?.CompleteAdding();
             try { m_client?.Close(); } catch (Exception) { }
-        }
-
-        private List<ConnectionListener> ConnectionListenersSnapshot()
-        {
-            lock (m_connectionListeners) return m_connectionListeners.ToList();
         }
 
         public void sendPacket(Packet packet)
@@ -205,15 +200,9 @@ namespace org.jivesoftware.smack
             }
         }
 
-        public void addConnectionListener(ConnectionListener listener)
-        {
-            lock (m_connectionListeners) if (!m_connectionListeners.Contains(listener)) m_connectionListeners.Add(listener);
-        }
+        public void addConnectionListener(ConnectionListener listener) => ListenerList.Add(m_connectionListeners, listener);
 
-        public void removeConnectionListener(ConnectionListener listener)
-        {
-            lock (m_connectionListeners) m_connectionListeners.Remove(listener);
-        }
+        public void removeConnectionListener(ConnectionListener listener) => ListenerList.Remove(m_connectionListeners, listener);
 
         public void addPacketListener(PacketListener listener, PacketFilter filter) =>
             AddHandler(listener, p => filter == null || filter.accept(p), listener.processPacket);
@@ -363,7 +352,7 @@ namespace org.jivesoftware.smack
             m_streamElements.Add(new XElement("error"));
             if (!wasConnected) return;
             var exception = new java.lang.Exception(error ?? "The server closed the connection.");
-            foreach (var listener in ConnectionListenersSnapshot()) listener.connectionClosedOnError(exception);
+            foreach (var listener in ListenerList.Snapshot(m_connectionListeners)) listener.connectionClosedOnError(exception);
         }
 
         private static int IndexOf(StringBuilder buffer, char c, int from)

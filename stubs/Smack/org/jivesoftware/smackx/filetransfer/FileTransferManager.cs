@@ -2,7 +2,6 @@
 // FileTransferNegotiator: creates outgoing transfers and hands received file offers (XEP-0096) to the listeners.
 // Only in-band bytestreams are implemented, so offers name IBB alone whatever IBB_ONLY says.
 using System.Collections.Generic;
-using System.Linq;
 using org.jivesoftware.smack;
 using org.jivesoftware.smack.packet;
 using org.jivesoftware.smackx.packet;
@@ -34,15 +33,9 @@ namespace org.jivesoftware.smackx.filetransfer
                                              && (string)iq.Child.Attribute("profile") == Namespaces.FileTransferProfile, p => OnOffer((UnparsedIQ)p));
         }
 
-        public void addFileTransferListener(FileTransferListener listener)
-        {
-            lock (m_listeners) if (!m_listeners.Contains(listener)) m_listeners.Add(listener);
-        }
+        public void addFileTransferListener(FileTransferListener listener) => ListenerList.Add(m_listeners, listener);
 
-        public void removeFileTransferListener(FileTransferListener listener)
-        {
-            lock (m_listeners) m_listeners.Remove(listener);
-        }
+        public void removeFileTransferListener(FileTransferListener listener) => ListenerList.Remove(m_listeners, listener);
 
         public OutgoingFileTransfer createOutgoingFileTransfer(string userID)
         {
@@ -52,8 +45,7 @@ namespace org.jivesoftware.smackx.filetransfer
 
         private void OnOffer(UnparsedIQ offer)
         {
-            List<FileTransferListener> listeners;
-            lock (m_listeners) listeners = m_listeners.ToList();
+            var listeners = ListenerList.Snapshot(m_listeners);
             if (!m_connection.FileTransferServiceEnabled || listeners.Count == 0)
             {
                 m_connection.sendPacket(UnparsedIQ.Reply(offer, null, new XMPPError("cancel", "service-unavailable", null)));

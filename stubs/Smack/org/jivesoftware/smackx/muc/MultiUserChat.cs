@@ -45,21 +45,6 @@ namespace org.jivesoftware.smackx.muc
             packet.getExtension("x", Namespaces.MucUser) is XmlExtension x
             && x.Element.Elements(XName.Get("status", Namespaces.MucUser)).Any(s => (string)s.Attribute("code") == code);
 
-        private static void Add<T>(List<T> list, T item)
-        {
-            lock (list) if (!list.Contains(item)) list.Add(item);
-        }
-
-        private static void Remove<T>(List<T> list, T item)
-        {
-            lock (list) list.Remove(item);
-        }
-
-        private static List<T> Snapshot<T>(List<T> list)
-        {
-            lock (list) return list.ToList();
-        }
-
         /// <summary>Sends the presence that enters the room and waits for the room to reflect it.</summary>
         private Presence Enter(string nickname, string password, DiscussionHistory history, int timeout)
         {
@@ -170,21 +155,21 @@ namespace org.jivesoftware.smackx.muc
             lock (m_occupants) return m_occupants.TryGetValue(user, out var presence) ? new Occupant(presence) : null;
         }
 
-        public void addInvitationRejectionListener(InvitationRejectionListener listener) => Add(m_rejectionListeners, listener);
+        public void addInvitationRejectionListener(InvitationRejectionListener listener) => ListenerList.Add(m_rejectionListeners, listener);
 
-        public void removeInvitationRejectionListener(InvitationRejectionListener listener) => Remove(m_rejectionListeners, listener);
+        public void removeInvitationRejectionListener(InvitationRejectionListener listener) => ListenerList.Remove(m_rejectionListeners, listener);
 
-        public void addMessageListener(PacketListener listener) => Add(m_messageListeners, listener);
+        public void addMessageListener(PacketListener listener) => ListenerList.Add(m_messageListeners, listener);
 
-        public void removeMessageListener(PacketListener listener) => Remove(m_messageListeners, listener);
+        public void removeMessageListener(PacketListener listener) => ListenerList.Remove(m_messageListeners, listener);
 
-        public void addParticipantStatusListener(ParticipantStatusListener listener) => Add(m_participantListeners, listener);
+        public void addParticipantStatusListener(ParticipantStatusListener listener) => ListenerList.Add(m_participantListeners, listener);
 
-        public void removeParticipantStatusListener(ParticipantStatusListener listener) => Remove(m_participantListeners, listener);
+        public void removeParticipantStatusListener(ParticipantStatusListener listener) => ListenerList.Remove(m_participantListeners, listener);
 
-        public void addSubjectUpdatedListener(SubjectUpdatedListener listener) => Add(m_subjectListeners, listener);
+        public void addSubjectUpdatedListener(SubjectUpdatedListener listener) => ListenerList.Add(m_subjectListeners, listener);
 
-        public void removeSubjectUpdatedListener(SubjectUpdatedListener listener) => Remove(m_subjectListeners, listener);
+        public void removeSubjectUpdatedListener(SubjectUpdatedListener listener) => ListenerList.Remove(m_subjectListeners, listener);
 
         private void OnPacket(Packet packet)
         {
@@ -214,7 +199,7 @@ namespace org.jivesoftware.smackx.muc
             var actor = item?.Element(XName.Get("actor", Namespaces.MucUser));
             var actorName = (string)actor?.Attribute("jid") ?? (string)actor?.Attribute("nick");
             var reason = (string)item?.Element(XName.Get("reason", Namespaces.MucUser));
-            foreach (var listener in Snapshot(m_participantListeners))
+            foreach (var listener in ListenerList.Snapshot(m_participantListeners))
             {
                 if (available && old == null) listener.joined(from);
                 else if (available) AnnounceChanges(listener, Item(old), item, from);
@@ -250,16 +235,16 @@ namespace org.jivesoftware.smackx.muc
             var decline = (message.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("decline", Namespaces.MucUser));
             if (decline != null)
             {
-                foreach (var listener in Snapshot(m_rejectionListeners))
+                foreach (var listener in ListenerList.Snapshot(m_rejectionListeners))
                     listener.invitationDeclined((string)decline.Attribute("from"), (string)decline.Element(XName.Get("reason", Namespaces.MucUser)));
             }
             if (message.MessageType != Message.Type.groupchat) return;
             if (message.Subject != null && message.getBody() == null)
             {
                 m_subject = message.Subject;
-                foreach (var listener in Snapshot(m_subjectListeners)) listener.subjectUpdated(message.Subject, message.getFrom());
+                foreach (var listener in ListenerList.Snapshot(m_subjectListeners)) listener.subjectUpdated(message.Subject, message.getFrom());
             }
-            foreach (var listener in Snapshot(m_messageListeners)) listener.processPacket(message);
+            foreach (var listener in ListenerList.Snapshot(m_messageListeners)) listener.processPacket(message);
         }
 
         public static void addInvitationListener(Connection connection, InvitationListener listener)
@@ -289,7 +274,7 @@ namespace org.jivesoftware.smackx.muc
         {
             var invite = Invite(message);
             var password = (string)((XmlExtension)message.getExtension("x", Namespaces.MucUser)).Element.Element(XName.Get("password", Namespaces.MucUser));
-            foreach (var listener in Snapshot(connection.InvitationListeners))
+            foreach (var listener in ListenerList.Snapshot(connection.InvitationListeners))
             {
                 listener.invitationReceived(connection, message.getFrom(), (string)invite.Attribute("from"),
                                             (string)invite.Element(XName.Get("reason", Namespaces.MucUser)), password, message);

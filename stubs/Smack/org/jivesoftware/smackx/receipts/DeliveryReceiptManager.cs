@@ -1,7 +1,6 @@
 // Stand-in for Smack's org.jivesoftware.smackx.receipts.DeliveryReceiptManager and ReceiptReceivedListener: message
 // delivery receipts (XEP-0184): requests them, answers requests when auto receipts are on, reports receipts received.
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 using org.jivesoftware.smack;
 using org.jivesoftware.smack.packet;
@@ -33,15 +32,9 @@ namespace org.jivesoftware.smackx.receipts
 
         public void setAutoReceiptsEnabled(bool enabled) => m_autoReceipts = enabled;
 
-        public void addReceiptReceivedListener(ReceiptReceivedListener listener)
-        {
-            lock (m_listeners) if (!m_listeners.Contains(listener)) m_listeners.Add(listener);
-        }
+        public void addReceiptReceivedListener(ReceiptReceivedListener listener) => ListenerList.Add(m_listeners, listener);
 
-        public void removeReceiptReceivedListener(ReceiptReceivedListener listener)
-        {
-            lock (m_listeners) m_listeners.Remove(listener);
-        }
+        public void removeReceiptReceivedListener(ReceiptReceivedListener listener) => ListenerList.Remove(m_listeners, listener);
 
         public static void addDeliveryReceiptRequest(Message message) =>
             message.addExtension(new XmlExtension(new XElement(XName.Get("request", Namespaces.Receipts))));
@@ -50,9 +43,7 @@ namespace org.jivesoftware.smackx.receipts
         {
             if (message.getExtension("received", Namespaces.Receipts) is XmlExtension received)
             {
-                List<ReceiptReceivedListener> listeners;
-                lock (m_listeners) listeners = m_listeners.ToList();
-                foreach (var listener in listeners) listener.onReceiptReceived(message.getFrom(), message.getTo(), (string)received.Element.Attribute("id"));
+                foreach (var listener in ListenerList.Snapshot(m_listeners)) listener.onReceiptReceived(message.getFrom(), message.getTo(), (string)received.Element.Attribute("id"));
             }
             if (m_autoReceipts && message.getExtension("request", Namespaces.Receipts) != null && message.getPacketID() != null
                 && message.MessageType != Message.Type.error && message.MessageType != Message.Type.groupchat)
