@@ -237,11 +237,17 @@ namespace org.jivesoftware.smack
             }
         }
 
+        /// <summary>Sends an IQ and returns its result or error reply, or null when none comes in time.</summary>
+        internal IQ AwaitReply(IQ iq, int timeout)
+        {
+            var id = iq.getPacketID();
+            return (IQ)SendAndWait(iq, p => p is IQ r && r.getPacketID() == id && (r.getType() == IQ.Type.RESULT || r.getType() == IQ.Type.ERROR), timeout);
+        }
+
         /// <summary>Sends an IQ and returns its result; throws on an error reply or when none comes in time.</summary>
         internal IQ Request(IQ iq, int timeout = SmackConfiguration.PacketReplyTimeout)
         {
-            var id = iq.getPacketID();
-            var reply = (IQ)SendAndWait(iq, p => p is IQ r && r.getPacketID() == id && (r.getType() == IQ.Type.RESULT || r.getType() == IQ.Type.ERROR), timeout);
+            var reply = AwaitReply(iq, timeout);
             if (reply == null) throw new java.lang.Exception("No response from the server.");
             if (reply.getType() == IQ.Type.ERROR) throw new java.lang.Exception("Error reply: " + reply.getError());
             return reply;

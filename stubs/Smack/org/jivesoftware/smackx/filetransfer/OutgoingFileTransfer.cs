@@ -35,9 +35,7 @@ namespace org.jivesoftware.smackx.filetransfer
                                   new XElement(FileNs + "file", new XAttribute("name", info.Name), new XAttribute("size", Size),
                                                description == null ? null : new XElement(FileNs + "desc", description)),
                                   new XElement(FeatureNs + "feature", new XElement(FormNs + "x", new XAttribute("type", "form"), streamMethod)));
-            var offer = new UnparsedIQ(si, IQ.Type.SET, Peer);
-            var id = offer.getPacketID();
-            var answer = (IQ)Connection.SendAndWait(offer, p => p is IQ r && r.getPacketID() == id && (r.getType() == IQ.Type.RESULT || r.getType() == IQ.Type.ERROR), ResponseTimeout);
+            var answer = Connection.AwaitReply(new UnparsedIQ(si, IQ.Type.SET, Peer), ResponseTimeout);
             if (answer == null || answer.getType() == IQ.Type.ERROR)
             {
                 SetStatus(answer?.getError()?.getCode() == 403 ? Status.refused : Status.error);
