@@ -38,12 +38,13 @@ namespace org.jivesoftware.smackx.muc
 
         private string OwnJid => m_room + "/" + m_nickname;
 
-        internal static XElement Item(Packet packet) =>
-            (packet.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("item", Namespaces.MucUser));
+        /// <summary>The packet's MUC user 'x' element, or null.</summary>
+        private static XElement UserX(Packet packet) => (packet.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element;
+
+        internal static XElement Item(Packet packet) => UserX(packet)?.Element(XName.Get("item", Namespaces.MucUser));
 
         private static bool HasStatus(Packet packet, string code) =>
-            packet.getExtension("x", Namespaces.MucUser) is XmlExtension x
-            && x.Element.Elements(XName.Get("status", Namespaces.MucUser)).Any(s => (string)s.Attribute("code") == code);
+            UserX(packet)?.Elements(XName.Get("status", Namespaces.MucUser)).Any(s => (string)s.Attribute("code") == code) == true;
 
         /// <summary>Sends the presence that enters the room and waits for the room to reflect it.</summary>
         private Presence Enter(string nickname, string password, DiscussionHistory history, int timeout)
@@ -232,7 +233,7 @@ namespace org.jivesoftware.smackx.muc
 
         private void OnMessage(Message message)
         {
-            var decline = (message.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("decline", Namespaces.MucUser));
+            var decline = UserX(message)?.Element(XName.Get("decline", Namespaces.MucUser));
             if (decline != null)
             {
                 foreach (var listener in ListenerList.Snapshot(m_rejectionListeners))
@@ -252,7 +253,7 @@ namespace org.jivesoftware.smackx.muc
             var listeners = connection.InvitationListeners;
             lock (listeners)
             {
-                if (listeners.Count == 0) connection.AddHandler(listeners, p => p is Message m && m.MessageType != Message.Type.error && Invite(m) != null, p => OnInvitation(connection, (Message)p));
+                if (listeners.Count == 0) connection.AddHandler(listeners, p => p is Message m && m.MessageType != Message.Type.error, p => OnInvitation(connection, (Message)p));
                 if (!listeners.Contains(listener)) listeners.Add(listener);
             }
         }
@@ -267,13 +268,12 @@ namespace org.jivesoftware.smackx.muc
             }
         }
 
-        private static XElement Invite(Message message) =>
-            (message.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("invite", Namespaces.MucUser));
-
         private static void OnInvitation(Connection connection, Message message)
         {
-            var invite = Invite(message);
-            var password = (string)((XmlExtension)message.getExtension("x", Namespaces.MucUser)).Element.Element(XName.Get("password", Namespaces.MucUser));
+            var x = UserX(message);
+            var invite = x?.Element(XName.Get("invite", Namespaces.MucUser));
+            if (invite == null) return;
+            var password = (string)x.Element(XName.Get("password", Namespaces.MucUser));
             foreach (var listener in ListenerList.Snapshot(connection.InvitationListeners))
             {
                 listener.invitationReceived(connection, message.getFrom(), (string)invite.Attribute("from"),
