@@ -1,10 +1,10 @@
 // Part of the Smack stand-in: an extension element that no provider claims, or one the stand-in adds itself
-// (chat states, receipts, message events), kept as XML.
+// (chat states, receipts, message events), kept as XML; also the base of the stand-in's extensions kept as XML.
 using System.Xml.Linq;
 
 namespace org.jivesoftware.smack.packet
 {
-    internal sealed class XmlExtension : PacketExtension
+    public class XmlExtension : PacketExtension
     {
         internal readonly XElement Element;
 

@@ -4,23 +4,15 @@ using org.jivesoftware.smack.packet;
 
 namespace org.jivesoftware.smackx.forward
 {
-    public class Forwarded : PacketExtension
+    public class Forwarded : XmlExtension
     {
-        private readonly XElement m_element;
         private readonly Packet m_packet;
 
-        internal Forwarded(XElement element, Packet packet)
+        internal Forwarded(XElement element, Packet packet) : base(element)
         {
-            m_element = element;
             m_packet = packet;
         }
 
         public Packet getForwardedPacket() => m_packet;
-
-        public string getElementName() => m_element.Name.LocalName;
-
-        public string getNamespace() => m_element.Name.NamespaceName;
-
-        public string toXML() => m_element.ToString(SaveOptions.DisableFormatting);
     }
 }

@@ -4,19 +4,10 @@ using org.jivesoftware.smack.packet;
 
 namespace org.jivesoftware.smackx.pubsub
 {
-    public class EventElement : PacketExtension
+    public class EventElement : XmlExtension
     {
-        private readonly XElement m_element;
-
-        internal EventElement(XElement element)
+        internal EventElement(XElement element) : base(element)
         {
-            m_element = element;
         }
-
-        public string getElementName() => m_element.Name.LocalName;
-
-        public string getNamespace() => m_element.Name.NamespaceName;
-
-        public string toXML() => m_element.ToString(SaveOptions.DisableFormatting);
     }
 }
