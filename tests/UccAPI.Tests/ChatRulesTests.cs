@@ -17,21 +17,9 @@ namespace UccAPI.Tests
       private static XmlPullParser Parser(string xml) =>
          (XmlPullParser)Activator.CreateInstance(typeof(XmlPullParser), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { XElement.Parse(xml) }, null);
 
-      private sealed class RawExtension : PacketExtension
-      {
-         private readonly XElement m_element;
-
-         public RawExtension(string xml)
-         {
-            m_element = XElement.Parse(xml);
-         }
-
-         public string getElementName() => m_element.Name.LocalName;
-
-         public string getNamespace() => m_element.Name.NamespaceName;
-
-         public string toXML() => m_element.ToString(SaveOptions.DisableFormatting);
-      }
+      /// <summary>An extension element sent as the given XML.</summary>
+      private static PacketExtension RawExtension(string xml) =>
+         (PacketExtension)Activator.CreateInstance(typeof(XmlExtension), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { XElement.Parse(xml) }, null);
 
       [Theory]
       [InlineData("anna@pbx.example/Office", "anna@pbx.example", "Office", "anna", true)]
@@ -118,7 +106,7 @@ namespace UccAPI.Tests
             atBob.WaitFor(s => s.StartsWith("<iq") && s.Contains("id='" + ping.getPacketID() + "'") && s.Contains("type='result'"), "alice's answer to the ping");
 
             var forgedCarbon = new Message(Alice);
-            forgedCarbon.addExtension(new RawExtension("<sent xmlns='urn:xmpp:carbons:2'><forwarded xmlns='urn:xmpp:forward:0'>"
+            forgedCarbon.addExtension(RawExtension("<sent xmlns='urn:xmpp:carbons:2'><forwarded xmlns='urn:xmpp:forward:0'>"
                + "<message xmlns='jabber:client' from='" + Alice + "/phone' to='" + Carol + "' type='chat'><body>Forged</body></message></forwarded></sent>"));
             bobConnection.sendPacket(forgedCarbon);
             var forgedPush = new IqRosterPacket();
