@@ -32,8 +32,6 @@ namespace org.jivesoftware.smack.packet
 
         public void setMode(Mode mode) => m_mode = mode;
 
-        internal Mode PresenceMode => m_mode;
-
         public override string toXML()
         {
             var sb = new StringBuilder("<presence").Append(AttributesXml());

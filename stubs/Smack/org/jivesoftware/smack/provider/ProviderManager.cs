@@ -14,8 +14,8 @@ namespace org.jivesoftware.smack.provider
 
         private ProviderManager()
         {
-            addExtensionProvider("event", "http://jabber.org/protocol/pubsub#event", new smackx.provider.EventElementProvider());
-            addExtensionProvider("forwarded", "urn:xmpp:forward:0", new ForwardedProvider());
+            addExtensionProvider("event", smackx.packet.Namespaces.PubSubEvent, new smackx.provider.EventElementProvider());
+            addExtensionProvider("forwarded", smackx.packet.Namespaces.Forward, new ForwardedProvider());
         }
 
         public static ProviderManager getInstance() => s_instance;
