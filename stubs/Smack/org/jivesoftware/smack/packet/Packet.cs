@@ -53,10 +53,12 @@ namespace org.jivesoftware.smack.packet
 
         public java.util.Collection getExtensions()
         {
+            var extensions = new java.util.ArrayList();
             lock (m_extensions)
             {
-                return new JavaCollection(m_extensions.ToList<object>());
+                foreach (var extension in m_extensions) extensions.add(extension);
             }
+            return extensions;
         }
 
         public void addExtension(PacketExtension extension)

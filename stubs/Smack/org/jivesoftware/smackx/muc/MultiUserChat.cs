@@ -148,7 +148,9 @@ namespace org.jivesoftware.smackx.muc
         /// <summary>The occupants' room JIDs (room@service/nick).</summary>
         public java.util.Iterator getOccupants()
         {
-            lock (m_occupants) return new JavaCollection(m_occupants.Keys.ToList<object>()).iterator();
+            var occupants = new java.util.ArrayList();
+            lock (m_occupants) foreach (var occupant in m_occupants.Keys) occupants.add(occupant);
+            return occupants.iterator();
         }
 
         public Occupant getOccupant(string user)
@@ -284,8 +286,10 @@ namespace org.jivesoftware.smackx.muc
         /// <summary>The rooms the service lists (disco#items).</summary>
         public static java.util.Collection getHostedRooms(Connection connection, string serviceName)
         {
-            var items = Disco.Query(connection, serviceName, Namespaces.DiscoItems).Elements(XName.Get("item", Namespaces.DiscoItems));
-            return new JavaCollection(items.Select(i => (object)new HostedRoom((string)i.Attribute("jid"), (string)i.Attribute("name"))).ToList());
+            var rooms = new java.util.ArrayList();
+            foreach (var item in Disco.Query(connection, serviceName, Namespaces.DiscoItems).Elements(XName.Get("item", Namespaces.DiscoItems)))
+                rooms.add(new HostedRoom((string)item.Attribute("jid"), (string)item.Attribute("name")));
+            return rooms;
         }
 
         /// <summary>What the room says about itself (disco#info).</summary>
