@@ -73,27 +73,15 @@ namespace UccSipPhone
         private readonly BlockingCollection<Action> m_events = new BlockingCollection<Action>();
         private readonly List<UccSipAudioDevice> m_audioDevices = new List<UccSipAudioDevice>();
         private readonly List<UccSipVideoDevice> m_videoDevices = new List<UccSipVideoDevice>();
-        private readonly HashSet<int> m_previews = new HashSet<int>();
         private int m_nextAccountId;
         private int m_nextCallId;
         private string m_ownIp = string.Empty;
         private int m_microphoneId;
         private int m_speakersId;
 
-        // Settings kept as requested; nothing in a media-less engine reads them back.
-        private readonly string m_userAgent;
-        private int m_logLevel;
-        private bool m_logSipMessages, m_recordAudio;
-        private bool m_speexAec, m_speexAgc, m_speexDenoise, m_webRtcAec;
-        private uint m_prioG722, m_prioALaw, m_prioULaw, m_prioOpus, m_prioH264;
-        private UccSipVideoFormat m_defaultVideoFormat;
-
         public UccSipUserAgent(int rtpStartPort, int rtpPortRange, int logLevel, bool logSipMessages, bool recordAudio,
             string userAgent, bool isHeadless, string loggerName, bool useDirectXVideo)
         {
-            m_userAgent = userAgent;
-            ConfigureLogging(logLevel, logSipMessages, recordAudio);
-
             m_audioDevices.Add(new UccSipAudioDevice("Microphone") { DeviceId = 1, HasMicrophone = true, IsPluggedIn = true });
             m_audioDevices.Add(new UccSipAudioDevice("Speaker") { DeviceId = 2, HasSpeaker = true, IsPluggedIn = true });
             m_microphoneId = 1;
@@ -119,32 +107,21 @@ namespace UccSipPhone
 
         #region settings
 
+        // Logging, codec and echo-cancelling settings: a media-less engine has nothing they would change.
         public void ConfigureLogging(int logLevel, bool logSipMessages, bool recordAudio)
         {
-            m_logLevel = logLevel;
-            m_logSipMessages = logSipMessages;
-            m_recordAudio = recordAudio;
         }
 
         public void InitAudioCodecs(uint prioG722, uint prioALaw, uint prioULaw, uint prioOpus)
         {
-            m_prioG722 = prioG722;
-            m_prioALaw = prioALaw;
-            m_prioULaw = prioULaw;
-            m_prioOpus = prioOpus;
         }
 
         public void InitVideoCodecs(uint prioH264)
         {
-            m_prioH264 = prioH264;
         }
 
         public void SetAec(bool enableSpeexAec, bool enableSpeexAgc, bool enableSpeexDenoise, bool enableWebRtcAec)
         {
-            m_speexAec = enableSpeexAec;
-            m_speexAgc = enableSpeexAgc;
-            m_speexDenoise = enableSpeexDenoise;
-            m_webRtcAec = enableWebRtcAec;
         }
 
         /// <summary>Local address the registrar connections bind to; empty or unparsable means any.</summary>
@@ -558,10 +535,7 @@ namespace UccSipPhone
 
         public void SetDefaultVideoFormat(int width, int height, int fpsNum, int fpsDenum, uint bpsAverage, uint bpsMax, bool isScreenCapture)
         {
-            lock (m_lock)
-            {
-                m_defaultVideoFormat = CheckVideoFormat(width, height, fpsNum, fpsDenum);
-            }
+            CheckVideoFormat(width, height, fpsNum, fpsDenum);
         }
 
         public void ChangeVideoFormat(int callId, int width, int height, int fpsNum, int fpsDenum, uint bpsAverage, uint bpsMax, bool isScreenCapture)
@@ -581,7 +555,6 @@ namespace UccSipPhone
                 var device = GetVideoDevice(captureDeviceId);
                 width = device.VideoFormats[0].Width;
                 height = device.VideoFormats[0].Height;
-                m_previews.Add(device.DeviceId);
                 return 0;
             }
         }
@@ -590,16 +563,12 @@ namespace UccSipPhone
         {
             lock (m_lock)
             {
-                m_previews.Remove(GetVideoDevice(captureDeviceId).DeviceId);
+                GetVideoDevice(captureDeviceId);
             }
         }
 
         public void ClosePreviewWindow()
         {
-            lock (m_lock)
-            {
-                m_previews.Clear();
-            }
         }
 
         private void SetVideo(Call call, bool transmitting, int captureDevice)
@@ -622,11 +591,10 @@ namespace UccSipPhone
             return device;
         }
 
-        private static UccSipVideoFormat CheckVideoFormat(int width, int height, int fpsNum, int fpsDenum)
+        private static void CheckVideoFormat(int width, int height, int fpsNum, int fpsDenum)
         {
             if (width <= 0 || height <= 0 || fpsNum <= 0 || fpsDenum <= 0)
                 throw new ArgumentException($"Invalid video format {width}x{height} at {fpsNum}/{fpsDenum} fps");
-            return new UccSipVideoFormat(width, height);
         }
 
         #endregion
