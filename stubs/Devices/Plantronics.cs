@@ -2,8 +2,8 @@
 // event arguments the client's embedded event delegate names, and the session manager a soft phone
 // tells its calls to and gets the headset's call buttons from.
 // A headset is attached only when the environment variable PLANTRONICS_HEADSET names it (read at
-// first use) or after COMSessionManager.AttachHeadset. The hardware side: PressAccept, PressReject,
-// PressEnd and Dial act as the user on the headset; RingingCallId and ActiveCallId show its state.
+// first use) or after COMSessionManager.AttachHeadset. The hardware side: PressAccept and PressEnd
+// act as the user on the headset; RingingCallId and ActiveCallId show its state.
 using System;
 using System.Collections.Generic;
 
@@ -53,23 +53,16 @@ namespace Interop.Plantronics
             get { lock (s_lock) return !string.IsNullOrEmpty(s_headset); }
         }
 
-        public static string HeadsetName
-        {
-            get { lock (s_lock) return s_headset ?? string.Empty; }
-        }
-
         public static int RingingCallId { get; private set; } = -1;
         public static int ActiveCallId { get; private set; } = -1;
-        public static string CallerId { get; private set; } = string.Empty;
 
-        /// <summary>The headset rings for callId and shows the caller.</summary>
+        /// <summary>The headset rings for callId.</summary>
         public void IncomingCall(int callId, string number, string name)
         {
             lock (s_lock)
             {
                 CheckAttached();
                 RingingCallId = callId;
-                CallerId = string.IsNullOrEmpty(name) ? number ?? string.Empty : name;
             }
         }
 
@@ -95,8 +88,6 @@ namespace Interop.Plantronics
                     RingingCallId = -1;
                 if (ActiveCallId == callId)
                     ActiveCallId = -1;
-                if (RingingCallId == -1)
-                    CallerId = string.Empty;
             }
         }
 
@@ -118,7 +109,6 @@ namespace Interop.Plantronics
             {
                 s_headset = null;
                 RingingCallId = ActiveCallId = -1;
-                CallerId = string.Empty;
             }
         }
 
@@ -127,33 +117,22 @@ namespace Interop.Plantronics
             Raise(COMCallAction.Accepted, RingingCallId);
         }
 
-        public static void PressReject()
-        {
-            Raise(COMCallAction.Rejected, RingingCallId);
-        }
-
         public static void PressEnd()
         {
             Raise(COMCallAction.Ended, ActiveCallId);
         }
 
-        /// <summary>Digits dialled on the headset: a number to call, or DTMF while a call runs.</summary>
-        public static void Dial(string digits)
-        {
-            Raise(ActiveCallId == -1 ? COMCallAction.DialPhoneNumber : COMCallAction.DialDtmf, -1, digits);
-        }
-
-        private static void Raise(COMCallAction action, int callId, string number = "")
+        private static void Raise(COMCallAction action, int callId)
         {
             List<COMSessionManager> managers;
             lock (s_lock)
             {
                 CheckAttached();
-                if (callId == -1 && action != COMCallAction.DialPhoneNumber && action != COMCallAction.DialDtmf)
+                if (callId == -1)
                     return; // nothing rings or runs that the button could act on
                 managers = new List<COMSessionManager>(s_managers);
             }
-            var args = new CallEventArgs { CallId = callId, Action = action, Number = number };
+            var args = new CallEventArgs { CallId = callId, Action = action };
             foreach (var manager in managers)
                 manager.onCallStateChanged?.Invoke(args);
         }
