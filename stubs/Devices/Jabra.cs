@@ -3,8 +3,8 @@
 // lock, and the integration service a soft phone reports its state to.
 // Headsets are attached only when named in the environment variable JABRA_DEVICES (names split by
 // ';', read when the first service is created) or plugged in with HidTelephonyDevice.Plug. The
-// hardware side of a headset: Press sends a button input; IsLocked, IsOffHook, IsRinging and
-// IsBusylightOn show what the soft phone set.
+// hardware side of a headset: Press sends a button input; IsLocked, IsOffHook and IsRinging show
+// what the soft phone set.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -102,7 +102,6 @@ namespace JabraHidTelephonyApi
         public bool IsLocked { get; private set; }
         public bool IsOffHook { get; private set; }
         public bool IsRinging { get; private set; }
-        public bool IsBusylightOn { get; private set; }
 
         public static HidTelephonyDevice Plug(string name)
         {
@@ -171,7 +170,7 @@ namespace JabraHidTelephonyApi
         public void SetBusylight(bool on)
         {
             lock (s_lock)
-                IsBusylightOn = CheckLocked(on);
+                CheckLocked(on);
         }
 
         private bool CheckLocked(bool value)
