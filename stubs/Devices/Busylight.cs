@@ -38,8 +38,8 @@ namespace BusylightSDK
 
         static BusylightDevice()
         {
-            foreach (var name in (Environment.GetEnvironmentVariable("BUSYLIGHT_DEVICES") ?? string.Empty).Split(';').Where(n => n.Trim().Length > 0))
-                Plug(name.Trim());
+            foreach (var name in DeviceStandIns.ConfiguredDevices.Names("BUSYLIGHT_DEVICES"))
+                Plug(name);
         }
 
         private BusylightDevice(string name, int number)

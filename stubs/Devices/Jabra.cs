@@ -7,7 +7,6 @@
 // what the soft phone set.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace JabraHidTelephonyApi
 {
@@ -79,8 +78,8 @@ namespace JabraHidTelephonyApi
 
         static HidTelephonyDevice()
         {
-            foreach (var name in (Environment.GetEnvironmentVariable("JABRA_DEVICES") ?? string.Empty).Split(';').Where(n => n.Trim().Length > 0))
-                Plug(name.Trim());
+            foreach (var name in DeviceStandIns.ConfiguredDevices.Names("JABRA_DEVICES"))
+                Plug(name);
         }
 
         private HidTelephonyDevice(string name, int number)
