@@ -81,15 +81,6 @@ namespace DevExpress.XtraBars
             InnerList.Clear();
             Changed?.Invoke(this, EventArgs.Empty);
         }
-
-        internal void RemoveItem(BarItem item)
-        {
-            int count = InnerList.Count;
-            foreach (BarItemLink link in InnerList.Cast<BarItemLink>().Where(l => l.Item == item).ToList())
-                InnerList.Remove(link);
-            if (count != InnerList.Count)
-                Changed?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class LinkPersistInfo

@@ -95,9 +95,7 @@ namespace DevExpress.XtraBars.Docking.Paint
     /// </summary>
     public class DockElementsSkinPainter
     {
-        public DockElementsSkinPainter(SkinBarManagerPaintStyle paintStyle) => PaintStyle = paintStyle;
-
-        public SkinBarManagerPaintStyle PaintStyle { get; }
+        public DockElementsSkinPainter(SkinBarManagerPaintStyle paintStyle) { }
 
         protected virtual void DrawActiveTab(DrawTabArgs tabArgs) { }
 

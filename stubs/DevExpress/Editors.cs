@@ -239,12 +239,11 @@ namespace DevExpress.XtraEditors
     /// <summary>Process-wide settings of the editors, kept as given.</summary>
     public static class WindowsFormsSettings
     {
-        public static bool IsDPIAware { get; private set; }
         public static bool FormThickBorder { get; set; }
         public static bool MdiFormThickBorder { get; set; }
 
-        /// <summary>WinForms on Mono scales by itself; the request is recorded.</summary>
-        public static void SetDPIAware() => IsDPIAware = true;
+        /// <summary>WinForms on Mono scales by itself; nothing to do.</summary>
+        public static void SetDPIAware() { }
     }
 }
 

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.LookAndFeel;
@@ -122,25 +121,14 @@ namespace DevExpress.Skins
     public class SkinManager
     {
         private readonly Dictionary<string, Skin> m_skins = new Dictionary<string, Skin>();
-        private readonly List<string> m_registeredSkinNames = new List<string>();
 
         public static SkinManager Default { get; } = new SkinManager();
 
-        public static bool AllowFormSkins { get; private set; }
+        /// <summary>Forms paint their own title bars under Mono; nothing to switch on.</summary>
+        public static void EnableFormSkins() { }
 
-        public IList<string> RegisteredSkinNames => m_registeredSkinNames.AsReadOnly();
-
-        public static void EnableFormSkins() => AllowFormSkins = true;
-
-        /// <summary>Each public class of namespace DevExpress.UserSkins in the assembly is a skin named after the class.</summary>
-        public void RegisterAssembly(Assembly assembly)
-        {
-            foreach (Type type in assembly.GetExportedTypes().Where(t => t.Namespace == "DevExpress.UserSkins" && t.IsClass))
-            {
-                if (!m_registeredSkinNames.Contains(type.Name))
-                    m_registeredSkinNames.Add(type.Name);
-            }
-        }
+        /// <summary>A skin is looked up by its name when used (GetSkin), so registering a skin assembly keeps nothing.</summary>
+        public void RegisterAssembly(Assembly assembly) { }
 
         public Skin GetSkin(SkinProductId productId, UserLookAndFeel lookAndFeel)
         {
