@@ -69,10 +69,8 @@ namespace DevExpress.XtraBars.Alerter
             };
             var picture = new PictureBox { Image = info.Image, Dock = DockStyle.Left, Width = info.Image?.Width + 8 ?? 0, SizeMode = PictureBoxSizeMode.CenterImage };
             var text = new Label { Text = info.Text, Dock = DockStyle.Fill, Padding = new Padding(4) };
-            var caption = new Label { Text = info.Caption, Dock = DockStyle.Top, Height = 24, Padding = new Padding(4) };
-            caption.Font = AppearanceCaption.HasFont ? AppearanceCaption.Font : new Font(form.Font, FontStyle.Bold);
-            if (!AppearanceCaption.ForeColor.IsEmpty)
-                caption.ForeColor = AppearanceCaption.ForeColor;
+            var caption = new Label { Text = info.Caption, Dock = DockStyle.Top, Height = 24, Padding = new Padding(4), Font = new Font(form.Font, FontStyle.Bold) };
+            AppearanceCaption.ApplyTo(caption);
             form.Controls.Add(text);
             form.Controls.Add(caption);
             form.Controls.Add(picture);

@@ -57,8 +57,6 @@ namespace DevExpress.Utils
             set { m_font = value; Options.UseFont = value != null; Changed?.Invoke(this, EventArgs.Empty); }
         }
 
-        internal bool HasFont => m_font != null;
-
         public Color ForeColor
         {
             get => m_foreColor;
