@@ -38,27 +38,13 @@ namespace org.jivesoftware.smackx.muc
 
         private string OwnJid => m_room + "/" + m_nickname;
 
-        internal static XElement Item(Packet packet) =>
-            (packet.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("item", Namespaces.MucUser));
+        /// <summary>The packet's MUC user 'x' element, or null.</summary>
+        private static XElement UserX(Packet packet) => (packet.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element;
+
+        internal static XElement Item(Packet packet) => UserX(packet)?.Element(XName.Get("item", Namespaces.MucUser));
 
         private static bool HasStatus(Packet packet, string code) =>
-            packet.getExtension("x", Namespaces.MucUser) is XmlExtension x
-            && x.Element.Elements(XName.Get("status", Namespaces.MucUser)).Any(s => (string)s.Attribute("code") == code);
-
-        private static void Add<T>(List<T> list, T item)
-        {
-            lock (list) if (!list.Contains(item)) list.Add(item);
-        }
-
-        private static void Remove<T>(List<T> list, T item)
-        {
-            lock (list) list.Remove(item);
-        }
-
-        private static List<T> Snapshot<T>(List<T> list)
-        {
-            lock (list) return list.ToList();
-        }
+            UserX(packet)?.Elements(XName.Get("status", Namespaces.MucUser)).Any(s => (string)s.Attribute("code") == code) == true;
 
         /// <summary>Sends the presence that enters the room and waits for the room to reflect it.</summary>
         private Presence Enter(string nickname, string password, DiscussionHistory history, int timeout)
@@ -162,7 +148,9 @@ namespace org.jivesoftware.smackx.muc
         /// <summary>The occupants' room JIDs (room@service/nick).</summary>
         public java.util.Iterator getOccupants()
         {
-            lock (m_occupants) return new JavaCollection(m_occupants.Keys.ToList<object>()).iterator();
+            var occupants = new java.util.ArrayList();
+            lock (m_occupants) foreach (var occupant in m_occupants.Keys) occupants.add(occupant);
+            return occupants.iterator();
         }
 
         public Occupant getOccupant(string user)
@@ -170,21 +158,21 @@ namespace org.jivesoftware.smackx.muc
             lock (m_occupants) return m_occupants.TryGetValue(user, out var presence) ? new Occupant(presence) : null;
         }
 
-        public void addInvitationRejectionListener(InvitationRejectionListener listener) => Add(m_rejectionListeners, listener);
+        public void addInvitationRejectionListener(InvitationRejectionListener listener) => ListenerList.Add(m_rejectionListeners, listener);
 
-        public void removeInvitationRejectionListener(InvitationRejectionListener listener) => Remove(m_rejectionListeners, listener);
+        public void removeInvitationRejectionListener(InvitationRejectionListener listener) => ListenerList.Remove(m_rejectionListeners, listener);
 
-        public void addMessageListener(PacketListener listener) => Add(m_messageListeners, listener);
+        public void addMessageListener(PacketListener listener) => ListenerList.Add(m_messageListeners, listener);
 
-        public void removeMessageListener(PacketListener listener) => Remove(m_messageListeners, listener);
+        public void removeMessageListener(PacketListener listener) => ListenerList.Remove(m_messageListeners, listener);
 
-        public void addParticipantStatusListener(ParticipantStatusListener listener) => Add(m_participantListeners, listener);
+        public void addParticipantStatusListener(ParticipantStatusListener listener) => ListenerList.Add(m_participantListeners, listener);
 
-        public void removeParticipantStatusListener(ParticipantStatusListener listener) => Remove(m_participantListeners, listener);
+        public void removeParticipantStatusListener(ParticipantStatusListener listener) => ListenerList.Remove(m_participantListeners, listener);
 
-        public void addSubjectUpdatedListener(SubjectUpdatedListener listener) => Add(m_subjectListeners, listener);
+        public void addSubjectUpdatedListener(SubjectUpdatedListener listener) => ListenerList.Add(m_subjectListeners, listener);
 
-        public void removeSubjectUpdatedListener(SubjectUpdatedListener listener) => Remove(m_subjectListeners, listener);
+        public void removeSubjectUpdatedListener(SubjectUpdatedListener listener) => ListenerList.Remove(m_subjectListeners, listener);
 
         private void OnPacket(Packet packet)
         {
@@ -214,7 +202,7 @@ namespace org.jivesoftware.smackx.muc
             var actor = item?.Element(XName.Get("actor", Namespaces.MucUser));
             var actorName = (string)actor?.Attribute("jid") ?? (string)actor?.Attribute("nick");
             var reason = (string)item?.Element(XName.Get("reason", Namespaces.MucUser));
-            foreach (var listener in Snapshot(m_participantListeners))
+            foreach (var listener in ListenerList.Snapshot(m_participantListeners))
             {
                 if (available && old == null) listener.joined(from);
                 else if (available) AnnounceChanges(listener, Item(old), item, from);
@@ -247,19 +235,19 @@ namespace org.jivesoftware.smackx.muc
 
         private void OnMessage(Message message)
         {
-            var decline = (message.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("decline", Namespaces.MucUser));
+            var decline = UserX(message)?.Element(XName.Get("decline", Namespaces.MucUser));
             if (decline != null)
             {
-                foreach (var listener in Snapshot(m_rejectionListeners))
+                foreach (var listener in ListenerList.Snapshot(m_rejectionListeners))
                     listener.invitationDeclined((string)decline.Attribute("from"), (string)decline.Element(XName.Get("reason", Namespaces.MucUser)));
             }
             if (message.MessageType != Message.Type.groupchat) return;
             if (message.Subject != null && message.getBody() == null)
             {
                 m_subject = message.Subject;
-                foreach (var listener in Snapshot(m_subjectListeners)) listener.subjectUpdated(message.Subject, message.getFrom());
+                foreach (var listener in ListenerList.Snapshot(m_subjectListeners)) listener.subjectUpdated(message.Subject, message.getFrom());
             }
-            foreach (var listener in Snapshot(m_messageListeners)) listener.processPacket(message);
+            foreach (var listener in ListenerList.Snapshot(m_messageListeners)) listener.processPacket(message);
         }
 
         public static void addInvitationListener(Connection connection, InvitationListener listener)
@@ -267,7 +255,7 @@ namespace org.jivesoftware.smackx.muc
             var listeners = connection.InvitationListeners;
             lock (listeners)
             {
-                if (listeners.Count == 0) connection.AddHandler(listeners, p => p is Message m && m.MessageType != Message.Type.error && Invite(m) != null, p => OnInvitation(connection, (Message)p));
+                if (listeners.Count == 0) connection.AddHandler(listeners, p => p is Message m && m.MessageType != Message.Type.error, p => OnInvitation(connection, (Message)p));
                 if (!listeners.Contains(listener)) listeners.Add(listener);
             }
         }
@@ -282,14 +270,13 @@ namespace org.jivesoftware.smackx.muc
             }
         }
 
-        private static XElement Invite(Message message) =>
-            (message.getExtension("x", Namespaces.MucUser) as XmlExtension)?.Element.Element(XName.Get("invite", Namespaces.MucUser));
-
         private static void OnInvitation(Connection connection, Message message)
         {
-            var invite = Invite(message);
-            var password = (string)((XmlExtension)message.getExtension("x", Namespaces.MucUser)).Element.Element(XName.Get("password", Namespaces.MucUser));
-            foreach (var listener in Snapshot(connection.InvitationListeners))
+            var x = UserX(message);
+            var invite = x?.Element(XName.Get("invite", Namespaces.MucUser));
+            if (invite == null) return;
+            var password = (string)x.Element(XName.Get("password", Namespaces.MucUser));
+            foreach (var listener in ListenerList.Snapshot(connection.InvitationListeners))
             {
                 listener.invitationReceived(connection, message.getFrom(), (string)invite.Attribute("from"),
                                             (string)invite.Element(XName.Get("reason", Namespaces.MucUser)), password, message);
@@ -299,8 +286,10 @@ namespace org.jivesoftware.smackx.muc
         /// <summary>The rooms the service lists (disco#items).</summary>
         public static java.util.Collection getHostedRooms(Connection connection, string serviceName)
         {
-            var items = Disco.Query(connection, serviceName, Namespaces.DiscoItems).Elements(XName.Get("item", Namespaces.DiscoItems));
-            return new JavaCollection(items.Select(i => (object)new HostedRoom((string)i.Attribute("jid"), (string)i.Attribute("name"))).ToList());
+            var rooms = new java.util.ArrayList();
+            foreach (var item in Disco.Query(connection, serviceName, Namespaces.DiscoItems).Elements(XName.Get("item", Namespaces.DiscoItems)))
+                rooms.add(new HostedRoom((string)item.Attribute("jid"), (string)item.Attribute("name")));
+            return rooms;
         }
 
         /// <summary>What the room says about itself (disco#info).</summary>
