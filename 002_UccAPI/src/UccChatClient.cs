@@ -556,13 +556,9 @@ namespace UccAPI
                         m_xmppConnection.removeConnectionListener(this);
                         m_xmppConnection.removePacketListener(this);
                         RosterManager.UnInitialize();
-                        if (m_xmppConnection.isConnected())
-                        {
-                            var offlinePresence = new Presence(Presence.Type.unavailable);
-                            offlinePresence.setStatus(OwnOfflineMessage);
-                            m_xmppConnection.sendPacket(offlinePresence);
-                        }
-                        m_xmppConnection.disconnect();
+                        var offlinePresence = new Presence(Presence.Type.unavailable);
+                        offlinePresence.setStatus(OwnOfflineMessage);
+                        m_xmppConnection.disconnect(offlinePresence);
                         SendOnChatClientLoggedInEvent(UccXmppPresenceState.Unavailable, OwnPresenceMessage);
 
                         // Close chat database

@@ -161,11 +161,17 @@ namespace org.jivesoftware.smack
 
         public void disconnect()
         {
+            disconnect(new Presence(Presence.Type.unavailable));
+        }
+
+        /// <summary>Closes the stream after the given unavailable presence.</summary>
+        public void disconnect(Presence unavailablePresence)
+        {
             if (!m_connected) return;
             m_closing = true;
             try
             {
-                Write(new Presence(Presence.Type.unavailable).toXML() + "</stream:stream>");
+                Write(unavailablePresence.toXML() + "</stream:stream>");
             }
             catch (Exception)
             {
