@@ -9,9 +9,6 @@ using NLog;
 
 using UccApi;
 
-using UcClient.Controls;
-using UcClient.Controls.FunctionKeyField;
-using UcClient.Util;
 
 namespace UcClient
 {

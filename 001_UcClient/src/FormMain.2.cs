@@ -6,7 +6,6 @@ using System.IO;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using CefSharp;
 using UcClient.Properties;
 using DevExpress.XtraEditors;
 using Timer = System.Windows.Forms.Timer;

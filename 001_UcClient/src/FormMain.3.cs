@@ -1,4 +1,3 @@
-using CefSharp;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Alerter;
@@ -34,7 +33,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using UcClient.Properties;
-using Uci;
 using UccAPI;
 using UccSipPhone;
 

@@ -19,7 +19,6 @@ using System.Security;
 using System.Runtime.InteropServices;
 using NLog;
 using System.IO.Pipes;
-using CefSharp;
 using UccSipPhone;
 
 namespace UcClient

@@ -18,7 +18,6 @@ using DevExpress.Utils.Svg;
 namespace UcClient
 {
     using System.Threading.Tasks;
-    using UcClient.DevExtensions;
     using UccAPI;
 
     public partial class FormMain : XtraForm, INotifyPropertyChanged

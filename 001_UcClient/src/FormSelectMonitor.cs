@@ -9,7 +9,7 @@ using UccSipPhone;
 
 namespace UcClient
 {
-	public class FormSelectMonitor : XtraForm
+	public partial class FormSelectMonitor : XtraForm
 	{
 		private readonly List<UccSipVideoDevice> m_videoDevices = null;
 		internal UccSipVideoDevice SelectedSipVideoDevice { get; private set; } = null;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using UccAPI;
 using UccSipPhone;
-using UCService;
 
 namespace UcClient
 {

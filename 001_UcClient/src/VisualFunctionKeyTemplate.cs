@@ -7,7 +7,6 @@ using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using System.Linq;
 using DevExpress.XtraBars;
-using NLog4UccApi;
 using UccAPI;
 using UccSipPhone;
 using UccWrapper;

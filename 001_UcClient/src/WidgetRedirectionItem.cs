@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using UccAPI;
-using UCLogger;
 
 namespace UcClient
 {
