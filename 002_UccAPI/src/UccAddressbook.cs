@@ -121,6 +121,7 @@ namespace UccAPI
 		internal UccAddressbookEntryBlock(UccAddressbookEntryBlock block)
 		{
 			BlockName = block.BlockName;
+			BlockResourceKey = block.BlockResourceKey;
 
 			m_blockAttributes = new List<UccAddressbookAttribute>();
 			if (block.BlockAttributes != null)
@@ -134,6 +135,13 @@ namespace UccAPI
 
 		[DataMember]
 		public string BlockName { get; set; }
+
+		/// <summary>
+		/// Key of the block's localized name (e.g. de.fensavex.cyteren.addressbook.block.xxx), if
+		/// the block has one.
+		/// </summary>
+		[DataMember]
+		public string BlockResourceKey { get; set; }
 
 		/// <summary>
 		/// When the backing list is null, the getter returns a new list each time, so items added
