@@ -7,7 +7,6 @@ using IO.Swagger.Model;
 
 using NLog;
 
-using UccApi;
 
 
 namespace UcClient

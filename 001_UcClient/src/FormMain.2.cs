@@ -742,7 +742,7 @@ namespace UcClient
             settings1.UseWebRtcAec = true;
             settings1.VideoAlwaysUseDefaultCamera = false;
             settings1.VideoDefaultCamera = "";
-            settings1.VideoQuality = UccApi.VideoQualityEnum.Auto;
+            settings1.VideoQuality = UccAPI.UccVideoQuality.Auto;
             settings1.VoicemailListMailboxFilter = "";
             settings1.VoicemailListTabIndex = 0;
             settings1.VoicemailListTimeFilter = 1;

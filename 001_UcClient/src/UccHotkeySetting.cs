@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace UcClient
 {
     /// <summary>
@@ -13,13 +11,5 @@ namespace UcClient
         public KeyboardHelper.Key HotkeyChar { get; set; }
 
         public int HotkeyModifier { get; set; }
-    }
-
-    /// <summary>
-    /// The hotkeys the user has configured.
-    /// </summary>
-    public class UccHotkeySettings
-    {
-        public List<UccHotkeySetting> ConfiguredHotkeys { get; } = new List<UccHotkeySetting>();
     }
 }

@@ -117,6 +117,16 @@ namespace UccAPI
         }
 
         /// <summary>
+        /// The echo and noise settings with the automatic gain control; the SIP engine has no
+        /// gain control of its own, so those two settings are only logged.
+        /// </summary>
+        public void SetAec(bool enableSpeexAec, bool enableSpeexAgc, bool enableSpeexDenoise, bool enableWebRtcAec, bool useAutomaticGainControl, bool logAutomaticGainControl)
+        {
+            m_logger.Info("Automatic gain control {0}, logging {1}", useAutomaticGainControl, logAutomaticGainControl);
+            SetAec(enableSpeexAec, enableSpeexAgc, enableSpeexDenoise, enableWebRtcAec);
+        }
+
+        /// <summary>
         /// Cleans the raw number by its source before storing it, so the same number typed in
         /// different ways maps to one entry.
         /// </summary>

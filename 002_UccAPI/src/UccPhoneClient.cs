@@ -605,7 +605,7 @@ namespace UccAPI
             }
         }
 
-        internal void SetDefaultVideoFormat(UccVideoQuality uccVideoQuality)
+        public void SetDefaultVideoFormat(UccVideoQuality uccVideoQuality)
         {
             if (m_sipClient == null)
                 return;

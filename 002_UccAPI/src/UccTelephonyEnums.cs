@@ -207,7 +207,8 @@ namespace UccAPI
         UccVideoLow,
         UccVideoMedium,
         UccVideoHigh,
-        UccVideoHighest
+        UccVideoHighest,
+        Auto
     }
 
     /// <summary>Own telephony state as the presence shows it.</summary>

@@ -2119,11 +2119,11 @@ namespace UcClient.Properties
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Auto")]
-        public global::UccApi.VideoQualityEnum VideoQuality
+        public global::UccAPI.UccVideoQuality VideoQuality
         {
             get
             {
-                return ((global::UccApi.VideoQualityEnum)(this["VideoQuality"]));
+                return ((global::UccAPI.UccVideoQuality)(this["VideoQuality"]));
             }
             set
             {
