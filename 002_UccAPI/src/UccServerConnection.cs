@@ -137,7 +137,7 @@ namespace UccAPI
 
         public bool IsInstantMessagingAllowed => m_connectionSettings != null && m_connectionSettings.UseChatClient && m_uciConnected;
 
-        /// <summary>The server offered soft phone provisioning to this user.</summary>
+        /// <summary>The server gives this user the soft phone licence (it offers the licence's UCI interface).</summary>
         public bool IsSoftPhoneLicensed { get; private set; }
 
         /// <summary>An enabled "always" forwarding of the user's own number.</summary>
@@ -388,7 +388,7 @@ namespace UccAPI
 
             try
             {
-                IsSoftPhoneLicensed = proxy.providesRequests(typeof(UciPhoneRequests));
+                IsSoftPhoneLicensed = proxy.providesRequests(typeof(UciSoftPhoneLicenseRequests));
             }
             catch (Exception)
             {

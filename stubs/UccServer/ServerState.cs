@@ -35,6 +35,10 @@ namespace UccServer
         public readonly int SipPort;
         public Pbx Pbx;
 
+        /// <summary>Users holding the soft phone licence: nobody at start; only the user's own UCI message
+        /// "softPhoneLicense" grants or takes it back (see UciSession).</summary>
+        public readonly HashSet<User> SoftPhoneLicensed = new HashSet<User>();
+
         /// <summary>Raised by Notify: (user or null for all, topic).</summary>
         public event Action<User, string> Changed;
 

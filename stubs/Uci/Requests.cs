@@ -121,6 +121,12 @@ namespace de.cyteren.integration.uci.java.v30.messages.requests
         global::java.util.List getPhoneIds();
     }
 
+    /// <summary>Offered only to users with the soft phone licence; it has no requests of its own (the soft phone's requests
+    /// are in UciPhoneRequests, which every user gets for the phone list and the primary phone).</summary>
+    public interface UciSoftPhoneLicenseRequests
+    {
+    }
+
     public interface UciGroupRequests
     {
         global::java.util.List getGroupSettings();

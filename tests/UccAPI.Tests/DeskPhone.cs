@@ -13,12 +13,18 @@ namespace UccAPI.Tests
    {
       public static void Answer(string loginId, string uciCallId)
       {
+         Send(loginId, $"\"op\":\"device\",\"method\":\"answer\",\"args\":[\"{uciCallId}\"]");
+      }
+
+      /// <summary>Logs in on a UCI connection of its own and sends one message (its fields after the id).</summary>
+      internal static void Send(string loginId, string fields)
+      {
          using (var tcp = new TcpClient(TestClient.Host, TestClient.Port("UCC_UCI_PORT", 7222)))
          {
             var reader = new StreamReader(tcp.GetStream(), new UTF8Encoding(false));
             var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true };
             writer.WriteLine($"{{\"id\":1,\"op\":\"login\",\"args\":[\"{loginId}\",\"{loginId}123\"]}}");
-            writer.WriteLine($"{{\"id\":2,\"op\":\"device\",\"method\":\"answer\",\"args\":[\"{uciCallId}\"]}}");
+            writer.WriteLine($"{{\"id\":2,{fields}}}");
             string line;
             while ((line = reader.ReadLine()) != null)
             {

@@ -154,6 +154,7 @@ namespace UccAPI.Tests
             HidTelephonyDevice jabra = HidTelephonyDevice.Plug("Jabra Evolve 65");
             COMSessionManager.AttachHeadset("Plantronics Voyager");
             string wave = SoftPhoneTests.WriteWave(2000);
+            var license = new SoftPhoneLicense("alice");
             TestClient alice = null;
             try
             {
@@ -217,6 +218,7 @@ namespace UccAPI.Tests
                     alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/101");
                     alice.Dispose();
                 }
+                license.Dispose();
                 jabra.Unplug();
                 COMSessionManager.DetachHeadset();
                 File.Delete(wave);

@@ -13,32 +13,57 @@ namespace UccAPI.Tests
     public class SoftPhoneTests
     {
         /// <summary>
-        /// Alice's soft phone registers at login, carries a call to her mailbox (muted, levels, signal) and is
-        /// unregistered at logout.
+        /// With the soft phone licence, Alice's soft phone registers at login, carries a call to her mailbox (muted, levels,
+        /// signal) and is unregistered at logout.
         /// </summary>
         [Fact]
         public void SoftPhoneRegistersCarriesACallAndLogsOut()
         {
-            var alice = TestClient.LoggedIn("alice", chat: false, softPhone: true);
-            Assert.Equal(UccSipConnectionState.LoggedIn, alice.Connection.SipConnectionState());
-            Assert.True(alice.Connection.PhoneClient.IsSoftPhoneRegistered);
-            Assert.Equal("SIP/101-soft", alice.Connection.PhoneClient.SipDeviceNameWithPrefix);
+            using (new SoftPhoneLicense("alice"))
+            {
+                var alice = TestClient.LoggedIn("alice", chat: false, softPhone: true);
+                Assert.True(alice.Connection.IsSoftPhoneLicensed);
+                Assert.Equal(UccSipConnectionState.LoggedIn, alice.Connection.SipConnectionState());
+                Assert.True(alice.Connection.PhoneClient.IsSoftPhoneRegistered);
+                Assert.Equal("SIP/101-soft", alice.Connection.PhoneClient.SipDeviceNameWithPrefix);
 
-            string callId = alice.Connection.PlaceCallWithPhoneEx("8101", "SIP/101-soft", UccPhoneNumberSource.IsFromUnknownSource, false);
-            alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateVoicemailMain
-                && e.Call.HasLocalSipPhoneCall);
-            alice.Connection.PhoneClient.SetTxMute(callId, true);
-            Assert.True(alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.IsSipCallMuted).Call.IsSipCallMuted);
-            alice.Connection.PhoneClient.SetRxLevel(callId, 0.5f);
-            Assert.True(alice.Connection.PhoneClient.GetRtpStats(callId, out uint txPackets, out uint rxPackets, out uint txLoss, out uint rxLoss));
-            alice.Connection.HangupCall(callId);
-            alice.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
+                string callId = alice.Connection.PlaceCallWithPhoneEx("8101", "SIP/101-soft", UccPhoneNumberSource.IsFromUnknownSource, false);
+                alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateVoicemailMain
+                    && e.Call.HasLocalSipPhoneCall);
+                alice.Connection.PhoneClient.SetTxMute(callId, true);
+                Assert.True(alice.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.IsSipCallMuted).Call.IsSipCallMuted);
+                alice.Connection.PhoneClient.SetRxLevel(callId, 0.5f);
+                Assert.True(alice.Connection.PhoneClient.GetRtpStats(callId, out uint txPackets, out uint rxPackets, out uint txLoss, out uint rxLoss));
+                alice.Connection.HangupCall(callId);
+                alice.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
 
+                alice.Connection.Logout();
+                UccServerConnectionStateEvent loggedOut = alice.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.LoggedOut);
+                Assert.False(loggedOut.SipConnected);
+                Assert.False(alice.Connection.PhoneClient.IsSoftPhoneRegistered);
+                alice.Dispose();
+            }
+        }
+
+        /// <summary>Without the licence (the stand-in grants it to nobody by itself) a login asking for the soft phone is not
+        /// licensed and never starts the soft phone's registration.</summary>
+        [Fact]
+        public void UnlicensedLoginRegistersNoSoftPhone()
+        {
+            var alice = new TestClient("alice");
+            UccConnectionSettings settings = TestClient.Settings("alice", "alice123");
+            settings.UseChatClient = false;
+            settings.UseSoftPhone = true;
+            alice.Connection.Login(settings, UccXmppPresenceState.ucXmppPresenceStateOnline, 1, string.Empty);
+            alice.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.Online);
+            Assert.False(alice.Connection.IsSoftPhoneLicensed);
+
+            // Logout waits for the login to finish: every SIP state the login set has been reported by then.
             alice.Connection.Logout();
-            UccServerConnectionStateEvent loggedOut = alice.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.LoggedOut);
-            Assert.False(loggedOut.SipConnected);
+            alice.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.LoggedOut);
+            Assert.All(alice.Events<UccServerConnectionStateEvent>(), e => Assert.Equal(UccSipConnectionState.Disconnected, e.SipConnectionState));
             Assert.False(alice.Connection.PhoneClient.IsSoftPhoneRegistered);
-            alice.Dispose();
+            alice.Connection.Dispose();
         }
 
         /// <summary>A wave file of that many milliseconds of silence (8 kHz, 8 bit, mono) in the temp folder.</summary>

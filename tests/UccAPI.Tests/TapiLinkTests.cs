@@ -112,6 +112,7 @@ namespace UccAPI.Tests
       [Fact]
       public void BridgeRequestsDriveCallsAndGetTheirStates()
       {
+         using (new SoftPhoneLicense("alice"))
          using (var alice = TestClient.LoggedIn("alice", chat: false, softPhone: true))
          using (var bob = TestClient.LoggedIn("bob", chat: false))
          using (var carol = TestClient.LoggedIn("carol", chat: false))

@@ -102,6 +102,7 @@ namespace UccAPI.Tests
       [Fact]
       public void AcceptOnSoftPhoneHoldsTheCallBeforeAndSwitchPhone()
       {
+         using (new SoftPhoneLicense("alice", "bob"))
          using (var alice = TestClient.LoggedIn("alice", chat: false, softPhone: true))
          using (var bob = TestClient.LoggedIn("bob", chat: false, softPhone: true))
          using (var carol = TestClient.LoggedIn("carol", chat: false))

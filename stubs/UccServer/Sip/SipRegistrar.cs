@@ -3,7 +3,8 @@
 // (the formats are listed at the top of stubs/UccSipPhone/UccSipUserAgent.cs).
 //
 // REGISTER user realm password: user is the soft phone's SIP user id (its phone id without "SIP/"), password the
-// owner's soft-phone password (the one registerSipPhone set, else the owner's password from data.json). While
+// owner's soft-phone password (the one registerSipPhone set, else the owner's password from data.json); an owner
+// without the soft phone licence (ServerState.SoftPhoneLicensed) gets 403 as for a wrong password. While
 // registered, the Pbx (Uci/Pbx.cs) realises the calls of that phone here:
 //  - a leg ringing on the soft phone is an INVITE to the agent (alerting); its ANSWER answers the leg as the device
 //    message "answer" does, its BYE hangs the leg up as the UCI hangupCall does;
@@ -144,7 +145,7 @@ namespace UccServer
                     agent.Send("REGISTERED", "404", "Not Found");
                     return;
                 }
-                if ((user.SoftPhonePassword ?? user.Password) != Field(3))
+                if (!m_state.SoftPhoneLicensed.Contains(user) || (user.SoftPhonePassword ?? user.Password) != Field(3))
                 {
                     agent.Send("REGISTERED", "403", "Forbidden");
                     return;

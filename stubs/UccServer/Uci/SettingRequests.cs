@@ -22,10 +22,11 @@ namespace UccServer
         }
 
         /// <summary>Sets the password of the user's soft phone (the one its SIP registration must give); users without one
-        /// have no right to it.</summary>
+        /// or without the soft phone licence have no right to it.</summary>
         public SoftPhoneConfig registerSipPhone(SoftPhoneSetting setting)
         {
-            Phone soft = User.Phones.FirstOrDefault(p => p.Soft) ?? throw new UciIllegalAccessException("no soft phone privilege for " + User.Login);
+            Phone soft = User.Phones.FirstOrDefault(p => p.Soft && m_state.SoftPhoneLicensed.Contains(User))
+                ?? throw new UciIllegalAccessException("no soft phone privilege for " + User.Login);
             User.SoftPhonePassword = setting.getPassword();
             string sipUserId = soft.Id.StartsWith("SIP/") ? soft.Id.Substring(4) : soft.Id;
             m_server.Events<UciPhoneEvents>(User, this).newSoftPhoneRegisteredEvent(new SoftPhoneRegistrationInfo(sipUserId));

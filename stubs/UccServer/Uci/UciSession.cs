@@ -1,5 +1,7 @@
 // Stand-in for the UC server's side of one UCI connection: login, subscriptions, and the request interfaces of the
 // stubs/Uci client library, each answered from ServerState (the requests themselves are in *Requests.cs).
+// UciSoftPhoneLicenseRequests is offered only to users holding the soft phone licence, which no user has until the
+// message {"op":"softPhoneLicense","args":[true]} on a UCI connection of that user grants it ([false] takes it back).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -120,6 +122,8 @@ namespace UccServer
             switch (op)
             {
                 case "providesRequests":
+                    if (iface == nameof(UciSoftPhoneLicenseRequests))
+                        return m_state.SoftPhoneLicensed.Contains(User);
                     return GetType().GetInterfaces().Any(i => i.Name == iface);
                 case "providesEvents":
                     return Wire.Interface(Wire.EventsNamespace, iface) != null;
@@ -137,6 +141,12 @@ namespace UccServer
                     if ((string)message["method"] != "answer")
                         throw new InvalidOperationException("unknown device action " + message["method"]);
                     Pbx.Answer(User, (string)message["args"][0]);
+                    return true;
+                case "softPhoneLicense":
+                    if ((bool)message["args"][0])
+                        m_state.SoftPhoneLicensed.Add(User);
+                    else
+                        m_state.SoftPhoneLicensed.Remove(User);
                     return true;
                 case "call":
                     Type type = Wire.Interface(Wire.RequestsNamespace, iface);
