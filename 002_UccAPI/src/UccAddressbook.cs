@@ -136,6 +136,13 @@ namespace UccAPI
 		public string BlockName { get; set; }
 
 		/// <summary>
+		/// The server names a block by its resource key (e.g. "de.fensavex.cyteren.addressbook.block.phone"),
+		/// so the name is the key the client looks the translated name up with.
+		/// </summary>
+		[IgnoreDataMember]
+		public string BlockResourceKey => BlockName;
+
+		/// <summary>
 		/// When the backing list is null, the getter returns a new list each time, so items added
 		/// to it are lost.
 		/// </summary>

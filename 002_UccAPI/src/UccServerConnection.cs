@@ -802,6 +802,18 @@ namespace UccAPI
             return ChatClient.CreateOrJoinPersistentMultiUserChat(roomName, rosterGroupName, true);
         }
 
+        /// <summary>Sends the text to the peer(s) of the session; returns the message id, empty when not sent.</summary>
+        public string SendChatMessageToSession(string sessionId, string messageText)
+        {
+            return ChatClient.SendChatMessageToSession(sessionId, messageText, true);
+        }
+
+        /// <summary>Leaves the session; a multi-user chat is left on the server too.</summary>
+        public void LeaveChatSession(string sessionId)
+        {
+            ChatClient.LeaveChatSessionAsync(sessionId);
+        }
+
         public bool HasChatHistory(string jabberId)
         {
             return ChatClient.ChatHistoryManager.GetChatHistoryBuddyByJabberId(jabberId) != null;

@@ -1,0 +1,9 @@
+namespace UcClient
+{
+	/// <summary>
+	/// The buttons of the quick-access bar that open the panels; the bar declares its values.
+	/// </summary>
+	internal enum QabWindowsButtons
+	{
+	}
+}
