@@ -20,11 +20,12 @@ namespace UcClient
 	}
 
 	/// <summary>
-	/// Searches the address book for what is typed into a text box (at least two characters,
-	/// not only digits) and offers the numbers of the contacts found in a menu below the box.
-	/// A picked number is reported by MenuItemClickEventHandler with the ItemClickEventArgs of the
-	/// item, whose Tag is the number; a picked busy lamp field by FunctionKeyPressEventHandler with
-	/// the field as sender.
+	/// Searches the chat contacts and the address book for what is typed into a text box (at
+	/// least two characters, not only digits) and offers what it found in a menu below the box:
+	/// the contacts' busy lamp fields first, then the numbers of the address book's contacts.
+	/// A picked field is reported by FunctionKeyPressEventHandler with the field as sender, a
+	/// picked number by MenuItemClickEventHandler with the ItemClickEventArgs of the item, whose
+	/// Tag is the number.
 	/// </summary>
 	internal class ContactSearchController : IDisposable
 	{
@@ -37,6 +38,8 @@ namespace UcClient
 		readonly BarManager m_barManager;
 		readonly ContactSearchUseCase m_useCase;
 		readonly Timer m_timer = new Timer { Interval = 400 };
+		readonly FormMain m_mainForm;
+		readonly List<WidgetBusyLampField> m_blfs = new List<WidgetBusyLampField>();
 		string m_searchTerm = string.Empty;
 
 		static NLog.Logger m_logger = NLog.LogManager.GetCurrentClassLogger();
@@ -50,6 +53,7 @@ namespace UcClient
 			m_owner = owner;
 			m_textEdit = textEdit;
 			m_serverConnection = serverConnection;
+			m_mainForm = mainForm;
 			m_barManager = barManager;
 			m_useCase = useCase;
 
@@ -61,6 +65,16 @@ namespace UcClient
 		{
 			m_textEdit.TextChanged -= TextEdit_TextChanged;
 			m_timer.Dispose();
+			DisposeBlfs();
+		}
+
+		void DisposeBlfs()
+		{
+			foreach (WidgetBusyLampField blf in m_blfs)
+			{
+				blf.Dispose();
+			}
+			m_blfs.Clear();
 		}
 
 		void TextEdit_TextChanged(object sender, EventArgs e)
@@ -96,9 +110,13 @@ namespace UcClient
 		void OnSummaryReceived(string tagId, string searchTerm, List<UccAddressbookAttribute> summaryAttributes, List<UccAddressbookAttribute> phoneNumberAttributes,
 			List<UccAddressbookEntrySummary> contactSummaries, Exception ex, int errorCode, string errorMessage)
 		{
-			if (ex != null || contactSummaries == null || m_owner.IsDisposed || !m_owner.IsHandleCreated)
+			if (m_owner.IsDisposed || !m_owner.IsHandleCreated)
 			{
 				return;
+			}
+			if (ex != null || contactSummaries == null)
+			{
+				contactSummaries = new List<UccAddressbookEntrySummary>();
 			}
 			m_owner.BeginInvoke(new MethodInvoker(() => ShowResults(searchTerm, contactSummaries)));
 		}
@@ -110,7 +128,18 @@ namespace UcClient
 				return;
 			}
 
+			DisposeBlfs();
 			PopUpMenuEx menu = new PopUpMenuEx(m_barManager, true);
+			foreach (UccFunctionKey functionKey in m_serverConnection.FindFunctionKeysByName(searchTerm).Take(MaxResults))
+			{
+				WidgetBusyLampField blf = new WidgetBusyLampField(functionKey, m_serverConnection, m_mainForm, m_barManager, BlfVisualizationType.BlfChatBubble);
+				m_blfs.Add(blf);
+				BarButtonItem item = new BarButtonItem(m_barManager, functionKey.Name);
+				item.Glyph = blf.RenderBitmap(false);
+				item.Tag = blf;
+				item.ItemClick += BlfItem_ItemClick;
+				menu.AddItem(item);
+			}
 			foreach (UccAddressbookEntrySummary contact in contactSummaries)
 			{
 				string name = string.Join(" ", contact.SummaryValues.Where(v => !string.IsNullOrEmpty(v)));
@@ -127,6 +156,14 @@ namespace UcClient
 				return;
 			}
 			menu.ShowPopup(m_barManager, m_textEdit.PointToScreen(new Point(0, m_textEdit.Height)));
+		}
+
+		void BlfItem_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			if (e.Item.Tag is WidgetBusyLampField blf)
+			{
+				FunctionKeyPressEventHandler?.Invoke(blf, EventArgs.Empty);
+			}
 		}
 
 		void Item_ItemClick(object sender, ItemClickEventArgs e)

@@ -160,6 +160,7 @@ namespace UcClient
 
 		protected void UnInitializeDragDrop(bool includeChildControls)
 		{
+			m_includeChildControls = includeChildControls;
 			AllowDrop = false;
 			HookControl(this, false);
 		}

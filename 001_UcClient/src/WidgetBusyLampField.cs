@@ -12,7 +12,7 @@ namespace UcClient
 	/// </summary>
 	public enum BlfVisualizationType
 	{
-		/// <summary>The picture beside a chat bubble.</summary>
+		/// <summary>The small picture, as beside a chat bubble.</summary>
 		BlfChatBubble
 	}
 
@@ -38,6 +38,7 @@ namespace UcClient
 		Control m_popUpControl;
 		Rectangle m_popUpScreenRect;
 		bool m_isInfoPopUpShown;
+		bool m_isMouseOver;
 
 		static NLog.Logger m_logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -50,8 +51,9 @@ namespace UcClient
 			Size = UccSkinManager.UpScaleSize(42, 36);
 			SetFunctionKey(functionKey);
 
+			MouseEnter += (sender, e) => { m_isMouseOver = true; Invalidate(); };
 			MouseMove += OnMouseMove;
-			MouseLeave += (sender, e) => HidePopUps();
+			MouseLeave += (sender, e) => { m_isMouseOver = false; HidePopUps(); Invalidate(); };
 			MouseDoubleClick += WidgetBusyLampField_DoubleClick;
 			MouseUp += WidgetBusyLampField_MouseUp;
 			Disposed += (sender, e) => m_avatar?.Dispose();
@@ -139,7 +141,7 @@ namespace UcClient
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			PaintField(e.Graphics, ClientRectangle, ClientRectangle.Contains(PointToClient(MousePosition)));
+			PaintField(e.Graphics, ClientRectangle, m_isMouseOver);
 		}
 
 		/// <summary>
@@ -165,10 +167,6 @@ namespace UcClient
 			Point location = control.PointToClient(new Point(screenRect.Left, screenRect.Bottom));
 			m_infoPopUp.Show(GetInfoText(), control, location);
 			m_isInfoPopUpShown = true;
-			if (m_popUpControl == null)
-			{
-				Invalidate();
-			}
 		}
 
 		internal void HidePopUps()
@@ -179,10 +177,6 @@ namespace UcClient
 			}
 			m_infoPopUp.Hide(m_popUpControl ?? this);
 			m_isInfoPopUpShown = false;
-			if (m_popUpControl == null)
-			{
-				Invalidate();
-			}
 		}
 
 		string GetInfoText()

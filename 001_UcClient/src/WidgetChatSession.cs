@@ -423,16 +423,17 @@ namespace UcClient
 			m_serverConnection.SearchFunctionKeysByJabberIdAsync(jabberId, searchId, true);
 		}
 
-		/// <summary>Search results come from the event queue's thread; they are handled on the UI thread.</summary>
+		/// <summary>Search results come on the event queue's thread; they are handled on the UI thread.</summary>
 		void OnUccEventQueueEvent(UccEventBase uccEvent)
 		{
-			if (!(uccEvent is UccSearchFunctionKeyAsyncEvent searchEvent) || IsDisposed || !IsHandleCreated)
+			if (!(uccEvent is UccSearchFunctionKeyAsyncEvent searchEvent) || IsDisposed)
 			{
 				return;
 			}
 			try
 			{
-				BeginInvoke(new MethodInvoker(() => OnSearchResult(searchEvent.SearchResult)));
+				// The main window has a handle for sure; a session in a tab never shown has none.
+				m_mainForm.BeginInvoke(new MethodInvoker(() => OnSearchResult(searchEvent.SearchResult)));
 			}
 			catch (Exception ex)
 			{
@@ -442,7 +443,7 @@ namespace UcClient
 
 		void OnSearchResult(UccFunctionKeySearchResult searchResult)
 		{
-			if (searchResult == null || !m_searchIdToJabberId.TryGetValue(searchResult.SearchId, out string jabberId))
+			if (IsDisposed || searchResult == null || !m_searchIdToJabberId.TryGetValue(searchResult.SearchId, out string jabberId))
 			{
 				return;
 			}

@@ -101,6 +101,17 @@ namespace UccAPI
             }
         }
 
+        /// <summary>
+        /// The contacts whose name contains the text, case ignored.
+        /// </summary>
+        internal List<UccRosterEntry> GetRosterEntriesForDisplayNamePart(string text)
+        {
+            lock (m_rosterLock)
+            {
+                return m_entries.Values.Where(e => !string.IsNullOrEmpty(e.DisplayName) && e.DisplayName.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            }
+        }
+
         internal bool IsKnownJabberId(string jabberId)
         {
             return GetRosterEntryForJabberId(jabberId) != null;

@@ -875,6 +875,30 @@ namespace UccAPI
             }, nameof(SearchFunctionKeysByJabberIdAsync));
         }
 
+        /// <summary>
+        /// The function keys of the chat contacts whose name contains the text, from the roster.
+        /// </summary>
+        public List<UccFunctionKey> FindFunctionKeysByName(string text)
+        {
+            var functionKeys = new List<UccFunctionKey>();
+            if (string.IsNullOrEmpty(text))
+            {
+                return functionKeys;
+            }
+            foreach (var rosterEntry in ChatClient.RosterManager.GetRosterEntriesForDisplayNamePart(text))
+            {
+                var bareJabberId = UccUtils.RemoveResourceFromJabberId(rosterEntry.JabberId);
+                functionKeys.Add(new UccFunctionKey
+                {
+                    Id = UccUtils.GetUserIdFromJabberId(bareJabberId),
+                    KeyType = UccFunctionKeyType.UCCFunctionKeyPersonal,
+                    Name = rosterEntry.DisplayName,
+                    JabberId = bareJabberId
+                });
+            }
+            return functionKeys;
+        }
+
         /// <summary>No more results for this search.</summary>
         public void TerminateSearchRequest(string searchId)
         {
