@@ -121,7 +121,6 @@ namespace UccAPI
 		internal UccAddressbookEntryBlock(UccAddressbookEntryBlock block)
 		{
 			BlockName = block.BlockName;
-			BlockResourceKey = block.BlockResourceKey;
 
 			m_blockAttributes = new List<UccAddressbookAttribute>();
 			if (block.BlockAttributes != null)
@@ -137,11 +136,11 @@ namespace UccAPI
 		public string BlockName { get; set; }
 
 		/// <summary>
-		/// Key of the block's localized name (e.g. de.fensavex.cyteren.addressbook.block.xxx), if
-		/// the block has one.
+		/// The server names a block by its resource key (e.g. "de.fensavex.cyteren.addressbook.block.phone"),
+		/// so the name is the key the client looks the translated name up with.
 		/// </summary>
-		[DataMember]
-		public string BlockResourceKey { get; set; }
+		[IgnoreDataMember]
+		public string BlockResourceKey => BlockName;
 
 		/// <summary>
 		/// When the backing list is null, the getter returns a new list each time, so items added

@@ -802,6 +802,18 @@ namespace UccAPI
             return ChatClient.CreateOrJoinPersistentMultiUserChat(roomName, rosterGroupName, true);
         }
 
+        /// <summary>Sends the text to the peer(s) of the session; returns the message id, empty when not sent.</summary>
+        public string SendChatMessageToSession(string sessionId, string messageText)
+        {
+            return ChatClient.SendChatMessageToSession(sessionId, messageText, true);
+        }
+
+        /// <summary>Leaves the session; a multi-user chat is left on the server too.</summary>
+        public void LeaveChatSession(string sessionId)
+        {
+            ChatClient.LeaveChatSessionAsync(sessionId);
+        }
+
         public bool HasChatHistory(string jabberId)
         {
             return ChatClient.ChatHistoryManager.GetChatHistoryBuddyByJabberId(jabberId) != null;
@@ -861,6 +873,30 @@ namespace UccAPI
                 }
                 EventQueue.Enqueue(new UccSearchFunctionKeyAsyncEvent(new UccFunctionKeySearchResult(searchId, functionKeys)));
             }, nameof(SearchFunctionKeysByJabberIdAsync));
+        }
+
+        /// <summary>
+        /// The function keys of the chat contacts whose name contains the text, from the roster.
+        /// </summary>
+        public List<UccFunctionKey> FindFunctionKeysByName(string text)
+        {
+            var functionKeys = new List<UccFunctionKey>();
+            if (string.IsNullOrEmpty(text))
+            {
+                return functionKeys;
+            }
+            foreach (var rosterEntry in ChatClient.RosterManager.GetRosterEntriesForDisplayNamePart(text))
+            {
+                var bareJabberId = UccUtils.RemoveResourceFromJabberId(rosterEntry.JabberId);
+                functionKeys.Add(new UccFunctionKey
+                {
+                    Id = UccUtils.GetUserIdFromJabberId(bareJabberId),
+                    KeyType = UccFunctionKeyType.UCCFunctionKeyPersonal,
+                    Name = rosterEntry.DisplayName,
+                    JabberId = bareJabberId
+                });
+            }
+            return functionKeys;
         }
 
         /// <summary>No more results for this search.</summary>
