@@ -188,6 +188,14 @@ namespace UcClient
             }
         }
 
+        /// <summary>The border of the client's dialogs: fixed, without minimize and maximize boxes.</summary>
+        internal static void ConfigureFormBorder(Form form)
+        {
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.MinimizeBox = false;
+            form.MaximizeBox = false;
+        }
+
         private void FormMain_Load(object sender, EventArgs e)
         {
             m_logger.Trace("");
@@ -351,7 +359,7 @@ namespace UcClient
         {
             try
             {
-                Process.Start(UccUtils.GetString("DocumentationUrl"));
+                Process.Start(Settings.Default.NetworkHost.Length == 0 ? "about:blank" : "http://" + Settings.Default.NetworkHost + "/");
             }
             catch (Exception ex)
             {

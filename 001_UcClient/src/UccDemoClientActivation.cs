@@ -20,7 +20,8 @@ namespace UcClient
         public static bool GetLoginCredentialsFromDemoActivationCode(UccConnectionSettings connectionSettings,
             out bool resetLocalSettings, out bool resetFavorites, out int activationError, out string activationErrorMessage)
         {
-            resetLocalSettings = false;
+            // Without an activation the connection is still unknown, so the login dialog asks for it.
+            resetLocalSettings = true;
             resetFavorites = false;
 
             m_logger.Info("No demo activation code found");
