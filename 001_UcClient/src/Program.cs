@@ -22,6 +22,7 @@ using UccNlog;
 using UccSettingsUtils;
 using UccWrapper;
 using UccWrapper.UccServiceReference;
+using UccPhoneNumberSource = UccWrapper.UccServiceReference.UccPhoneNumberSource;
 
 namespace UcClient {
     internal static class Program {
