@@ -23,7 +23,7 @@ namespace UcClient
             RedirectionsWidget = new QabRedirectionsWidget();
             m_panel.Controls.AddRange(new Control[] { OwnPresenceWidget, DialWidget, WindowsWidget, RedirectionsWidget });
             Controls.Add(m_panel);
-            Height = 40;
+            Height = 64;
         }
 
         public BarManager BarManager { get; set; }

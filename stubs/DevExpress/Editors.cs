@@ -40,6 +40,21 @@ namespace DevExpress.XtraEditors
 
         public FormIconOptions IconOptions { get; }
 
+        /// <summary>
+        /// The form's DPI. Mono's Control lacks DeviceDpi (a .NET 4.7 member), so it is read from
+        /// the form's graphics.
+        /// </summary>
+        public new int DeviceDpi
+        {
+            get
+            {
+                using (var graphics = CreateGraphics())
+                {
+                    return (int)graphics.DpiX;
+                }
+            }
+        }
+
         /// <summary>WinForms draws the border itself; the chosen effect is kept.</summary>
         public FormBorderEffect FormBorderEffect { get; set; }
     }
