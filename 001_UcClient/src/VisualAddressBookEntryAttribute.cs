@@ -138,7 +138,7 @@ namespace UcClient
 				}
 			}
 
-			m_errorProvider.SetError(m_textBoxValue, valid ? string.Empty : UccUtils.GetString("AddressbookEntryInvalidValue"));
+			m_errorProvider.SetError(m_textBoxValue, valid ? string.Empty : string.Format(UccUtils.GetString("AddressbookEntryInvalidValue"), m_label.Text));
 			if (valid)
 			{
 				m_attribute.Value = value;

@@ -199,10 +199,16 @@ namespace UccServer
             }
         }
 
+        private static readonly string[] NameKeys = { "NAME", "SURNAME", "FIRST_NAME", "LAST_NAME", "firstName", "lastName" };
+
         // A contact in a private folder belongs to that folder's owner, any other contact is public. Only the scheme's
-        // attributes are kept, and a write replaces all of them.
+        // attributes are kept, and a write replaces all of them. A contact without a value in any of the scheme's name
+        // attributes (first or last name) is refused with 400 and left as it was.
         private void Apply(RestContact contact, ContactBody body, User me)
         {
+            HashSet<string> nameAttributes = new HashSet<string>(m_book.Blocks.SelectMany(b => b.Attributes).Where(a => NameKeys.Contains(a.DisplayKey)).Select(a => a.Name));
+            if (!body.Blocks.SelectMany(b => b.Attributes).Any(a => nameAttributes.Contains(a.Name) && !string.IsNullOrWhiteSpace(a.Value)))
+                throw new RestError(400, "A contact needs a first or last name");
             List<RestTag> tags = TagsOf(me);
             contact.Tags = body.Tags.Select(t => t.Id).Where(id => id != "users" && tags.Any(x => x.Id == id)).Distinct().ToList();
             contact.Owner = tags.Where(t => !string.IsNullOrEmpty(t.Owner) && contact.Tags.Contains(t.Id)).Select(t => t.Owner).FirstOrDefault();
