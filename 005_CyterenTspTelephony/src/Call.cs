@@ -8,7 +8,7 @@ namespace Cyteren.Tsp.Telephony
     /// One telephony call: its TAPI handle, state and party information. Property setters collect
     /// changed-info bits that SignalInfo later reports to TAPI in one event.
     /// </summary>
-    internal class Call
+    internal partial class Call
     {
         private CallOrigin m_Origin;
         private CallState m_State;

@@ -48,6 +48,23 @@ namespace Cyteren.Tsp.Telephony
             return CreateNewCall(newCallHandle, callId, origin, tapiCallHandle, line);
         }
 
+        public unsafe Call CreateNewCall(string callId, CallOrigin origin, IntPtr tapiCallHandle, Line line)
+        {
+            return CreateNewCall(callId, origin, (HTAPICALL__*)tapiCallHandle, line);
+        }
+
+        /// <summary>
+        /// A call TAPI did not place: TAPI is asked for its handle of the new call (LINE_NEWCALL)
+        /// before the call object is made.
+        /// </summary>
+        public unsafe Call CreateNewIncomingCall(string callId, CallOrigin origin, Line line)
+        {
+            IntPtr newCallHandle = GetNewCallHandle();
+            HTAPICALL__* tapiCallHandle = null;
+            GetNewTapiCallHandle(newCallHandle, &tapiCallHandle, line);
+            return CreateNewCall(newCallHandle, callId, origin, tapiCallHandle, line);
+        }
+
         private unsafe Call CreateNewCall(IntPtr callHandle, string callId, CallOrigin origin, HTAPICALL__* tapiCallHandle, Line line)
         {
             // Settings are copied into each call, so registry changes only reach calls made after

@@ -1349,7 +1349,7 @@ namespace Cyteren.Tsp.Telephony
         /// <param name="digit">DTMF digit</param>
         /// <returns>0 on success, otherwise a TAPI error code
         /// </returns>
-        public int GenerateDigits(Call call, uint param1, string digit)
+        public unsafe int GenerateDigits(Call call, uint param1, string digit)
         {
             Exception exception = null;
 

@@ -12,7 +12,7 @@ namespace Cyteren.Tsp.Telephony
     /// Keeps one line per registered user in multiline mode, otherwise a single line; every lookup
     /// and update holds the lock on this instance.
     /// </summary>
-    internal class LineManager : MarshalByRefObject, IUccClientRegistryCallback, IDisposable
+    internal partial class LineManager : MarshalByRefObject, IUccClientRegistryCallback, IDisposable
     {
         /// <summary>
         /// Every added line is keyed here by handle, which makes this the source for GetNumLines

@@ -197,6 +197,24 @@ namespace UccWrapper.UccServiceReference
 
         [DataMember]
         public DateTime ConnectedTimestamp { get; set; }
+
+        [DataMember]
+        public string PeerNumberTapi { get; set; }
+
+        [DataMember]
+        public string OwnNumberTapi { get; set; }
+
+        [DataMember]
+        public string OwnName { get; set; }
+
+        [DataMember]
+        public string ForwarderNumberTapi { get; set; }
+
+        [DataMember]
+        public string ForwarderName { get; set; }
+
+        [DataMember]
+        public UccForwardType ForwardType { get; set; }
     }
 
     [DataContract(Name = "UccCallListEntry", Namespace = "http://cyteren/UccClient")]
