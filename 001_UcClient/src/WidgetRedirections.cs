@@ -71,6 +71,11 @@ namespace UcClient
                     row.RedirectionChanged += OnRedirectionChanged;
                     panel.Controls.Add(row);
                 }
+                // The voicemail destination offers the user's mailboxes.
+                if (redirection.Mailboxes.Count == 0)
+                {
+                    redirection.Mailboxes = m_serverConnection.PhoneClient.GetMailboxes();
+                }
                 row.Redirection = redirection;
             }
         }

@@ -772,7 +772,7 @@ namespace UccAPI
             }
         }
 
-        internal List<UccMailbox> GetMailboxes()
+        public List<UccMailbox> GetMailboxes()
         {
             // A copy is returned so callers cannot change the cache.
             return new List<UccMailbox>(m_mailboxInfos);
