@@ -161,6 +161,7 @@ namespace UcClient
             widgetQuickAccessBar.ServerConnection = m_serverConnection;
             dockPanelArea.BarManager = barManager;
             dockPanelArea.Initialize(m_serverConnection, this);
+            FaxQueue.Initialize(m_serverConnection);
         }
 
         internal UccServerConnection ServerConnection => m_serverConnection;

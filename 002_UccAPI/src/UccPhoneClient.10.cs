@@ -263,7 +263,7 @@ namespace UccAPI
         /// Returns an empty list rather than null when the requests object is missing, the server
         /// returns nothing, or any call throws.
         /// </summary>
-        internal List<UccVoicemailListEntry> GetVoicemailList(DateTime endDate, DateTime startDate, string mailboxFilter, UccVoicemailFolder folder, UccVoicemailListEntryProperties orderBy,
+        public List<UccVoicemailListEntry> GetVoicemailList(DateTime endDate, DateTime startDate, string mailboxFilter, UccVoicemailFolder folder, UccVoicemailListEntryProperties orderBy,
                                                                             UccOrderDirection orderDirection, int startOffset, int requestCount)
         {
             List<UccVoicemailListEntry> returnValue = new List<UccVoicemailListEntry>();
@@ -370,7 +370,7 @@ namespace UccAPI
         /// Runs through the sequential action queue so server modifications happen one at a time in
         /// call order.
         /// </summary>
-        internal void DeleteVoicemailListEntry(string voicemailId)
+        public void DeleteVoicemailListEntry(string voicemailId)
         {
             // enqueue
             EnqueueSequentialAction(delegate
@@ -447,7 +447,7 @@ namespace UccAPI
 
         }
 
-        internal void MoveVoicemailListEntry(string voicemailId, UccVoicemailFolder voicemailFolder)
+        public void MoveVoicemailListEntry(string voicemailId, UccVoicemailFolder voicemailFolder)
         {
             // enqueue
             EnqueueSequentialAction(delegate
@@ -615,7 +615,7 @@ namespace UccAPI
             }
         }
 
-        internal void CallMailboxWithPhone(string mailboxId, string phoneId)
+        public void CallMailboxWithPhone(string mailboxId, string phoneId)
         {
             // enqueue
             EnqueueSequentialAction(delegate
@@ -772,7 +772,7 @@ namespace UccAPI
             }
         }
 
-        internal List<UccMailbox> GetMailboxes()
+        public List<UccMailbox> GetMailboxes()
         {
             // A copy is returned so callers cannot change the cache.
             return new List<UccMailbox>(m_mailboxInfos);

@@ -420,7 +420,7 @@ namespace UccAPI
         /// Maps the client enums to UCI values; unknown values fall back to BOTH, startTime and
         /// DESCENDING. Returns an empty list when not connected or on any error, never null.
         /// </summary>
-        internal List<UccCallListEntry> GetCallList(
+        public List<UccCallListEntry> GetCallList(
             DateTime endDate, DateTime startDate, 
             UccCdrCallDirection direction, UccCdrCallResult callResult, 
             string groupId, 
@@ -637,7 +637,7 @@ namespace UccAPI
         /// <summary>
         /// Queued so deletes run in order with the other call list actions.
         /// </summary>
-        internal void DeleteCallListEntry(string cdrId)
+        public void DeleteCallListEntry(string cdrId)
         {
             EnqueueSequentialAction(() =>
             {

@@ -23,7 +23,7 @@ namespace UccAPI
         de.cyteren.integration.uci.java.v30.messages.events.UciCcbsCallEvents,
         de.cyteren.integration.uci.java.v30.messages.events.UciMonitorListEvents
     {
-        internal List<UccFaxListEntry> GetFaxList(DateTime endDate, DateTime startDate, UccFaxFolder folder, string groupRestriction, UccFaxListEntryProperties orderBy, UccOrderDirection orderDirection, int startOffset, int requestCount)
+        public List<UccFaxListEntry> GetFaxList(DateTime endDate, DateTime startDate, UccFaxFolder folder, string groupRestriction, UccFaxListEntryProperties orderBy, UccOrderDirection orderDirection, int startOffset, int requestCount)
         {
             List<UccFaxListEntry> retList = new List<UccFaxListEntry>();
 
@@ -130,7 +130,7 @@ namespace UccAPI
             return retList;
         }
 
-        internal void DeleteFaxListEntry(string faxEntryId)
+        public void DeleteFaxListEntry(string faxEntryId)
         {
             // Queued onto the sequential action processor, so deletes and moves run one at a time
             // in the order they were requested. The caller gets no result or error back.
@@ -218,7 +218,7 @@ namespace UccAPI
             }
         }
 
-        internal void MoveFaxListEntry(string faxId, UccFaxFolder faxFolder)
+        public void MoveFaxListEntry(string faxId, UccFaxFolder faxFolder)
         {
             EnqueueSequentialAction(() =>
             {
@@ -409,7 +409,7 @@ namespace UccAPI
         // Parameter: faxId
         // Returns: Nothing
         // Shows Fax in default viewer (e.g. pdf reader)
-        internal void ShowFaxAsync(string faxId)
+        public void ShowFaxAsync(string faxId)
         {
             m_logger.Trace("");
 
@@ -656,7 +656,7 @@ namespace UccAPI
         /// the number is empty after cleaning, when not connected, when the PDF is missing or zero
         /// bytes, or when the send throws.
         /// </summary>
-        internal string SendFax(string faxNumber, string newFaxId, string textFileName, string pdfFileName, bool deletePdfAfterSent)
+        public string SendFax(string faxNumber, string newFaxId, string textFileName, string pdfFileName, bool deletePdfAfterSent)
         {
             m_logger.Info("SendFax to {0}. ID: {1}, text file: {2}, pdf file: {3}, delete after sent: {4}", faxNumber, newFaxId, textFileName, pdfFileName, deletePdfAfterSent);
 
@@ -969,7 +969,7 @@ namespace UccAPI
             }
         }
 
-        internal List<UccMonitorListEntry> GetMonitorList(DateTime endDate, DateTime startDate, UccMonitorListEntryProperties orderBy, UccOrderDirection orderDirection, int startOffset, int requestCount)
+        public List<UccMonitorListEntry> GetMonitorList(DateTime endDate, DateTime startDate, UccMonitorListEntryProperties orderBy, UccOrderDirection orderDirection, int startOffset, int requestCount)
         {
             List<UccMonitorListEntry> retList = new List<UccMonitorListEntry>();
 
@@ -1053,7 +1053,7 @@ namespace UccAPI
             return retList;
         }
 
-        internal void DeleteMonitorListEntry(string monitoringId)
+        public void DeleteMonitorListEntry(string monitoringId)
         {
             EnqueueSequentialAction(() =>
             {
