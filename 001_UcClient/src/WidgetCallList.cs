@@ -22,23 +22,31 @@ namespace UcClient
         public WidgetCallList(UccServerConnection serverConnection)
         {
             m_serverConnection = serverConnection;
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListDateTime"), Settings.Default.ColumnWidthCallerListDateTime);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListName"), Settings.Default.ColumnWidthCallerListName);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListNumber"), Settings.Default.ColumnWidthCallerListNumber);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListDuration"), Settings.Default.ColumnWidthCallerListDuration);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListOwnNumber"), Settings.Default.ColumnWidthCallerListOwnNumber);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListCalledGroup"), Settings.Default.ColumnWidthCallerListCalledGroup);
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListDateTime"), ColumnWidth(Settings.Default.ColumnWidthCallerListDateTime));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListName"), ColumnWidth(Settings.Default.ColumnWidthCallerListName));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListNumber"), ColumnWidth(Settings.Default.ColumnWidthCallerListNumber));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListDuration"), ColumnWidth(Settings.Default.ColumnWidthCallerListDuration));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListOwnNumber"), ColumnWidth(Settings.Default.ColumnWidthCallerListOwnNumber));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListCalledGroup"), ColumnWidth(Settings.Default.ColumnWidthCallerListCalledGroup));
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add(UccUtils.GetString("MenuCallBack"), null, (s, e) => CallBackSelected());
             menu.Items.Add(UccUtils.GetString("MenuDelete"), null, (s, e) => DeleteSelected());
             m_listView.ContextMenuStrip = menu;
             m_listView.DoubleClick += (s, e) => CallBackSelected();
             m_listView.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete) DeleteSelected(); };
+            // Mono leaves the column headers of a list filled while hidden undrawn until an EndUpdate redraws it.
+            m_listView.VisibleChanged += (s, e) => { m_listView.BeginUpdate(); m_listView.EndUpdate(); };
             Controls.Add(m_listView);
-            InitializeCallList();
+            Load += (s, e) => BeginInvoke(new MethodInvoker(InitializeCallList));
         }
 
         public WidgetTypes WidgetType => WidgetTypes.WidgetCallList;
+
+        /// <summary>A width of 0 (the settings' default) is one not saved yet: the column gets 120 pixels.</summary>
+        internal static int ColumnWidth(int savedWidth)
+        {
+            return savedWidth > 0 ? savedWidth : 120;
+        }
 
         internal ListView ListView => m_listView;
 

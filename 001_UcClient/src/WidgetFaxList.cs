@@ -21,10 +21,10 @@ namespace UcClient
         public WidgetFaxList(UccServerConnection serverConnection)
         {
             m_serverConnection = serverConnection;
-            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListDateTime"), Settings.Default.ColumnWidthFaxListDateTime);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListName"), Settings.Default.ColumnWidthFaxListName);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListNumber"), Settings.Default.ColumnWidthFaxListNumber);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListCalledGroup"), Settings.Default.ColumnWidthFaxListCalledGroup);
+            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListDateTime"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListDateTime));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListName"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListName));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListNumber"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListNumber));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListCalledGroup"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListCalledGroup));
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add(UccUtils.GetString("MenuShowFax"), null, (s, e) => ShowSelected());
             ToolStripMenuItem move = new ToolStripMenuItem(UccUtils.GetString("MenuMoveTo"));
@@ -37,8 +37,10 @@ namespace UcClient
             m_listView.ContextMenuStrip = menu;
             m_listView.DoubleClick += (s, e) => ShowSelected();
             m_listView.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete) DeleteSelected(); };
+            // Mono leaves the column headers of a list filled while hidden undrawn until an EndUpdate redraws it.
+            m_listView.VisibleChanged += (s, e) => { m_listView.BeginUpdate(); m_listView.EndUpdate(); };
             Controls.Add(m_listView);
-            InitializeFaxList();
+            Load += (s, e) => BeginInvoke(new MethodInvoker(InitializeFaxList));
         }
 
         public WidgetTypes WidgetType => WidgetTypes.WidgetFaxList;

@@ -26,11 +26,11 @@ namespace UcClient
         public WidgetVoicemailList(UccServerConnection serverConnection)
         {
             m_serverConnection = serverConnection;
-            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListDateTime"), Settings.Default.ColumnWidthVoicemailListDateTime);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListName"), Settings.Default.ColumnWidthVoicemailListName);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListNumber"), Settings.Default.ColumnWidthVoicemailListNumber);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListDuration"), Settings.Default.ColumnWidthVoicemailListDuration);
-            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListCalledGroup"), Settings.Default.ColumnWidthVoicemailListCalledGroup);
+            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListDateTime"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthVoicemailListDateTime));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListName"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthVoicemailListName));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListNumber"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthVoicemailListNumber));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListDuration"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthVoicemailListDuration));
+            m_listView.Columns.Add(UccUtils.GetString("ColumnVoicemailListCalledGroup"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthVoicemailListCalledGroup));
             for (int i = 0; i < 4; i++)
             {
                 m_listViewRecordings.Columns.Add(m_listView.Columns[i].Text, m_listView.Columns[i].Width);
@@ -53,6 +53,8 @@ namespace UcClient
                 listView.ContextMenuStrip = menu;
                 listView.DoubleClick += (s, e) => PlaySelected();
                 listView.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete) DeleteSelected(); };
+                // Mono leaves the column headers of a list filled while hidden undrawn until an EndUpdate redraws it.
+                listView.VisibleChanged += (s, e) => { ((ListView)s).BeginUpdate(); ((ListView)s).EndUpdate(); };
             }
 
             XtraTabPage pageVoicemails = new XtraTabPage { Text = UccUtils.GetString("TabVoicemails") };
@@ -63,7 +65,7 @@ namespace UcClient
             m_tabControl.TabPages.Add(pageRecordings);
             Controls.Add(m_tabControl);
             Controls.Add(m_labelPlayback);
-            InitializeVoicemailList();
+            Load += (s, e) => BeginInvoke(new MethodInvoker(InitializeVoicemailList));
         }
 
         public WidgetTypes WidgetType => WidgetTypes.WidgetVoicemailList;
