@@ -29,8 +29,8 @@ namespace UcClient
             m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListOwnNumber"), ColumnWidth(Settings.Default.ColumnWidthCallerListOwnNumber));
             m_listView.Columns.Add(UccUtils.GetString("ColumnCallerListCalledGroup"), ColumnWidth(Settings.Default.ColumnWidthCallerListCalledGroup));
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.Add(UccUtils.GetString("MenuCallBack"), null, (s, e) => CallBackSelected());
-            menu.Items.Add(UccUtils.GetString("MenuDelete"), null, (s, e) => DeleteSelected());
+            menu.Items.Add(UccUtils.GetString("ListMenuCallBack"), null, (s, e) => CallBackSelected());
+            menu.Items.Add(UccUtils.GetString("ListMenuDelete"), null, (s, e) => DeleteSelected());
             m_listView.ContextMenuStrip = menu;
             m_listView.DoubleClick += (s, e) => CallBackSelected();
             m_listView.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete) DeleteSelected(); };

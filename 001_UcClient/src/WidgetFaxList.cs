@@ -26,14 +26,14 @@ namespace UcClient
             m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListNumber"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListNumber));
             m_listView.Columns.Add(UccUtils.GetString("ColumnFaxListCalledGroup"), WidgetCallList.ColumnWidth(Settings.Default.ColumnWidthFaxListCalledGroup));
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.Add(UccUtils.GetString("MenuShowFax"), null, (s, e) => ShowSelected());
-            ToolStripMenuItem move = new ToolStripMenuItem(UccUtils.GetString("MenuMoveTo"));
+            menu.Items.Add(UccUtils.GetString("ListMenuShowFax"), null, (s, e) => ShowSelected());
+            ToolStripMenuItem move = new ToolStripMenuItem(UccUtils.GetString("ListMenuMoveTo"));
             foreach (UccFaxFolder folder in new[] { UccFaxFolder.FaxNew, UccFaxFolder.FaxOld, UccFaxFolder.FaxPrivate })
             {
                 move.DropDownItems.Add(UccUtils.GetString("Folder" + folder), null, (s, e) => MoveSelected(folder));
             }
             menu.Items.Add(move);
-            menu.Items.Add(UccUtils.GetString("MenuDelete"), null, (s, e) => DeleteSelected());
+            menu.Items.Add(UccUtils.GetString("ListMenuDelete"), null, (s, e) => DeleteSelected());
             m_listView.ContextMenuStrip = menu;
             m_listView.DoubleClick += (s, e) => ShowSelected();
             m_listView.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete) DeleteSelected(); };

@@ -37,16 +37,16 @@ namespace UcClient
             }
 
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.Add(UccUtils.GetString("MenuPlay"), null, (s, e) => PlaySelected());
-            menu.Items.Add(UccUtils.GetString("MenuStop"), null, (s, e) => m_serverConnection.PhoneClient.StopVoicemailPlayback(false));
-            ToolStripMenuItem move = new ToolStripMenuItem(UccUtils.GetString("MenuMoveTo"));
+            menu.Items.Add(UccUtils.GetString("ListMenuPlay"), null, (s, e) => PlaySelected());
+            menu.Items.Add(UccUtils.GetString("ListMenuStop"), null, (s, e) => m_serverConnection.PhoneClient.StopVoicemailPlayback(false));
+            ToolStripMenuItem move = new ToolStripMenuItem(UccUtils.GetString("ListMenuMoveTo"));
             foreach (UccVoicemailFolder folder in Enum.GetValues(typeof(UccVoicemailFolder)))
             {
                 move.DropDownItems.Add(UccUtils.GetString("Folder" + folder), null, (s, e) => MoveSelected(folder));
             }
             menu.Items.Add(move);
-            menu.Items.Add(UccUtils.GetString("MenuDelete"), null, (s, e) => DeleteSelected());
-            menu.Items.Add(UccUtils.GetString("MenuCallMailbox"), null, (s, e) => CallMailbox());
+            menu.Items.Add(UccUtils.GetString("ListMenuDelete"), null, (s, e) => DeleteSelected());
+            menu.Items.Add(UccUtils.GetString("ListMenuCallMailbox"), null, (s, e) => CallMailbox());
             menu.Opening += (s, e) => move.Enabled = m_tabControl.SelectedTabPageIndex == 0;
             foreach (ListView listView in new[] { m_listView, m_listViewRecordings })
             {
