@@ -238,7 +238,7 @@ namespace UcClient
 
             timerGarbageCollector.Start();
 
-            m_updateChecker = new UccUpdateChecker(string.Empty);
+            m_updateChecker = new UccUpdateChecker(Settings.Default.AutoUpdateCheckUrl);
             m_updateChecker.OnUpdateAvailable += OnUpdateAvailable;
             m_updateChecker.OnAutoUpdateDownloadFailed += OnAutoUpdateDownloadFailed;
             m_updateChecker.OnAutoUpdateDownloadAvailable += OnAutoUpdateDownloadAvailable;
@@ -372,11 +372,16 @@ namespace UcClient
             CheckForUpdates(true);
         }
 
-        private void barButtonItemErrorLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(0);
+        // Levels of NLogConfigurator.SetLogLevel: errors only, Info, everything (Trace, the default).
+        private const int LogLevelError = 1;
+        private const int LogLevelStandard = 3;
+        private const int LogLevelDebug = 5;
 
-        private void barCheckItemStandardLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(1);
+        private void barButtonItemErrorLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelError);
 
-        private void barCheckItemDebugLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(2);
+        private void barCheckItemStandardLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelStandard);
+
+        private void barCheckItemDebugLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelDebug);
 
         private void SetLogLevel(int logLevel)
         {
@@ -388,9 +393,9 @@ namespace UcClient
         private void ApplyLoggingConfiguration()
         {
             NLogConfigurator.SetLogLevel(Settings.Default.LogLevel);
-            barButtonItemErrorLogging.Checked = Settings.Default.LogLevel == 0;
-            barCheckItemStandardLogging.Checked = Settings.Default.LogLevel == 1;
-            barCheckItemDebugLogging.Checked = Settings.Default.LogLevel == 2;
+            barButtonItemErrorLogging.Checked = Settings.Default.LogLevel == LogLevelError;
+            barCheckItemStandardLogging.Checked = Settings.Default.LogLevel == LogLevelStandard;
+            barCheckItemDebugLogging.Checked = Settings.Default.LogLevel == LogLevelDebug;
         }
 
         private void barButtonSendLogFiles_ItemClick(object sender, ItemClickEventArgs e)
@@ -562,9 +567,10 @@ namespace UcClient
             barSubItemFunctions.Visibility = m_webLinks.Count != 0 ? BarItemVisibility.Always : BarItemVisibility.Never;
         }
 
+        /// <summary>Updates come from the update server the settings name.</summary>
         private bool IsAutoUpdateViaCyterenCdnInstalled()
         {
-            return Settings.Default.AutoUpdateEnabled;
+            return !string.IsNullOrEmpty(Settings.Default.AutoUpdateCheckUrl);
         }
 
         private void UpdateDefaultVideoQualityAndSize()

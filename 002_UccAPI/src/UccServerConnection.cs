@@ -112,7 +112,7 @@ namespace UccAPI
         /// <summary>Server host of the current or last session; empty before the first login.</summary>
         public string NetworkHost => m_connectionSettings?.NetworkHost ?? string.Empty;
 
-        /// <summary>The server does not report its version over these services: null means unknown.</summary>
+        /// <summary>The version the UCI server reported at login; null before it or when it gave none.</summary>
         public Version ServerVersion { get; private set; }
 
         public UccServerConnectionState ConnectionState()
@@ -236,6 +236,7 @@ namespace UccAPI
                 }
 
                 m_proxy = proxy;
+                ServerVersion = Version.TryParse(proxy.getServerVersion(), out Version serverVersion) ? serverVersion : null;
                 proxy.ConnectionClosed += OnUciConnectionClosed;
                 ReadPermissions(proxy);
 

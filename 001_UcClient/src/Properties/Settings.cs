@@ -185,6 +185,21 @@ namespace UcClient.Properties
             }
         }
 
+        /// <summary>The update server the client asks for newer builds (the UC server stand-in's on this machine).</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:7280/api/update")]
+        public string AutoUpdateCheckUrl
+        {
+            get
+            {
+                return ((string)(this["AutoUpdateCheckUrl"]));
+            }
+            set
+            {
+                this["AutoUpdateCheckUrl"] = value;
+            }
+        }
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string CallListGroupFilter

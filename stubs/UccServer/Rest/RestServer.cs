@@ -34,6 +34,7 @@ namespace UccServer
         public string[] Args;
         public NameValueCollection Query;
         public byte[] Body;
+        public Uri Url;
 
         public JToken Json
         {
@@ -100,6 +101,7 @@ namespace UccServer
             MapConferences();
             MapNumbers();
             MapGroupsAndFmc();
+            MapUpdates();
         }
 
         public void Start()
@@ -127,7 +129,7 @@ namespace UccServer
             object result;
             try
             {
-                var call = new RestCall { Query = request.QueryString };
+                var call = new RestCall { Query = request.QueryString, Url = request.Url };
                 using (var body = new MemoryStream())
                 {
                     request.InputStream.CopyTo(body);
@@ -162,7 +164,13 @@ namespace UccServer
             try
             {
                 context.Response.StatusCode = status;
-                if (result != null)
+                if (result is byte[] file)
+                {
+                    context.Response.ContentType = "application/octet-stream";
+                    context.Response.ContentLength64 = file.Length;
+                    context.Response.OutputStream.Write(file, 0, file.Length);
+                }
+                else if (result != null)
                 {
                     byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result, JsonSettings));
                     context.Response.ContentType = "application/json; charset=utf-8";

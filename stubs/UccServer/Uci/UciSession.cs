@@ -115,7 +115,8 @@ namespace UccServer
                 if (User == null)
                     throw new UciIllegalAccessException("wrong login or password");
                 Console.WriteLine("UCI login {0}", User.Login);
-                return true;
+                // The login answer reports the server's version (the update server offers clients for it).
+                return typeof(UciSession).Assembly.GetName().Version.ToString();
             }
             if (User == null)
                 throw new UciIllegalAccessException("not logged in");

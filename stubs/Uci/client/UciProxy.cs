@@ -29,6 +29,7 @@ namespace de.cyteren.integration.uci.v30.client
         private readonly Dictionary<Type, object> m_requests = new Dictionary<Type, object>();
         private long m_nextId;
         private volatile bool m_connected;
+        private string m_serverVersion;
 
         /// <summary>Raised once when the connection to the server is lost or closed.</summary>
         public event EventHandler ConnectionClosed;
@@ -47,7 +48,7 @@ namespace de.cyteren.integration.uci.v30.client
             new Thread(EventLoop) { IsBackground = true, Name = "UciProxy events" }.Start();
             try
             {
-                Send(new JObject { ["op"] = "login", ["args"] = new JArray(loginId, password) }, true);
+                m_serverVersion = (string)Send(new JObject { ["op"] = "login", ["args"] = new JArray(loginId, password) }, true);
             }
             catch
             {
@@ -57,6 +58,9 @@ namespace de.cyteren.integration.uci.v30.client
         }
 
         public bool isConnected() { return m_connected; }
+
+        /// <summary>The version the server reported at login.</summary>
+        public string getServerVersion() { return m_serverVersion; }
 
         public void close()
         {

@@ -1,0 +1,246 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Security;
+using System.Threading;
+using System.Windows.Forms;
+using NLog;
+using UccAPI;
+using UccNlog;
+using UcClient.Properties;
+using Xunit;
+
+namespace UcClient.Tests
+{
+   /// <summary>
+   /// The main window's settings, password and Help menu jobs, as a user runs them from the menus.
+   /// </summary>
+   public sealed class SettingsAndHelpTests
+   {
+      [Fact]
+      public void SettingChangedInTheSettingsDialogIsSavedAndApplied()
+      {
+         FormMain form = StartLoggedIn("alice", "alice123");
+         try
+         {
+            Later(form, "barButtonItemSettings_ItemClick", form, new DevExpress.XtraBars.ItemClickEventArgs(null));
+            FormSettings settings = WaitForForm<FormSettings>(form);
+            form.Invoke(new MethodInvoker(() =>
+            {
+               Controls<CheckBox>(settings).Single(box => box.Text == UccUtils.GetString("SettingsShowWindowTopmost")).Checked = true;
+               Controls<Button>(settings).Single(button => button.Text == UccUtils.GetString("ButtonOk")).PerformClick();
+            }));
+            ClientTestSupport.WaitUntil(() => (bool)form.Invoke(new Func<bool>(() => form.TopMost)), "the window is not topmost");
+            Settings.Default.ShowWindowTopmost = false;
+            UccSettingsUtils.UccSettingsLoader.LoadSettings(Settings.Default, "UccClient", "user.config");
+            Assert.True(Settings.Default.ShowWindowTopmost);
+         }
+         finally
+         {
+            Settings.Default.ShowWindowTopmost = false;
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
+      public void CarolChangesHerPasswordAndLogsInWithTheNewOne()
+      {
+         FormMain form = StartLoggedIn("carol", "carol123");
+         bool changed = false;
+         try
+         {
+            ChangePassword(form, "carol123", "carol-new", "carol-new");
+            Assert.Equal(UccUtils.GetString("MessageLoginWithNewPassword"), AnswerMessageBox(form, DialogResult.OK));
+            changed = true;
+            FormEnterPassword login = WaitForForm<FormEnterPassword>(form);
+            form.Invoke(new MethodInvoker(() => login.Password = "carol-new"));
+            Answer(form, login, DialogResult.OK);
+            ClientTestSupport.WaitUntil(() => form.TelephonyConnected && form.ServerConnection.ConnectionState() == UccServerConnectionState.Online, "carol is not logged in with the new password");
+         }
+         finally
+         {
+            if (changed)
+            {
+               var restored = new ManualResetEventSlim();
+               RestApiResult result = null;
+               form.ServerConnection.RestApiWrapper.ChangePasswordAsync("carol", Secure("carol-new"), Secure("carol123"), r => { result = r; restored.Set(); });
+               restored.Wait(ClientTestSupport.Timeout);
+               Assert.True(result != null && result.Succeeded, "carol's password is not put back");
+            }
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
+      public void PasswordChangeRefusesUnequalNewPasswordsAndAWrongOldPassword()
+      {
+         FormMain form = StartLoggedIn("carol", "carol123");
+         try
+         {
+            ChangePassword(form, "carol123", "carol-new", "carol-other");
+            Assert.Equal(UccUtils.GetString("MessagePasswordsDoNotMatch"), AnswerMessageBox(form, DialogResult.OK));
+            FormChangePassword dialog = WaitForForm<FormChangePassword>(form);
+            form.BeginInvoke(new MethodInvoker(() =>
+            {
+               SetField(dialog, "m_textBoxOldPassword", "wrong");
+               SetField(dialog, "m_textBoxConfirmPassword", "carol-new");
+               Controls<Button>(dialog).Single(button => button.Text == UccUtils.GetString("ButtonOk")).PerformClick();
+            }));
+            // The server's refusal comes back as the message before the dialog is offered again.
+            Assert.Contains("wrong login or password", AnswerMessageBox(form, DialogResult.OK));
+            dialog = WaitForForm<FormChangePassword>(form, d => d.OldPassword.Length == 0);
+            Answer(form, dialog, DialogResult.Cancel);
+            Answer(form, WaitForForm<FormEnterPassword>(form), DialogResult.Cancel);
+         }
+         finally
+         {
+            if (!form.IsDisposed)
+               ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
+      public void LoggingItemsSetNLogsLevelAndSendLogFilesWritesAZipWithTheLog()
+      {
+         FormMain form = StartLoggedIn("alice", "alice123");
+         try
+         {
+            ClientTestSupport.ClickMenuItem(form, "barButtonItemErrorLogging_ItemClick");
+            Assert.Equal(LogLevel.Error, LogManager.GlobalThreshold);
+            ClientTestSupport.ClickMenuItem(form, "barCheckItemStandardLogging_ItemClick");
+            Assert.Equal(LogLevel.Info, LogManager.GlobalThreshold);
+            ClientTestSupport.ClickMenuItem(form, "barCheckItemDebugLogging_ItemClick");
+            Assert.Equal(LogLevel.Trace, LogManager.GlobalThreshold);
+            LogManager.Flush();
+
+            string supportFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "UCC Client Support");
+            DateTime before = DateTime.Now.AddSeconds(-1);
+            ClientTestSupport.ClickMenuItem(form, "barButtonSendLogFiles_ItemClick");
+            string zip = Directory.GetFiles(supportFolder, "*.zip").Single(file => File.GetLastWriteTime(file) >= before);
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            {
+               Assert.Contains(archive.Entries, entry => entry.FullName.Replace('\\', '/').Contains("UccClient/logs/") && entry.Length > 0);
+            }
+            File.Delete(zip);
+         }
+         finally
+         {
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
+      public void CheckForUpdatesOffersTheUpdateServersNewerBuildOrSaysThereIsNone()
+      {
+         // The tests' build folder (not the shadow copy xunit runs), five levels below the worktree.
+         string updates = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(SettingsAndHelpTests).Assembly.CodeBase).LocalPath),
+            "../../../../../stubs/UccServer/bin/Debug/net48/updates"));
+         FormMain form = StartLoggedIn("alice", "alice123");
+         try
+         {
+            Later(form, "barButtonItemCheckForUpdate_ItemClick", form, new DevExpress.XtraBars.ItemClickEventArgs(null));
+            Assert.Equal(UccUtils.GetString("AutoUpdateMessageNoUpdateAvailable"), AnswerMessageBox(form, DialogResult.OK));
+
+            Directory.CreateDirectory(Path.Combine(updates, "99.1.0.0"));
+            File.WriteAllText(Path.Combine(updates, "99.1.0.0", "UcClientSetup.exe"), "setup");
+            Later(form, "barButtonItemCheckForUpdate_ItemClick", form, new DevExpress.XtraBars.ItemClickEventArgs(null));
+            FormAutoUpdate offer = WaitForForm<FormAutoUpdate>(form);
+            Assert.Equal("99.1.0.0", offer.UpdateVersion);
+            Answer(form, offer, DialogResult.Cancel);
+         }
+         finally
+         {
+            if (Directory.Exists(updates))
+               Directory.Delete(updates, true);
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      /// <summary>The client as Program.Main starts it, NLog first, logged in.</summary>
+      private static FormMain StartLoggedIn(string loginId, string password)
+      {
+         NLogConfigurator.Configure("UccClient", true, Settings.Default.MaxCountArchiveFiles);
+         ClientTestSupport.ProgramStart(loginId, password);
+         FormMain form = ClientTestSupport.RunMainWindow();
+         ClientTestSupport.WaitUntil(() => form.TelephonyConnected && form.ServerConnection.ConnectionState() == UccServerConnectionState.Online, loginId + " is not logged in");
+         return form;
+      }
+
+      /// <summary>Runs FormMain's password change as the server's "password expired" answer starts it.</summary>
+      private static void ChangePassword(FormMain form, string oldPassword, string newPassword, string confirmPassword)
+      {
+         Later(form, "PromptPasswordChangeAndLogin", 0, null);
+         AnswerMessageBox(form, DialogResult.OK);
+         FormChangePassword dialog = WaitForForm<FormChangePassword>(form);
+         // OK may open a message box: the click is not waited for.
+         form.BeginInvoke(new MethodInvoker(() =>
+         {
+            SetField(dialog, "m_textBoxOldPassword", oldPassword);
+            SetField(dialog, "m_textBoxNewPassword", newPassword);
+            SetField(dialog, "m_textBoxConfirmPassword", confirmPassword);
+            Controls<Button>(dialog).Single(button => button.Text == UccUtils.GetString("ButtonOk")).PerformClick();
+         }));
+      }
+
+      /// <summary>Calls a FormMain method on the GUI thread without waiting: it opens modal dialogs.</summary>
+      private static void Later(FormMain form, string method, params object[] args)
+      {
+         form.BeginInvoke(new MethodInvoker(() => typeof(FormMain).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args)));
+      }
+
+      /// <summary>Waits for the modal dialog; once it runs modal, it takes answers.</summary>
+      private static T WaitForForm<T>(FormMain form, Func<T, bool> match = null) where T : Form
+      {
+         T found = null;
+         ClientTestSupport.WaitUntil(() => (found = (T)form.Invoke(new Func<T>(() =>
+            Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal && (match == null || match(f)))))) != null, "no " + typeof(T).Name);
+         return found;
+      }
+
+      /// <summary>Closes the dialog with that result, again until it is gone.</summary>
+      private static void Answer(FormMain form, Form dialog, DialogResult answer)
+      {
+         ClientTestSupport.WaitUntil(() => (bool)form.Invoke(new Func<bool>(() =>
+         {
+            if (dialog.Visible)
+               dialog.DialogResult = answer;
+            return !dialog.Visible;
+         })), dialog.GetType().Name + " does not close");
+      }
+
+      /// <summary>Waits for the message box, answers it and returns its text.</summary>
+      private static string AnswerMessageBox(FormMain form, DialogResult answer)
+      {
+         Form box = WaitForForm<Form>(form, f => f.GetType().Name == "MessageBoxForm");
+         string text = (string)form.Invoke(new Func<string>(() => (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box)));
+         Answer(form, box, answer);
+         return text;
+      }
+
+      private static System.Collections.Generic.IEnumerable<T> Controls<T>(Control parent) where T : Control
+      {
+         foreach (Control child in parent.Controls)
+         {
+            if (child is T match)
+               yield return match;
+            foreach (T inner in Controls<T>(child))
+               yield return inner;
+         }
+      }
+
+      private static void SetField(Form dialog, string field, string text)
+      {
+         ((TextBox)dialog.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = text;
+      }
+
+      private static SecureString Secure(string text)
+      {
+         var secure = new SecureString();
+         foreach (char c in text)
+            secure.AppendChar(c);
+         return secure;
+      }
+   }
+}
