@@ -231,7 +231,16 @@ namespace UcClient
 
             ApplySkin();
             ApplyLoggingConfiguration();
-            dockPanelArea.RestorePanelLayout();
+            try
+            {
+                dockPanelArea.RestorePanelLayout();
+            }
+            catch (PanelLayoutCorruptException exc)
+            {
+                // As in WndProc: logged, the window starts with the panels opened so far, and
+                // closing it writes a new layout.
+                m_logger.ErrorException("Could not load panel layout. Layout file is corrupt", exc);
+            }
             UpdateWindowMenuCheckState();
             UpdateTrayIcon();
             SetWindowCaption(string.Empty);
@@ -492,9 +501,16 @@ namespace UcClient
             Text = string.IsNullOrEmpty(text) ? caption : caption + " - " + text;
         }
 
+        private System.Drawing.Icon m_trayIconLoggedOut;
+
+        /// <summary>The tray icon is the window's icon while telephony is logged in and a grey one otherwise.</summary>
         private void UpdateTrayIcon()
         {
-            notifyIconMain.Icon = Icon;
+            if (m_trayIconLoggedOut == null)
+            {
+                m_trayIconLoggedOut = System.Drawing.Icon.FromHandle(((System.Drawing.Bitmap)ToolStripRenderer.CreateDisabledImage(Icon.ToBitmap())).GetHicon());
+            }
+            notifyIconMain.Icon = m_uciConnected ? Icon : m_trayIconLoggedOut;
             notifyIconMain.Text = UccUtils.GetString(m_uciConnected ? "ConnectionStateLoggedIn" : "ConnectionStateLoggedOut");
         }
 
