@@ -337,6 +337,10 @@ namespace UcClient
         private void barButtonItemChatRooms_itemPress(object sender, ItemClickEventArgs e)
         {
             ShowChatManager(true, false);
+            using (FormChatRooms formChatRooms = new FormChatRooms(m_serverConnection))
+            {
+                formChatRooms.ShowDialog(this);
+            }
         }
 
         private void barButtonItemStartVideoMeeting_ItemClick(object sender, ItemClickEventArgs e)

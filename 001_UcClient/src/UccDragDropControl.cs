@@ -308,6 +308,29 @@ namespace UcClient
 			return null;
 		}
 
+		/// <summary>True when files from the file manager may be dropped here.</summary>
+		protected virtual bool CanDropFiles()
+		{
+			return false;
+		}
+
+		protected virtual void DropFiles(string[] filePaths)
+		{
+		}
+
+		/// <summary>This control or the nearest enclosing one that takes dropped files.</summary>
+		UccDragDropControl FindFileDropTarget()
+		{
+			for (Control control = this; control != null; control = control.Parent)
+			{
+				if (control is UccDragDropControl target && target.AllowDrop && target.CanDropFiles())
+				{
+					return target;
+				}
+			}
+			return null;
+		}
+
 		void Control_DragOver(object sender, DragEventArgs e)
 		{
 			e.Effect = DragDropEffects.None;
@@ -316,6 +339,10 @@ namespace UcClient
 			UccDragDropData data = e.Data.GetData(typeof(UccDragDropData)) as UccDragDropData;
 			if (data == null)
 			{
+				if (e.Data.GetDataPresent(DataFormats.FileDrop) && FindFileDropTarget() != null)
+				{
+					e.Effect = DragDropEffects.Copy & e.AllowedEffect;
+				}
 				return;
 			}
 
@@ -333,6 +360,11 @@ namespace UcClient
 			UccDragDropData data = e.Data.GetData(typeof(UccDragDropData)) as UccDragDropData;
 			if (data == null)
 			{
+				string[] filePaths = e.Data.GetData(DataFormats.FileDrop) as string[];
+				if (filePaths != null)
+				{
+					FindFileDropTarget()?.DropFiles(filePaths);
+				}
 				return;
 			}
 

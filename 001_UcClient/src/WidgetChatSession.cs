@@ -14,9 +14,10 @@ namespace UcClient
 	/// write below (Enter sends, Shift+Enter starts a new line). Consecutive messages of one
 	/// author share a bubble. The tab shows the peer's name and the count of messages not seen
 	/// yet. The pictures beside the bubbles are the busy lamp fields of the authors, looked up
-	/// by their chat address.
+	/// by their chat address. Files dropped on a 1:1 session are sent to the peer; the peer sees
+	/// while the box holds text that is not sent yet.
 	/// </summary>
-	public class WidgetChatSession : DevExpress.XtraEditors.XtraUserControl
+	public class WidgetChatSession : UccDragDropControl
 	{
 		public static readonly int LeftPadding = UccSkinManager.UpScale(4);
 		public static readonly int TopPadding = UccSkinManager.UpScale(4);
@@ -43,6 +44,8 @@ namespace UcClient
 
 		VisualChatMessage m_composingMessage;
 		string m_title = string.Empty;
+		string m_peerJabberId = string.Empty;
+		bool m_typing;
 		int m_countUnseenMessages;
 		bool m_isSelectedChatSession;
 
@@ -62,6 +65,7 @@ namespace UcClient
 			m_messagePanel.ClientSizeChanged += (sender, e) => CalculateLayout();
 			m_textBoxInput = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None };
 			m_textBoxInput.KeyDown += TextBoxInput_KeyDown;
+			m_textBoxInput.TextChanged += TextBoxInput_TextChanged;
 			m_splitContainer = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, FixedPanel = FixedPanel.Panel2 };
 			m_splitContainer.Panel1.Controls.Add(m_messagePanel);
 			m_splitContainer.Panel2.Controls.Add(m_textBoxInput);
@@ -70,11 +74,13 @@ namespace UcClient
 
 			m_serverConnection.EventQueue.AddEventHandler(OnUccEventQueueEvent, UccEventTypeFilter.FunctionKeys);
 			Disposed += WidgetChatSession_Disposed;
+			InitializeDragDrop(true);
 		}
 
 		void WidgetChatSession_Disposed(object sender, EventArgs e)
 		{
 			Disposed -= WidgetChatSession_Disposed;
+			UnInitializeDragDrop(true);
 			m_serverConnection.EventQueue.RemoveEventHandler(OnUccEventQueueEvent);
 			foreach (string searchId in m_searchIdToJabberId.Keys)
 			{
@@ -187,6 +193,46 @@ namespace UcClient
 			m_textBoxInput.Clear();
 		}
 
+		void TextBoxInput_TextChanged(object sender, EventArgs e)
+		{
+			bool typing = m_textBoxInput.TextLength > 0;
+			if (typing == m_typing)
+			{
+				return;
+			}
+			m_typing = typing;
+			m_serverConnection.ChatClient.SendTypingNotificationToSession(SessionId, typing);
+		}
+
+		protected override bool CanDropFiles()
+		{
+			return !IsMultiUserChat && m_peerJabberId.Length > 0;
+		}
+
+		protected override void DropFiles(string[] filePaths)
+		{
+			foreach (string filePath in filePaths)
+			{
+				m_serverConnection.SendFile(m_peerJabberId, filePath, string.Empty, false);
+			}
+		}
+
+		/// <summary>A contact dropped on a chat room is invited to it.</summary>
+		protected override bool CanDropHere(UccDragDropData uccDragDropData, Point mousePosClientCoordinates, ref UccDragDropEffect uccDragDropEffect)
+		{
+			if (!IsMultiUserChat || string.IsNullOrEmpty(uccDragDropData.JabberId) || uccDragDropData.IsSelfBlf || uccDragDropData.IsGroupBlf)
+			{
+				return false;
+			}
+			uccDragDropEffect = UccDragDropEffect.DragDropChat;
+			return true;
+		}
+
+		protected override void DropHere(UccDragDropData dragDropData, Point mousePosClientCoordinates, UccDragDropEffect uccDragDropEffect)
+		{
+			m_serverConnection.ChatClient.InviteToMultiUserChatSessionAsync(SessionId, dragDropData.JabberId, true);
+		}
+
 		#region Scrolling
 
 		internal void ScrollToLatestMessage()
@@ -267,6 +313,7 @@ namespace UcClient
 					}
 					if (!IsMultiUserChat)
 					{
+						m_peerJabberId = UccUtils.RemoveResourceFromJabberId(sessionEvent.JabberId ?? string.Empty);
 						GetBlf(sessionEvent.JabberId);
 					}
 					break;
@@ -284,7 +331,7 @@ namespace UcClient
 					{
 						m_composingMessage = CreateMessage(sessionEvent.JabberId, false);
 						m_composingMessage.SetDummyMessage(string.IsNullOrEmpty(sessionEvent.DisplayName) ? m_title : sessionEvent.DisplayName,
-							UccUtils.GetString("ChatMessagePeerIsTyping"));
+							string.Format(UccUtils.GetString("ChatMessagePeerIsTyping"), string.IsNullOrEmpty(sessionEvent.DisplayName) ? m_title : sessionEvent.DisplayName));
 						AddMessageControl(m_composingMessage);
 					}
 					break;

@@ -58,7 +58,7 @@ namespace UccAPI
         /// <summary>
         /// Stores chat messages
         /// </summary>
-        internal UccChatHistoryManager ChatHistoryManager;
+        public UccChatHistoryManager ChatHistoryManager;
 
         /// <summary>
         /// Manages the roster
@@ -702,7 +702,7 @@ namespace UccAPI
         /// <param name="presenceState">Own current presence state</param>
         /// <param name="priority">Own chat presence priority (-1..127)</param>
         /// <param name="presenceMessage">Own new presence message displayed in clients</param>
-        internal void SetOwnPresence(UccXmppPresenceState presenceState, int priority, string presenceMessage)
+        public void SetOwnPresence(UccXmppPresenceState presenceState, int priority, string presenceMessage)
         {
             m_ownPresenceState = presenceState;
             OwnPresencePriority = priority;
@@ -1468,7 +1468,7 @@ namespace UccAPI
 
         }
 
-        internal string CreateOrJoinPersistentMultiUserChat(string chatRoomName, string description, bool createIfNotExists)
+        public string CreateOrJoinPersistentMultiUserChat(string chatRoomName, string description, bool createIfNotExists)
         {
             var normalizedRoomName = UccUtils.RemoveInvalidCharactersFromChatRoomName(chatRoomName);
             m_logger.Info($"({chatRoomName} / {normalizedRoomName} , {description}, {createIfNotExists})");
@@ -1700,7 +1700,7 @@ namespace UccAPI
             return false;
         }
 
-        internal List<UccChatRoomInfo> GetPersistentMultiUserChatRooms()
+        public List<UccChatRoomInfo> GetPersistentMultiUserChatRooms()
         {
             var rooms = new List<UccChatRoomInfo>();
 
@@ -1826,7 +1826,7 @@ namespace UccAPI
             }
         }
 
-        internal void InviteToMultiUserChatSessionAsync(string sessionId, string jabberId, bool ignoreWhenAlreadyParticipant)
+        public void InviteToMultiUserChatSessionAsync(string sessionId, string jabberId, bool ignoreWhenAlreadyParticipant)
         {
             if (!IsChatAllowed)
             {
@@ -2106,7 +2106,7 @@ namespace UccAPI
             }
         }
 
-        internal void SendTypingNotificationToSession(string sessionId, bool typing)
+        public void SendTypingNotificationToSession(string sessionId, bool typing)
         {
             if (!IsChatAllowed)
             {
@@ -2619,7 +2619,7 @@ namespace UccAPI
         /// </summary>
         /// <param name="sessionId"></param>
         /// <returns></returns>
-        internal string GetJabberIdForSession(string sessionId)
+        public string GetJabberIdForSession(string sessionId)
         {
             UccChatSession chatSession = null;
             lock (m_jabberIdToChatSessions)

@@ -120,4 +120,16 @@ namespace UccAPI
         public string ResourceId { get; }
         public string LocalizedErrorMessage { get; }
     }
+
+    /// <summary>A contact of the roster changed its chat presence.</summary>
+    public class UccContactPresenceStateChangedEvent : UccEventBase
+    {
+        public UccContactPresenceStateChangedEvent(string jabberId)
+            : base(UccEventType.UccContactPresenceStateChangedEvent, UccEventTypeFilter.Buddy)
+        {
+            JabberId = jabberId;
+        }
+
+        public string JabberId { get; }
+    }
 }

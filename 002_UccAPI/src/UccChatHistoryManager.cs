@@ -15,7 +15,7 @@ namespace UccAPI
     /// the messages. Writes run in order on this object's worker thread; reads run on the caller's
     /// thread; one lock guards the connection. Times are stored as UTC ticks.
     /// </summary>
-    internal class UccChatHistoryManager : UccSequentialActionProcessor
+    public class UccChatHistoryManager : UccSequentialActionProcessor
     {
         private const string DatabaseFileExtension = ".sqlite";
 
@@ -217,7 +217,7 @@ namespace UccAPI
 
         #region Reading
 
-        internal UccChatHistoryBuddy GetChatHistoryBuddyByJabberId(string jabberId)
+        public UccChatHistoryBuddy GetChatHistoryBuddyByJabberId(string jabberId)
         {
             lock (m_databaseLock)
             {
@@ -241,7 +241,7 @@ namespace UccAPI
         /// The sessions the buddy took part in that began between from and to, oldest first; with a
         /// search text only those holding a message that contains it.
         /// </summary>
-        internal List<UccChatHistorySession> GetChatHistorySessionsForBuddy(long buddyKey, DateTime from, DateTime to, string searchText)
+        public List<UccChatHistorySession> GetChatHistorySessionsForBuddy(long buddyKey, DateTime from, DateTime to, string searchText)
         {
             var sessions = new List<UccChatHistorySession>();
             lock (m_databaseLock)
@@ -288,7 +288,7 @@ namespace UccAPI
         /// <summary>
         /// The messages of a session in the order they were written.
         /// </summary>
-        internal List<UccChatHistoryMessage> GetChatHistoryMessagesForSession(long sessionKey)
+        public List<UccChatHistoryMessage> GetChatHistoryMessagesForSession(long sessionKey)
         {
             var messages = new List<UccChatHistoryMessage>();
             lock (m_databaseLock)

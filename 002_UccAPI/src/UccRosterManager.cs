@@ -29,6 +29,9 @@ namespace UccAPI
         /// <summary>Online resources by bare JabberID (lower case): the full JabberIDs.</summary>
         private readonly Dictionary<string, HashSet<string>> m_onlineResources = new Dictionary<string, HashSet<string>>();
 
+        /// <summary>The last presence by bare JabberID (lower case): state and text.</summary>
+        private readonly Dictionary<string, KeyValuePair<UccXmppPresenceState, string>> m_presences = new Dictionary<string, KeyValuePair<UccXmppPresenceState, string>>();
+
         private XMPPConnection m_connection;
 
         internal UccRosterManager(UccChatClient chatClient)
@@ -65,6 +68,7 @@ namespace UccAPI
             {
                 m_entries.Clear();
                 m_onlineResources.Clear();
+                m_presences.Clear();
             }
         }
 
@@ -151,6 +155,24 @@ namespace UccAPI
                 }
                 m_entries.TryGetValue(key, out var entry);
                 return resources.Select(r => new UccRosterEntry(r, entry?.DisplayName, entry?.Subscription, entry?.Groups)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The contact's chat presence and its text, as its last presence told; Unavailable when
+        /// none of its resources is online.
+        /// </summary>
+        internal UccXmppPresenceState GetPresenceStateForJabberId(string jabberId, out string presenceMessage)
+        {
+            lock (m_rosterLock)
+            {
+                presenceMessage = string.Empty;
+                if (!m_presences.TryGetValue(Key(jabberId), out var presence))
+                {
+                    return UccXmppPresenceState.Unavailable;
+                }
+                presenceMessage = presence.Value;
+                return presence.Key;
             }
         }
 
@@ -268,7 +290,12 @@ namespace UccAPI
                 {
                     resources.Remove(from);
                 }
+                var state = resources.Count == 0 ? UccXmppPresenceState.Unavailable
+                    : type == Presence.Type.available && presence.getMode() == Presence.Mode.dnd ? UccXmppPresenceState.DoNotDisturb
+                    : UccXmppPresenceState.Available;
+                m_presences[key] = new KeyValuePair<UccXmppPresenceState, string>(state, presence.getStatus() ?? string.Empty);
             }
+            m_chatClient.ServerConnection.EventQueue.Enqueue(new UccContactPresenceStateChangedEvent(UccUtils.RemoveResourceFromJabberId(from)));
         }
 
         #endregion

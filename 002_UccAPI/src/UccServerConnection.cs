@@ -855,13 +855,16 @@ namespace UccAPI
                 {
                     var userId = UccUtils.GetUserIdFromJabberId(bareJabberId);
                     var name = rosterEntry?.DisplayName;
-                    functionKeys.Add(new UccFunctionKey
+                    var functionKey = new UccFunctionKey
                     {
                         Id = userId,
                         KeyType = UccFunctionKeyType.UCCFunctionKeyPersonal,
                         Name = string.IsNullOrEmpty(name) ? userId : name,
                         JabberId = bareJabberId
-                    });
+                    };
+                    functionKey.UserState.ChatPresence = ChatClient.RosterManager.GetPresenceStateForJabberId(bareJabberId, out var presenceMessage);
+                    functionKey.UserState.ChatPresenceMessage = presenceMessage;
+                    functionKeys.Add(functionKey);
                 }
 
                 lock (m_activeSearches)

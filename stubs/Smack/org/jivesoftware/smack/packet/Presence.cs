@@ -24,6 +24,8 @@ namespace org.jivesoftware.smack.packet
 
         public void setStatus(string status) => m_status = status;
 
+        public string getStatus() => m_status;
+
         public void setPriority(int priority)
         {
             if (priority < -128 || priority > 128) throw new System.ArgumentException("Priority value " + priority + " is not valid. Valid range is -128 through 128.");
@@ -31,6 +33,8 @@ namespace org.jivesoftware.smack.packet
         }
 
         public void setMode(Mode mode) => m_mode = mode;
+
+        public Mode getMode() => m_mode;
 
         public override string toXML()
         {
