@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using UccAPI;
+using UcClient.Properties;
+using Xunit;
+
+namespace UcClient.Tests
+{
+   /// <summary>
+   /// The chat panel of alice's window against bob, who is logged in through his own
+   /// UccServerConnection in this process.
+   /// </summary>
+   public sealed class ChatTests : IClassFixture<ChatTests.SettingsFolder>
+   {
+      private const string Alice = "alice@localhost";
+      private const string Bob = "bob@localhost";
+
+      [Fact]
+      public void MessagesGoBothWaysAnEmptyOneIsNotSentAndTheHistoryListsTheSession()
+      {
+         using (var bob = Peer.LoggedIn("bob"))
+         {
+            FormMain form = StartAlice();
+            try
+            {
+               WidgetChatSession session = OpenChatWithBob(form);
+               Type(form, session, "   ");
+               Type(form, session, "Hello Bob");
+               UccChatMessage atBob = bob.WaitFor<UccChatMessageEvent>(e => !e.ChatMessage.Outbound).ChatMessage;
+               Assert.Equal("Hello Bob", atBob.MessageText);
+
+               bob.Connection.SendChatMessageToSession(atBob.SessionId, "Hi Alice");
+               ClientTestSupport.WaitUntil(() => OnGui(form, () => FindControls<VisualChatMessage>(session).Any(m => m.CopyFullMessageToString().Contains("Hi Alice"))), "bob's reply is not in alice's session");
+
+               ClientTestSupport.WaitUntil(() => OnGui(form, () =>
+               {
+                  form.ShowChatHistory(Bob);
+                  ListView[] lists = FindControls<ListView>(FindControls<WidgetChatHistory>(form).Single()).OrderBy(l => l.Columns.Count).ToArray();
+                  return lists[0].Items.Count > 0 && lists[1].Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).SequenceEqual(new[] { "Hello Bob", "Hi Alice" });
+               }), "the history does not list the session with both messages");
+            }
+            finally
+            {
+               ClientTestSupport.Close(form);
+            }
+         }
+      }
+
+      [Fact]
+      public void OwnPresenceReachesBobAndBobsPresenceShowsInTheSession()
+      {
+         using (var bob = Peer.LoggedIn("bob"))
+         {
+            FormMain form = StartAlice();
+            try
+            {
+               WidgetChatSession session = OpenChatWithBob(form);
+
+               OnGui(form, () =>
+               {
+                  QabOwnPresenceWidget widget = FindControls<QabOwnPresenceWidget>(form).Single();
+                  FindControls<TextBox>(widget).Single().Text = "In a meeting";
+                  FindControls<ComboBox>(widget).Last().SelectedIndex = 1;
+                  return true;
+               });
+               ClientTestSupport.WaitUntil(() =>
+               {
+                  UccFunctionKey alice = bob.SearchFunctionKey(Alice);
+                  return alice.UserState.ChatPresence == UccXmppPresenceState.DoNotDisturb && alice.UserState.ChatPresenceMessage == "In a meeting";
+               }, "bob does not see alice's do not disturb");
+
+               bob.Connection.ChatClient.SetOwnPresence(UccXmppPresenceState.DoNotDisturb, 1, "Back at ten");
+               ClientTestSupport.WaitUntil(() => OnGui(form, () =>
+               {
+                  UccFunctionKey key = session.GetFunctionKeyForJabberId(Bob, false);
+                  return key != null && key.UserState.ChatPresence == UccXmppPresenceState.ucXmppPresenceStateDnd && key.UserState.ChatPresenceMessage == "Back at ten";
+               }), "bob's presence does not show in alice's session");
+            }
+            finally
+            {
+               ClientTestSupport.Close(form);
+            }
+         }
+      }
+
+      [Fact]
+      public void FileOfferedByBobIsAcceptedByAliceAndLandsOnDisk()
+      {
+         string folder = Path.Combine(Path.GetTempPath(), "UcClient.Tests-files-" + Guid.NewGuid().ToString("N"));
+         string file = Path.Combine(folder, "minutes.txt");
+         Directory.CreateDirectory(folder);
+         File.WriteAllText(file, "Minutes of the meeting");
+         try
+         {
+            using (var bob = Peer.LoggedIn("bob"))
+            {
+               FormMain form = StartAlice();
+               try
+               {
+                  Settings.Default.AcceptIncomingFilesAutomatically = false;
+                  Settings.Default.ReceivedFilesFolder = Path.Combine(folder, "received");
+                  ClientTestSupport.WaitUntil(() => bob.SearchFunctionKey(Alice).UserState.ChatPresence == UccXmppPresenceState.Available, "bob does not see alice online");
+                  bob.Connection.SendFile(Alice, file, string.Empty, false);
+
+                  AnswerMessageBox(form, DialogResult.Yes);
+                  string received = Path.Combine(folder, "received", "minutes.txt");
+                  ClientTestSupport.WaitUntil(() => File.Exists(received) && new FileInfo(received).Length == new FileInfo(file).Length, "the file is not on disk");
+                  Assert.Equal("Minutes of the meeting", File.ReadAllText(received));
+               }
+               finally
+               {
+                  ClientTestSupport.Close(form);
+               }
+            }
+         }
+         finally
+         {
+            Directory.Delete(folder, true);
+         }
+      }
+
+      private static FormMain StartAlice()
+      {
+         ClientTestSupport.ProgramStart("alice", "alice123");
+         FormMain form = ClientTestSupport.RunMainWindow();
+         ClientTestSupport.WaitUntil(() => form.ServerConnection.ChatClient.IsLoggedIn, "alice is not logged in to the chat");
+         return form;
+      }
+
+      /// <summary>Drops bob's contact on the chat panel, as a contact card dragged there does.</summary>
+      private static WidgetChatSession OpenChatWithBob(FormMain form)
+      {
+         OnGui(form, () =>
+         {
+            form.ShowChatManager(true, false);
+            WidgetChatManager manager = FindControls<WidgetChatManager>(form).Single();
+            typeof(WidgetChatManager).GetMethod("DropHere", BindingFlags.Instance | BindingFlags.NonPublic)
+               .Invoke(manager, new object[] { new UccDragDropData(UccDragDropSource.DragDropSourceNone, null) { JabberId = Bob }, Point.Empty, UccDragDropEffect.DragDropChat });
+            return true;
+         });
+         WidgetChatSession session = null;
+         ClientTestSupport.WaitUntil(() => (session = OnGui(form, () => FindControls<WidgetChatSession>(form).SingleOrDefault())) != null, "no chat session with bob");
+         return session;
+      }
+
+      /// <summary>Writes the text in the session's box and presses Enter.</summary>
+      private static void Type(FormMain form, WidgetChatSession session, string text)
+      {
+         OnGui(form, () =>
+         {
+            TextBox box = FindControls<TextBox>(session).Single();
+            box.Text = text;
+            typeof(WidgetChatSession).GetMethod("TextBoxInput_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+               .Invoke(session, new object[] { box, new KeyEventArgs(Keys.Enter) });
+            return true;
+         });
+      }
+
+      /// <summary>Answers the message box the main window shows (Mono's MessageBox is a form of its own).</summary>
+      private static void AnswerMessageBox(FormMain form, DialogResult answer)
+      {
+         Form box = null;
+         ClientTestSupport.WaitUntil(() => (box = OnGui(form, () => Application.OpenForms.Cast<Form>()
+            .FirstOrDefault(f => f != form && f.GetType().Name == "MessageBoxForm"))) != null, "no message box " + answer);
+         box.Invoke(new MethodInvoker(() => box.DialogResult = answer));
+         ClientTestSupport.WaitUntil(() => OnGui(form, () => !Application.OpenForms.Cast<Form>().Contains(box)), "the message box stays");
+      }
+
+      private static T OnGui<T>(FormMain form, Func<T> func)
+      {
+         return (T)form.Invoke(func);
+      }
+
+      private static IEnumerable<T> FindControls<T>(Control parent) where T : Control
+      {
+         foreach (Control child in parent.Controls)
+         {
+            if (child is T match)
+            {
+               yield return match;
+            }
+            foreach (T inner in FindControls<T>(child))
+            {
+               yield return inner;
+            }
+         }
+      }
+
+      /// <summary>
+      /// The settings and the chat history live in the settings folder (Mono: $XDG_CONFIG_HOME):
+      /// these tests get their own, removed after them.
+      /// </summary>
+      public sealed class SettingsFolder : IDisposable
+      {
+         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "UcClient.Tests-chat-" + Guid.NewGuid().ToString("N"));
+         private readonly string m_previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+         public SettingsFolder()
+         {
+            Directory.CreateDirectory(m_folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_folder);
+         }
+
+         public void Dispose()
+         {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_previous);
+            Directory.Delete(m_folder, true);
+         }
+      }
+
+      /// <summary>A user logged in through UccServerConnection, with the events it hands out.</summary>
+      private sealed class Peer : IDisposable
+      {
+         private readonly List<UccEventBase> m_events = new List<UccEventBase>();
+
+         private Peer(string loginId)
+         {
+            Connection = new UccServerConnection("UcClient.Tests", new Version(1, 0), 0, false, false, false, true, "UcClient.Tests." + loginId);
+            Connection.EventQueue.AddEventHandler(e => { lock (m_events) { m_events.Add(e); } });
+         }
+
+         internal UccServerConnection Connection { get; }
+
+         internal static Peer LoggedIn(string loginId)
+         {
+            var peer = new Peer(loginId);
+            var settings = new UccConnectionSettings
+            {
+               NetworkHost = "localhost",
+               LoginId = loginId,
+               SecurePassword = PasswordEncryption.StringToSecureString(loginId + "123"),
+               UseChatClient = true,
+            };
+            peer.Connection.Login(settings, UccXmppPresenceState.Available, 1, string.Empty);
+            peer.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.Online && e.ChatConnected);
+            return peer;
+         }
+
+         internal T WaitFor<T>(Func<T, bool> match) where T : UccEventBase
+         {
+            T found = null;
+            ClientTestSupport.WaitUntil(() =>
+            {
+               lock (m_events)
+               {
+                  found = m_events.OfType<T>().FirstOrDefault(match);
+               }
+               return found != null;
+            }, "no " + typeof(T).Name);
+            return found;
+         }
+
+         /// <summary>The contact's function key as the chat panel looks it up.</summary>
+         internal UccFunctionKey SearchFunctionKey(string jabberId)
+         {
+            string searchId = Guid.NewGuid().ToString();
+            Connection.SearchFunctionKeysByJabberIdAsync(jabberId, searchId, true);
+            UccFunctionKey key = WaitFor<UccSearchFunctionKeyAsyncEvent>(e => e.SearchResult.SearchId == searchId).SearchResult.FunctionKeys.Single();
+            Connection.TerminateSearchRequest(searchId);
+            return key;
+         }
+
+         public void Dispose()
+         {
+            Connection.Logout();
+            Connection.Dispose();
+         }
+      }
+   }
+}
