@@ -28,10 +28,10 @@ namespace UcClient
 
         public QabOwnPresenceWidget()
         {
-            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false };
+            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = true };
             panel.Controls.AddRange(new Control[] { m_labelName, m_labelState, m_comboBoxPrimaryPhone, m_comboBoxChatState, m_textBoxChatStateMessage });
             Controls.Add(panel);
-            Size = new Size(220, 40);
+            Size = new Size(520, 40);
             foreach (UccXmppPresenceState state in ChatStates)
             {
                 m_comboBoxChatState.Items.Add(ChatStateName(state));

@@ -822,7 +822,7 @@ namespace UcClient
 			{
 				if (m_speakingBubbleBitmaps.TryGetValue(color, out bmp))
 				{
-					return true;
+					return bmp != null;
 				}
 
 				Bitmap svgBmp = UccSkinManager.RenderSvg("Chat", "chat_nase.svg", UccSkinManager.UpScaleSize(8, 11), false);
@@ -839,7 +839,7 @@ namespace UcClient
 				}
 				m_speakingBubbleBitmaps.Add(color, bmp);
 
-				return true;
+				return bmp != null;
 			}
 			catch (Exception)
 			{
