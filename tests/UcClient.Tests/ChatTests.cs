@@ -125,6 +125,39 @@ namespace UcClient.Tests
          }
       }
 
+      [Fact]
+      public void RoomCreatedFromTheChatRoomsDialogOpensAndBobDroppedOnItIsInvited()
+      {
+         using (var bob = Peer.LoggedIn("bob"))
+         {
+            FormMain form = StartAlice();
+            try
+            {
+               form.BeginInvoke(new MethodInvoker(() => typeof(FormMain).GetMethod("barButtonItemChatRooms_itemPress", BindingFlags.Instance | BindingFlags.NonPublic)
+                  .Invoke(form, new object[] { form, new DevExpress.XtraBars.ItemClickEventArgs(null) })));
+               FormChatRooms rooms = null;
+               ClientTestSupport.WaitUntil(() => (rooms = OnGui(form, () => Application.OpenForms.OfType<FormChatRooms>().FirstOrDefault())) != null, "no chat rooms dialog");
+               rooms.Invoke(new MethodInvoker(() =>
+               {
+                  FindControls<TextBox>(rooms).Single().Text = "Release planning";
+                  FindControls<Button>(rooms).Single(b => b.Text == "Create").PerformClick();
+               }));
+               ClientTestSupport.WaitUntil(() => OnGui(form, () => !Application.OpenForms.Cast<Form>().Contains(rooms)), "the dialog stays open");
+
+               WidgetChatSession room = null;
+               ClientTestSupport.WaitUntil(() => (room = OnGui(form, () => FindControls<WidgetChatSession>(form).SingleOrDefault(s => s.IsMultiUserChat))) != null, "no room session");
+               OnGui(form, () => typeof(WidgetChatSession).GetMethod("DropHere", BindingFlags.Instance | BindingFlags.NonPublic)
+                  .Invoke(room, new object[] { new UccDragDropData(UccDragDropSource.DragDropSourceBusyLampField, null) { JabberId = Bob }, Point.Empty, UccDragDropEffect.DragDropChat }));
+               UccChatSessionEvent invitation = bob.WaitFor<UccChatSessionEvent>(e => e.IsMultiUserChat);
+               Assert.StartsWith("release_planning@", invitation.JabberId);
+            }
+            finally
+            {
+               ClientTestSupport.Close(form);
+            }
+         }
+      }
+
       private static FormMain StartAlice()
       {
          ClientTestSupport.ProgramStart("alice", "alice123");
