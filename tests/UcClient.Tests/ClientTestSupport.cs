@@ -21,6 +21,13 @@ namespace UcClient.Tests
 
       internal static void ProgramStart(string loginId, string password)
       {
+         // Each test starts as a first start: no saved settings or panel layout of an earlier test.
+         string settingsDirectory = UccSettingsUtils.UccSettingsLoader.GetSettingsDirectory("UccClient");
+         foreach (string file in new[] { "user.config", "PanelLayout.txt" })
+         {
+            System.IO.File.Delete(System.IO.Path.Combine(settingsDirectory, file));
+         }
+         Settings.Default.Reset();
          foreach (string step in new[] { "LoadSettings", "InitializeLocalization", "InitializeDevExpressUiAndSkins" })
          {
             typeof(FormMain).Assembly.GetType("UcClient.Program").GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
