@@ -5,7 +5,8 @@ using DevExpress.XtraBars.Alerter;
 namespace UcClient
 {
 	/// <summary>
-	/// The pop-up that tells of a new chat message; a click on it opens the chat.
+	/// The pop-up that tells of a new chat message (a click on it opens the chat) or of an incoming
+	/// call (its buttons accept or reject it).
 	/// </summary>
 	public class CustomAlertControl : AlertControl
 	{

@@ -5,5 +5,16 @@ namespace UcClient
 	/// </summary>
 	internal enum QabWindowsButtons
 	{
+		CallManager,
+		Addressbook,
+		Chat,
+		ChatHistory,
+		FunctionKeys,
+		Redirections,
+		IFmc,
+		CallList,
+		Voicemails,
+		FaxList,
+		Conferences
 	}
 }

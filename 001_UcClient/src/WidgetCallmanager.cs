@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
+using DevExpress.XtraBars.Alerter;
 using DevExpress.XtraEditors;
 using NLog;
 using UccAPI;
@@ -7,15 +11,27 @@ using UccAPI;
 namespace UcClient
 {
     /// <summary>
-    /// The call manager panel: one row a call of the user, with its state, peer and duration.
+    /// The call manager panel: one row a call of the user, with its state, peer and duration, and
+    /// the buttons that act on the selected call (the number field feeds forward, consultation,
+    /// DTMF and park). A call ringing at the user brings up a notice to accept or reject it; a
+    /// call that rang and ended unanswered leaves a balloon at the tray icon.
     /// </summary>
     public class WidgetCallmanager : XtraUserControl, InterfaceWidget
     {
         private static readonly Logger m_logger = LogManager.GetCurrentClassLogger();
+        private const string AlertButtonAccept = "Accept";
+        private const string AlertButtonReject = "Reject";
         private readonly UccServerConnection m_serverConnection;
         private readonly FormMain m_mainForm;
-        private readonly ListView m_listViewCalls = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false };
+        private readonly ListView m_listViewCalls = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
+        private readonly FlowLayoutPanel m_panelButtons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+        private readonly TextEdit m_textEditNumber = new TextEdit { Width = 120 };
         private readonly Timer m_timerDuration = new Timer { Interval = 1000 };
+        private readonly IContainer m_components = new Container();
+        private readonly CustomAlertControl m_alertControl;
+        // The last state of each call, and the ringing calls already announced.
+        private readonly Dictionary<string, UccCall> m_calls = new Dictionary<string, UccCall>();
+        private readonly HashSet<string> m_announcedCalls = new HashSet<string>();
 
         public WidgetCallmanager(UccServerConnection serverConnection, FormMain mainForm)
         {
@@ -24,7 +40,28 @@ namespace UcClient
             m_listViewCalls.Columns.Add(UccUtils.GetString("CallManagerColumnState"), 120);
             m_listViewCalls.Columns.Add(UccUtils.GetString("CallManagerColumnPeer"), 200);
             m_listViewCalls.Columns.Add(UccUtils.GetString("CallManagerColumnDuration"), 80);
+
+            m_panelButtons.Controls.Add(m_textEditNumber);
+            AddButton("CallManagerButtonAccept", id => m_serverConnection.AcceptCall(id));
+            AddButton("CallManagerButtonHangup", id => m_serverConnection.HangupCall(id));
+            AddButton("CallManagerButtonHold", id => m_serverConnection.Hold(id));
+            AddButton("CallManagerButtonResume", id => m_serverConnection.Resume(id, string.Empty));
+            AddButton("CallManagerButtonForward", id => m_serverConnection.ForwardEx(id, NumberField, UccPhoneNumberSource.IsUserInput));
+            AddButton("CallManagerButtonConsult", id => m_serverConnection.PlaceConsultationCallEx(NumberField, id, UccPhoneNumberSource.IsUserInput));
+            AddButton("CallManagerButtonTransfer", Transfer);
+            AddButton("CallManagerButtonConference", id => m_serverConnection.PhoneClient.Conference(m_serverConnection.GetActiveCalls().Select(call => call.UciCallId).ToList(), string.Empty));
+            AddButton("CallManagerButtonDtmf", id => m_serverConnection.PlayDtmf(id, NumberField));
+            AddButton("CallManagerButtonPark", id => m_serverConnection.PhoneClient.ParkAndOrbit(id, NumberField, string.Empty));
+            AddButton("CallManagerButtonRecord", id => m_serverConnection.PhoneClient.Monitor(id));
+            AddButton("CallManagerButtonSwitchPhone", id => m_serverConnection.PhoneClient.SwitchPhone(id));
             Controls.Add(m_listViewCalls);
+            Controls.Add(m_panelButtons);
+
+            m_alertControl = new CustomAlertControl(m_components) { AutoFormDelay = 30000 };
+            m_alertControl.Buttons.Add(new AlertButton(null) { Name = AlertButtonAccept, Hint = UccUtils.GetString("CallManagerButtonAccept") });
+            m_alertControl.Buttons.Add(new AlertButton(null) { Name = AlertButtonReject, Hint = UccUtils.GetString("CallManagerButtonReject") });
+            m_alertControl.ButtonClick += AlertControl_ButtonClick;
+
             m_timerDuration.Tick += (sender, e) => ShowCalls();
             m_timerDuration.Start();
             ShowCalls();
@@ -35,9 +72,100 @@ namespace UcClient
         /// <summary>The TLS state of the server link, as the main window reports it.</summary>
         public bool LocalChannelIsEncrypted { get; set; }
 
+        private string NumberField => m_textEditNumber.Text.Trim();
+
+        /// <summary>The call of the selected row, or the only call.</summary>
+        private string SelectedCallId => m_listViewCalls.SelectedItems.Count != 0
+            ? (string)m_listViewCalls.SelectedItems[0].Tag
+            : m_listViewCalls.Items.Count == 1 ? (string)m_listViewCalls.Items[0].Tag : null;
+
+        private void AddButton(string textKey, Action<string> action)
+        {
+            Button button = new Button { Text = UccUtils.GetString(textKey), AutoSize = true };
+            button.Click += (sender, e) =>
+            {
+                string uciCallId = SelectedCallId;
+                if (uciCallId == null)
+                {
+                    return;
+                }
+                m_logger.Info("{0}: {1}", textKey, uciCallId);
+                action(uciCallId);
+            };
+            m_panelButtons.Controls.Add(button);
+        }
+
+        /// <summary>
+        /// A consultation call is joined with the call it consults; any other call with the other
+        /// call of the user.
+        /// </summary>
+        private void Transfer(string uciCallId)
+        {
+            List<UccCall> calls = m_serverConnection.GetActiveCalls();
+            if (calls.Any(call => call.UciCallId == uciCallId && call.IsConsultationCall))
+            {
+                m_serverConnection.PhoneClient.TransferConsultationCall(uciCallId);
+                return;
+            }
+            string otherCallId = calls.Select(call => call.UciCallId).FirstOrDefault(id => id != uciCallId);
+            if (otherCallId != null)
+            {
+                m_serverConnection.Transfer(uciCallId, otherCallId);
+            }
+        }
+
         public void OnUccEvent(UccEventBase uccEvent)
         {
+            UccCall call = (uccEvent as UccNewCallEvent)?.Call ?? (uccEvent as UccCallStateChangedEvent)?.Call;
+            if (call != null)
+            {
+                m_calls[call.UciCallId] = call;
+                if (call.CallState == UccCallState.CallStateRinging && !call.IsCaller && m_announcedCalls.Add(call.UciCallId))
+                {
+                    ShowIncomingCallNotice(call);
+                }
+            }
+            if (uccEvent is UccCallIdChangedEvent idChangedEvent && m_calls.TryGetValue(idChangedEvent.OldCallId, out UccCall renamed))
+            {
+                m_calls.Remove(idChangedEvent.OldCallId);
+                m_calls[idChangedEvent.NewCallId] = renamed;
+            }
+            if (uccEvent is UccCallRemovedEvent removedEvent && m_calls.TryGetValue(removedEvent.CallId, out UccCall removed))
+            {
+                m_calls.Remove(removedEvent.CallId);
+                m_announcedCalls.Remove(removedEvent.CallId);
+                if (!removed.IsCaller && !removed.WasConnected && removed.CallState == UccCallState.CallStateRinging)
+                {
+                    m_mainForm.ShowStatusMessageOnTrayIcon(string.Format(UccUtils.GetString("MessageMissedCall"), PeerText(removed)), ToolTipIcon.Info, true, true);
+                }
+            }
             ShowCalls();
+        }
+
+        private void ShowIncomingCallNotice(UccCall call)
+        {
+            MyAlertInfo info = new MyAlertInfo(UccUtils.GetString("CallManagerIncomingCall"), PeerText(call), string.Empty, null, call.UciCallId, BackColor);
+            m_alertControl.Show(null, info);
+        }
+
+        private void AlertControl_ButtonClick(object sender, AlertButtonClickEventArgs e)
+        {
+            string uciCallId = (string)e.Info.Tag;
+            m_logger.Info("{0}: {1}", e.ButtonName, uciCallId);
+            if (e.ButtonName == AlertButtonAccept)
+            {
+                m_serverConnection.AcceptCall(uciCallId);
+            }
+            else
+            {
+                m_serverConnection.HangupCall(uciCallId);
+            }
+            e.AlertForm.Close();
+        }
+
+        private static string PeerText(UccCall call)
+        {
+            return call.HasPeerName ? $"{call.PeerName} ({call.PeerNumber})" : call.PeerNumber;
         }
 
         public void OnVideoPanelClosed()
@@ -48,13 +176,15 @@ namespace UcClient
 
         private void ShowCalls()
         {
+            string selectedCallId = m_listViewCalls.SelectedItems.Count != 0 ? (string)m_listViewCalls.SelectedItems[0].Tag : null;
             m_listViewCalls.BeginUpdate();
             m_listViewCalls.Items.Clear();
             foreach (UccCall call in m_serverConnection.GetActiveCalls())
             {
-                string peer = call.HasPeerName ? $"{call.PeerName} ({call.PeerNumber})" : call.PeerNumber;
                 string duration = call.WasConnected ? (DateTime.Now - call.ConnectedTimestamp).ToString(@"hh\:mm\:ss") : string.Empty;
-                m_listViewCalls.Items.Add(new ListViewItem(new[] { call.FriendlyCallState, peer, duration }) { Tag = call.UciCallId });
+                ListViewItem item = new ListViewItem(new[] { call.FriendlyCallState, PeerText(call), duration }) { Tag = call.UciCallId };
+                m_listViewCalls.Items.Add(item);
+                item.Selected = call.UciCallId == selectedCallId;
             }
             m_listViewCalls.EndUpdate();
         }
@@ -64,6 +194,7 @@ namespace UcClient
             if (disposing)
             {
                 m_timerDuration.Dispose();
+                m_components.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -71,6 +202,8 @@ namespace UcClient
         public void RemoveAllCalls()
         {
             m_listViewCalls.Items.Clear();
+            m_calls.Clear();
+            m_announcedCalls.Clear();
         }
     }
 }

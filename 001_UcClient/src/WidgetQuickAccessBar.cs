@@ -37,7 +37,8 @@ namespace UcClient
             {
                 m_serverConnection = value;
                 OwnPresenceWidget.ServerConnection = value;
-                DialWidget.ServerConnection = value;
+                DialWidget.Initialize(value, MainForm, BarManager);
+                WindowsWidget.Initialize(MainForm);
             }
         }
 

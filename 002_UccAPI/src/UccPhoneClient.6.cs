@@ -392,7 +392,7 @@ namespace UccAPI
             }
         }
 
-        internal void ParkAndOrbit(string uciCallId, string parkAndOrbitNumber, string phoneId)
+        public void ParkAndOrbit(string uciCallId, string parkAndOrbitNumber, string phoneId)
         {
             EnqueueSequentialAction(() => { DoParkAndOrbit(uciCallId, parkAndOrbitNumber, phoneId); }, "ParkAndOrbit", false);
         }
@@ -503,7 +503,7 @@ namespace UccAPI
             }
         }
 
-        internal void Monitor(string uciCallId)
+        public void Monitor(string uciCallId)
         {
             EnqueueSequentialAction(() => { DoMonitor(uciCallId); }, "Monitor", false);
         }
@@ -765,7 +765,7 @@ namespace UccAPI
         }
 
         // # 198212
-        internal void TransferConsultationCall(string uciCallId)
+        public void TransferConsultationCall(string uciCallId)
         {
             EnqueueSequentialAction(() => { DoTransferConsultationCall(uciCallId); }, "TransferConsultationCall", false);
         }
@@ -815,7 +815,7 @@ namespace UccAPI
             }
         }
 
-        internal void SwitchPhone(string uciCallId)
+        public void SwitchPhone(string uciCallId)
         {
             EnqueueSequentialAction(() => { DoSwitchPhone(uciCallId); }, "SwitchPhone", false);
         }

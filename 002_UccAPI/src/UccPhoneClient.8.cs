@@ -612,7 +612,7 @@ namespace UccAPI
         /// Public conference commands only queue the work; the Do* methods run in order on the
         /// sequential action queue.
         /// </summary>
-        internal void Conference(List<string> uciCallIds, string phoneId)
+        public void Conference(List<string> uciCallIds, string phoneId)
         {
             EnqueueSequentialAction(() => { DoConference(uciCallIds, phoneId); }, nameof(Conference));
         }

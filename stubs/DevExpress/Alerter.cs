@@ -1,6 +1,7 @@
 // Stands in for DevExpress (DevExpress.XtraBars.Alerter: pop-up notifications), built on a small
 // System.Windows.Forms form. Only what the client calls.
 using System;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -28,6 +29,37 @@ namespace DevExpress.XtraBars.Alerter
         public object Tag { get; set; }
     }
 
+    public delegate void AlertButtonClickEventHandler(object sender, AlertButtonClickEventArgs e);
+
+    /// <summary>A button on every alert of the control; a click raises ButtonClick with its Name.</summary>
+    public class AlertButton
+    {
+        public AlertButton(Image image) => Image = image;
+
+        public Image Image { get; set; }
+        public string Name { get; set; }
+        public string Hint { get; set; }
+    }
+
+    public class AlertButtonCollection : Collection<AlertButton>
+    {
+    }
+
+    public class AlertButtonClickEventArgs : EventArgs
+    {
+        public AlertButtonClickEventArgs(AlertButton button, AlertInfo info, Form alertForm)
+        {
+            Button = button;
+            Info = info;
+            AlertForm = alertForm;
+        }
+
+        public AlertButton Button { get; }
+        public string ButtonName => Button.Name;
+        public AlertInfo Info { get; }
+        public Form AlertForm { get; }
+    }
+
     public class AlertClickEventArgs : EventArgs
     {
         public AlertClickEventArgs(AlertInfo info, Form alertForm)
@@ -47,6 +79,7 @@ namespace DevExpress.XtraBars.Alerter
     public class AlertControl : Component
     {
         public event AlertClickEventHandler AlertClick;
+        public event AlertButtonClickEventHandler ButtonClick;
 
         public AlertControl() { }
 
@@ -54,6 +87,7 @@ namespace DevExpress.XtraBars.Alerter
 
         public int AutoFormDelay { get; set; } = 7000;
         public AppearanceObject AppearanceCaption { get; } = new AppearanceObject();
+        public AlertButtonCollection Buttons { get; } = new AlertButtonCollection();
 
         public void Show(Form owner, AlertInfo info)
         {
@@ -74,6 +108,17 @@ namespace DevExpress.XtraBars.Alerter
             form.Controls.Add(text);
             form.Controls.Add(caption);
             form.Controls.Add(picture);
+            if (Buttons.Count != 0)
+            {
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32, FlowDirection = FlowDirection.RightToLeft };
+                foreach (AlertButton alertButton in Buttons)
+                {
+                    var button = new Button { Text = alertButton.Hint ?? alertButton.Name, Image = alertButton.Image, AutoSize = true };
+                    button.Click += (sender, e) => ButtonClick?.Invoke(this, new AlertButtonClickEventArgs(alertButton, info, form));
+                    buttons.Controls.Add(button);
+                }
+                form.Controls.Add(buttons);
+            }
 
             EventHandler click = (sender, e) => AlertClick?.Invoke(this, new AlertClickEventArgs(info, form));
             form.Click += click;
