@@ -158,6 +158,8 @@ namespace UcClient
             }
             else
             {
+                // A rejected call is no missed call.
+                m_calls.Remove(uciCallId);
                 m_serverConnection.HangupCall(uciCallId);
             }
             e.AlertForm.Close();
