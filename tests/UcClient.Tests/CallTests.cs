@@ -79,11 +79,12 @@ namespace UcClient.Tests
 
                   string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                   ClientTestSupport.WaitUntil(() => alice.GetActiveCalls().Any(c => c.HasLocalSipPhoneCall), "bob's call does not ring on alice's soft phone");
-                  Button accept = null;
-                  ClientTestSupport.WaitUntil(() => (accept = (Button)form.Invoke(new Func<Button>(() => Application.OpenForms.Cast<Form>()
-                     .Where(f => !(f is FormMain)).SelectMany(f => Find<Button>(f)).FirstOrDefault(b => b.Text == UccUtils.GetString("CallManagerButtonAccept"))))) != null,
+                  // Every notice's Accept: a window an earlier test could not close shows its own.
+                  List<Button> accept = null;
+                  ClientTestSupport.WaitUntil(() => (accept = (List<Button>)form.Invoke(new Func<List<Button>>(() => Application.OpenForms.Cast<Form>()
+                     .Where(f => !(f is FormMain)).SelectMany(f => Find<Button>(f)).Where(b => b.Text == UccUtils.GetString("CallManagerButtonAccept")).ToList()))).Count != 0,
                      "no notice of bob's call");
-                  OnGui(form, () => accept.PerformClick());
+                  accept.ForEach(b => b.BeginInvoke(new MethodInvoker(b.PerformClick)));
                   bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == bobId && e.Call.CallState == UccCallState.CallStateConnected);
                   WaitForRow(form, alice, UccCallState.CallStateConnected);
 
