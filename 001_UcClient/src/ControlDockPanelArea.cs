@@ -67,7 +67,7 @@ namespace UcClient
                 case WidgetTypes.WidgetAddressbook: return new WidgetAddressbook(m_serverConnection, m_mainForm);
                 case WidgetTypes.WidgetChatManager: return new WidgetChatManager(m_serverConnection, BarManager, m_mainForm);
                 case WidgetTypes.WidgetChatHistory: return new WidgetChatHistory(m_serverConnection);
-                case WidgetTypes.WidgetFunctionKeys: return new WidgetFunctionKeys(m_serverConnection, m_mainForm);
+                case WidgetTypes.WidgetFunctionKeys: return new WidgetFunctionKeys(m_serverConnection, m_mainForm, BarManager);
                 case WidgetTypes.WidgetRedirections: return new WidgetRedirections(m_serverConnection);
                 case WidgetTypes.WidgetIFmc: return new WidgetFmcPhoneList(m_serverConnection);
                 case WidgetTypes.WidgetConferences: return new WidgetConferences(m_serverConnection);

@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 
+using DevExpress.XtraEditors;
+
 using IO.Swagger.Model;
 
 using UccAPI;
@@ -8,13 +10,15 @@ using UccAPI;
 namespace UcClient
 {
    /// <summary>
-   /// Edits name, type and number of one function key and saves them on the server with OK.
+   /// Edits name, type and number of one function key and saves them on the server with OK; Delete
+   /// removes the key from the server.
    /// The types offered are the ones the server allows for the key.
    /// </summary>
    public partial class FormFunctionKeyProperties
    {
       private readonly UccServerConnection m_serverConnection;
       private readonly FunctionKey m_functionKey;
+      private readonly FormMain m_mainForm;
 
       public FormFunctionKeyProperties(UccServerConnection serverConnection, FormMain mainForm, FunctionKey functionKey)
       {
@@ -22,6 +26,7 @@ namespace UcClient
 
          m_serverConnection = serverConnection;
          m_functionKey = functionKey;
+         m_mainForm = mainForm;
          Owner = mainForm;
 
          textEditName.Text = functionKey.Name;
@@ -69,6 +74,12 @@ namespace UcClient
 
       private void simpleButtonOk_Click(object sender, EventArgs e)
       {
+         // Every key type calls or watches a number: a key without one is not saved.
+         if (string.IsNullOrEmpty(textEditNumber.Text.Trim()))
+         {
+            XtraMessageBox.Show(this, UccUtils.GetString("MessageFunctionKeyMissingNumber"), UccUtils.GetString("ApplicationName"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return;
+         }
          m_functionKey.Name = textEditName.Text.Trim();
          m_functionKey.Number = textEditNumber.Text.Trim();
          if (comboBoxEditType.SelectedItem is string type)
@@ -79,6 +90,23 @@ namespace UcClient
          try
          {
             m_serverConnection.RestApiWrapper.UpdateFunctionKeyAsync(m_functionKey);
+            m_mainForm?.FunctionKeysWidget?.LoadFunctionKeys();
+         }
+         catch (Exception ex)
+         {
+            m_logger.ErrorException("", ex);
+         }
+
+         DialogResult = DialogResult.OK;
+         Close();
+      }
+
+      private void simpleButtonDelete_Click(object sender, EventArgs e)
+      {
+         try
+         {
+            m_serverConnection.RestApiWrapper.DeleteFunctionKeyAsync(m_functionKey.Id);
+            m_mainForm?.FunctionKeysWidget?.LoadFunctionKeys();
          }
          catch (Exception ex)
          {

@@ -36,6 +36,7 @@ namespace UcClient
          this.textEditNumber = new DevExpress.XtraEditors.TextEdit();
          this.simpleButtonOk = new DevExpress.XtraEditors.SimpleButton();
          this.simpleButtonCancel = new DevExpress.XtraEditors.SimpleButton();
+         this.simpleButtonDelete = new DevExpress.XtraEditors.SimpleButton();
          this.SuspendLayout();
          // 
          // labelControlName
@@ -96,6 +97,15 @@ namespace UcClient
          this.simpleButtonCancel.TabIndex = 4;
          this.simpleButtonCancel.Text = "Cancel";
          // 
+         // simpleButtonDelete
+         // 
+         this.simpleButtonDelete.Location = new System.Drawing.Point(12, 104);
+         this.simpleButtonDelete.Name = "simpleButtonDelete";
+         this.simpleButtonDelete.Size = new System.Drawing.Size(75, 23);
+         this.simpleButtonDelete.TabIndex = 5;
+         this.simpleButtonDelete.Text = "Delete";
+         this.simpleButtonDelete.Click += new System.EventHandler(this.simpleButtonDelete_Click);
+         // 
          // FormFunctionKeyProperties
          // 
          this.AcceptButton = this.simpleButtonOk;
@@ -103,6 +113,7 @@ namespace UcClient
          this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
          this.CancelButton = this.simpleButtonCancel;
          this.ClientSize = new System.Drawing.Size(322, 139);
+         this.Controls.Add(this.simpleButtonDelete);
          this.Controls.Add(this.simpleButtonCancel);
          this.Controls.Add(this.simpleButtonOk);
          this.Controls.Add(this.textEditNumber);
@@ -133,5 +144,6 @@ namespace UcClient
       private DevExpress.XtraEditors.TextEdit textEditNumber;
       private DevExpress.XtraEditors.SimpleButton simpleButtonOk;
       private DevExpress.XtraEditors.SimpleButton simpleButtonCancel;
+      private DevExpress.XtraEditors.SimpleButton simpleButtonDelete;
    }
 }

@@ -164,6 +164,7 @@ namespace UcClient
         }
 
         internal UccServerConnection ServerConnection => m_serverConnection;
+        internal WidgetFunctionKeys FunctionKeysWidget => dockPanelArea.FunctionKeysWidget;
 
         /// <summary>
         /// The application compatibility layers Windows may have put on the program (registry

@@ -155,6 +155,11 @@ namespace UccAPI
                     m_conferenceCallRequests = (UciConferenceCallRequests)m_proxy.getRequests(typeof(UciConferenceCallRequests));
                 }
 
+                if (m_proxy.providesEvents(typeof(UciLineStateEvents)))
+                {
+                    m_proxy.subscribeEventsAsync(this, typeof(UciLineStateEvents));
+                }
+
                 m_allRequestsInitialized = true;
 
                 return true;
@@ -289,6 +294,10 @@ namespace UccAPI
                     {
                         m_registeredCallListEvents = false;
                         m_proxy.unsubscibeEvents(this, typeof(UciCallListEvents));
+                    }
+                    if (m_proxy != null)
+                    {
+                        m_proxy.unsubscibeEvents(this, typeof(UciLineStateEvents));
                     }
                 }
                 catch (Exception e)

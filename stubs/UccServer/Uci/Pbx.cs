@@ -1,6 +1,6 @@
 // Stand-in for the UC server's telephony: call legs between the users of data.json, outside numbers, voicemail boxes,
 // conference rooms, park orbits and CCBS. Every method runs under lock (state.Sync); changes are pushed to the owners'
-// UCI sessions as they happen.
+// UCI sessions as they happen, and the line state of the owner's number (stubs/Uci/LineStates.cs) to every user's sessions.
 //
 // A call is two legs, one per side; each leg has its own id and state as its owner sees it:
 //   caller OUTGOING -> RINGBACK (callee alerting, RINGING) -> both CONNECTED on answer (a consultation call: CONSULT)
@@ -128,7 +128,21 @@ namespace UccServer
         {
             m_state.Sip?.Follow(l);
             if (l.Owner != null)
+            {
                 m_uci.Events<UciCallEvents>(l.Owner).receiveCallState(ToCall(l));
+                PushLineState(l.Owner);
+            }
+        }
+
+        /// <summary>Every user learns the line state of u's number: talking, else ringing, else dialling, else idle.</summary>
+        private void PushLineState(User u)
+        {
+            List<CallState> states = m_legs.Values.Where(x => x.Owner == u).Select(x => x.State).ToList();
+            CallState state = states.Any(Talking.Contains) ? CallState.CONNECTED
+                : states.Contains(CallState.INCOMING) || states.Contains(CallState.RINGING) ? CallState.RINGING
+                : states.Contains(CallState.OUTGOING) || states.Contains(CallState.RINGBACK) ? CallState.OUTGOING : CallState.NONE;
+            foreach (User other in m_state.Users)
+                m_uci.Events<UciLineStateEvents>(other).receiveLineState(new LineState(u.Number, state));
         }
 
         internal Call ToCall(Leg l)
