@@ -21,14 +21,13 @@ namespace UcClient.Tests
       {
          RunWithCarol(new FunctionKey { Id = "fk-test-blf", Name = "Bob", Position = 1, Type = "Blf", Number = "102" }, (form, widget, alice) =>
          {
-            WidgetBusyLampField blf = null;
-            ClientTestSupport.WaitUntil(() => (blf = OnGui(form, () => widget.Tiles.Select(WidgetFunctionKeys.GetBlf).FirstOrDefault(b => b != null))) != null, "no lamp on the Blf tile");
-            Assert.Equal(UccTelephonyUserState.Available, blf.FunctionKey.UserState.TelephonyState);
+            Func<UccTelephonyUserState?> lamp = () => OnGui(form, () => widget.Tiles.Select(WidgetFunctionKeys.GetBlf).FirstOrDefault(b => b != null)?.FunctionKey.UserState.TelephonyState);
+            ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Available, "no lamp on the Blf tile");
 
             string callId = alice.PlaceCallEx("102", UccPhoneNumberSource.IsFromUnknownSource, false);
-            ClientTestSupport.WaitUntil(() => OnGui(form, () => blf.FunctionKey.UserState.TelephonyState) == UccTelephonyUserState.Ringing, "the lamp does not show bob ringing");
+            ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Ringing, "the lamp does not show bob ringing");
             alice.HangupCall(callId);
-            ClientTestSupport.WaitUntil(() => OnGui(form, () => blf.FunctionKey.UserState.TelephonyState) == UccTelephonyUserState.Available, "the lamp stays lit after the call");
+            ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Available, "the lamp stays lit after the call");
          });
       }
 
