@@ -129,6 +129,9 @@ namespace UcClient
             {
                 var tile = new VisualFunctionKeyTemplate(m_serverConnection, m_mainForm, functionKey, Font, m_barManager);
                 tile.MouseDoubleClick += Tile_MouseDoubleClick;
+                tile.AllowDrop = true;
+                tile.DragOver += PanelKeys_DragOver;
+                tile.DragDrop += PanelKeys_DragDrop;
                 if (functionKey.Type == "Blf")
                 {
                     var blf = new WidgetBusyLampField(NewBlfKey(functionKey), m_serverConnection, m_mainForm, m_barManager, BlfVisualizationType.BlfChatBubble);

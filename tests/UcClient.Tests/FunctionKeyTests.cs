@@ -105,11 +105,20 @@ namespace UcClient.Tests
             {
                form.ServerConnection.RestApiWrapper.UpdateFunctionKeyAsync(key);
             }
-            ClientTestSupport.ClickMenuItem(form, "barCheckItemFunctionKeys_ItemClick");
+            // The panel may come back from the saved layout; opened here, it is closed again so the saved layout stays.
+            bool opened = OnGui(form, () => form.FunctionKeysWidget) == null;
+            if (opened)
+            {
+               ClientTestSupport.ClickMenuItem(form, "barCheckItemFunctionKeys_ItemClick");
+            }
             WidgetFunctionKeys widget = OnGui(form, () => form.FunctionKeysWidget);
             Assert.NotNull(widget);
             form.Invoke(new MethodInvoker(widget.LoadFunctionKeys));
             test(form, widget, alice);
+            if (opened)
+            {
+               ClientTestSupport.ClickMenuItem(form, "barCheckItemFunctionKeys_ItemClick");
+            }
          }
          finally
          {
