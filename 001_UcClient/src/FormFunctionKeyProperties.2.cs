@@ -55,6 +55,13 @@ namespace UcClient
       /// </summary>
       private void OnEditFunctionKeyReceived(string functionKeyId, EditFunctionKey editFunctionKey, Exception ex, int errorCode, string errorMessage)
       {
+         // A new key is not on the server yet (404): the types come with the defaults of a new key.
+         if (errorCode == 404)
+         {
+            m_serverConnection.RestApiWrapper.GetEditFunctionKeyDefaultsAsync((defaults, defaultsEx, defaultsErrorCode, defaultsErrorMessage) =>
+               OnEditFunctionKeyReceived(functionKeyId, defaults, defaultsEx, defaultsErrorCode, defaultsErrorMessage));
+            return;
+         }
          if (ex != null || editFunctionKey?.Types == null || IsDisposed || !IsHandleCreated)
          {
             return;

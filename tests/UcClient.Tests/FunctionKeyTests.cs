@@ -26,6 +26,9 @@ namespace UcClient.Tests
 
             string callId = alice.PlaceCallEx("102", UccPhoneNumberSource.IsFromUnknownSource, false);
             ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Ringing, "the lamp does not show bob ringing");
+            var settled = new ManualResetEventSlim();
+            alice.PhoneClient.EnqueueSequentialAction(settled.Set, "test: alice's call is handled");
+            Assert.True(settled.Wait(ClientTestSupport.Timeout), "alice's phone client is stuck");
             alice.HangupCall(callId);
             ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Available, "the lamp stays lit after the call");
          });
@@ -73,8 +76,11 @@ namespace UcClient.Tests
             Assert.Empty(ServerKeys(form));
 
             SetField(dialog, "textEditNumber", "0301234");
+            ComboBox type = Field<ComboBox>(dialog, "comboBoxEditType");
+            ClientTestSupport.WaitUntil(() => OnGui(form, () => type.Items.Contains("SpeedDial")), "the server's key types are not offered");
+            dialog.Invoke(new MethodInvoker(() => type.SelectedItem = "SpeedDial"));
             dialog.Invoke(new MethodInvoker(() => Field<Button>(dialog, "simpleButtonOk").PerformClick()));
-            ClientTestSupport.WaitUntil(() => ServerKeys(form).Any(k => k.Name == "Pizza" && k.Number == "0301234"), "the key is not on the server");
+            ClientTestSupport.WaitUntil(() => ServerKeys(form).Any(k => k.Name == "Pizza" && k.Number == "0301234" && k.Type == "SpeedDial"), "the key is not on the server");
             VisualFunctionKeyTemplate tile = null;
             ClientTestSupport.WaitUntil(() => (tile = OnGui(form, () => widget.Tiles.FirstOrDefault(t => t.FunctionKeyModel.Name == "Pizza"))) != null, "no tile of the new key");
 
