@@ -73,9 +73,8 @@ namespace UcClient.Tests
          m_bob.HangupCall(callId);
 
          ListViewItem missed = null;
-         ClientTestSupport.WaitUntil(() => OnGui(() => (missed = callList.ListView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[2].Text == "102")) != null),
-            "the missed call is not listed");
-         Assert.Equal(System.Drawing.Color.Red, missed.ForeColor);
+         ClientTestSupport.WaitUntil(() => OnGui(() => (missed = callList.ListView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[2].Text == "102" && i.ForeColor == System.Drawing.Color.Red)) != null),
+            "the missed call is not listed in red");
          Assert.StartsWith("\u2190", missed.Text);
          Assert.Equal("Bob Brown", missed.SubItems[1].Text);
 

@@ -202,12 +202,23 @@ namespace UcClient.Tests
       /// <summary>Closes the dialog with that result, again until it is gone.</summary>
       private static void Answer(FormMain form, Form dialog, DialogResult answer)
       {
-         ClientTestSupport.WaitUntil(() => (bool)form.Invoke(new Func<bool>(() =>
+         // A cancelled login ends the client, so a main window gone away also counts as closed.
+         ClientTestSupport.WaitUntil(() =>
          {
-            if (dialog.Visible)
-               dialog.DialogResult = answer;
-            return !dialog.Visible;
-         })), dialog.GetType().Name + " does not close");
+            try
+            {
+               return (bool)form.Invoke(new Func<bool>(() =>
+               {
+                  if (dialog.Visible)
+                     dialog.DialogResult = answer;
+                  return !dialog.Visible;
+               }));
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is ObjectDisposedException)
+            {
+               return form.IsDisposed || !form.IsHandleCreated;
+            }
+         }, dialog.GetType().Name + " does not close");
       }
 
       /// <summary>Waits for the message box, answers it and returns its text.</summary>
