@@ -192,7 +192,7 @@ namespace UccAPI.Tests
                     Until(() => !jabra.IsOffHook && COMSessionManager.ActiveCallId == -1, "headsets idle");
 
                     callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
-                    Until(() => COMSessionManager.RingingCallId != -1 && jabra.IsRinging, "ringing again");
+                    Until(() => COMSessionManager.RingingCallId != -1 && jabra.IsRinging && sennheiser.Said("<- ReqIncomingCall", 2), "ringing again");
                     sennheiser.Press("accept");
                     bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == callId && e.Call.CallState == UccCallState.CallStateConnected);
                     Until(() => jabra.IsOffHook, "Jabra in the second call");
