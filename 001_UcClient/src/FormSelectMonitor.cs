@@ -100,7 +100,10 @@ namespace UcClient
 				hdc = InteropUtils.CreateDC("DISPLAY", null, null, IntPtr.Zero);
 				using (Graphics graphicsBase = Graphics.FromImage(bmBase))
 				{
-					InteropUtils.StretchBlt(graphicsBase.GetHdc(), 0, 0, scaledWith, scaledHeight, hdc, xOffset, yOffset, originalScreenWidth, originalScreenHeight, InteropUtils.TernaryRasterOperations.SRCCOPY);
+					// The device context goes back before the Graphics is disposed (Mono does not release it there).
+					IntPtr hdcBase = graphicsBase.GetHdc();
+					InteropUtils.StretchBlt(hdcBase, 0, 0, scaledWith, scaledHeight, hdc, xOffset, yOffset, originalScreenWidth, originalScreenHeight, InteropUtils.TernaryRasterOperations.SRCCOPY);
+					graphicsBase.ReleaseHdc(hdcBase);
 				}
 
 				Bitmap bmRegular = new Bitmap(targetBitmapSize.Width, targetBitmapSize.Height);

@@ -7,6 +7,7 @@ using DevExpress.XtraBars.Alerter;
 using DevExpress.XtraEditors;
 using NLog;
 using UccAPI;
+using UccSipPhone;
 
 namespace UcClient
 {
@@ -32,6 +33,12 @@ namespace UcClient
         // The last state of each call, and the ringing calls already announced.
         private readonly Dictionary<string, UccCall> m_calls = new Dictionary<string, UccCall>();
         private readonly HashSet<string> m_announcedCalls = new HashSet<string>();
+        // The call whose peer video the video panel shows, and the call this side shares a screen
+        // or camera in (with the device, for the screen-sharing bar while the call sends it).
+        private string m_videoCallId;
+        private string m_sharingCallId;
+        private UccSipVideoDevice m_sharedDevice;
+        private bool m_sidebarShown;
 
         public WidgetCallmanager(UccServerConnection serverConnection, FormMain mainForm)
         {
@@ -54,6 +61,8 @@ namespace UcClient
             AddButton("CallManagerButtonPark", id => m_serverConnection.PhoneClient.ParkAndOrbit(id, NumberField, string.Empty));
             AddButton("CallManagerButtonRecord", id => m_serverConnection.PhoneClient.Monitor(id));
             AddButton("CallManagerButtonSwitchPhone", id => m_serverConnection.PhoneClient.SwitchPhone(id));
+            AddButton("CallManagerButtonVideo", ShareVideo);
+            AddButton("CallManagerButtonStopVideo", id => m_serverConnection.PhoneClient.RemoveVideoIfRequired(id));
             Controls.Add(m_listViewCalls);
             Controls.Add(m_panelButtons);
 
@@ -114,6 +123,67 @@ namespace UcClient
             }
         }
 
+        /// <summary>
+        /// Shares a screen or the camera in the call (soft phone licence): the user picks the
+        /// device among the SIP engine's screens and cameras.
+        /// </summary>
+        private void ShareVideo(string uciCallId)
+        {
+            if (!m_serverConnection.IsSoftPhoneLicensed)
+            {
+                return;
+            }
+            m_serverConnection.PhoneClient.GetCachedScreensharingDevices(out List<UccSipVideoDevice> devices);
+            m_serverConnection.PhoneClient.GetCachedVideoDevices(out List<UccSipVideoDevice> cameras);
+            devices.AddRange(cameras);
+            using (FormSelectMonitor formSelectMonitor = new FormSelectMonitor(devices))
+            {
+                if (formSelectMonitor.ShowDialog(m_mainForm) != DialogResult.OK)
+                {
+                    return;
+                }
+                m_sharedDevice = formSelectMonitor.SelectedSipVideoDevice;
+            }
+            m_sharingCallId = uciCallId;
+            m_serverConnection.PhoneClient.AddVideo(uciCallId, m_sharedDevice);
+        }
+
+        /// <summary>
+        /// The peer video panel follows the video the call receives, the screen-sharing bar the
+        /// video it sends; both close with the call.
+        /// </summary>
+        private void FollowVideo(UccCall call, bool removed)
+        {
+            if (call.UciCallId == m_videoCallId && (removed || !call.IsReceivingVideo))
+            {
+                m_videoCallId = null;
+                m_mainForm.CloseVideoCallPanel();
+            }
+            else if (m_videoCallId == null && !removed && call.IsReceivingVideo)
+            {
+                m_videoCallId = call.UciCallId;
+                m_mainForm.ShowVideoCallPanel(call.HWndPeerVideo, call.PeerVideoWidth, call.PeerVideoHeight, call.PeerJabberId);
+            }
+            if (call.UciCallId != m_sharingCallId)
+            {
+                return;
+            }
+            bool sending = !removed && call.IsTransmittingVideo;
+            if (sending && !m_sidebarShown)
+            {
+                m_mainForm.ShowScreensharingSideBar(m_sharedDevice, call);
+            }
+            else if (!sending && m_sidebarShown)
+            {
+                m_mainForm.HideScreensharingSideBar();
+            }
+            m_sidebarShown = sending;
+            if (removed)
+            {
+                m_sharingCallId = null;
+            }
+        }
+
         public void OnUccEvent(UccEventBase uccEvent)
         {
             UccCall call = (uccEvent as UccNewCallEvent)?.Call ?? (uccEvent as UccCallStateChangedEvent)?.Call;
@@ -124,14 +194,18 @@ namespace UcClient
                 {
                     ShowIncomingCallNotice(call);
                 }
+                FollowVideo(call, false);
             }
             if (uccEvent is UccCallIdChangedEvent idChangedEvent && m_calls.TryGetValue(idChangedEvent.OldCallId, out UccCall renamed))
             {
                 m_calls.Remove(idChangedEvent.OldCallId);
                 m_calls[idChangedEvent.NewCallId] = renamed;
+                m_videoCallId = m_videoCallId == idChangedEvent.OldCallId ? idChangedEvent.NewCallId : m_videoCallId;
+                m_sharingCallId = m_sharingCallId == idChangedEvent.OldCallId ? idChangedEvent.NewCallId : m_sharingCallId;
             }
             if (uccEvent is UccCallRemovedEvent removedEvent && m_calls.TryGetValue(removedEvent.CallId, out UccCall removed))
             {
+                FollowVideo(removed, true);
                 m_calls.Remove(removedEvent.CallId);
                 m_announcedCalls.Remove(removedEvent.CallId);
                 if (!removed.IsCaller && !removed.WasConnected && removed.CallState == UccCallState.CallStateRinging)
@@ -170,9 +244,14 @@ namespace UcClient
             return call.HasPeerName ? $"{call.PeerName} ({call.PeerNumber})" : call.PeerNumber;
         }
 
+        /// <summary>The user closed the peer video panel: the own video of that call stops too.</summary>
         public void OnVideoPanelClosed()
         {
             m_logger.Trace("");
+            if (m_videoCallId != null)
+            {
+                m_serverConnection.PhoneClient.RemoveVideoIfRequired(m_videoCallId);
+            }
             ShowCalls();
         }
 

@@ -2751,7 +2751,7 @@ namespace UccAPI
         /// <param name="jabberId"></param>
         /// <param name="xPos"></param>
         /// <param name="yPos"></param>
-        internal void SendMouseMoveEvent(string jabberId, int xPos, int yPos)
+        public void SendMouseMoveEvent(string jabberId, int xPos, int yPos)
         {
             var ext = new CyterenRemotecontrolExtension();
             ext.SetMouseMovedEvent(xPos, yPos);
@@ -2766,7 +2766,7 @@ namespace UccAPI
         /// <param name="yPos"></param>
         /// <param name="buttonIndex"></param>
         /// <param name="buttonDown"></param>
-        internal void SendMouseButtonEvent(string jabberId, int xPos, int yPos, UccMouseButton buttonIndex, bool buttonDown)
+        public void SendMouseButtonEvent(string jabberId, int xPos, int yPos, UccMouseButton buttonIndex, bool buttonDown)
         {
             var ext = new CyterenRemotecontrolExtension();
             ext.SetMouseButtonEvent(xPos, yPos, buttonIndex, buttonDown);

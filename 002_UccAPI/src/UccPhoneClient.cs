@@ -474,7 +474,7 @@ namespace UccAPI
             return bitmap;
         }
 
-        internal void AddVideo(string uciCallId, UccSipVideoDevice uccSipVideoDevice)
+        public void AddVideo(string uciCallId, UccSipVideoDevice uccSipVideoDevice)
         {
             m_logger.Info("AddVideo to UCI call {0}", uciCallId);
             if (m_sipClient == null)
@@ -746,7 +746,7 @@ namespace UccAPI
             return m_currentVideoCallUciCallId == uciCallId;
         }
 
-        internal void RemoveVideoIfRequired(string uciCallId, bool isFromHangup = false)
+        public void RemoveVideoIfRequired(string uciCallId, bool isFromHangup = false)
         {
             if (string.IsNullOrEmpty(m_currentVideoCallUciCallId))
                 return;

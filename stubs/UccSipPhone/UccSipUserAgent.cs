@@ -6,10 +6,12 @@
 // port the client passes, loopback here), one message a line, fields split by tabs:
 //   agent -> server: REGISTER user realm password | UNREGISTER | INVITE sipCallId target video(0|1)
 //                    RINGING sipCallId | ANSWER sipCallId | BYE sipCallId | DTMF sipCallId digits
+//                    VIDEO sipCallId sending(0|1) width height (the video this side sends, for the peer)
 //   server -> agent: REGISTERED code text
 //                    INVITE sipCallId from uciCallId uciCallIdSwitchPhone autoAnswer(0|1) alertInfo
 //                    RINGING sipCallId [uciCallId] | ANSWER sipCallId [uciCallId]
 //                    BYE sipCallId code [hangupCause] | HOLD sipCallId | RESUME sipCallId
+//                    VIDEO sipCallId sending(0|1) width height (the peer's video: this side receives it)
 // A registrar that cannot be reached, or a lost connection, is reported as 408 (no answer) and
 // tried again after RetryMilliseconds until the account is removed.
 // Events are raised one at a time, in order, on the agent's own event thread.
@@ -304,6 +306,13 @@ namespace UccSipPhone
                     if (found.Info.PjSuaCallState == CallStates.UCC_PJSIP_INV_STATE_CONFIRMED)
                         SetAudioState(found, f[0] == "HOLD" ? AudioRemoteHold : AudioActive);
                     break;
+                case "VIDEO":
+                    int width, height;
+                    int.TryParse(Field(3), out width);
+                    int.TryParse(Field(4), out height);
+                    found.Info.ReceivingVideo = Field(2) == "1";
+                    RaiseVideo(found, width, height, found.Info.ReceivingVideo);
+                    break;
             }
         }
 
@@ -571,13 +580,25 @@ namespace UccSipPhone
         {
         }
 
+        /// <summary>Sets what the call sends and tells the peer (VIDEO with the device's first format).</summary>
         private void SetVideo(Call call, bool transmitting, int captureDevice)
         {
             call.Info.TransmittingVideo = transmitting;
             call.Info.VideoCaptureDevice = captureDevice;
+            var format = transmitting ? GetVideoDevice(captureDevice).VideoFormats[0] : new UccSipVideoFormat(0, 0);
+            Send(call.Account, "VIDEO", call.Info.SipCallId, transmitting ? "1" : "0", format.Width.ToString(), format.Height.ToString());
+            RaiseVideo(call, 0, 0, false);
+        }
+
+        /// <summary>The call's video state; a peer's VIDEO counts as received RTP data. There is no window: the handle is 0.</summary>
+        private void RaiseVideo(Call call, int width, int height, bool justReceivedRtpData)
+        {
             int accountId = call.Info.PjSuaAccId;
             string sipCallId = call.Info.SipCallId;
-            Raise(() => SipVideoStateChangedEvent?.Invoke(accountId, sipCallId, 0, 0, 0, false, captureDevice, transmitting, false));
+            bool receiving = call.Info.ReceivingVideo;
+            int captureDevice = call.Info.VideoCaptureDevice;
+            bool transmitting = call.Info.TransmittingVideo;
+            Raise(() => SipVideoStateChangedEvent?.Invoke(accountId, sipCallId, 0, width, height, receiving, captureDevice, transmitting, justReceivedRtpData));
         }
 
         /// <summary>Capture device by id; 0 is the default camera.</summary>

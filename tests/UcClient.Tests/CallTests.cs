@@ -134,12 +134,12 @@ namespace UcClient.Tests
          return form.ServerConnection;
       }
 
-      private static void OnGui(FormMain form, Action action)
+      internal static void OnGui(FormMain form, Action action)
       {
          form.Invoke(new MethodInvoker(() => action()));
       }
 
-      private static IEnumerable<T> Find<T>(Control parent) where T : Control
+      internal static IEnumerable<T> Find<T>(Control parent) where T : Control
       {
          foreach (Control control in parent.Controls)
          {
@@ -154,7 +154,7 @@ namespace UcClient.Tests
          }
       }
 
-      private static WidgetCallmanager CallManager(FormMain form)
+      internal static WidgetCallmanager CallManager(FormMain form)
       {
          return Find<WidgetCallmanager>(form).SingleOrDefault();
       }

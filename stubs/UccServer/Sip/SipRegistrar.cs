@@ -13,7 +13,7 @@
 //  - a bound leg hung up, held (PARKED: the server keeps the call, the phone is free) or moved to another phone at the
 //    server is a BYE to the agent; a talking leg without SIP call (resumed, joined to a room) calls the phone again
 //    with auto answer; the held party's phone gets HOLD and RESUME; the agent's DTMF is played into the leg as UCI
-//    playDtmf.
+//    playDtmf; its VIDEO goes on to the SIP call of the leg's peer, if that peer is on a soft phone too.
 // Calls placed by the agent itself (agent INVITE) are not routed: they get BYE 501.
 // Everything runs under state.Sync, as the Pbx does.
 using System;
@@ -208,6 +208,11 @@ namespace UccServer
                     break;
                 case "DTMF":
                     pbx.PlayDtmf(agent.User, b.Leg.Id, Field(2));
+                    break;
+                case "VIDEO":
+                    Binding peer;
+                    if (b.Leg.Peer?.SipCallId != null && m_calls.TryGetValue(b.Leg.Peer.SipCallId, out peer))
+                        peer.Agent.Send("VIDEO", peer.SipCallId, Field(2), Field(3), Field(4));
                     break;
                 // RINGING: the leg is already alerting at the server
             }
