@@ -1,12 +1,10 @@
-using System.Diagnostics;
 using NLog;
-using UcClient.Properties;
 
 namespace UcClient
 {
     /// <summary>
-    /// Starts the video meeting app of the menu item "Start video meeting": the UC server's
-    /// meeting page, opened with the system's handler for web addresses.
+    /// Starts the video meeting app of the menu item "Start video meeting"; none is installed
+    /// with this client, which the log says.
     /// </summary>
     internal class NeonController
     {
@@ -14,9 +12,7 @@ namespace UcClient
 
         internal void LaunchNeonApp()
         {
-            string address = "http://" + Settings.Default.NetworkHost + "/meeting/";
-            m_logger.Info("Start video meeting: {0}", address);
-            Process.Start(address);
+            m_logger.Info("No video meeting app installed");
         }
     }
 }
