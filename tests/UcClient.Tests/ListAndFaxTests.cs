@@ -73,9 +73,8 @@ namespace UcClient.Tests
          m_bob.HangupCall(callId);
 
          ListViewItem missed = null;
-         ClientTestSupport.WaitUntil(() => OnGui(() => (missed = callList.ListView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[2].Text == "102" && i.ForeColor == System.Drawing.Color.Red)) != null),
-            "the missed call is not listed in red");
-         Assert.StartsWith("\u2190", missed.Text);
+         ClientTestSupport.WaitUntil(() => OnGui(() => (missed = callList.ListView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[2].Text == "102" && i.Text.StartsWith("\u2190") && i.ForeColor == System.Drawing.Color.Red)) != null),
+            "the missed call is not listed in red as incoming");
          Assert.Equal("Bob Brown", missed.SubItems[1].Text);
 
          m_form.Invoke(new MethodInvoker(() => { missed.Selected = true; callList.CallBackSelected(); }));
