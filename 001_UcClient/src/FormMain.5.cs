@@ -342,7 +342,7 @@ namespace UcClient
             this.TopMost = wasTopMost;
         }
 
-        void OnSendSerialFaxAsync(string serialFaxInputFile, string serialFaxOutputFile, bool deletePdfAfterSent, int countOfConcurrentSerialFaxes)
+        internal void OnSendSerialFaxAsync(string serialFaxInputFile, string serialFaxOutputFile, bool deletePdfAfterSent, int countOfConcurrentSerialFaxes)
         {
             BeginInvoke((MethodInvoker)(() => OnSendSerialFax(serialFaxInputFile, serialFaxOutputFile, deletePdfAfterSent, countOfConcurrentSerialFaxes)));
         }

@@ -123,6 +123,7 @@ namespace UcClient
         private readonly int m_terminationRequest;
         private readonly int m_popUpRequest;
         private UccUpdateChecker m_updateChecker;
+        private UccClientServices m_clientServices;
         private UccHotkeySettings m_hotkeySettings;
         private List<string> m_webLinks;
         private List<string> m_callActionUrls;
@@ -242,6 +243,11 @@ namespace UcClient
             m_updateChecker.OnUpdateAvailable += OnUpdateAvailable;
             m_updateChecker.OnAutoUpdateDownloadFailed += OnAutoUpdateDownloadFailed;
             m_updateChecker.OnAutoUpdateDownloadAvailable += OnAutoUpdateDownloadAvailable;
+
+            // The programs beside the client (command line, fax printer, Outlook, TAPI) reach it
+            // through these services while it runs.
+            m_clientServices = new UccClientServices(m_serverConnection, this);
+            m_clientServices.Open();
 
             // The login dialog must have the main window as its parent, so the first login runs
             // once the window is up.
@@ -501,6 +507,7 @@ namespace UcClient
         private void SendClientShuttingDownEvent()
         {
             m_logger.Info("Client shuts down");
+            m_clientServices?.Close();
         }
 
         private void TraceResourceUsage()

@@ -331,7 +331,7 @@ namespace UccAPI
         /// Runs on a pool thread; exceptions are logged and never reach the caller. The result
         /// arrives later as a UccRedialListChangedEvent tagged with requestId.
         /// </summary>
-        internal void RequestCallProtocolAsync(int maxCount, bool showGroupCalls, bool suppressDuplicates, string requestId)
+        public void RequestCallProtocolAsync(int maxCount, bool showGroupCalls, bool suppressDuplicates, string requestId)
         {
             m_logger.Trace($"{maxCount}, {showGroupCalls}, {suppressDuplicates}");
 

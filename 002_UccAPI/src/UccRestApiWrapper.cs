@@ -728,7 +728,7 @@ namespace UccAPI
         /// Every out list is non-null, and the lists stay empty if the call fails or the client is
         /// not logged in.
         /// </summary>
-        internal void GetSummaryTable(string tagId, string searchTerm, int page, int pageSize,
+        public void GetSummaryTable(string tagId, string searchTerm, int page, int pageSize,
                                         string sortBy, bool ascending,
                                         out List<UccAddressbookAttribute> summaryAttributes, out List<UccAddressbookAttribute> phoneNumberAttributes, out List<UccAddressbookEntrySummary> contactSummaries,
                                         bool withEvent, CallbackAddressbookSummaryReceived handler)

@@ -44,6 +44,20 @@ namespace UccWrapper.UccRegistryServiceReference
         UccClientInformation[] GetClients();
     }
 
+    /// <summary>The registry service's side for the clients: a running client registers, refreshes and unregisters.</summary>
+    [ServiceContract(Namespace = "http://cyteren/UccApiRegistryService", Name = "IUccClientRegistar", SessionMode = SessionMode.Required)]
+    public interface IUccClientRegistar
+    {
+        [OperationContract]
+        void RegisterClient(UccClientInformation UccClientInformation);
+
+        [OperationContract]
+        void RefreshClientRegistration(UccClientInformation UccClientInformation);
+
+        [OperationContract]
+        void UnregisterClient(UccClientInformation UccClientInformation);
+    }
+
     public interface IUccClientRegistryCallback
     {
         [OperationContract(IsOneWay = true, Action = "http://cyteren/UccApiRegistryService/IUccClientRegistry/ClientRegistered")]
