@@ -493,6 +493,21 @@ namespace UcClient
             Text = string.IsNullOrEmpty(text) ? caption : caption + " - " + text;
         }
 
+        /// <summary>
+        /// The window's DPI, which FormClosing saves with the size. Mono's Control has no
+        /// DeviceDpi, and without this FormClosing could not run there.
+        /// </summary>
+        private new int DeviceDpi
+        {
+            get
+            {
+                using (System.Drawing.Graphics graphics = CreateGraphics())
+                {
+                    return (int)graphics.DpiX;
+                }
+            }
+        }
+
         private void UpdateTrayIcon()
         {
             notifyIconMain.Icon = Icon;

@@ -102,7 +102,8 @@ namespace UcClient
 
             if (m_tcpAddress != null)
             {
-                m_registrationTimer = new Timer(state => RegisterOrRefresh(), null, 0, RegistrationRefreshInterval);
+                m_registrationTimer = new Timer(state => RegisterOrRefresh(), null, Timeout.Infinite, Timeout.Infinite);
+                m_registrationTimer.Change(0, RegistrationRefreshInterval);
             }
         }
 
@@ -129,8 +130,11 @@ namespace UcClient
         internal void Close()
         {
             m_serverConnection.EventQueue.RemoveEventHandler(OnUccEvent);
-            m_registrationTimer?.Dispose();
-            m_registrationTimer = null;
+            lock (m_registrationLock)
+            {
+                m_registrationTimer?.Dispose();
+                m_registrationTimer = null;
+            }
             Unregister();
 
             if (m_tcpAddress != null)

@@ -26,7 +26,7 @@ namespace UcClient.Tests
    /// </summary>
    public sealed class ServiceHostTests
    {
-      static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceHostTests).Assembly.Location), "../../../../.."));
+      static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServiceHostTests).Assembly.CodeBase).LocalPath), "../../../../.."));
 
       [CallbackBehavior(UseSynchronizationContext = false)]
       sealed class EventSink : Svc.UccServerConnectionCallback, IUccClientRegistryCallback
@@ -47,8 +47,11 @@ namespace UcClient.Tests
 
       static Process Start(string exe, string arguments)
       {
-         var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, exe) + "\" " + arguments) { UseShellExecute = false };
-         return Process.Start(start);
+         var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, exe) + "\" " + arguments) { UseShellExecute = false, RedirectStandardError = true };
+         Process process = Process.Start(start);
+         process.ErrorDataReceived += (s, e) => Console.Error.WriteLine(e.Data);
+         process.BeginErrorReadLine();
+         return process;
       }
 
       static void WaitForExit(Process process)
