@@ -21,6 +21,8 @@ namespace UcClient.Tests
 
       internal static void ProgramStart(string loginId, string password)
       {
+         // Each test starts with the panels of a first start: a client that quits saves its layout.
+         System.IO.File.Delete(System.IO.Path.Combine(UccSettingsUtils.UccSettingsLoader.GetSettingsDirectory("UccClient"), "PanelLayout.txt"));
          foreach (string step in new[] { "LoadSettings", "InitializeLocalization", "InitializeDevExpressUiAndSkins" })
          {
             typeof(FormMain).Assembly.GetType("UcClient.Program").GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);

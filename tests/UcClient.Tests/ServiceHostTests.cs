@@ -7,10 +7,8 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using UccAPI;
+using UccAPI.Tests;
 using UccApiRegistryWindowsService = UccApiRegistryService.UccApiRegistryWindowsService;
 using UccWrapper;
 using UccWrapper.UccRegistryServiceReference;
@@ -94,28 +92,27 @@ namespace UcClient.Tests
             }
             ClientTestSupport.WaitUntil(() => registry.GetClients().Any(c => c.WindowsUserName == Environment.UserName && c.NamedPipe == address.Uri.ToString()), "the client is not registered");
 
+            // The call leaves an entry in alice's call list; it is deleted again for the other tests.
+            var aliceCdrs = new BlockingCollection<UccCallListEntry>();
+            form.ServerConnection.EventQueue.AddEventHandler(e => { if (e is UccCdrListChangedEvent c && c.NewEntry != null) aliceCdrs.Add(c.NewEntry); });
             var events = new Svc.UccServerConnectionClient(new InstanceContext(sink), Binding(), address);
             events.RegisterCallback((int)(Svc.UccEventTypeFlag.NewCall | Svc.UccEventTypeFlag.CallStateChanged));
             Assert.True(events.IsCallbackRegistered());
             Assert.Equal(Svc.UccServerConnectionState.Connected, events.ConnectionState());
 
-            using (var bob = new UccServerConnection("UcClient.Tests", new Version(1, 0), 0, false, false, false, true, "UcClient.Tests.bob"))
+            using (TestClient bob = TestClient.LoggedIn("bob", chat: false))
             {
-               var bobCalls = new BlockingCollection<UccNewCallEvent>();
-               bob.EventQueue.AddEventHandler(e => { if (e is UccNewCallEvent n) bobCalls.Add(n); });
-               bob.Login(new UccConnectionSettings { NetworkHost = "localhost", LoginId = "bob", SecurePassword = PasswordEncryption.StringToSecureString("bob123"), UseChatClient = false },
-                  UccXmppPresenceState.ucXmppPresenceStateOnline, 1, string.Empty);
-               ClientTestSupport.WaitUntil(() => bob.ConnectionState() == UccServerConnectionState.Online, "bob is not logged in");
-
                WaitForExit(Start("001_UcClient/src/bin/Debug/net48/UcClient.exe", "/PHONENUMBER=102"));
 
-               Assert.True(bobCalls.TryTake(out UccNewCallEvent atBob, 20000), "bob does not ring");
-               Assert.Equal("101", atBob.Call.PeerNumber);
+               UccNewCallEvent atBob = bob.WaitFor<UccNewCallEvent>(e => e.Call.PeerNumber == "101");
                Assert.True(sink.Events.TryTake(out Svc.UccEventBase newCall, 20000), "no event at the callback");
                var call = Assert.IsType<Svc.UccNewCallEvent>(newCall).CallEventParams;
                Assert.Equal("102", call.PeerNumberWithoutPublicAccessPrefix);
                Assert.True(call.IsCaller);
-               bob.HangupCall(atBob.Call.UciCallId);
+               bob.Connection.HangupCall(atBob.Call.UciCallId);
+               Assert.True(aliceCdrs.TryTake(out UccCallListEntry cdr, 20000), "no call list entry");
+               form.ServerConnection.PhoneClient.DeleteCallListEntry(cdr.Id);
+               bob.Connection.PhoneClient.DeleteCallListEntry(bob.WaitFor<UccCdrListChangedEvent>(e => e.NewEntry != null).NewEntry.Id);
             }
             ((ICommunicationObject)events).Abort();
          }
@@ -142,16 +139,16 @@ namespace UcClient.Tests
          string folder = Path.Combine(Path.GetTempPath(), "UcClient.Tests.fax");
          Directory.CreateDirectory(folder);
          File.WriteAllText(Path.Combine(folder, "letter.pdf"), "%PDF-1.4\n%%EOF\n");
-         var faxQueueLog = new MemoryTarget { Layout = "${message}" };
-         LoggingConfiguration config = LogManager.Configuration ?? new LoggingConfiguration();
-         config.AddRule(NLog.LogLevel.Trace, NLog.LogLevel.Fatal, faxQueueLog, "UcClient.FaxQueue");
-         LogManager.Configuration = config;
-
          FormMain form = StartAlice();
          try
          {
             WaitForExit(Start("006_UccNlog/src/FaxDriverPlugIn/bin/Debug/net48/FaxDriverPlugIn.exe", $"\"/FOLDER={folder}\" /FILES=letter.pdf"));
-            ClientTestSupport.WaitUntil(() => faxQueueLog.Logs.Any(l => l.Contains(Path.Combine(folder, "letter.pdf"))), "the fax dialog did not get the file");
+            FormSendFax dialog = null;
+            ClientTestSupport.WaitUntil(() => (dialog = (FormSendFax)form.Invoke(new Func<FormSendFax>(() =>
+               Application.OpenForms.OfType<FormSendFax>().FirstOrDefault()))) != null, "no fax dialog");
+            string files = (string)dialog.Invoke(new Func<string>(() => string.Join("|", dialog.Controls[0].Controls.OfType<Label>().Select(l => l.Text))));
+            dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
+            Assert.Contains(Path.Combine(folder, "letter.pdf"), files);
          }
          finally
          {
