@@ -134,26 +134,36 @@ namespace UcClient.Tests
       }
 
       [Fact]
-      public void FaxPrinterPlugInsFileReachesTheClientsFaxDialog()
+      public void FaxPrinterPlugInsAndCommandLinesPdfReachTheClientsFaxDialog()
       {
          string folder = Path.Combine(Path.GetTempPath(), "UcClient.Tests.fax");
          Directory.CreateDirectory(folder);
-         File.WriteAllText(Path.Combine(folder, "letter.pdf"), "%PDF-1.4\n%%EOF\n");
+         string pdf = Path.Combine(folder, "letter.pdf");
+         File.WriteAllText(pdf, "%PDF-1.4\n%%EOF\n");
          FormMain form = StartAlice();
          try
          {
             WaitForExit(Start("006_UccNlog/src/FaxDriverPlugIn/bin/Debug/net48/FaxDriverPlugIn.exe", $"\"/FOLDER={folder}\" /FILES=letter.pdf"));
-            FormSendFax dialog = null;
-            ClientTestSupport.WaitUntil(() => (dialog = (FormSendFax)form.Invoke(new Func<FormSendFax>(() =>
-               Application.OpenForms.OfType<FormSendFax>().FirstOrDefault()))) != null, "no fax dialog");
-            string files = (string)dialog.Invoke(new Func<string>(() => string.Join("|", dialog.Controls[0].Controls.OfType<Label>().Select(l => l.Text))));
-            dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
-            Assert.Contains(Path.Combine(folder, "letter.pdf"), files);
+            Assert.Contains(pdf, CancelFaxDialog(form));
+            WaitForExit(Start("001_UcClient/src/bin/Debug/net48/UcClient.exe", pdf));
+            Assert.Contains(pdf, CancelFaxDialog(form));
          }
          finally
          {
             ClientTestSupport.Close(form);
          }
+      }
+
+      /// <summary>The files the open fax dialog shows; the dialog is cancelled.</summary>
+      static string CancelFaxDialog(FormMain form)
+      {
+         FormSendFax dialog = null;
+         ClientTestSupport.WaitUntil(() => (dialog = (FormSendFax)form.Invoke(new Func<FormSendFax>(() =>
+            Application.OpenForms.OfType<FormSendFax>().FirstOrDefault(f => f.Visible)))) != null, "no fax dialog");
+         string files = (string)dialog.Invoke(new Func<string>(() => string.Join("|", dialog.Controls[0].Controls.OfType<Label>().Select(l => l.Text))));
+         dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
+         ClientTestSupport.WaitUntil(() => (bool)form.Invoke(new Func<bool>(() => !Application.OpenForms.OfType<FormSendFax>().Any())), "the fax dialog stays open");
+         return files;
       }
 
       [Fact]
