@@ -52,8 +52,6 @@ namespace UcClient
             m_mainForm = mainForm;
         }
 
-        internal string TcpAddress => m_tcpAddress;
-
         #region Host
 
         internal void Open()
