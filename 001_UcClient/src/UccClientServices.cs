@@ -368,7 +368,13 @@ namespace UcClient
                 IsCaller = call.IsCaller,
                 PeerNumberWithoutPublicAccessPrefix = call.PeerNumberWithoutPublicAccessPrefix,
                 PeerName = call.PeerName,
-                ConnectedTimestamp = call.ConnectedTimestamp
+                ConnectedTimestamp = call.ConnectedTimestamp,
+                PeerNumberTapi = call.PeerNumberTapi,
+                OwnNumberTapi = call.OwnNumberTapi,
+                OwnName = call.OwnName,
+                ForwarderNumberTapi = call.ForwarderNumberTapi,
+                ForwarderName = call.ForwarderName,
+                ForwardType = (Svc.UccForwardType)call.ForwardType
             };
         }
 

@@ -24,10 +24,6 @@ namespace TapiHost
 
         public static int Main(string[] args)
         {
-            foreach (CallState state in Enum.GetValues(typeof(CallState)))
-            {
-                CallStateNames[(uint)state] = state.ToString();
-            }
             using (LineManager lineManager = Start(Console.Out))
             {
                 string command;
@@ -54,6 +50,10 @@ namespace TapiHost
         public static unsafe LineManager Start(TextWriter output)
         {
             s_out = output;
+            foreach (CallState state in Enum.GetValues(typeof(CallState)))
+            {
+                CallStateNames[(uint)state] = state.ToString();
+            }
             s_eventProc = OnLineEvent;
             IntPtr eventProc = Marshal.GetFunctionPointerForDelegate(s_eventProc);
             var lineManager = new LineManager((HPROVIDER__*)0x10, eventProc);
