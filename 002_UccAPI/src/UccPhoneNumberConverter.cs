@@ -7,23 +7,6 @@ using NLog;
 namespace UccAPI
 {
     /// <summary>
-    /// Where a phone number came from; decides how much the converter may change it.
-    /// </summary>
-    public enum UccPhoneNumberSource
-    {
-        IsFromUnknownSource,
-        IsUserInput,
-        IsUciCallerId,
-        IsFromTapi,
-        Clipboard,
-        DragDrop,
-        ClickToDial,
-        CallToLink,
-        CalltoUri,
-        ContactListDirectory
-    }
-
-    /// <summary>
     /// Turns numbers between the forms the client meets: what a user typed or copied, what the
     /// PBX reports as caller id (with the public access prefix for an outside line), canonical
     /// "+CC (AC) NUMBER" and a plain normalized "+CCACNUMBER" for comparisons. Internal numbers
