@@ -65,7 +65,7 @@ namespace OutlookConnector
 
         /// <summary>
         /// Ends the link to the client: calendar events off, callbacks unregistered, proxies closed
-        /// (aborted when closing fails). From the finalizer (disposing false) nothing is touched.
+        /// (aborted when closing fails within 2 s). From the finalizer (disposing false) nothing is touched.
         /// </summary>
         private void Close(bool disposing)
         {
@@ -105,7 +105,7 @@ namespace OutlookConnector
                         continue;
                     try
                     {
-                        client.Close();
+                        client.Close(TimeSpan.FromSeconds(2));
                     }
                     catch (Exception)
                     {
