@@ -93,8 +93,8 @@ namespace UcClient.Tests
             ClientTestSupport.WaitUntil(() => registry.GetClients().Any(c => c.WindowsUserName == Environment.UserName && c.NamedPipe == address.Uri.ToString()), "the client is not registered");
 
             // The call leaves an entry in alice's call list; it is deleted again for the other tests.
-            var aliceCdrs = new BlockingCollection<UccCallListEntry>();
-            form.ServerConnection.EventQueue.AddEventHandler(e => { if (e is UccCdrListChangedEvent c && c.NewEntry != null) aliceCdrs.Add(c.NewEntry); });
+            var aliceCdrs = new BlockingCollection<UccCdrListChangedEvent>();
+            form.ServerConnection.EventQueue.AddEventHandler(e => { if (e is UccCdrListChangedEvent c) aliceCdrs.Add(c); });
             var events = new Svc.UccServerConnectionClient(new InstanceContext(sink), Binding(), address);
             events.RegisterCallback((int)(Svc.UccEventTypeFlag.NewCall | Svc.UccEventTypeFlag.CallStateChanged));
             Assert.True(events.IsCallbackRegistered());
@@ -110,9 +110,13 @@ namespace UcClient.Tests
                Assert.Equal("102", call.PeerNumberWithoutPublicAccessPrefix);
                Assert.True(call.IsCaller);
                bob.Connection.HangupCall(atBob.Call.UciCallId);
-               Assert.True(aliceCdrs.TryTake(out UccCallListEntry cdr, 20000), "no call list entry");
-               form.ServerConnection.PhoneClient.DeleteCallListEntry(cdr.Id);
-               bob.Connection.PhoneClient.DeleteCallListEntry(bob.WaitFor<UccCdrListChangedEvent>(e => e.NewEntry != null).NewEntry.Id);
+               Assert.True(aliceCdrs.TryTake(out UccCdrListChangedEvent cdr, 20000) && cdr.NewEntry != null, "no call list entry");
+               string alicesCdr = cdr.NewEntry.Id;
+               form.ServerConnection.PhoneClient.DeleteCallListEntry(alicesCdr);
+               string bobsCdr = bob.WaitFor<UccCdrListChangedEvent>(e => e.NewEntry != null).NewEntry.Id;
+               bob.Connection.PhoneClient.DeleteCallListEntry(bobsCdr);
+               bob.WaitFor<UccCdrListChangedEvent>(e => e.DeletedCdrIds != null && e.DeletedCdrIds.Contains(bobsCdr));
+               Assert.True(aliceCdrs.TryTake(out cdr, 20000) && cdr.DeletedCdrIds != null && cdr.DeletedCdrIds.Contains(alicesCdr), "alice's entry is not deleted");
             }
             ((ICommunicationObject)events).Abort();
          }
