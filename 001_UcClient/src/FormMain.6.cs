@@ -166,6 +166,7 @@ namespace UcClient
         }
 
         internal UccServerConnection ServerConnection => m_serverConnection;
+        internal WidgetFunctionKeys FunctionKeysWidget => dockPanelArea.FunctionKeysWidget;
 
         /// <summary>
         /// The application compatibility layers Windows may have put on the program (registry
@@ -233,14 +234,23 @@ namespace UcClient
 
             ApplySkin();
             ApplyLoggingConfiguration();
-            dockPanelArea.RestorePanelLayout();
+            try
+            {
+                dockPanelArea.RestorePanelLayout();
+            }
+            catch (PanelLayoutCorruptException exc)
+            {
+                // As in WndProc: logged, the window starts with the panels opened so far, and
+                // closing it writes a new layout.
+                m_logger.ErrorException("Could not load panel layout. Layout file is corrupt", exc);
+            }
             UpdateWindowMenuCheckState();
             UpdateTrayIcon();
             SetWindowCaption(string.Empty);
 
             timerGarbageCollector.Start();
 
-            m_updateChecker = new UccUpdateChecker(string.Empty);
+            m_updateChecker = new UccUpdateChecker(Settings.Default.AutoUpdateCheckUrl);
             m_updateChecker.OnUpdateAvailable += OnUpdateAvailable;
             m_updateChecker.OnAutoUpdateDownloadFailed += OnAutoUpdateDownloadFailed;
             m_updateChecker.OnAutoUpdateDownloadAvailable += OnAutoUpdateDownloadAvailable;
@@ -344,6 +354,10 @@ namespace UcClient
         private void barButtonItemChatRooms_itemPress(object sender, ItemClickEventArgs e)
         {
             ShowChatManager(true, false);
+            using (FormChatRooms formChatRooms = new FormChatRooms(m_serverConnection))
+            {
+                formChatRooms.ShowDialog(this);
+            }
         }
 
         private void barButtonItemStartVideoMeeting_ItemClick(object sender, ItemClickEventArgs e)
@@ -379,11 +393,16 @@ namespace UcClient
             CheckForUpdates(true);
         }
 
-        private void barButtonItemErrorLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(0);
+        // Levels of NLogConfigurator.SetLogLevel: errors only, Info, everything (Trace, the default).
+        private const int LogLevelError = 1;
+        private const int LogLevelStandard = 3;
+        private const int LogLevelDebug = 5;
 
-        private void barCheckItemStandardLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(1);
+        private void barButtonItemErrorLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelError);
 
-        private void barCheckItemDebugLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(2);
+        private void barCheckItemStandardLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelStandard);
+
+        private void barCheckItemDebugLogging_ItemClick(object sender, ItemClickEventArgs e) => SetLogLevel(LogLevelDebug);
 
         private void SetLogLevel(int logLevel)
         {
@@ -395,9 +414,9 @@ namespace UcClient
         private void ApplyLoggingConfiguration()
         {
             NLogConfigurator.SetLogLevel(Settings.Default.LogLevel);
-            barButtonItemErrorLogging.Checked = Settings.Default.LogLevel == 0;
-            barCheckItemStandardLogging.Checked = Settings.Default.LogLevel == 1;
-            barCheckItemDebugLogging.Checked = Settings.Default.LogLevel == 2;
+            barButtonItemErrorLogging.Checked = Settings.Default.LogLevel == LogLevelError;
+            barCheckItemStandardLogging.Checked = Settings.Default.LogLevel == LogLevelStandard;
+            barCheckItemDebugLogging.Checked = Settings.Default.LogLevel == LogLevelDebug;
         }
 
         private void barButtonSendLogFiles_ItemClick(object sender, ItemClickEventArgs e)
@@ -494,24 +513,16 @@ namespace UcClient
             Text = string.IsNullOrEmpty(text) ? caption : caption + " - " + text;
         }
 
-        /// <summary>
-        /// The window's DPI, which FormClosing saves with the size. Mono's Control has no
-        /// DeviceDpi, and without this FormClosing could not run there.
-        /// </summary>
-        private new int DeviceDpi
-        {
-            get
-            {
-                using (System.Drawing.Graphics graphics = CreateGraphics())
-                {
-                    return (int)graphics.DpiX;
-                }
-            }
-        }
+        private System.Drawing.Icon m_trayIconLoggedOut;
 
+        /// <summary>The tray icon is the window's icon while telephony is logged in and a grey one otherwise.</summary>
         private void UpdateTrayIcon()
         {
-            notifyIconMain.Icon = Icon;
+            if (m_trayIconLoggedOut == null)
+            {
+                m_trayIconLoggedOut = System.Drawing.Icon.FromHandle(((System.Drawing.Bitmap)ToolStripRenderer.CreateDisabledImage(Icon.ToBitmap())).GetHicon());
+            }
+            notifyIconMain.Icon = m_uciConnected ? Icon : m_trayIconLoggedOut;
             notifyIconMain.Text = UccUtils.GetString(m_uciConnected ? "ConnectionStateLoggedIn" : "ConnectionStateLoggedOut");
         }
 
@@ -585,9 +596,10 @@ namespace UcClient
             barSubItemFunctions.Visibility = m_webLinks.Count != 0 ? BarItemVisibility.Always : BarItemVisibility.Never;
         }
 
+        /// <summary>Updates come from the update server the settings name.</summary>
         private bool IsAutoUpdateViaCyterenCdnInstalled()
         {
-            return Settings.Default.AutoUpdateEnabled;
+            return !string.IsNullOrEmpty(Settings.Default.AutoUpdateCheckUrl);
         }
 
         private void UpdateDefaultVideoQualityAndSize()

@@ -112,7 +112,7 @@ namespace UccAPI
         /// <summary>Server host of the current or last session; empty before the first login.</summary>
         public string NetworkHost => m_connectionSettings?.NetworkHost ?? string.Empty;
 
-        /// <summary>The server does not report its version over these services: null means unknown.</summary>
+        /// <summary>The version the UCI server reported at login; null before it or when it gave none.</summary>
         public Version ServerVersion { get; private set; }
 
         public UccServerConnectionState ConnectionState()
@@ -236,6 +236,7 @@ namespace UccAPI
                 }
 
                 m_proxy = proxy;
+                ServerVersion = Version.TryParse(proxy.getServerVersion(), out Version serverVersion) ? serverVersion : null;
                 proxy.ConnectionClosed += OnUciConnectionClosed;
                 ReadPermissions(proxy);
 
@@ -855,13 +856,16 @@ namespace UccAPI
                 {
                     var userId = UccUtils.GetUserIdFromJabberId(bareJabberId);
                     var name = rosterEntry?.DisplayName;
-                    functionKeys.Add(new UccFunctionKey
+                    var functionKey = new UccFunctionKey
                     {
                         Id = userId,
                         KeyType = UccFunctionKeyType.UCCFunctionKeyPersonal,
                         Name = string.IsNullOrEmpty(name) ? userId : name,
                         JabberId = bareJabberId
-                    });
+                    };
+                    functionKey.UserState.ChatPresence = ChatClient.RosterManager.GetPresenceStateForJabberId(bareJabberId, out var presenceMessage);
+                    functionKey.UserState.ChatPresenceMessage = presenceMessage;
+                    functionKeys.Add(functionKey);
                 }
 
                 lock (m_activeSearches)
