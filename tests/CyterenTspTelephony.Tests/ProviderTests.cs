@@ -80,6 +80,8 @@ namespace CyterenTspTelephony.Tests
                TapiHostProgram.Execute(lines, "drop " + callHandle);
                output.Line("LINE_CALLSTATE", "tapiCall=" + tapiCall, "param1=Disconnected");
 
+               // The dropped call has ended on both phones before bob calls back.
+               ClientTestSupport.WaitUntil(() => !bob.Connection.GetActiveCalls().Any() && !form.ServerConnection.GetActiveCalls().Any(), "the dropped call does not end");
                bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsUserInput, false);
                string incoming = output.Line("LINE_NEWCALL").Split('=').Last();
                output.Line("LINE_CALLSTATE", "tapiCall=" + incoming, "param1=Offering");
