@@ -24,23 +24,28 @@ namespace TapiHost
 
         public static int Main(string[] args)
         {
-            using (LineManager lineManager = Start(Console.Out))
+            LineManager lineManager = Start(Console.Out);
+            string command;
+            while ((command = Console.ReadLine()) != null)
             {
-                string command;
-                while ((command = Console.ReadLine()) != null)
+                if (command.Trim() == "quit")
                 {
-                    if (command.Trim() == "quit")
-                    {
-                        break;
-                    }
-                    Execute(lineManager, command);
+                    break;
                 }
-                foreach (uint deviceId in DeviceIds(lineManager))
-                {
-                    lineManager.LineClose(lineManager.FindById(deviceId).Handle);
-                }
+                Execute(lineManager, command);
             }
+            Stop(lineManager);
             return 0;
+        }
+
+        /// <summary>Closes every line (TSPI_lineClose), then shuts the provider down.</summary>
+        public static void Stop(LineManager lineManager)
+        {
+            foreach (uint deviceId in DeviceIds(lineManager))
+            {
+                lineManager.LineClose(lineManager.FindById(deviceId).Handle);
+            }
+            lineManager.Dispose();
         }
 
         /// <summary>

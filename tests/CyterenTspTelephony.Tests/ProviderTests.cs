@@ -89,7 +89,8 @@ namespace CyterenTspTelephony.Tests
             }
             finally
             {
-               lines?.Dispose();
+               if (lines != null)
+                  TapiHostProgram.Stop(lines);
                ClientTestSupport.Close(form);
                registryService.Close();
             }
