@@ -16,6 +16,7 @@ namespace UccServer
     public partial class UciSession
     {
         private static readonly Dictionary<string, Fax> s_runningFaxes = new Dictionary<string, Fax>();
+        private static readonly HashSet<Timer> s_faxTimers = new HashSet<Timer>();
 
         private ListItem Item(List<ListItem> list, string id)
         {
@@ -227,6 +228,7 @@ namespace UccServer
             SetFax(sender, new Fax(id, number, FaxState.PROCEEDING, 0, pages));
             Timer timer = null;
             int step = 0;
+            // The transmission's timer is kept referenced until it ends, so the collector cannot take it.
             timer = new Timer(_ =>
             {
                 lock (m_state.Sync)
@@ -237,6 +239,7 @@ namespace UccServer
                         return;
                     }
                     timer.Dispose();
+                    s_faxTimers.Remove(timer);
                     if (recipient == null)
                     {
                         SetFax(sender, new Fax(id, number, FaxState.FAILED, 0, pages));
@@ -251,7 +254,12 @@ namespace UccServer
                     m_server.Events<UciFaxListEvents>(sender).newFaxListEntry(ToFaxEntry(sender, sent));
                     SetFax(sender, new Fax(id, number, FaxState.SENT, pages, pages));
                 }
-            }, null, 500, 500);
+            }, null, Timeout.Infinite, Timeout.Infinite);
+            lock (m_state.Sync)
+            {
+                s_faxTimers.Add(timer);
+            }
+            timer.Change(500, 500);
             return id;
         }
 

@@ -72,6 +72,7 @@ namespace UccServer
         private readonly ServerState m_state;
         private readonly UciServer m_uci;
         private readonly Dictionary<string, Leg> m_legs = new Dictionary<string, Leg>();
+        private readonly HashSet<Timer> m_noAnswerTimers = new HashSet<Timer>();
         private readonly Dictionary<string, Room> m_rooms = new Dictionary<string, Room>();
         private readonly Dictionary<string, Leg> m_orbits = new Dictionary<string, Leg>();
         private readonly Dictionary<string, Ccbs> m_ccbs = new Dictionary<string, Ccbs>();
@@ -313,11 +314,13 @@ namespace UccServer
             Redirect noAnswer = FindRedirect(callee, "TIMEOUT", groupId);
             if (noAnswer != null)
             {
+                // The timer is kept referenced until it fires, so the collector cannot take it.
                 Timer timer = null;
                 timer = new Timer(_ =>
                 {
                     lock (m_state.Sync)
                     {
+                        m_noAnswerTimers.Remove(timer);
                         if (m_legs.ContainsKey(b.Id) && b.State == CallState.RINGING && a.Offered != null && a.Offered.Remove(b))
                         {
                             End(b);
@@ -325,7 +328,9 @@ namespace UccServer
                         }
                     }
                     timer.Dispose();
-                }, null, Math.Max(1, noAnswer.Timeout) * 1000, Timeout.Infinite);
+                }, null, Timeout.Infinite, Timeout.Infinite);
+                m_noAnswerTimers.Add(timer);
+                timer.Change(Math.Max(1, noAnswer.Timeout) * 1000, Timeout.Infinite);
             }
         }
 
