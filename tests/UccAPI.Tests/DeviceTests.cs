@@ -41,6 +41,7 @@ namespace UccAPI.Tests
 
                     string callId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                     Until(() => light.IsAlerting && light.Color.Red == 255 && light.AlertSound == "OpenOffice" && light.AlertVolume == 80, "alerting while ringing");
+                    bob.WaitFor<UccNewCallEvent>(e => e.Call.UciCallId == callId); // a call the client does not know yet is not hung up
                     bob.Connection.HangupCall(callId);
                     Until(() => !light.IsAlerting && light.Color.Green == 255, "green again");
 
