@@ -73,6 +73,7 @@ namespace UcClient.Tests
                string carolsCall = carol.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                UccCall ringing = bob.WaitFor<UccNewCallEvent>(e => e.Call.CallState == UccCallState.CallStateRinging && e.Call.PeerNumber == "103").Call;
                Assert.Equal("101", ringing.ForwarderNumber);
+               carol.WaitFor<UccNewCallEvent>(e => e.Call.UciCallId == carolsCall); // a call the client does not know yet is not hung up
                carol.Connection.HangupCall(carolsCall);
             }
 
