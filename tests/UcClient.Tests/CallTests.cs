@@ -77,12 +77,13 @@ namespace UcClient.Tests
                   alice.PhoneClient.SetPrimaryPhoneId(alice.PhoneClient.SipDeviceNameWithPrefix);
                   ClientTestSupport.WaitUntil(() => alice.PhoneClient.IsSoftPhonePrimaryPhone, "the soft phone is not alice's phone");
 
+                  // The notice of this call: one an earlier test's call left open (a notice closes itself after 30 s) is not it.
+                  List<Form> before = (List<Form>)form.Invoke(new Func<List<Form>>(() => Application.OpenForms.Cast<Form>().ToList()));
                   string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                   ClientTestSupport.WaitUntil(() => alice.GetActiveCalls().Any(c => c.HasLocalSipPhoneCall), "bob's call does not ring on alice's soft phone");
-                  // Every notice's Accept: a window an earlier test could not close shows its own.
                   List<Button> accept = null;
                   ClientTestSupport.WaitUntil(() => (accept = (List<Button>)form.Invoke(new Func<List<Button>>(() => Application.OpenForms.Cast<Form>()
-                     .Where(f => !(f is FormMain)).SelectMany(f => Find<Button>(f)).Where(b => b.Text == UccUtils.GetString("CallManagerButtonAccept")).ToList()))).Count != 0,
+                     .Where(f => !(f is FormMain) && !before.Contains(f)).SelectMany(f => Find<Button>(f)).Where(b => b.Text == UccUtils.GetString("CallManagerButtonAccept")).ToList()))).Count != 0,
                      "no notice of bob's call");
                   accept.ForEach(b => b.BeginInvoke(new MethodInvoker(b.PerformClick)));
                   bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == bobId && e.Call.CallState == UccCallState.CallStateConnected);
