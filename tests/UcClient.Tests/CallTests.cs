@@ -74,6 +74,7 @@ namespace UcClient.Tests
                {
                   alice = WaitLoggedIn(form);
                   ClientTestSupport.WaitUntil(() => form.SipConnected, "alice's soft phone is not registered");
+                  ClientTestSupport.WaitUntil(() => alice.PhoneClient.GetPhoneIds().Count != 0, "alice's phones are not read"); // a reading under way could overwrite the change
                   alice.PhoneClient.SetPrimaryPhoneId(alice.PhoneClient.SipDeviceNameWithPrefix);
                   ClientTestSupport.WaitUntil(() => alice.PhoneClient.IsSoftPhonePrimaryPhone, "the soft phone is not alice's phone");
 

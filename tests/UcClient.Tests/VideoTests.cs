@@ -78,6 +78,7 @@ namespace UcClient.Tests
                {
                   ClientTestSupport.WaitUntil(() => form.TelephonyConnected && form.SipConnected, "alice's soft phone is not registered");
                   alice = form.ServerConnection;
+                  ClientTestSupport.WaitUntil(() => alice.PhoneClient.GetPhoneIds().Count != 0, "alice's phones are not read"); // a reading under way could overwrite the change
                   alice.PhoneClient.SetPrimaryPhoneId(alice.PhoneClient.SipDeviceNameWithPrefix);
                   ClientTestSupport.WaitUntil(() => alice.PhoneClient.IsSoftPhonePrimaryPhone, "the soft phone is not alice's phone");
 

@@ -15,8 +15,6 @@ namespace UccAPI.Tests
             using (var alice = TestClient.LoggedIn("alice", chat: false))
             using (var second = TestClient.LoggedIn("alice", chat: false))
             {
-                alice.WaitFor<UccPhoneSelectionChangedEvent>();
-                second.WaitFor<UccPhoneSelectionChangedEvent>(); // its first reading of the phones, made after login, has ended
                 Assert.Equal("SIP/101", alice.Connection.PhoneClient.PrimaryPhoneId);
                 Assert.Equal(new[] { "SIP/101", "SIP/101-soft" }, alice.Connection.PhoneClient.GetPhoneIds());
                 try

@@ -66,7 +66,8 @@ namespace UccAPI.Tests
 
       /// <summary>
       /// Logs in with the password of the server's data file (login + "123") and waits until the
-      /// telephony, REST and (where asked) chat parts are up.
+      /// telephony, REST and (where asked) chat parts are up and the client has read its phones
+      /// (a reading still under way could overwrite a primary phone the test sets).
       /// </summary>
       public static TestClient LoggedIn(string loginId, bool chat = true, bool softPhone = false)
       {
@@ -77,6 +78,7 @@ namespace UccAPI.Tests
          client.Connection.Login(settings, UccXmppPresenceState.ucXmppPresenceStateOnline, 1, string.Empty);
          client.WaitFor<UccServerConnectionStateEvent>(e => e.ConnectionState == UccServerConnectionState.Online
             && (!chat || e.ChatConnected) && (!softPhone || e.SipConnected));
+         client.WaitFor<UccPhoneSelectionChangedEvent>();
          return client;
       }
 
