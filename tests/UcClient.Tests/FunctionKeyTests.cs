@@ -26,9 +26,8 @@ namespace UcClient.Tests
 
             string callId = alice.PlaceCallEx("102", UccPhoneNumberSource.IsFromUnknownSource, false);
             ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Ringing, "the lamp does not show bob ringing");
-            var settled = new ManualResetEventSlim();
-            alice.PhoneClient.EnqueueSequentialAction(settled.Set, "test: alice's call is handled");
-            Assert.True(settled.Wait(ClientTestSupport.Timeout), "alice's phone client is stuck");
+            // A call the client does not know yet is not hung up.
+            ClientTestSupport.WaitUntil(() => alice.GetActiveCalls().Any(c => c.UciCallId == callId), "alice's client does not know her call");
             alice.HangupCall(callId);
             ClientTestSupport.WaitUntil(() => lamp() == UccTelephonyUserState.Available, "the lamp stays lit after the call");
          });
