@@ -434,7 +434,18 @@ namespace UcClient
 
         private void barButtonItemSoundTest_ItemClick(object sender, ItemClickEventArgs e)
         {
-            m_serverConnection.PhoneClient.PlayNotificationSound(Environment.ExpandEnvironmentVariables(Settings.Default.SoundFileRinging));
+            try
+            {
+                // A relative file lies in the application folder, as UccPhoneClient.SetRingingSound finds it.
+                string soundFile = Environment.ExpandEnvironmentVariables(Settings.Default.SoundFileRinging);
+                soundFile = File.Exists(soundFile) ? soundFile : Path.Combine(UccUtils.ApplicationPath(), soundFile);
+                m_serverConnection.PhoneClient.PlayNotificationSound(soundFile);
+                m_logger.Info("Sound test: {0}", soundFile);
+            }
+            catch (Exception ex)
+            {
+                m_logger.ErrorException("", ex);
+            }
         }
 
         private void barButtonItemAbout_ItemClick(object sender, ItemClickEventArgs e)

@@ -207,8 +207,8 @@ namespace UcClient
             {
                 FollowVideo(removed, true);
                 m_calls.Remove(removedEvent.CallId);
-                m_announcedCalls.Remove(removedEvent.CallId);
-                if (!removed.IsCaller && !removed.WasConnected && removed.CallState == UccCallState.CallStateRinging)
+                // The call's last state is its hangup: one announced as ringing and never connected is missed.
+                if (m_announcedCalls.Remove(removedEvent.CallId) && !removed.WasConnected)
                 {
                     m_mainForm.ShowStatusMessageOnTrayIcon(string.Format(UccUtils.GetString("MessageMissedCall"), PeerText(removed)), ToolTipIcon.Info, true, true);
                 }

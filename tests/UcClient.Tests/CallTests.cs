@@ -92,6 +92,8 @@ namespace UcClient.Tests
 
                   ClickCallManager(form, "CallManagerButtonHangup");
                   bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == bobId);
+                  ClientTestSupport.WaitUntil(() => Rows(form).Count == 0, "alice's call stays in the call manager");
+                  Assert.DoesNotContain(string.Format(UccUtils.GetString("MessageMissedCall"), string.Empty), ClientTestSupport.BalloonText(form)); // an answered call is not missed
                }
             }
             finally

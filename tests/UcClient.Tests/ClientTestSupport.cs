@@ -77,6 +77,12 @@ namespace UcClient.Tests
          }));
       }
 
+      /// <summary>The text of the tray icon's last balloon.</summary>
+      internal static string BalloonText(FormMain form)
+      {
+         return (string)form.Invoke(new Func<string>(() => (string)typeof(FormMain).GetField("m_lastStatusMessage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)));
+      }
+
       internal static void ClickMenuItem(FormMain form, string handler)
       {
          form.Invoke(new MethodInvoker(() => typeof(FormMain).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)

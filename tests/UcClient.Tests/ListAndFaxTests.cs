@@ -76,6 +76,7 @@ namespace UcClient.Tests
          ClientTestSupport.WaitUntil(() => OnGui(() => (missed = callList.ListView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[2].Text == "102" && i.Text.StartsWith("\u2190") && i.ForeColor == System.Drawing.Color.Red)) != null),
             "the missed call is not listed in red as incoming");
          Assert.Equal("Bob Brown", missed.SubItems[1].Text);
+         ClientTestSupport.WaitUntil(() => ClientTestSupport.BalloonText(m_form) == string.Format(UccUtils.GetString("MessageMissedCall"), "Bob Brown (102)"), "no missed-call balloon");
 
          m_form.Invoke(new MethodInvoker(() => { missed.Selected = true; callList.CallBackSelected(); }));
          ClientTestSupport.WaitUntil(() => BobsCall(UccCallState.CallStateRinging) != null, "bob's phone does not ring");

@@ -132,6 +132,28 @@ namespace UcClient.Tests
       }
 
       [Fact]
+      public void SoundTestPlaysTheShippedRingingWaveAndTheClientGoesOn()
+      {
+         FormMain form = StartLoggedIn("alice", "alice123");
+         string workingFolder = Environment.CurrentDirectory;
+         try
+         {
+            Environment.CurrentDirectory = Path.GetTempPath(); // started from another folder than the application's
+            var player = (UccSoundPlayer)typeof(UccPhoneClient).GetField("m_notificationSoundPlayer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form.ServerConnection.PhoneClient);
+            var played = new ManualResetEventSlim();
+            player.PlaybackStopped += (sender, e) => played.Set(); // raised when a wave the engine took has ended
+            ClientTestSupport.ClickMenuItem(form, "barButtonItemSoundTest_ItemClick");
+            Assert.True(played.Wait(ClientTestSupport.Timeout), "the ringing wave is not played");
+            Assert.True(form.TelephonyConnected);
+         }
+         finally
+         {
+            Environment.CurrentDirectory = workingFolder;
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
       public void CheckForUpdatesOffersTheUpdateServersNewerBuildOrSaysThereIsNone()
       {
          // The tests' build folder (not the shadow copy xunit runs), five levels below the worktree.
