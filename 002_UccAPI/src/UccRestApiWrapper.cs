@@ -22,6 +22,10 @@ namespace UccAPI
             {
                 return m_lastRestInterfacePath;
             }
+            internal set
+            {
+                m_lastRestInterfacePath = value;
+            }
         }
 
         /// <summary>

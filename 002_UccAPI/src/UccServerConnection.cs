@@ -178,7 +178,7 @@ namespace UccAPI
         /// <summary>
         /// Logs in to the UC server in the background. The state events follow on EventQueue:
         /// Connecting, then Online once the telephony (UCI) login succeeded (again when chat and
-        /// the soft phone come up), or ConnectionFailed with the error (401: wrong credentials).
+        /// the soft phone come up), or ConnectionFailed with the error (the server's code, or 401: wrong credentials).
         /// A login with the same server, user and password while online only updates the presence.
         /// </summary>
         public void Login(UccConnectionSettings connectionSettings, UccXmppPresenceState ownPresenceState, int chatPresencePriority, string ownPresenceMessage)
@@ -225,7 +225,8 @@ namespace UccAPI
                 catch (UciIllegalAccessException e)
                 {
                     m_logger.Warn("UCI login refused: {0}", e.Message);
-                    SetConnectionState(UccServerConnectionState.ConnectionFailed, UccUtils.GetString("ConnectionErrorInvalidCredentials"), 401);
+                    RestApiWrapper.RestInterfacePath = settings.GetRestInterfacePath(); // a password change (10006) goes there before any REST login
+                    SetConnectionState(UccServerConnectionState.ConnectionFailed, e.Code != 0 ? e.Message : UccUtils.GetString("ConnectionErrorInvalidCredentials"), e.Code != 0 ? e.Code : 401);
                     return;
                 }
                 catch (Exception e)

@@ -119,6 +119,7 @@ namespace UccServer
         public List<Phone> Phones = new List<Phone>();
         public string PrimaryPhoneId;
         public string SoftPhonePassword;        // set by registerSipPhone (null: Password)
+        public bool PasswordExpired;            // UCI login refused (10006) until the REST password change
         public List<Mailbox> Mailboxes = new List<Mailbox>();
         public List<FmcPhone> FmcPhones = new List<FmcPhone>();
         public List<Redirect> Redirects = new List<Redirect>();

@@ -45,19 +45,24 @@ namespace UcClient.Tests
       }
 
       [Fact]
-      public void CarolChangesHerPasswordAndLogsInWithTheNewOne()
+      public void DavesExpiredPasswordAsksForANewOneRefusesAWrongOldOneAndLogsInWithTheNewOne()
       {
-         FormMain form = StartLoggedIn("carol", "carol123");
+         ClientTestSupport.ProgramStart("dave", "dave123");
+         FormMain form = ClientTestSupport.RunMainWindow();
          bool changed = false;
          try
          {
-            ChangePassword(form, "carol123", "carol-new", "carol-new");
+            // The server refuses the login with 10006 and its text, which FormMain shows before the change dialog.
+            Assert.Equal("The password has expired and must be changed.", AnswerMessageBox(form, DialogResult.OK));
+            SubmitPasswordChange(form, WaitForForm<FormChangePassword>(form), "wrong", "dave-new", "dave-new");
+            Assert.Contains("wrong login or password", AnswerMessageBox(form, DialogResult.OK));
+            SubmitPasswordChange(form, WaitForForm<FormChangePassword>(form, d => d.OldPassword.Length == 0), "dave123", "dave-new", "dave-new");
             Assert.Equal(UccUtils.GetString("MessageLoginWithNewPassword"), AnswerMessageBox(form, DialogResult.OK));
             changed = true;
             FormEnterPassword login = WaitForForm<FormEnterPassword>(form);
-            form.Invoke(new MethodInvoker(() => login.Password = "carol-new"));
+            form.Invoke(new MethodInvoker(() => login.Password = "dave-new"));
             Answer(form, login, DialogResult.OK);
-            ClientTestSupport.WaitUntil(() => form.TelephonyConnected && form.ServerConnection.ConnectionState() == UccServerConnectionState.Online, "carol is not logged in with the new password");
+            ClientTestSupport.WaitUntil(() => form.TelephonyConnected && form.ServerConnection.ConnectionState() == UccServerConnectionState.Online, "dave is not logged in with the new password");
          }
          finally
          {
@@ -65,32 +70,25 @@ namespace UcClient.Tests
             {
                var restored = new ManualResetEventSlim();
                RestApiResult result = null;
-               form.ServerConnection.RestApiWrapper.ChangePasswordAsync("carol", Secure("carol-new"), Secure("carol123"), r => { result = r; restored.Set(); });
+               form.ServerConnection.RestApiWrapper.ChangePasswordAsync("dave", Secure("dave-new"), Secure("dave123"), r => { result = r; restored.Set(); });
                restored.Wait(ClientTestSupport.Timeout);
-               Assert.True(result != null && result.Succeeded, "carol's password is not put back");
+               Assert.True(result != null && result.Succeeded, "dave's password is not put back");
             }
             ClientTestSupport.Close(form);
          }
       }
 
       [Fact]
-      public void PasswordChangeRefusesUnequalNewPasswordsAndAWrongOldPassword()
+      public void PasswordChangeRefusesUnequalNewPasswords()
       {
          FormMain form = StartLoggedIn("carol", "carol123");
          try
          {
-            ChangePassword(form, "carol123", "carol-new", "carol-other");
-            Assert.Equal(UccUtils.GetString("MessagePasswordsDoNotMatch"), AnswerMessageBox(form, DialogResult.OK));
+            Later(form, "PromptPasswordChangeAndLogin", 0, null);
+            AnswerMessageBox(form, DialogResult.OK);
             FormChangePassword dialog = WaitForForm<FormChangePassword>(form);
-            form.BeginInvoke(new MethodInvoker(() =>
-            {
-               SetField(dialog, "m_textBoxOldPassword", "wrong");
-               SetField(dialog, "m_textBoxConfirmPassword", "carol-new");
-               Controls<Button>(dialog).Single(button => button.Text == UccUtils.GetString("ButtonOk")).PerformClick();
-            }));
-            // The server's refusal comes back as the message before the dialog is offered again.
-            Assert.Contains("wrong login or password", AnswerMessageBox(form, DialogResult.OK));
-            dialog = WaitForForm<FormChangePassword>(form, d => d.OldPassword.Length == 0);
+            SubmitPasswordChange(form, dialog, "carol123", "carol-new", "carol-other");
+            Assert.Equal(UccUtils.GetString("MessagePasswordsDoNotMatch"), AnswerMessageBox(form, DialogResult.OK));
             Answer(form, dialog, DialogResult.Cancel);
             Answer(form, WaitForForm<FormEnterPassword>(form), DialogResult.Cancel);
          }
@@ -190,13 +188,9 @@ namespace UcClient.Tests
          return form;
       }
 
-      /// <summary>Runs FormMain's password change as the server's "password expired" answer starts it.</summary>
-      private static void ChangePassword(FormMain form, string oldPassword, string newPassword, string confirmPassword)
+      /// <summary>Fills the password change dialog and presses OK; OK may open a message box, so the click is not waited for.</summary>
+      private static void SubmitPasswordChange(FormMain form, FormChangePassword dialog, string oldPassword, string newPassword, string confirmPassword)
       {
-         Later(form, "PromptPasswordChangeAndLogin", 0, null);
-         AnswerMessageBox(form, DialogResult.OK);
-         FormChangePassword dialog = WaitForForm<FormChangePassword>(form);
-         // OK may open a message box: the click is not waited for.
          form.BeginInvoke(new MethodInvoker(() =>
          {
             SetField(dialog, "m_textBoxOldPassword", oldPassword);

@@ -274,7 +274,11 @@ namespace UccServer
             if (string.IsNullOrEmpty(password))
                 throw new RestError(400, "The new password must not be empty");
             lock (m_state.Sync)
-                CheckSecret(change).Password = password;
+            {
+                User user = CheckSecret(change);
+                user.Password = password;
+                user.PasswordExpired = false;
+            }
             return null;
         }
 

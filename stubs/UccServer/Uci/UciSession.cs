@@ -92,6 +92,8 @@ namespace UccServer
                         Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                         reply["error"] = inner.Message;
                         reply["type"] = inner.GetType().Name;
+                        if (inner is UciIllegalAccessException refused && refused.Code != 0)
+                            reply["code"] = refused.Code;
                         Console.WriteLine("UCI {0} {1}.{2}: {3}", User?.Login, message["iface"], message["method"] ?? message["op"], inner.Message);
                     }
                     Send(reply);
@@ -111,9 +113,12 @@ namespace UccServer
             string iface = (string)message["iface"];
             if (op == "login")
             {
-                User = m_state.CheckPassword((string)message["args"][0], (string)message["args"][1]);
-                if (User == null)
+                User user = m_state.CheckPassword((string)message["args"][0], (string)message["args"][1]);
+                if (user == null)
                     throw new UciIllegalAccessException("wrong login or password");
+                if (user.PasswordExpired)
+                    throw new UciIllegalAccessException("The password has expired and must be changed.", 10006);
+                User = user;
                 Console.WriteLine("UCI login {0}", User.Login);
                 // The login answer reports the server's version (the update server offers clients for it).
                 return typeof(UciSession).Assembly.GetName().Version.ToString();

@@ -155,7 +155,7 @@ namespace de.cyteren.integration.uci.v30.client
             if (reply["error"] != null)
             {
                 if ((string)reply["type"] == nameof(UciIllegalAccessException))
-                    throw new UciIllegalAccessException((string)reply["error"]);
+                    throw new UciIllegalAccessException((string)reply["error"], (int?)reply["code"] ?? 0);
                 throw new InvalidOperationException((string)reply["error"]);
             }
             return reply["result"];

@@ -3,7 +3,7 @@
 //                     {"id":n,"op":"call","iface":"UciCallRequests","method":"hold","args":[...]}
 //                     {"id":n,"op":"subscribe"|"unsubscribe"|"providesRequests"|"providesEvents","iface":"..."}
 //                     {"id":n,"op":"device","method":"answer","args":[callId]}   (the user's phone goes off hook)
-//   server -> client  {"re":n,"result":...} or {"re":n,"error":"text","type":"UciIllegalAccessException"}
+//   server -> client  {"re":n,"result":...} or {"re":n,"error":"text","type":"UciIllegalAccessException"[,"code":n]}
 //                     {"ev":"UciCallEvents","method":"receiveCallState","args":[...]}
 // UCI objects travel as their fields, Java enums as their names, java.util lists as arrays (objects with "$type"),
 // dates as milliseconds, java.io.File as {"name","data"(base64)} and is written to a local temp file on arrival.
