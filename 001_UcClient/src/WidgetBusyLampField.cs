@@ -244,17 +244,12 @@ namespace UcClient
 			GetBlfPopUpMenu().ShowPopup(m_barManager, PointToScreen(e.Location));
 		}
 
-		/// <summary>The menu: call each number of the user, start a chat with the user.</summary>
+		/// <summary>The menu: call each phone number of the user, start a chat with the user, show the chat history with the user.</summary>
 		internal PopupMenu GetBlfPopUpMenu()
 		{
 			PopUpMenuEx menu = new PopUpMenuEx(m_barManager, true);
 
-			List<string> numbers = GetPhoneNumbers();
-			if (m_functionKey.KeyType == UccFunctionKeyType.UCCFunctionKeyPersonal && !string.IsNullOrEmpty(m_functionKey.Id) && !numbers.Contains(m_functionKey.Id))
-			{
-				numbers.Insert(0, m_functionKey.Id);
-			}
-			foreach (string number in numbers)
+			foreach (string number in GetPhoneNumbers())
 			{
 				BarButtonItem callItem = new BarButtonItem(m_barManager, string.Format(UccUtils.GetString("MenuEntryPlaceCallToNumber"), number));
 				callItem.Tag = number;
@@ -269,6 +264,11 @@ namespace UcClient
 				chatItem.Enabled = !IsSelfBlf && m_serverConnection.IsInstantMessagingAllowed;
 				chatItem.ItemClick += StartChat_ItemClick;
 				menu.AddItem(chatItem);
+
+				BarButtonItem historyItem = new BarButtonItem(m_barManager, UccUtils.GetString("MenuEntryShowChatHistory"));
+				historyItem.Enabled = m_mainForm.HasChatHistory(m_functionKey.JabberId);
+				historyItem.ItemClick += (sender, e) => m_mainForm.ShowChatHistory(m_functionKey.JabberId);
+				menu.AddItem(historyItem);
 			}
 			return menu;
 		}

@@ -826,9 +826,10 @@ namespace UccAPI
             ChatClient.SendFileAsync(jabberId, localFileFullPath, fileTransferDescription, deleteTempFile);
         }
 
+        /// <summary>An empty folder (the setting's default) stands for the user's documents folder.</summary>
         public void AcceptFile(string streamId, string destinationFolder)
         {
-            ChatClient.AcceptFile(streamId, destinationFolder);
+            ChatClient.AcceptFile(streamId, string.IsNullOrEmpty(destinationFolder) ? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) : destinationFolder);
         }
 
         public void RejectFile(string streamId)

@@ -22,7 +22,7 @@ namespace UcClient.Tests
       private const string Bob = "bob@localhost";
 
       [Fact]
-      public void MessagesGoBothWaysAnEmptyOneIsNotSentAndTheHistoryListsTheSession()
+      public void MessagesGoBothWaysAnEmptyOneIsNotSentAndBobsMenuShowsTheSessionInTheHistory()
       {
          using (var bob = Peer.LoggedIn("bob"))
          {
@@ -38,9 +38,21 @@ namespace UcClient.Tests
                bob.Connection.SendChatMessageToSession(atBob.SessionId, "Hi Alice");
                ClientTestSupport.WaitUntil(() => OnGui(form, () => FindControls<VisualChatMessage>(session).Any(m => m.CopyFullMessageToString().Contains("Hi Alice"))), "bob's reply is not in alice's session");
 
+               // Bob's menu (his busy lamp field in the session) offers no call to his login, and his history.
+               var blfs = (Dictionary<string, WidgetBusyLampField>)typeof(WidgetChatSession).GetField("m_blfs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(session);
+               WidgetBusyLampField blf = null;
+               ClientTestSupport.WaitUntil(() => OnGui(form, () => blfs.TryGetValue(Bob, out blf)), "bob has no busy lamp field in the session");
+               DevExpress.XtraBars.BarItem historyItem = null;
                ClientTestSupport.WaitUntil(() => OnGui(form, () =>
                {
-                  form.ShowChatHistory(Bob);
+                  List<DevExpress.XtraBars.BarItem> items = blf.GetBlfPopUpMenu().ItemLinks.Cast<DevExpress.XtraBars.BarItemLink>().Select(l => l.Item).ToList();
+                  Assert.DoesNotContain(string.Format(UccUtils.GetString("MenuEntryPlaceCallToNumber"), "bob"), items.Select(i => i.Caption));
+                  historyItem = items.Single(i => i.Caption == UccUtils.GetString("MenuEntryShowChatHistory"));
+                  return historyItem.Enabled;
+               }), "bob's menu offers no chat history");
+               OnGui(form, () => typeof(DevExpress.XtraBars.BarItem).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(historyItem, null));
+               ClientTestSupport.WaitUntil(() => OnGui(form, () =>
+               {
                   ListView[] lists = FindControls<ListView>(FindControls<WidgetChatHistory>(form).Single()).OrderBy(l => l.Columns.Count).ToArray();
                   return lists[0].Items.Count > 0 && lists[1].Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).SequenceEqual(new[] { "Hello Bob", "Hi Alice" });
                }), "the history does not list the session with both messages");
@@ -90,10 +102,11 @@ namespace UcClient.Tests
       }
 
       [Fact]
-      public void FileOfferedByBobIsAcceptedByAliceAndLandsOnDisk()
+      public void FileOfferedByBobLandsInTheDocumentsFolderByDefaultAndWhereTheSettingSaysWhenAccepted()
       {
          string folder = Path.Combine(Path.GetTempPath(), "UcClient.Tests-files-" + Guid.NewGuid().ToString("N"));
-         string file = Path.Combine(folder, "minutes.txt");
+         string file = Path.Combine(folder, "minutes-" + Guid.NewGuid().ToString("N") + ".txt");
+         string inDocuments = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Path.GetFileName(file));
          Directory.CreateDirectory(folder);
          File.WriteAllText(file, "Minutes of the meeting");
          try
@@ -103,13 +116,15 @@ namespace UcClient.Tests
                FormMain form = StartAlice();
                try
                {
+                  ClientTestSupport.WaitUntil(() => bob.SearchFunctionKey(Alice).UserState.ChatPresence == UccXmppPresenceState.Available, "bob does not see alice online");
+                  bob.Connection.SendFile(Alice, file, string.Empty, false); // default settings: accepted into no configured folder
+                  ClientTestSupport.WaitUntil(() => File.Exists(inDocuments) && new FileInfo(inDocuments).Length == new FileInfo(file).Length, "the file is not in the documents folder");
+
                   Settings.Default.AcceptIncomingFilesAutomatically = false;
                   Settings.Default.ReceivedFilesFolder = Path.Combine(folder, "received");
-                  ClientTestSupport.WaitUntil(() => bob.SearchFunctionKey(Alice).UserState.ChatPresence == UccXmppPresenceState.Available, "bob does not see alice online");
                   bob.Connection.SendFile(Alice, file, string.Empty, false);
-
                   AnswerMessageBox(form, DialogResult.Yes);
-                  string received = Path.Combine(folder, "received", "minutes.txt");
+                  string received = Path.Combine(folder, "received", Path.GetFileName(file));
                   ClientTestSupport.WaitUntil(() => File.Exists(received) && new FileInfo(received).Length == new FileInfo(file).Length, "the file is not on disk");
                   Assert.Equal("Minutes of the meeting", File.ReadAllText(received));
                }
@@ -122,6 +137,7 @@ namespace UcClient.Tests
          finally
          {
             Directory.Delete(folder, true);
+            File.Delete(inDocuments);
          }
       }
 
@@ -166,19 +182,21 @@ namespace UcClient.Tests
          return form;
       }
 
-      /// <summary>Drops bob's contact on the chat panel, as a contact card dragged there does.</summary>
+      /// <summary>Opens bob's card from alice's address book and presses its chat button.</summary>
       private static WidgetChatSession OpenChatWithBob(FormMain form)
       {
-         OnGui(form, () =>
-         {
-            form.ShowChatManager(true, false);
-            WidgetChatManager manager = FindControls<WidgetChatManager>(form).Single();
-            typeof(WidgetChatManager).GetMethod("DropHere", BindingFlags.Instance | BindingFlags.NonPublic)
-               .Invoke(manager, new object[] { new UccDragDropData(UccDragDropSource.DragDropSourceNone, null) { JabberId = Bob }, Point.Empty, UccDragDropEffect.DragDropChat });
-            return true;
-         });
+         WidgetAddressbook book = OnGui(form, () => { form.OnShowAddressbookToggle(); return FindControls<WidgetAddressbook>(form).Single(); });
+         OnGui(form, () => book.SearchBox.Text = "Brown");
+         ListViewItem row = null;
+         ClientTestSupport.WaitUntil(() => (row = OnGui(form, () => book.ContactList.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "Bob"))) != null, "bob is not in the address book");
+         VisualAddressbookEntry card = OnGui(form, () => book.OpenContact((UccAddressbookEntrySummary)row.Tag));
+         var buttons = (List<VisualCallButton>)typeof(VisualAddressbookEntry).GetField("m_buttonBar", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(card);
+         ClientTestSupport.WaitUntil(() => OnGui(form, () => buttons[1].ButtonEnabled), "bob's card offers no chat");
+         OnGui(form, () => typeof(VisualAddressbookEntry).GetMethod("btn_MouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(card, new object[] { buttons[1], new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) }));
          WidgetChatSession session = null;
          ClientTestSupport.WaitUntil(() => (session = OnGui(form, () => FindControls<WidgetChatSession>(form).SingleOrDefault())) != null, "no chat session with bob");
+         OnGui(form, () => { card.Close(); return true; });
          return session;
       }
 

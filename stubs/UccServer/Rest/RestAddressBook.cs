@@ -181,7 +181,7 @@ namespace UccServer
                 {
                     id = contact.Id,
                     editable = !isUser,
-                    jabberId = isUser ? contact.Owner : null,
+                    jabberId = isUser ? m_state.FindUser(contact.Owner)?.Jid : null,
                     tags = contact.Tags.Select(t => tags.FirstOrDefault(x => x.Id == t)).Where(t => t != null).ToList(),
                     blocks = m_book.Blocks.Select(b => new
                     {
