@@ -168,6 +168,7 @@ namespace UcClient
             this.barMainMenu.DockStyle = DevExpress.XtraBars.BarDockStyle.Top;
             this.barMainMenu.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
             new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemCyteren),
+            new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemFunctions),
             new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemView),
             new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemHelp)});
             this.barMainMenu.OptionsBar.AllowQuickCustomization = false;

@@ -243,6 +243,7 @@ namespace UcClient
                                 m_callsSeenInConnectedState.Add(callIdChangedEvent.NewCallId);
                             }
                         }
+                        OpenCallActionWebLinks((uccEvent as UccNewCallEvent)?.Call ?? (uccEvent as UccCallStateChangedEvent)?.Call);
 
                         // When no call manager panel exists, one is created so the event is not
                         // lost. If it still cannot be found after creation, the event is dropped

@@ -591,20 +591,64 @@ namespace UcClient
             foreach (string webLink in m_webLinks)
             {
                 BarButtonItem item = new BarButtonItem(barManager, webLink);
-                item.ItemClick += (sender, e) =>
-                {
-                    try
-                    {
-                        Process.Start(webLink);
-                    }
-                    catch (Exception ex)
-                    {
-                        m_logger.WarnException(webLink, ex);
-                    }
-                };
+                item.ItemClick += (sender, e) => OpenWebLink(webLink);
                 barSubItemFunctions.AddItem(item);
             }
             barSubItemFunctions.Visibility = m_webLinks.Count != 0 ? BarItemVisibility.Always : BarItemVisibility.Never;
+        }
+
+        private void OpenWebLink(string webLink)
+        {
+            m_logger.Info("Open web link {0}", webLink);
+            try
+            {
+                Process.Start(webLink);
+            }
+            catch (Exception ex)
+            {
+                m_logger.WarnException(webLink, ex);
+            }
+        }
+
+        /// <summary>
+        /// A call action web link is "ringing URL", "connected URL" or "hangup URL"; {number} in the
+        /// URL is the peer's number. Each trigger opens its links once per call: when the call rings,
+        /// is connected, or ends after it was seen connected.
+        /// </summary>
+        private void OpenCallActionWebLinks(UccCall call)
+        {
+            string trigger;
+            HashSet<string> triggered;
+            switch (call?.CallState)
+            {
+                case UccCallState.CallStateRinging:
+                    trigger = "ringing";
+                    triggered = m_triggeredCallActionsRinging;
+                    break;
+                case UccCallState.CallStateConnected:
+                    m_callsSeenInConnectedState.Add(call.UciCallId);
+                    trigger = "connected";
+                    triggered = m_triggeredCallActionsConnected;
+                    break;
+                case UccCallState.CallStateHangup when m_callsSeenInConnectedState.Contains(call.UciCallId):
+                    trigger = "hangup";
+                    triggered = m_triggeredCallActionsHangup;
+                    break;
+                default:
+                    return;
+            }
+            if (!triggered.Add(call.UciCallId))
+            {
+                return;
+            }
+            foreach (string line in m_callActionUrls)
+            {
+                string[] entry = line.Split(new[] { ' ' }, 2);
+                if (entry.Length == 2 && entry[0].Equals(trigger, StringComparison.OrdinalIgnoreCase))
+                {
+                    OpenWebLink(entry[1].Trim().Replace("{number}", Uri.EscapeDataString(call.PeerNumber ?? string.Empty)));
+                }
+            }
         }
 
         /// <summary>Updates come from the update server the settings name.</summary>

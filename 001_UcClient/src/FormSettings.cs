@@ -192,7 +192,7 @@ namespace UcClient
 
         private static ComboBox NewList() => new ComboBox { Width = 260, DropDownStyle = ComboBoxStyle.DropDownList };
 
-        private static TextBox NewLines() => new TextBox { Width = 480, Height = 100, Multiline = true, ScrollBars = ScrollBars.Vertical };
+        private static TextBox NewLines() => new TextBox { Width = 480, Height = 100, Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical };
 
         private static TabPage NewPage(string titleKey, params Control[] controls)
         {

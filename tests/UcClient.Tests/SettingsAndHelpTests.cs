@@ -45,6 +45,55 @@ namespace UcClient.Tests
       }
 
       [Fact]
+      public void WebLinksSavedInTheSettingsShowInTheMainMenuAndCallActionLinksOpenOncePerCallAndTrigger()
+      {
+         FormMain form = StartLoggedIn("alice", "alice123");
+         var log = new NLog.Targets.MemoryTarget { Layout = "${message}" };
+         NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(log, LogLevel.Info); // Mono has no browser: the attempt is logged
+         try
+         {
+            Later(form, "barButtonItemSettings_ItemClick", form, new DevExpress.XtraBars.ItemClickEventArgs(null));
+            FormSettings settings = WaitForForm<FormSettings>(form);
+            form.Invoke(new MethodInvoker(() =>
+            {
+               TextBox[] links = Controls<TextBox>(settings).Where(box => box.Multiline).ToArray();
+               Assert.True((bool)typeof(TextBox).GetMethod("IsInputKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(links[0], new object[] { Keys.Enter }), "Return does not start a new line");
+               links[0].Text = "http://localhost/intranet";
+               links[1].Lines = new[] { "ringing http://localhost/crm?ringing={number}", "connected http://localhost/crm?connected={number}", "hangup http://localhost/crm?hangup={number}" };
+               Controls<Button>(settings).Single(button => button.Text == UccUtils.GetString("ButtonOk")).PerformClick();
+            }));
+            string functions = ((DevExpress.XtraBars.BarItem)typeof(FormMain).GetField("barSubItemFunctions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Caption;
+            ClientTestSupport.WaitUntil(() => (bool)form.Invoke(new Func<bool>(() => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
+               .Any(item => item.Text == functions && item.Available && item.DropDownItems.Cast<ToolStripItem>().Any(link => link.Text == "http://localhost/intranet")))), "the web link is not in the main menu");
+
+            using (UccAPI.Tests.TestClient bob = UccAPI.Tests.TestClient.LoggedIn("bob", chat: false))
+            {
+               string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
+               UccCall call = null;
+               ClientTestSupport.WaitUntil(() => (call = form.ServerConnection.GetActiveCalls().SingleOrDefault(c => c.CallState == UccCallState.CallStateRinging)) != null, "bob's call does not ring at alice");
+               UccAPI.Tests.DeskPhone.Answer("alice", call.UciCallId);
+               foreach (UccCallState state in new[] { UccCallState.CallStateConnected, UccCallState.CallStateParked, UccCallState.CallStateConnected })
+               {
+                  if (state == UccCallState.CallStateParked)
+                     form.ServerConnection.Hold(call.UciCallId);
+                  else if (form.ServerConnection.GetActiveCalls().Single().CallState == UccCallState.CallStateParked)
+                     form.ServerConnection.Resume(call.UciCallId, string.Empty);
+                  ClientTestSupport.WaitUntil(() => form.ServerConnection.GetActiveCalls().Single().CallState == state, "alice's call is not " + state);
+               }
+               bob.Connection.HangupCall(bobId);
+               ClientTestSupport.WaitUntil(() => log.Logs.Contains("Open web link http://localhost/crm?hangup=102"), "the hangup link is not opened");
+               form.Invoke(new MethodInvoker(() => { })); // the events before are handled
+               Assert.Equal(new[] { "ringing=102", "connected=102", "hangup=102" }, log.Logs.Where(line => line.StartsWith("Open web link http://localhost/crm?")).Select(line => line.Substring(line.IndexOf('?') + 1)));
+            }
+         }
+         finally
+         {
+            NLog.LogManager.Configuration = null;
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
       public void DavesExpiredPasswordAsksForANewOneRefusesAWrongOldOneAndLogsInWithTheNewOne()
       {
          ClientTestSupport.ProgramStart("dave", "dave123");
