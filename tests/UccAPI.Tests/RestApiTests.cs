@@ -171,9 +171,9 @@ namespace UccAPI.Tests
             Assert.Equal(new[] { "103", "+49 89 4711 103" }, withNumbers.PhoneNumbers);
             Assert.Equal("Brown", ((RestApiResultGetUser)Rest(done => rest.GetUserAsync(2, done))).Result.FamilyName);
             var users = (RestApiResultGetUserList)Rest(done => rest.GetUserListAsync(done));
-            Assert.Equal(new[] { "Adams", "Brown", "Clark" }, users.Result.Select(u => u.FamilyName));
+            Assert.Equal(new[] { "Adams", "Brown", "Clark", "Dunn" }, users.Result.Select(u => u.FamilyName));
             var accounts = (RestApiResultGetAccountList)Rest(done => rest.GetAccountsListAsync(done));
-            Assert.Equal(new[] { "101", "102", "103" }, accounts.Result.Select(a => a.PrimaryInternalPhoneNumber));
+            Assert.Equal(new[] { "101", "102", "103", "104" }, accounts.Result.Select(a => a.PrimaryInternalPhoneNumber));
 
             // the profile and avatar are saved after the current password is proven again
             string avatar = Path.Combine(Path.GetTempPath(), "UccAPI.Tests.avatar.png");
