@@ -71,15 +71,13 @@ namespace UcClient.Tests
                string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
                UccCall call = null;
                ClientTestSupport.WaitUntil(() => (call = form.ServerConnection.GetActiveCalls().SingleOrDefault(c => c.CallState == UccCallState.CallStateRinging)) != null, "bob's call does not ring at alice");
+               Action<UccCallState> waitFor = state => ClientTestSupport.WaitUntil(() => form.ServerConnection.GetActiveCalls().Single().CallState == state, "alice's call is not " + state);
                UccAPI.Tests.DeskPhone.Answer("alice", call.UciCallId);
-               foreach (UccCallState state in new[] { UccCallState.CallStateConnected, UccCallState.CallStateParked, UccCallState.CallStateConnected })
-               {
-                  if (state == UccCallState.CallStateParked)
-                     form.ServerConnection.Hold(call.UciCallId);
-                  else if (form.ServerConnection.GetActiveCalls().Single().CallState == UccCallState.CallStateParked)
-                     form.ServerConnection.Resume(call.UciCallId, string.Empty);
-                  ClientTestSupport.WaitUntil(() => form.ServerConnection.GetActiveCalls().Single().CallState == state, "alice's call is not " + state);
-               }
+               waitFor(UccCallState.CallStateConnected);
+               form.ServerConnection.Hold(call.UciCallId);
+               waitFor(UccCallState.CallStateParked);
+               form.ServerConnection.Resume(call.UciCallId, string.Empty); // connected a second time: its links stay opened once
+               waitFor(UccCallState.CallStateConnected);
                bob.Connection.HangupCall(bobId);
                ClientTestSupport.WaitUntil(() => log.Logs.Contains("Open web link http://localhost/crm?hangup=102"), "the hangup link is not opened");
                form.Invoke(new MethodInvoker(() => { })); // the events before are handled
