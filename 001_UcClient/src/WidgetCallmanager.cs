@@ -30,9 +30,10 @@ namespace UcClient
         private readonly Timer m_timerDuration = new Timer { Interval = 1000 };
         private readonly IContainer m_components = new Container();
         private readonly CustomAlertControl m_alertControl;
-        // The last state of each call, and the ringing calls already announced.
+        // The last state of each call, the ringing calls already announced, and those rejected from their notice.
         private readonly Dictionary<string, UccCall> m_calls = new Dictionary<string, UccCall>();
         private readonly HashSet<string> m_announcedCalls = new HashSet<string>();
+        private readonly HashSet<string> m_rejectedCalls = new HashSet<string>();
         // The call whose peer video the video panel shows, and the call this side shares a screen
         // or camera in (with the device, for the screen-sharing bar while the call sends it).
         private string m_videoCallId;
@@ -207,8 +208,9 @@ namespace UcClient
             {
                 FollowVideo(removed, true);
                 m_calls.Remove(removedEvent.CallId);
-                // The call's last state is its hangup: one announced as ringing and never connected is missed.
-                if (m_announcedCalls.Remove(removedEvent.CallId) && !removed.WasConnected)
+                // The call's last state is its hangup: one announced as ringing, never connected and not rejected is missed.
+                bool rejected = m_rejectedCalls.Remove(removedEvent.CallId);
+                if (m_announcedCalls.Remove(removedEvent.CallId) && !removed.WasConnected && !rejected)
                 {
                     m_mainForm.ShowStatusMessageOnTrayIcon(string.Format(UccUtils.GetString("MessageMissedCall"), PeerText(removed)), ToolTipIcon.Info, true, true);
                 }
@@ -232,8 +234,8 @@ namespace UcClient
             }
             else
             {
-                // A rejected call is no missed call.
-                m_calls.Remove(uciCallId);
+                // A rejected call is no missed call (its state events may still say ringing).
+                m_rejectedCalls.Add(uciCallId);
                 m_serverConnection.HangupCall(uciCallId);
             }
             e.AlertForm.Close();
@@ -285,6 +287,7 @@ namespace UcClient
             m_listViewCalls.Items.Clear();
             m_calls.Clear();
             m_announcedCalls.Clear();
+            m_rejectedCalls.Clear();
         }
     }
 }

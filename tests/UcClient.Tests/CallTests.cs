@@ -78,15 +78,13 @@ namespace UcClient.Tests
                   alice.PhoneClient.SetPrimaryPhoneId(alice.PhoneClient.SipDeviceNameWithPrefix);
                   ClientTestSupport.WaitUntil(() => alice.PhoneClient.IsSoftPhonePrimaryPhone, "the soft phone is not alice's phone");
 
-                  // The notice of this call: one an earlier test's call left open (a notice closes itself after 30 s) is not it.
-                  List<Form> before = (List<Form>)form.Invoke(new Func<List<Form>>(() => Application.OpenForms.Cast<Form>().ToList()));
-                  string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
-                  ClientTestSupport.WaitUntil(() => alice.GetActiveCalls().Any(c => c.HasLocalSipPhoneCall), "bob's call does not ring on alice's soft phone");
-                  List<Button> accept = null;
-                  ClientTestSupport.WaitUntil(() => (accept = (List<Button>)form.Invoke(new Func<List<Button>>(() => Application.OpenForms.Cast<Form>()
-                     .Where(f => !(f is FormMain) && !before.Contains(f)).SelectMany(f => Find<Button>(f)).Where(b => b.Text == UccUtils.GetString("CallManagerButtonAccept")).ToList()))).Count != 0,
-                     "no notice of bob's call");
-                  accept.ForEach(b => b.BeginInvoke(new MethodInvoker(b.PerformClick)));
+                  // A call alice rejects from its notice ends at bob's and is no missed call.
+                  string rejectedId = ClickNoticeOfBobsCall(form, alice, bob, "CallManagerButtonReject");
+                  bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == rejectedId);
+                  ClientTestSupport.WaitUntil(() => Rows(form).Count == 0, "the rejected call stays in the call manager");
+                  Assert.DoesNotContain(string.Format(UccUtils.GetString("MessageMissedCall"), string.Empty), ClientTestSupport.BalloonText(form));
+
+                  string bobId = ClickNoticeOfBobsCall(form, alice, bob, "CallManagerButtonAccept");
                   bob.WaitFor<UccCallStateChangedEvent>(e => e.Call.UciCallId == bobId && e.Call.CallState == UccCallState.CallStateConnected);
                   WaitForRow(form, alice, UccCallState.CallStateConnected);
 
@@ -103,6 +101,21 @@ namespace UcClient.Tests
                ClientTestSupport.Close(form);
             }
          }
+      }
+
+      /// <summary>Bob calls alice; the given button of the call's notice at alice's is clicked.</summary>
+      private static string ClickNoticeOfBobsCall(FormMain form, UccServerConnection alice, TestClient bob, string buttonKey)
+      {
+         // The notice of this call: one an earlier call left open (a notice closes itself after 30 s) is not it.
+         List<Form> before = (List<Form>)form.Invoke(new Func<List<Form>>(() => Application.OpenForms.Cast<Form>().ToList()));
+         string bobId = bob.Connection.PlaceCallEx("101", UccPhoneNumberSource.IsFromUnknownSource, false);
+         ClientTestSupport.WaitUntil(() => alice.GetActiveCalls().Any(c => c.HasLocalSipPhoneCall), "bob's call does not ring on alice's soft phone");
+         List<Button> buttons = null;
+         ClientTestSupport.WaitUntil(() => (buttons = (List<Button>)form.Invoke(new Func<List<Button>>(() => Application.OpenForms.Cast<Form>()
+            .Where(f => !(f is FormMain) && !before.Contains(f)).SelectMany(f => Find<Button>(f)).Where(b => b.Text == UccUtils.GetString(buttonKey)).ToList()))).Count != 0,
+            "no notice of bob's call");
+         buttons.ForEach(b => b.BeginInvoke(new MethodInvoker(b.PerformClick)));
+         return bobId;
       }
 
       [Fact]
