@@ -502,6 +502,12 @@ namespace UcClient
 			{
 				return;
 			}
+			// A one-to-one session the user started has no name until the peer writes: the peer's key names it.
+			if (!IsMultiUserChat && m_title.Length == 0 && jabberId == m_peerJabberId)
+			{
+				m_title = functionKey.Name;
+				UpdateTabText();
+			}
 
 			if (m_blfs.TryGetValue(jabberId, out WidgetBusyLampField blf))
 			{

@@ -30,6 +30,7 @@ namespace UcClient.Tests
             try
             {
                WidgetChatSession session = OpenChatWithBob(form);
+               ClientTestSupport.WaitUntil(() => OnGui(form, () => session.TabPage.Text == "Bob Brown"), "the tab of the chat alice started does not name bob");
                Type(form, session, "   ");
                Type(form, session, "Hello Bob");
                UccChatMessage atBob = bob.WaitFor<UccChatMessageEvent>(e => !e.ChatMessage.Outbound).ChatMessage;
