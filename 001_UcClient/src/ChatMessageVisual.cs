@@ -288,7 +288,14 @@ namespace UcClient
         {
           // Fresh panels are needed because Controls.Clear detaches the old ones but leaves their
           // child controls and handlers attached.
+          Control[] oldControls = new Control[Controls.Count];
+          Controls.CopyTo(oldControls, 0);
           Controls.Clear();
+          foreach (Control oldControl in oldControls)
+          {
+            if (oldControl != m_blf)
+              oldControl.Dispose();
+          }
           textboxMessage = null;
           panelTitle = new XtraPanel();
           panelMessage = new XtraPanel();
