@@ -747,10 +747,10 @@ namespace UcClient
             settings1.VoicemailListMailboxFilter = "";
             settings1.VoicemailListTabIndex = 0;
             settings1.VoicemailListTimeFilter = 1;
-            this.DataBindings.Add(new System.Windows.Forms.Binding("Location", settings1, "Location", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
+            this.DataBindings.Add(new System.Windows.Forms.Binding("Location", global::UcClient.Properties.Settings.Default, "Location", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
             this.DoubleBuffered = true;
             this.IconOptions.Icon = ((System.Drawing.Icon)(resources.GetObject("FormMain.IconOptions.Icon")));
-            this.Location = settings1.Location;
+            this.Location = global::UcClient.Properties.Settings.Default.Location;
             this.Name = "FormMain";
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormMain_FormClosing);

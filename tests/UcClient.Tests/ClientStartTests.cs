@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -28,6 +29,30 @@ namespace UcClient.Tests
 
             ClientTestSupport.ClickMenuItem(form, "barButtonItemLogout_ItemClick");
             ClientTestSupport.WaitUntil(() => !form.UciConnected && connection.ConnectionState() == UccServerConnectionState.LoggedOut, "alice is not logged out");
+         }
+         finally
+         {
+            ClientTestSupport.Close(form);
+         }
+      }
+
+      [Fact]
+      public void MainWindowOpensWhereTheUserLeftIt()
+      {
+         ClientTestSupport.ProgramStart("alice", "alice123");
+         FormMain form = ClientTestSupport.RunMainWindow();
+         ClientTestSupport.WaitUntil(() => form.TelephonyConnected, "alice is not logged in");
+         form.Invoke(new MethodInvoker(() => form.Location = new Point(210, 130)));
+         ClientTestSupport.Close(form);
+
+         // The next start reads the settings that closing the window saved.
+         Settings.Default.Reset();
+         typeof(FormMain).Assembly.GetType("UcClient.Program").GetMethod("LoadSettings", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+         form = ClientTestSupport.RunMainWindow();
+         try
+         {
+            ClientTestSupport.WaitUntil(() => form.TelephonyConnected, "alice is not logged in again");
+            Assert.Equal(new Point(210, 130), (Point)form.Invoke(new Func<Point>(() => form.Location)));
          }
          finally
          {
