@@ -846,6 +846,7 @@ namespace UcClient
                 // The new contact is stored before the null checks, so a null result also clears
                 // m_addressbookEntry.
                 m_addressbookEntry = backendContact;
+                attributeEMail = null;
 
                 if( backendContact == null )
                 {
@@ -1000,7 +1001,7 @@ namespace UcClient
 
                 if( m_availableTags == null )
                 {
-                    return;
+                    m_availableTags = new List<UccAPI.UccAddressbookTag>();
                 }
 
                 comboBoxEditFolder.Properties.Items.Clear();
