@@ -677,17 +677,10 @@ namespace UcClient
          // The splitter position of the old tab is carried over to the new one, so all sessions
          // share one layout. A value of 0 means there was none, and it is not applied.
          int formerlySelectedTabChatSessionSplitterPos = 0;
-         if (formerlySelectedTab != null)
+         if (formerlySelectedTab != null && formerlySelectedTab.Controls.Count > 0)
          {
             try
             {
-               if (formerlySelectedTab.Controls.Count == 0)
-               {
-                  // If the old page has no session widget, this returns early, so the new page is
-                  // not laid out or marked selected either.
-                  return;
-               }
-
                WidgetChatSession chatSessionWidget = (WidgetChatSession)formerlySelectedTab.Controls[0];
                if (chatSessionWidget == null)
                {

@@ -150,6 +150,9 @@ namespace UcClient.Tests
             FormMain form = StartAlice();
             try
             {
+               bob.Connection.SendChatMessageToSession(bob.Connection.CreateChatSession(Alice, false), "Hi Alice");
+               WidgetChatSession withBob = null;
+               ClientTestSupport.WaitUntil(() => (withBob = OnGui(form, () => FindControls<WidgetChatSession>(form).SingleOrDefault())) != null, "no chat session with bob");
                form.BeginInvoke(new MethodInvoker(() => typeof(FormMain).GetMethod("barButtonItemChatRooms_itemPress", BindingFlags.Instance | BindingFlags.NonPublic)
                   .Invoke(form, new object[] { form, new DevExpress.XtraBars.ItemClickEventArgs(null) })));
                FormChatRooms rooms = null;
@@ -167,6 +170,13 @@ namespace UcClient.Tests
                   .Invoke(room, new object[] { new UccDragDropData(UccDragDropSource.DragDropSourceBusyLampField, null) { JabberId = Bob }, Point.Empty, UccDragDropEffect.DragDropChat }));
                UccChatSessionEvent invitation = bob.WaitFor<UccChatSessionEvent>(e => e.IsMultiUserChat);
                Assert.StartsWith("release_planning@", invitation.JabberId);
+
+               // Closing the selected room's tab selects bob's session in its place.
+               Assert.True(OnGui(form, () => room.IsSelectedChatSession && !withBob.IsSelectedChatSession), "the new room is not the selected session");
+               WidgetChatManager manager = OnGui(form, () => FindControls<WidgetChatManager>(form).Single());
+               OnGui(form, () => typeof(WidgetChatManager).GetMethod("xtraTabControlChatSessions_CloseButtonClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                  .Invoke(manager, new object[] { manager, new DevExpress.XtraTab.ViewInfo.ClosePageButtonEventArgs(room.TabPage) }));
+               Assert.True(OnGui(form, () => withBob.IsSelectedChatSession && FindControls<WidgetChatSession>(form).Single() == withBob), "bob's session is not selected once the room's tab is closed");
             }
             finally
             {
