@@ -183,9 +183,8 @@ namespace UccAPI
                     return String.Empty;
                 }
 
-                // dwForwardNextHop is an Int32 in network byte order; widening to long
-                // sign-extends negative values, which the IPAddress(long) constructor rejects with
-                // an exception that is logged and gives an empty result.
+                // dwForwardNextHop is an Int32 in network byte order; it is widened to long
+                // without sign extension, as the IPAddress(long) constructor expects.
                 IPAddress nextHop = IPAddressFromInt(bestRoute.dwForwardNextHop);
                 IPAddress mask = IPAddressFromInt(bestRoute.dwForwardMask);
 
@@ -209,7 +208,7 @@ namespace UccAPI
         /// </summary>
         private static IPAddress IPAddressFromInt(int p)
         {
-            return IPAddressFromInt((long)p);
+            return IPAddressFromInt((long)(uint)p);
         }
 
         private static IPAddress IPAddressFromInt(long p2)
