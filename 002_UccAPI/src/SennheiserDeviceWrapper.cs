@@ -184,9 +184,6 @@ namespace UccAPI
         {
             try
             {
-                // Set first so that timer, watcher and receive callbacks that are already in
-                // flight return early.
-                m_isDisposed = true;
                 m_timerDelayFilesystemChanged?.Change(Timeout.Infinite, Timeout.Infinite);
                 m_timerSecommConnectionWatchDog?.Change(Timeout.Infinite, Timeout.Infinite);
                 ListenForConfigFileChanges(false);
@@ -195,6 +192,9 @@ namespace UccAPI
                 // afterwards would be dropped.
                 SendReqSFLoggedOutRequest();
                 SendTerminateConnectionRequest();
+                // Set after the requests, because SendXmlString drops everything once it is set,
+                // and before the socket closes so that callbacks already in flight return early.
+                m_isDisposed = true;
                 CleanUpSocket(true);
             }
             catch (Exception e)
@@ -479,6 +479,8 @@ namespace UccAPI
                 // Returns before the re-arm below, so no further reads are started on this socket.
                 if (string.IsNullOrEmpty(message))
                 {
+                    // The state is reset so the watchdog reconnects.
+                    CleanUpSocket(false);
                     return;
                 }
                 OnMessageReceivedAsync(message);

@@ -208,6 +208,14 @@ namespace UccAPI.Tests
                     Until(() => sennheiser.Said("<- ReqInCallAccepted", 3), "Sennheiser in the third call");
                     sennheiser.Press("end");
                     bob.WaitFor<UccCallRemovedEvent>(e => e.CallId == callId);
+
+                    // The client that ends signs its soft phone off the Sennheiser SDK before it disconnects.
+                    alice.ClearEvents();
+                    alice.Connection.PhoneClient.SetPrimaryPhoneId("SIP/101");
+                    alice.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/101");
+                    alice.Dispose();
+                    alice = null;
+                    Until(() => sennheiser.Said("<- ReqSFLoggedOut") && sennheiser.Said("<- ReqTerminateConnection"), "Sennheiser signed off");
                 }
             }
             finally
