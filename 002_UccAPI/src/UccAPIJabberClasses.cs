@@ -101,8 +101,8 @@ namespace UccAPI
         }
 
         /// <summary>
-        /// Values are inserted unescaped, so a quote or an angle bracket in the stamp, sender or
-        /// content becomes part of the markup.
+        /// Values are escaped before insertion, so a quote or an angle bracket in the stamp, sender
+        /// or content stays text.
         /// </summary>
         public string toXML()
         {
@@ -116,10 +116,10 @@ namespace UccAPI
 
                 // The from attribute is left out completely when there is no sender.
                 if (!string.IsNullOrEmpty(m_from))
-                    from = string.Format(" from='{0}'", m_from);
+                    from = string.Format(" from='{0}'", System.Security.SecurityElement.Escape(m_from));
 
                 // A null content gives an element with empty text.
-                stringWriter.Write("<x xmlns='jabber:x:delay' stamp='{0}'{1}>{2}</x>", m_stamp, from, m_content);
+                stringWriter.Write("<x xmlns='jabber:x:delay' stamp='{0}'{1}>{2}</x>", System.Security.SecurityElement.Escape(m_stamp), from, System.Security.SecurityElement.Escape(m_content));
                 returnString = stringWriter.ToString();
             }
             catch (Exception ex)
