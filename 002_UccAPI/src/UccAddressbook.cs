@@ -308,8 +308,8 @@ namespace UccAPI
 				}
 			}
 
-			// Unlike the property getters, this loop does not check PhoneNumberValues for null.
-			foreach (var number in m_contactSummary.PhoneNumberValues)
+			// Like the property getters, this loop treats a null PhoneNumberValues as empty.
+			foreach (var number in m_contactSummary.PhoneNumberValues ?? new List<string>())
 			{
 				if (!string.IsNullOrEmpty(number))
 				{
