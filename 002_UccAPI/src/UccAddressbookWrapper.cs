@@ -113,7 +113,7 @@ namespace UccAPI
                 // if authToken == null the URL for the web service was probably invalid and the server answered with some error in html web page.
                 if (authToken == null)
                 {
-                    return;
+                    throw new InvalidOperationException("No auth token received from addressbook server.");
                 }
 
                 m_authToken = authToken.Token;
