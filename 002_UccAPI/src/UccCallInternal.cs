@@ -700,6 +700,7 @@ namespace UccAPI
             m_untrustedCallState = UccCallState.CallStateNone;
             m_sipCallIds = new HashSet<string>();
             m_channelNames = new HashSet<string>();
+            m_channelNamesForTrace = string.Empty;
             m_phoneNames = new HashSet<string>();
             m_hasLocalChannel = false;
             m_isSipCallMuted = false;
