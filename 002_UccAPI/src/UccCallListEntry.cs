@@ -78,9 +78,9 @@ namespace UccAPI
 
 
 				CallDescription = entry.getCallDescription();
-				// Trim throws on a null number, which ends construction through the outer catch.
-				CalledNumber = entry.getCalledNumber().Trim();
-				CallerNumber = entry.getCallerNumber().Trim();
+				// A missing number is taken as empty before trimming.
+				CalledNumber = ( entry.getCalledNumber() ?? String.Empty ).Trim();
+				CallerNumber = ( entry.getCallerNumber() ?? String.Empty ).Trim();
 
 				Name = CallDescription;
 
