@@ -2519,7 +2519,7 @@ namespace UccAPI
                 var it = ftr.accept();
 
                 // Build a filename that does not exist yet
-                var incomingFilename = ftr.getFileName();
+                var incomingFilename = Path.GetFileName(ftr.getFileName());
                 var baseFilename = Path.GetFileNameWithoutExtension(incomingFilename);
                 var extension = Path.GetExtension(incomingFilename);
 
