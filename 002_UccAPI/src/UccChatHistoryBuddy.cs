@@ -45,8 +45,10 @@ namespace UccAPI
         /// </summary>
         public int CompareTo(object obj)
         {
-            if (this.BuddyKey == -1)
-                return -1;
+            UccChatHistoryBuddy other = obj as UccChatHistoryBuddy;
+            bool otherFirst = other != null && other.BuddyKey == -1;
+            if ((this.BuddyKey == -1) != otherFirst)
+                return this.BuddyKey == -1 ? -1 : 1;
 
             return this.ToString().CompareTo(obj.ToString());
         }
