@@ -571,7 +571,7 @@ namespace UccAPI
                 m_multiUserChatParticipantsLoginIds.Remove(loginId);
             }
 
-            this.ServerConnection.EventQueue.Enqueue(new UccChatSessionEvent(this.SessionId, UccChatSessionInfo.PeerLeftMultiUserChat, false, false, this.IsMultiUserChat, this.JabberId, displayName, this.Subject, false));
+            this.ServerConnection.EventQueue.Enqueue(new UccChatSessionEvent(this.SessionId, UccChatSessionInfo.PeerLeftMultiUserChat, false, false, this.IsMultiUserChat, jabberId, displayName, this.Subject, false));
         }
         #endregion public functions
 
@@ -674,6 +674,10 @@ namespace UccAPI
             if (outbound)
             {
                 string messageText = message.getBody();
+                if (string.IsNullOrEmpty(messageText))
+                {
+                    return;
+                }
                 messageText = messageText.Replace("\n", "\r\n");
 
                 this.AddSentChatMessage(message.getPacketID(), messageText, DateTime.Now, false, true);

@@ -37,7 +37,9 @@ namespace UccAPI.Tests
 
             bob.Connection.ChatClient.LeaveChatSessionAsync(atBob);
             Session(bob, e => e.SessionId == atBob && e.SessionInfo == UccChatSessionInfo.SessionClosed);
-            Assert.Equal("Bob Brown", Session(alice, e => e.SessionId == room && e.SessionInfo == UccChatSessionInfo.PeerLeftMultiUserChat).DisplayName);
+            var left = Session(alice, e => e.SessionId == room && e.SessionInfo == UccChatSessionInfo.PeerLeftMultiUserChat);
+            Assert.Equal("Bob Brown", left.DisplayName);
+            Assert.Equal(joined.JabberId, left.JabberId);
             alice.Connection.ChatClient.LeaveChatSessionAsync(room);
             Session(alice, e => e.SessionId == room && e.SessionInfo == UccChatSessionInfo.SessionClosed);
          }
