@@ -293,6 +293,7 @@ namespace UccAPI
 							{
 								// first, replace duplicates:
 								if (m_redirections[loop].getType() == l_redirSetting.getType()
+										&& m_redirections[loop].getGroupId() == l_redirSetting.getGroupId()
 										&& m_redirections[loop].getCalledNumber() == l_redirSetting.getCalledNumber())
 								{
 									m_redirections[loop] = l_redirSetting;
