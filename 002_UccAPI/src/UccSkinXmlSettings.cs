@@ -129,11 +129,19 @@ namespace UccAPI
 
                 foreach (var skinCategory in uccSkin.Categories)
                 {
-                    // The "default" category is skipped here because its main format was already
-                    // calculated above. Its other formats are not inherited or calculated in this
-                    // loop.
+                    // The "default" category's main format was already calculated above. Its other
+                    // formats inherit from that main format here.
                     if (skinCategory.Name.ToLower() == "default")
                     {
+                        foreach (var format in skinCategory.Formats)
+                        {
+                            if (format.Name.ToLower() == "default")
+                            {
+                                continue;
+                            }
+                            UpdateFormatFromDefault(format, mainDefaultFormat);
+                            CalculateColors(format);
+                        }
                         continue;
                     }
 
