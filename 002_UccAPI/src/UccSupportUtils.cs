@@ -121,7 +121,8 @@ namespace UccAPI
     }
 
     /// <summary>
-    /// Returns the zip path, or an empty string when cancelled or when a copy step throws.
+    /// Returns the zip path, or an empty string when cancelled, when a copy step throws or when
+    /// the zip cannot be created.
     /// zipFileParentPath is always set, even on the empty return.
     /// </summary>
     public string CreateSupportPackage(string supportCaseId, string comment, string latestMemoryDumpFile, out string zipFileParentPath, OnCopyFile callback)
@@ -299,10 +300,18 @@ namespace UccAPI
         var progressMessage = string.Format(UccUtils.GetString("MessageProgressCreatingZipFile"), fileName);
         if (callback != null) callback(progressMessage, ref cancel);
 
-        // CreateFromDirectory throws if a zip with this name already exists; the error is only
-        // logged and the path is still returned.
+        // CreateFromDirectory throws if a zip with this name already exists; the error is logged
+        // and an empty string is returned.
         ZipFile.CreateFromDirectory(supportFolderPath, zipFileFullPath);
-        
+      }
+      catch (Exception e)
+      {
+        m_logger.ErrorException("", e);
+        return string.Empty;
+      }
+
+      try
+      {
         // Temp files are removed only after the zip succeeds; on failure the temp folder stays
         // behind.
         FileSystem.DeleteDirectory(supportFolderPath, DeleteDirectoryOption.DeleteAllContents);
