@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using System.Security;
 using System.Xml;
 using NLog;
 
@@ -239,13 +240,12 @@ namespace UccAPI
     {
       try
       {
-        // Attribute values are inserted without XML escaping, so a quote or ampersand in a name or
-        // number makes the event unparsable for the bridge.
+        // Names and numbers are XML-escaped before they are inserted as attribute values.
         var xmlString = $"<event><CallState uciCallId='{uccCall.UciCallId}' callState='{XmlCallState(uccCall.CallState)}' isCaller='{uccCall.IsCaller}' windowsUser='{m_windowsUserName}' isBusyAndCCBSPossible='{uccCall.IsBusyAndCcbsPossible}' callReason='{uccCall.CallReason}' asteriskCause='{uccCall.AsteriskCause}' >{Environment.NewLine}";
 
-        xmlString += $"<Self number='{uccCall.OwnNumberTapi}' name='{uccCall.OwnName}' />{Environment.NewLine}";
-        xmlString += $"<Peer number='{uccCall.PeerNumberTapi}' name='{uccCall.PeerName}' />{Environment.NewLine}";
-        xmlString += $"<Forwarder number='{uccCall.ForwarderNumberTapi}' name='{uccCall.ForwarderName}' forwardType='{XmlForwardType(uccCall.ForwardType)}' />{Environment.NewLine}";
+        xmlString += $"<Self number='{XmlEscape(uccCall.OwnNumberTapi)}' name='{XmlEscape(uccCall.OwnName)}' />{Environment.NewLine}";
+        xmlString += $"<Peer number='{XmlEscape(uccCall.PeerNumberTapi)}' name='{XmlEscape(uccCall.PeerName)}' />{Environment.NewLine}";
+        xmlString += $"<Forwarder number='{XmlEscape(uccCall.ForwarderNumberTapi)}' name='{XmlEscape(uccCall.ForwarderName)}' forwardType='{XmlForwardType(uccCall.ForwardType)}' />{Environment.NewLine}";
         xmlString += "</CallState></event>";
 
         SendXmlStringToPeers(xmlString);
@@ -254,6 +254,11 @@ namespace UccAPI
       {
         m_logger.ErrorException("", e);
       }
+    }
+
+    private static string XmlEscape(object value)
+    {
+      return SecurityElement.Escape(value?.ToString());
     }
 
     internal void SendCallRemovedEvent(string uciCallId)
