@@ -19,7 +19,7 @@ namespace UccAPI
 
     /// <summary>
     /// Size of each per-connection receive buffer; one read returns at most this many bytes, so
-    /// longer requests arrive in pieces and are joined in m_unparsedReceivedData.
+    /// longer requests arrive in pieces and are joined in the connection's UnparsedData.
     /// </summary>
     internal const int MaxReceiveBuffer = 2048;
 
@@ -61,6 +61,12 @@ namespace UccAPI
           {
             m_logger.ErrorException("", e);
           }
+        }
+
+        if (m_tcpSocket.IsBound)
+        {
+          m_tcpSocket.Close();
+          m_tcpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         }
 
         m_tcpSocket.DontFragment = false;
@@ -290,12 +296,24 @@ namespace UccAPI
           message = Encoding.Default.GetString(connectedTcpSocketParams.ReceiveBuffer, 0, receivedBytes);
           m_logger.Trace($"Received: {message}");
 
-          OnMessageReceivedAsync(message);
+          // Each peer's pieces are joined in its own buffer; only whole requests go on.
+          connectedTcpSocketParams.UnparsedData += message;
+          var lastEndTagIndex = connectedTcpSocketParams.UnparsedData.LastIndexOf("</request>");
+          if (lastEndTagIndex != -1)
+          {
+            var completeLength = lastEndTagIndex + "</request>".Length;
+            OnMessageReceivedAsync(connectedTcpSocketParams.UnparsedData.Substring(0, completeLength));
+            connectedTcpSocketParams.UnparsedData = connectedTcpSocketParams.UnparsedData.Substring(completeLength);
+          }
         }
 
-        // Zero bytes means the peer closed the connection; the read loop stops but the entry stays
-        // in the list until a send to it fails.
-        if (string.IsNullOrEmpty(message)) return;  // received nothing, socket has been closed once more
+        // Zero bytes means the peer closed the connection; the read loop stops and the entry is
+        // removed.
+        if (string.IsNullOrEmpty(message))  // received nothing, socket has been closed once more
+        {
+          RemoveConnectedSocket(connectedTcpSocketParams);
+          return;
+        }
         if (m_isDisposed) return;
 
         ReceiveDataAsync(connectedTcpSocketParams);
@@ -326,8 +344,8 @@ namespace UccAPI
 
       try
       {
-        // All peers share one buffer, so data arriving from two peers at the same time can
-        // interleave.
+        // All peers share one buffer, but each hands over whole requests only, so the requests
+        // of two peers do not interleave.
         m_unparsedReceivedData += message;
 
         var xmlStart = m_unparsedReceivedData.IndexOf("<request>");
@@ -491,7 +509,8 @@ namespace UccAPI
   }
 
   /// <summary>
-  /// Per-connection state: the socket plus its own receive buffer of MaxReceiveBuffer bytes.
+  /// Per-connection state: the socket plus its own receive buffer of MaxReceiveBuffer bytes and
+  /// the pieces of a request not yet whole.
   /// </summary>
   internal class ConnectedTcpSocketParams
   {
@@ -499,9 +518,11 @@ namespace UccAPI
     {
       ConnectedSocket = socket;
       ReceiveBuffer = new byte[UccTcpLink.MaxReceiveBuffer];
+      UnparsedData = string.Empty;
     }
 
     internal Socket ConnectedSocket { get; }
     internal byte[] ReceiveBuffer { get; }
+    internal string UnparsedData { get; set; }
   }
 }
