@@ -125,11 +125,13 @@ namespace OutlookConnector
             {
                 Office.OlBusyStatus busyState = Office.OlBusyStatus.olFree;
                 TimeSpan remainingDuration = new TimeSpan();
-                // The default calendar lookup failed, so the timer is left unscheduled here; it
-                // only runs again when a subscribed calendar item changes or another path calls
-                // Change.
+                // If the default calendar lookup fails, the timer is re-armed with the same delay
+                // as at start-up so the lookup is tried again.
                 if (!GetFreeBusyInfoForDefaultCalendar(out busyState, out remainingDuration))
+                {
+                    m_checkBusyStatusTimer.Change(TimeSpan.FromMilliseconds(60000), TimeSpan.FromMilliseconds(-1));
                     return;
+                }
 
                 if (busyState != Office.OlBusyStatus.olFree && remainingDuration.TotalMinutes > 0)
                     m_logger.Info("Retrieved Outlook busy state: {0} for remaining duration: {1}",
