@@ -65,6 +65,10 @@ namespace Cyteren.Tsp.Telephony
             Monitor.Enter(this);
             try
             {
+                if (m_Calls == null)
+                {
+                    return;
+                }
                 foreach (Call curCall in m_Calls.Values)
                 {
                     // A call is signalled here only when the remote side removed it (WasRemoved)
@@ -217,6 +221,10 @@ namespace Cyteren.Tsp.Telephony
             Monitor.Enter(this);
             try
             {
+                if (m_Calls == null)
+                {
+                    return;
+                }
                 if (m_Open)
                 {
                     log.Trace("ResetCallsTask: Resetting {0} calls.", m_Calls.Count);
@@ -477,18 +485,26 @@ namespace Cyteren.Tsp.Telephony
 
         private void ReleaseResources()
         {
-            // The timer is stopped before the fields it reads are cleared. A tick still in flight
-            // may still see m_Calls.
-            m_signalIdleCallsTimer.Enabled = false;
-            m_signalIdleCallsTimer.Close();
-            m_signalIdleCallsTimer = null;
-            m_Calls = null;
-            m_CallManager = null;
-
-            if (m_CyterenConnector != null)
+            // The timer is stopped before the fields it reads are cleared. A tick or reset still
+            // queued finds m_Calls cleared and does nothing.
+            Monitor.Enter(this);
+            try
             {
-                m_CyterenConnector.Dispose();
-                m_CyterenConnector = null;
+                m_signalIdleCallsTimer.Enabled = false;
+                m_signalIdleCallsTimer.Close();
+                m_signalIdleCallsTimer = null;
+                m_Calls = null;
+                m_CallManager = null;
+
+                if (m_CyterenConnector != null)
+                {
+                    m_CyterenConnector.Dispose();
+                    m_CyterenConnector = null;
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
             }
         }
 
@@ -511,10 +527,10 @@ namespace Cyteren.Tsp.Telephony
                     this.ResetCalls();
                 }
 
-                // CompareTo is called on the current values, so NamedPipe and WindowsUserName on
-                // the stored info must not be null.
+                // CompareTo is called on the current values, so NamedPipe on the stored info must
+                // not be null.
                 if (m_WcInfo.NamedPipe.CompareTo(wcInfo.NamedPipe) != 0 ||
-                    m_WcInfo.WindowsUserName.CompareTo(wcInfo.WindowsUserName) != 0 ||
+                    string.Compare(m_WcInfo.WindowsUserName, wcInfo.WindowsUserName) != 0 ||
                     m_WcInfo.PermanentLineId != wcInfo.PermanentLineId)
                 {
                     // When the client is running but points to a different pipe, user or line, the
