@@ -210,7 +210,17 @@ namespace Cyteren.Tsp.Telephony
                         if ((info.Index >= 0) && (info.Index < this.linesList.Count))
                         {
                             log.Info("Update existing line, found by index");
-                            this.linesList[info.Index].UpdateWcInfo(info, registered);
+                            Line reusedLine = this.linesList[info.Index];
+                            string oldName = reusedLine.WcInfo.WindowsUserName;
+                            reusedLine.UpdateWcInfo(info, registered);
+                            if (!string.IsNullOrEmpty(oldName) && (this.FindByWindowsName(oldName) == reusedLine))
+                            {
+                                this.linesByWindowsName.Remove(oldName.ToLower());
+                            }
+                            if (!string.IsNullOrEmpty(info.WindowsUserName))
+                            {
+                                this.linesByWindowsName[info.WindowsUserName.ToLower()] = reusedLine;
+                            }
                         }
                         else
                         {
