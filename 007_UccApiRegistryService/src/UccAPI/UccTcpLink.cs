@@ -46,7 +46,7 @@ namespace UccAPI
             m_tcpListenerPort = 0;
 
             // Shutdown connection if active.
-            if(m_tcpSocket.Connected)
+            if(m_tcpSocket != null && m_tcpSocket.Connected)
             {
                try
                {
@@ -57,6 +57,13 @@ namespace UccAPI
                   m_logger.ErrorException("", ex);
                }
             }
+
+            if(m_tcpSocket != null)
+            {
+               m_tcpSocket.Close();
+            }
+            m_tcpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            m_isDisposed = false;
 
             // ssm basic options
             m_tcpSocket.DontFragment = false;
@@ -300,12 +307,20 @@ namespace UccAPI
                   connectedTcpSocketParams.ReceiveBuffer, 0, countOfBytesReceived);
 
                m_logger.Trace(string.Format("Received: {0}", receivedMessage));
-               OnMessageReceivedAsync(receivedMessage);
+               connectedTcpSocketParams.UnparsedData += receivedMessage;
+               int lastEndTagIndex = connectedTcpSocketParams.UnparsedData.LastIndexOf(endTag);
+               if(lastEndTagIndex != -1)
+               {
+                  int completeLength = lastEndTagIndex + endTagLength;
+                  OnMessageReceivedAsync(connectedTcpSocketParams.UnparsedData.Substring(0, completeLength));
+                  connectedTcpSocketParams.UnparsedData = connectedTcpSocketParams.UnparsedData.Substring(completeLength);
+               }
             }
 
             // Quit receving if remote quits!
             if(string.IsNullOrEmpty(receivedMessage))
             {
+               RemoveConnectedSocket(connectedTcpSocketParams);
                return;
             }
 
@@ -520,11 +535,13 @@ namespace UccAPI
       {
          ConnectedSocket = socket;
          ReceiveBuffer = new byte[UccTcpLink.MaxReceiveBuffer];
+         UnparsedData = string.Empty;
       }
       #endregion
 
       internal Socket ConnectedSocket { get; private set; }
       internal byte[] ReceiveBuffer { get; private set; }
+      internal string UnparsedData { get; set; }
    }
 
 }
