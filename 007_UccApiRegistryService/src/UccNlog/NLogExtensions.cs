@@ -57,7 +57,7 @@ namespace UccNlog
             // Include the line number in the log
             int lineNumber = callersFrame.GetFileLineNumber();
 
-            string logMessage = string.Format(message, args);
+            string logMessage = (args == null || args.Length == 0) ? message : string.Format(message, args);
 
             // Build a string that includes the calling class, method, and line number along with the message
             string logString = string.Format("{0}{1}{2} at line {3}: {4}", callingTypeName, (showTypeName ? "." : string.Empty), methodName, lineNumber, logMessage);
