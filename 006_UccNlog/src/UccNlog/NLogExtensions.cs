@@ -41,9 +41,9 @@ namespace UccNlog
          int lineNumber = callersFrame.GetFileLineNumber();
 
 
-         // The message goes through string.Format even without args, so literal braces in the
-         // message must be doubled or a FormatException is thrown.
-         string strMessage = string.Format(message, args);
+         // The message goes through string.Format only with args, so literal braces in a message
+         // without args are kept as they are.
+         string strMessage = (args == null || args.Length == 0) ? message : string.Format(message, args);
 
          string strLogMessage = string.Format(
              "{0}{1}{2} at line {3}: {4}",
