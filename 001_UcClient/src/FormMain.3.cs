@@ -50,7 +50,7 @@ namespace UcClient
         {
             // Set when the credential store is unusable, so that Login can show that state to the
             // user together with the error code below.
-            bool showMessageBoxUcClientDataDirectoryFail = false;
+            bool forceLoginDialog = false;
 
             int workaroundErrorCode = 0;
 
@@ -67,7 +67,7 @@ namespace UcClient
 
                 Settings.Default.ProtectedPassword = string.Empty;
                 Settings.Default.SavePassword = false;
-                showMessageBoxUcClientDataDirectoryFail = true;
+                forceLoginDialog = true;
                 workaroundErrorCode = 10003;
 
                 // The help page and the offer to apply the registry file are shown only while the
@@ -107,7 +107,7 @@ namespace UcClient
 
             // An empty error message is passed. The dialog flag and error code decide what the
             // login dialog shows.
-            return (Login(showMessageBoxUcClientDataDirectoryFail, workaroundErrorCode, string.Empty));
+            return (Login(forceLoginDialog, workaroundErrorCode, string.Empty));
         }
 
         /// <summary>
@@ -279,22 +279,22 @@ namespace UcClient
             // Read before reset. It shows whether this login replaces an automatic relogin after a
             // console reconnect, which decides below whether the skin must be applied again before
             // a dialog is shown.
-            bool autoLoginAfterRefuseFailed = m_needLoginAfterConsoleReconnect;
+            bool isLoginAfterConsoleReconnect = m_needLoginAfterConsoleReconnect;
             m_needLoginAfterConsoleReconnect = false;
 
             UccConnectionSettings connectionSettings;
 
-            bool resetLocalSettings;
-            bool resetFavorites;
+            bool needsOptions;
+            bool needsPassword;
 
-            GetConnectionSettingsFromProperties(out connectionSettings, out resetLocalSettings, out resetFavorites);
+            GetConnectionSettingsFromProperties(out connectionSettings, out needsOptions, out needsPassword);
 
             // No host and no login ID means the client was never set up. A demo activation code is
             // then tried. On success its credentials are saved with password saving on. On failure
             // its error is shown in the login dialog.
             if (string.IsNullOrEmpty(connectionSettings.NetworkHost) && string.IsNullOrEmpty(connectionSettings.LoginId))
             {
-                if (UccDemoClientActivation.GetLoginCredentialsFromDemoActivationCode(connectionSettings, out resetLocalSettings, out resetFavorites, out int activationError, out string activationErrorMessage))
+                if (UccDemoClientActivation.GetLoginCredentialsFromDemoActivationCode(connectionSettings, out needsOptions, out needsPassword, out int activationError, out string activationErrorMessage))
                 {
                     Settings.Default.NetworkHost = connectionSettings.NetworkHost;
                     Settings.Default.LoginID = connectionSettings.LoginId;
@@ -310,11 +310,11 @@ namespace UcClient
                 }
             }
 
-            // The dialog is forced when the activation asks for local settings or favorites to be
-            // reset, as well as when the caller asks for it.
-            if (resetLocalSettings || resetFavorites || forceLoginDialog)
+            // The dialog is forced when the connection options or the password are missing, as well
+            // as when the caller asks for it.
+            if (needsOptions || needsPassword || forceLoginDialog)
             {
-                if (autoLoginAfterRefuseFailed)
+                if (isLoginAfterConsoleReconnect)
                 {
                     ApplySkin();
                 }
@@ -765,9 +765,9 @@ namespace UcClient
             IntPtr formHandle = form.Handle;
             IntPtr handle = Handle;
 
-            IntPtr newForegroundWindow = InteropUtils.GetForegroundWindow();
+            IntPtr foregroundWindow = InteropUtils.GetForegroundWindow();
 
-            if (formHandle != newForegroundWindow)
+            if (formHandle != foregroundWindow)
             {
                 // Windows may refuse SetForegroundWindow to a process that did not get the last
                 // input. A hotkey sent to this process gives it that input, and the queued handle
@@ -1056,7 +1056,7 @@ namespace UcClient
 
             m_autoPresenceController.ApplySettings();
 
-            bool connectionRelevantSettingChanged = checkIfRegisteredAsDefaultImApp != Settings.Default.CheckIfUccClientIsDefaultImApp;
+            bool defaultImAppSettingChanged = checkIfRegisteredAsDefaultImApp != Settings.Default.CheckIfUccClientIsDefaultImApp;
 
             // The history is deleted only when local history changed from on to off, and only
             // after confirming. The default button is No, so pressing Enter keeps the history.
@@ -1081,7 +1081,7 @@ namespace UcClient
 
             m_serverConnection.ChatClient.OwnOfflineMessage = Settings.Default.AutoPresenceOfflineMessage;
 
-            if (connectionRelevantSettingChanged)
+            if (defaultImAppSettingChanged)
             {
                 RegisterImOfficeIntegration(true);
             }

@@ -96,14 +96,14 @@ namespace UcClient
         /// </summary>
         private bool ShowPasswordDialog(ref System.Security.SecureString securePassword, int errorCode, string errorMessage)
         {
-            string protectedId = string.IsNullOrEmpty(Properties.Settings.Default.ProtectedPassword) ?
+            string passwordPlaceholder = string.IsNullOrEmpty(Properties.Settings.Default.ProtectedPassword) ?
                 string.Empty :
                 Guid.NewGuid().ToString();
             FormEnterPassword enterPasswordDialog = new FormEnterPassword
             {
                 ServerAddress = Properties.Settings.Default.NetworkHost,
                 LoginId = Properties.Settings.Default.LoginID,
-                Password = protectedId,
+                Password = passwordPlaceholder,
                 SavePassword = Properties.Settings.Default.SavePassword,
                 UseSoftPhone = Properties.Settings.Default.UseSoftPhone,
                 LoginErrorCode = errorCode,
@@ -133,7 +133,7 @@ namespace UcClient
             Properties.Settings.Default.LoginID = enterPasswordDialog.LoginId;
             Properties.Settings.Default.UseSoftPhone = enterPasswordDialog.UseSoftPhone;
 
-            if (enterPasswordDialog.Password != protectedId)
+            if (enterPasswordDialog.Password != passwordPlaceholder)
             {
                 securePassword = PasswordEncryption.StringToSecureString(enterPasswordDialog.Password);
             }
@@ -269,15 +269,15 @@ namespace UcClient
                         widgetCallmanager.OnUccEvent(uccEvent);
                         break;
                     case UccEventTypeFilter.Buddy:
-                        WidgetFunctionKeys buddyContainer = dockPanelArea.FunctionKeysWidget;
-                        if (buddyContainer != null)
+                        WidgetFunctionKeys functionKeysWidget = dockPanelArea.FunctionKeysWidget;
+                        if (functionKeysWidget != null)
                         {
-                            buddyContainer.OnUccEvent(uccEvent);
+                            functionKeysWidget.OnUccEvent(uccEvent);
                         }
-                        WidgetChatManager chatManagerContainer = dockPanelArea.ChatPanelWidget;
-                        if (chatManagerContainer != null)
+                        WidgetChatManager chatManagerWidget = dockPanelArea.ChatPanelWidget;
+                        if (chatManagerWidget != null)
                         {
-                            chatManagerContainer.OnUccEvent(uccEvent);
+                            chatManagerWidget.OnUccEvent(uccEvent);
                         }
                         WidgetCallmanager callmanagerWidget = dockPanelArea.CallManagerWidget;
                         if (callmanagerWidget != null)
@@ -339,7 +339,7 @@ namespace UcClient
                     case UccEventTypeFilter.System:
                     case UccEventTypeFilter.Voicemail:
                         WidgetCallList callListWidget;
-                        WidgetVoicemailList voicemailContainer;
+                        WidgetVoicemailList voicemailListWidget;
                         WidgetCallList callImportContainer;
                         switch (uccEvent.EventType)
                         {
@@ -371,17 +371,17 @@ namespace UcClient
                                 break;
                             case UccEventType.VoicemailListChanged:
                             case UccEventType.VoicemailStateChanged:
-                                voicemailContainer = dockPanelArea.VoicemailListWidget;
-                                if (voicemailContainer != null)
+                                voicemailListWidget = dockPanelArea.VoicemailListWidget;
+                                if (voicemailListWidget != null)
                                 {
-                                    voicemailContainer.OnUccEvent(uccEvent);
+                                    voicemailListWidget.OnUccEvent(uccEvent);
                                 }
                                 break;
                             case UccEventType.GetSharedCalllistResultReceived:
-                                voicemailContainer = dockPanelArea.VoicemailListWidget;
-                                if (voicemailContainer != null)
+                                voicemailListWidget = dockPanelArea.VoicemailListWidget;
+                                if (voicemailListWidget != null)
                                 {
-                                    voicemailContainer.OnUccEvent(uccEvent);
+                                    voicemailListWidget.OnUccEvent(uccEvent);
                                 }
                                 callImportContainer = dockPanelArea.CallListWidget;
                                 if (callImportContainer != null)
@@ -445,16 +445,16 @@ namespace UcClient
                             ownPresenceEvent.RedirectAlways);
                         break;
                     case UccEventType.PrimaryPhoneChanged:
-                        UccPhoneSelectionChangedEvent ucePhoneSelectionChangedEvent = uccEvent as UccPhoneSelectionChangedEvent;
-                        if (ucePhoneSelectionChangedEvent != null)
+                        UccPhoneSelectionChangedEvent phoneSelectionChangedEvent = uccEvent as UccPhoneSelectionChangedEvent;
+                        if (phoneSelectionChangedEvent != null)
                         {
-                            widgetQuickAccessBar.OwnPresenceWidget.UpdatePrimaryPhonePopUpMenu(ucePhoneSelectionChangedEvent.PrimaryPhoneId, ucePhoneSelectionChangedEvent.PhoneIds);
+                            widgetQuickAccessBar.OwnPresenceWidget.UpdatePrimaryPhonePopUpMenu(phoneSelectionChangedEvent.PrimaryPhoneId, phoneSelectionChangedEvent.PhoneIds);
                         }
                         break;
                     case UccEventType.FileTransferCompleted:
                         UccFileTransmitEvent fileTransmitEvent = (UccFileTransmitEvent)uccEvent;
                         string resourceID;
-                        bool isInbound = false;
+                        bool isReceivedSuccessfully = false;
                         if (fileTransmitEvent.Outbound)
                         {
                             switch (fileTransmitEvent.Result)
@@ -479,7 +479,7 @@ namespace UcClient
                             {
                                 case UccFileTransferResult.Ok:
                                     resourceID = "MessageFileSuccessfullyReceived";
-                                    isInbound = true;
+                                    isReceivedSuccessfully = true;
                                     break;
                                 case UccFileTransferResult.Cancel:
                                     resourceID = "MessageFileReceiveCancelled";
@@ -501,7 +501,7 @@ namespace UcClient
                         XtraMessageBox.Show(this, message, UccUtils.GetString("ApplicationName"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                         // Explorer is opened only for files received successfully. Outbound
                         // results and failed inbound results only show the message box.
-                        if (isInbound && !string.IsNullOrEmpty(fileTransmitEvent.FilePath))
+                        if (isReceivedSuccessfully && !string.IsNullOrEmpty(fileTransmitEvent.FilePath))
                         {
                             OpenDirectoryInExplorer(fileTransmitEvent.FilePath);
                         }
@@ -675,7 +675,7 @@ namespace UcClient
                         Properties.Settings.Default.LastBasicEditionWarningHostAddress = Properties.Settings.Default.NetworkHost;
                     }
                     SetWindowCaption(string.Empty);
-                    UcOfficeContactManager.m_isInstanstMessagingEnabled = m_serverConnection.IsInstantMessagingAllowed;
+                    UcOfficeContactManager.m_isInstantMessagingEnabled = m_serverConnection.IsInstantMessagingAllowed;
                     notifyIconMain.Visible = true;
                     // The one-time work after login runs only when the UCI connection has just
                     // come up, and not on every repeated Online event. That work is closing panels
@@ -788,9 +788,9 @@ namespace UcClient
                 if (callListWidget != null)
                     callListWidget.InitializeCallList();
 
-                WidgetVoicemailList voicemailContainer = dockPanelArea.VoicemailListWidget;
-                if (voicemailContainer != null)
-                    voicemailContainer.InitializeVoicemailList();
+                WidgetVoicemailList voicemailListWidget = dockPanelArea.VoicemailListWidget;
+                if (voicemailListWidget != null)
+                    voicemailListWidget.InitializeVoicemailList();
 
                 WidgetFaxList widgetFaxList = dockPanelArea.FaxListWidget;
                 if (widgetFaxList != null)

@@ -857,13 +857,13 @@ namespace UcClient
             }
 
             // Position the screen sharing sidebar / toolbar in the middle of the right edge of the screen which shows call manager
-            Size scaledFrmScreenMonitorSize;
-            scaledFrmScreenMonitorSize = UccSkinManager.UpScaleSize(50, 248, true);
+            Size sidebarSize;
+            sidebarSize = UccSkinManager.UpScaleSize(50, 248, true);
 
-            int sidebarPosX = screen.WorkingArea.Right - scaledFrmScreenMonitorSize.Width;
-            int sidebarPosY = screen.WorkingArea.Top + ((screen.WorkingArea.Height - scaledFrmScreenMonitorSize.Height) / 2);
+            int sidebarPosX = screen.WorkingArea.Right - sidebarSize.Width;
+            int sidebarPosY = screen.WorkingArea.Top + ((screen.WorkingArea.Height - sidebarSize.Height) / 2);
             m_screensharingSidebar.Location = new Point(sidebarPosX, sidebarPosY);
-            m_screensharingSidebar.Size = scaledFrmScreenMonitorSize;
+            m_screensharingSidebar.Size = sidebarSize;
             m_screensharingSidebar.ShowExpanded(true);
             m_screensharingSidebar.Show();
             m_screensharingSidebar.ShowVideoPreview(uccSipVideoDevice, uccCall);

@@ -254,9 +254,9 @@ namespace UcClient
         {
             try
             {
-                foreach (var pair in skinElement.Image.SvgPalettes.Values)
+                foreach (var palette in skinElement.Image.SvgPalettes.Values)
                 {
-                    foreach (var color in pair.Colors)
+                    foreach (var color in palette.Colors)
                     {
                         if (color.SkinColorId == colorOld)
                         {
@@ -455,12 +455,12 @@ namespace UcClient
 
                         Size minimumSize = widgetQuickAccessBar.GetMinimumSize();
 
-                        // frameWidth is the border width outside the client area. frameWidth2 adds
+                        // frameWidth is the border width outside the client area. frameHeight adds
                         // the menu bar and one spacing pixel to the border height. For example, a
                         // form 816 wide with a client area 800 wide gives frameWidth 16.
                         int frameWidth = this.Width - rc.Width;
-                        int frameWidth2 = this.Height - rc.Height + menuBarSize.Height + 1;
-                        this.MinimumSize = new Size(minimumSize.Width + frameWidth, minimumSize.Height + frameWidth2);
+                        int frameHeight = this.Height - rc.Height + menuBarSize.Height + 1;
+                        this.MinimumSize = new Size(minimumSize.Width + frameWidth, minimumSize.Height + frameHeight);
 
                         // The dock area sits below the menu bar and the quick access bar, with one
                         // pixel of spacing after each. Its height takes the rest of the client
@@ -627,7 +627,7 @@ namespace UcClient
                 // DevEx does not terminate the main process(.Net core does no longer allow to terminate the .net (main) thread after the procress startup,  
                 // - above all DevEx maintain a separate main thread for the ui), so the process persists in the background. This can be seen if the application is launched a 2nd time or
                 // if the ucc client is shut-down because of a log-out, the windows log-out process must wait for the ucc process to terminate which is stuck in the background
-                // => start a timer to call Process.GetCurrentProcess().Kill() in 1000 ms -> should be enough to terminate the thread while the DevEx shut-down returns immediately
+                // => start a timer to call Process.GetCurrentProcess().Kill() in 10000 ms -> should be enough to terminate the thread while the DevEx shut-down returns immediately
                 selfDestructTimer.Start();
             }
             catch (Exception)
@@ -754,9 +754,9 @@ namespace UcClient
                 // The tray Quit item is disabled while any form is modal, so the app cannot close
                 // under an open dialog. A failure while enumerating the forms leaves the item
                 // enabled.
-                foreach(var obj in System.Windows.Forms.Application.OpenForms)
+                foreach(var form in System.Windows.Forms.Application.OpenForms)
                 {
-                    if(((System.Windows.Forms.Form)obj).Modal == true)
+                    if(((System.Windows.Forms.Form)form).Modal == true)
                     {
                         anyFormModal = true;
                         break; // foreach
@@ -831,7 +831,7 @@ namespace UcClient
                         // GlobalHotkeys.RegisterHotKey, or the press is ignored.
                         switch ((Int16)m.WParam)
                         {
-                            case 42: // dial selected number
+                            case HOTKEYID_DIAL_SELECTED_STRING: // dial selected number
                                 {
                                     try
                                     {
@@ -847,18 +847,18 @@ namespace UcClient
                                             // copy the selection of the focused control to the clipboard
                                             IntPtr ownHandle = Handle;
                                             IntPtr foregroundWindowHandle = InteropUtils.GetForegroundWindow();
-                                            int pid = System.Diagnostics.Process.GetCurrentProcess().Id;
+                                            int ownProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
-                                            uint pidProc = (uint)0;
+                                            uint foregroundProcessId = 0;
 
-                                            InteropUtils.GetWindowThreadProcessId(foregroundWindowHandle, out pidProc);
+                                            InteropUtils.GetWindowThreadProcessId(foregroundWindowHandle, out foregroundProcessId);
 
                                             // The own-process path sends WM_COPY only when the
                                             // foreground window is this form or another window of
                                             // this process, so a selection in the client's own
                                             // controls is copied without a forced copy into a
                                             // third-party window.
-                                            if (ownHandle == foregroundWindowHandle || pidProc == pid)
+                                            if (ownHandle == foregroundWindowHandle || foregroundProcessId == ownProcessId)
                                             {
                                                 // Note: we have to use Windows native method, otherwise unexpected terminate
                                                 var focus = InteropUtils.GetFocus();
@@ -903,7 +903,7 @@ namespace UcClient
                                     break;
                                 }
 
-                            case 43: // dial number from clipboard
+                            case HOTKEYID_DIAL_CLIPBOARD_STRING: // dial number from clipboard
                                 {
                                     try
                                     {
@@ -963,7 +963,7 @@ namespace UcClient
                                     break;
                                 }
 
-                            case 46: // set focus to dial edit field
+                            case HOTKEYID_SEARCH_BLF: // set focus to dial edit field
                                 {
                                     try
                                     {

@@ -88,13 +88,13 @@ namespace UcClient
 				int scaledHeight = UccSkinManager.UpScale(200, true);
 				// Integer math keeps the monitor's aspect ratio. For example, a 1920x1080 monitor
 				// with a scaled height of 200 gives 200 * 1920 / 1080 = 355 pixels wide.
-				int scaledWith = scaledHeight * originalScreenWidth / originalScreenHeight;
-				Size targetBitmapSize = new Size(scaledWith, scaledHeight);
+				int scaledWidth = scaledHeight * originalScreenWidth / originalScreenHeight;
+				Size targetBitmapSize = new Size(scaledWidth, scaledHeight);
 				// The offsets place this monitor within the whole display DC, so each tile copies
 				// only its own screen.
 				int xOffset = uccSipVideoDevice.XOffset;
 				int yOffset = uccSipVideoDevice.YOffset;
-				Bitmap bmBase = new Bitmap(scaledWith, scaledHeight);
+				Bitmap bmBase = new Bitmap(scaledWidth, scaledHeight);
 				// The display DC is created inside the try block so the finally block deletes it
 				// even when capture or drawing throws.
 				hdc = InteropUtils.CreateDC("DISPLAY", null, null, IntPtr.Zero);
@@ -102,7 +102,7 @@ namespace UcClient
 				{
 					// The device context goes back before the Graphics is disposed (Mono does not release it there).
 					IntPtr hdcBase = graphicsBase.GetHdc();
-					InteropUtils.StretchBlt(hdcBase, 0, 0, scaledWith, scaledHeight, hdc, xOffset, yOffset, originalScreenWidth, originalScreenHeight, InteropUtils.TernaryRasterOperations.SRCCOPY);
+					InteropUtils.StretchBlt(hdcBase, 0, 0, scaledWidth, scaledHeight, hdc, xOffset, yOffset, originalScreenWidth, originalScreenHeight, InteropUtils.TernaryRasterOperations.SRCCOPY);
 					graphicsBase.ReleaseHdc(hdcBase);
 				}
 
@@ -224,8 +224,8 @@ namespace UcClient
 				int targetBitmapHeight = bmBase.Height;
 				// The tile is twice the icon's width. The icon stays centered in it, and the
 				// number sits in the extra space on the right.
-				int targetBitmapWith = bmBase.Width * 2;
-				Size targetBitmapSize = new Size(targetBitmapWith, targetBitmapHeight);
+				int targetBitmapWidth = bmBase.Width * 2;
+				Size targetBitmapSize = new Size(targetBitmapWidth, targetBitmapHeight);
 
 				Bitmap bmRegular = new Bitmap(targetBitmapSize.Width, targetBitmapSize.Height);
 				Bitmap bmMouseOver = new Bitmap(targetBitmapSize.Width, targetBitmapSize.Height);

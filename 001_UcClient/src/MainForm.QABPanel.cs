@@ -23,13 +23,13 @@ namespace UcClient
         internal DevExpress.XtraEditors.LabelControl LabelControl;
         internal Point Location;
 
-        internal QabPanelButtonInfo(QabWindowsButtons buttonId, string panelNameId, string captionId, string imageName, EventHandler clicEventHandler, bool hasCounter)
+        internal QabPanelButtonInfo(QabWindowsButtons buttonId, string panelNameId, string captionId, string imageName, EventHandler clickEventHandler, bool hasCounter)
         {
             ButtonId = buttonId;
             CaptionId = captionId;
             PanelNameId = panelNameId;
             ImageName = imageName;
-            ClickEventHandler = clicEventHandler;
+            ClickEventHandler = clickEventHandler;
             HasCounter = hasCounter;
 
             // The controls start out null; whoever builds the panel fills them in, so code reading

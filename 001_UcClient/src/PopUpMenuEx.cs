@@ -77,8 +77,8 @@ namespace UcClient {
         /// </summary>
         public void ClearLinksAndCollectGarbage() {
             try {
-                foreach (object barItem in (ReadOnlyCollectionBase) ItemLinks)
-                    ClearLinksAndCollectGarbage(barItem as BarItemLink);
+                foreach (object link in (ReadOnlyCollectionBase) ItemLinks)
+                    ClearLinksAndCollectGarbage(link as BarItemLink);
 
                 ClearLinks();
                 // After this call the menu has been disposed and must not be shown again.

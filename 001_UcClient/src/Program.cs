@@ -727,11 +727,11 @@ namespace UcClient {
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs ex) {
+        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
             bool writeFullDump = false;
 
             // Objects that are not exceptions are ignored.
-            if (!(ex.ExceptionObject is Exception exception))
+            if (!(e.ExceptionObject is Exception exception))
                 return;
 
             if (exception is PanelLayoutCorruptException)

@@ -49,11 +49,11 @@ namespace UcClient
             // selected tab is left undrawn, since the base call sits inside the try.
             try
             {
-                UccSkinFormat fParentForm = UccSkinManager.GetFormat("Common", "TabHeaderSelected");
+                UccSkinFormat tabHeaderFormat = UccSkinManager.GetFormat("Common", "TabHeaderSelected");
 
                 // The colour must be set before the base call, because the base painter draws with
                 // this appearance.
-                tabArgs.Appearance.ForeColor = fParentForm.ForeColor;
+                tabArgs.Appearance.ForeColor = tabHeaderFormat.ForeColor;
                 base.DrawActiveTab(tabArgs);
             }
             catch (Exception)
@@ -65,11 +65,11 @@ namespace UcClient
         {
             try
             {
-                UccSkinFormat fParentForm = UccSkinManager.GetFormat("Common", "TabHeader");
+                UccSkinFormat tabHeaderFormat = UccSkinManager.GetFormat("Common", "TabHeader");
 
                 // Unselected tab headers take their text colour from the "TabHeader" skin entry,
                 // set before base drawing.
-                args.Appearance.ForeColor = fParentForm.ForeColor;
+                args.Appearance.ForeColor = tabHeaderFormat.ForeColor;
                 base.DrawTabPanel(args);
             }
             catch (Exception)

@@ -15,7 +15,7 @@ namespace UcClient
         private const string ImProvidersKey = @"Software\IM Providers";
         private const string ProviderName = "UccClient";
 
-        internal static bool m_isInstanstMessagingEnabled;
+        internal static bool m_isInstantMessagingEnabled;
 
         internal static UcOfficeContactManager Instance { get; } = new UcOfficeContactManager();
 
@@ -25,7 +25,7 @@ namespace UcClient
 
         internal void OnUccEvent(UccEventBase uccEvent)
         {
-            m_logger.Trace("{0}, instant messaging {1}", uccEvent.EventType, m_isInstanstMessagingEnabled);
+            m_logger.Trace("{0}, instant messaging {1}", uccEvent.EventType, m_isInstantMessagingEnabled);
         }
 
         internal void Register(bool register)

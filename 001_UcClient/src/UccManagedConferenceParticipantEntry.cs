@@ -92,7 +92,7 @@ namespace UcClient {
 
             string internalNumber = string.Empty;
             string externalNumber = string.Empty;
-            string userTypeId = string.Empty;
+            string userAccountId = string.Empty;
 
             int userId = 0;
 
@@ -101,10 +101,10 @@ namespace UcClient {
                 if (!string.IsNullOrEmpty(internalNumber)) numbers.Add(internalNumber);
                 contactSummary.AdditionalValues.TryGetValue("EXTERNAL_NUMBER", out externalNumber);
                 if (!string.IsNullOrEmpty(externalNumber)) numbers.Add(externalNumber);
-                contactSummary.AdditionalValues.TryGetValue("USER_ACCOUNT_ID", out userTypeId);
+                contactSummary.AdditionalValues.TryGetValue("USER_ACCOUNT_ID", out userAccountId);
                 // A missing or non-numeric USER_ACCOUNT_ID leaves userId at 0, because TryParse
                 // writes 0 on failure.
-                if (!string.IsNullOrEmpty(userTypeId)) int.TryParse(userTypeId, out userId);
+                if (!string.IsNullOrEmpty(userAccountId)) int.TryParse(userAccountId, out userId);
             }
 
             // A failure while reading one block is swallowed, so values collected from earlier

@@ -935,7 +935,7 @@ namespace UcClient
 				}
 				else
 				{
-					int combinedCounter = m_combinedMessages.Count;
+					int partCount = m_combinedMessages.Count;
 					int counter = 0;
 					foreach(var m in m_combinedMessages)
 					{
@@ -947,7 +947,7 @@ namespace UcClient
 							Point ptTime = new Point(m_rectMessages.X + m_rectMessages.Width - m_combinedMessageTimestampOffsetRight, m.TextBoxMessage.Location.Y);
 							e.Graphics.DrawString(m.ShortTimeString, m_fontText, brush, ptTime);
 
-							if (counter < combinedCounter - 1)
+							if (counter < partCount - 1)
 							{
 								Pen pen = UccSkinManager.GetSolidColorPen(colorText);
 								Point pt1 = new Point(m_rectMessages.X, m.TextBoxMessage.Location.Y + m.TextBoxMessage.Height);
@@ -1045,14 +1045,14 @@ namespace UcClient
 						if (m_textboxMessage == null)
 						{
 							String chatMessageReplaced = m_chatMessage;
-							bool urlSet = UccUtils.EncodeHyperLinksEmoticonsAndPhoneNumbersForDevExpress(
+							bool hasLinks = UccUtils.EncodeHyperLinksEmoticonsAndPhoneNumbersForDevExpress(
 								m_chatMessage,
 								UccSkinManager.UpScale(16),
 								ref chatMessageReplaced,
 								Properties.Settings.Default.ShowGraphicalEmoticonsInChatMessage,
 								Properties.Settings.Default.MarkPhonenumbersInChatMessage,
 								Properties.Settings.Default.MarkPhonenumbersMinimumDigits);
-							m_textboxMessage = new VisualHyperlinkLabelControl(urlSet, Appearance, this);
+							m_textboxMessage = new VisualHyperlinkLabelControl(hasLinks, Appearance, this);
 							m_textboxMessage.BackColor = colorBackText;
 							
 							m_textboxMessage.ForeColor = colorText;
@@ -1074,41 +1074,41 @@ namespace UcClient
 					{
 						int py = m_rectMessages.Y + UccSkinManager.UpScale(1);
 
-						for(int i1 = 0; i1 < m_combinedMessages.Count; i1++)
+						for(int i = 0; i < m_combinedMessages.Count; i++)
 						{
 							py = m_rectMessages.Y + m_rectMessages.Height + UccSkinManager.UpScale(1);
-							var cmBox = m_combinedMessages[i1];
+							var part = m_combinedMessages[i];
 							
-							if(cmBox.TextBoxMessage == null)
+							if(part.TextBoxMessage == null)
 							{
-								String chatMessageReplaced = cmBox.ChatMessage;
-								bool urlSetC = UccUtils.EncodeHyperLinksEmoticonsAndPhoneNumbersForDevExpress(
-									cmBox.ChatMessage,
+								String chatMessageReplaced = part.ChatMessage;
+								bool partHasLinks = UccUtils.EncodeHyperLinksEmoticonsAndPhoneNumbersForDevExpress(
+									part.ChatMessage,
 									UccSkinManager.UpScale(16),
 									ref chatMessageReplaced,
 									Properties.Settings.Default.ShowGraphicalEmoticonsInChatMessage,
 									Properties.Settings.Default.MarkPhonenumbersInChatMessage,
 									Properties.Settings.Default.MarkPhonenumbersMinimumDigits);
-								cmBox.TextBoxMessage = new VisualHyperlinkLabelControl(urlSetC, Appearance, this);
-								cmBox.TextBoxMessage.BackColor = colorBackText;
+								part.TextBoxMessage = new VisualHyperlinkLabelControl(partHasLinks, Appearance, this);
+								part.TextBoxMessage.BackColor = colorBackText;
 
-								cmBox.TextBoxMessage.ForeColor = cmBox.IsErrorMessage ? colorTextError : colorText;
-								cmBox.TextBoxMessage.Font = cmBox.TextBoxMessage.Appearance.Font = cmBox.IsErrorMessage ? m_fontError : m_fontText;
-								cmBox.TextBoxMessage.Appearance.TextOptions.WordWrap = WordWrap.Wrap;
-								cmBox.TextBoxMessage.Appearance.Options.UseTextOptions = true;
-								cmBox.TextBoxMessage.LinkColor = cmBox.TextBoxMessage.ForeColor;
-								cmBox.TextBoxMessage.HyperlinkClickEvent += TextBoxMessage_HyperlinkClick;
-								cmBox.TextBoxMessage.Width = m_rectMessages.Width -
+								part.TextBoxMessage.ForeColor = part.IsErrorMessage ? colorTextError : colorText;
+								part.TextBoxMessage.Font = part.TextBoxMessage.Appearance.Font = part.IsErrorMessage ? m_fontError : m_fontText;
+								part.TextBoxMessage.Appearance.TextOptions.WordWrap = WordWrap.Wrap;
+								part.TextBoxMessage.Appearance.Options.UseTextOptions = true;
+								part.TextBoxMessage.LinkColor = part.TextBoxMessage.ForeColor;
+								part.TextBoxMessage.HyperlinkClickEvent += TextBoxMessage_HyperlinkClick;
+								part.TextBoxMessage.Width = m_rectMessages.Width -
 								                             UccSkinManager.UpScale(5) -
 								                             m_pictBoxCornersWidth -
 								                             m_combinedMessageTimestampOffsetRight -
 								                             UccSkinManager.UpScale(20);
-								cmBox.TextBoxMessage.Text = chatMessageReplaced;
-								cmBox.TextBoxMessage.UnEncodedText = cmBox.ChatMessage;
-								cmBox.TextBoxMessage.Location = new Point(m_rectMessages.X + m_pictBoxCornersWidth, py);
+								part.TextBoxMessage.Text = chatMessageReplaced;
+								part.TextBoxMessage.UnEncodedText = part.ChatMessage;
+								part.TextBoxMessage.Location = new Point(m_rectMessages.X + m_pictBoxCornersWidth, py);
 							}
 							
-							m_rectMessages.Height += cmBox.TextBoxMessage.Height + UccSkinManager.UpScale(2);
+							m_rectMessages.Height += part.TextBoxMessage.Height + UccSkinManager.UpScale(2);
 						}
 					}
 				}
@@ -1588,7 +1588,7 @@ namespace UcClient
 				return;
 			}
 
-			string redBlfPhoneNumber = m_blf.FunctionKey.InternalPhone;
+			string blfPhoneNumber = m_blf.FunctionKey.InternalPhone;
 
 			switch (dragDropData.CallStateSource)
 			{
@@ -1597,7 +1597,7 @@ namespace UcClient
 					{
 						return;
 					}
-					m_serverConnection.PlaceConsultationCallEx(redBlfPhoneNumber, dragDropData.UciCallId, UccPhoneNumberSource.DragDrop);
+					m_serverConnection.PlaceConsultationCallEx(blfPhoneNumber, dragDropData.UciCallId, UccPhoneNumberSource.DragDrop);
 					break;
 
 				case UccCallState.Paused:
@@ -1607,7 +1607,7 @@ namespace UcClient
 					{
 						return;
 					}
-					m_serverConnection.ForwardEx(dragDropData.UciCallId, redBlfPhoneNumber, UccPhoneNumberSource.DragDrop);
+					m_serverConnection.ForwardEx(dragDropData.UciCallId, blfPhoneNumber, UccPhoneNumberSource.DragDrop);
 					break;
 			}
 		}

@@ -17,7 +17,7 @@ namespace UcClient
     {
         internal static int DefaultWidth = 220;
         internal static int DefaultHeight = 30;
-        private readonly System.Drawing.Point m_labelLoaction = new System.Drawing.Point(10, 2);
+        private readonly System.Drawing.Point m_labelLocation = new System.Drawing.Point(10, 2);
 
         private UccAPI.UccServerConnection m_serverConnection;
         private FormMain m_mainForm;
@@ -89,7 +89,7 @@ namespace UcClient
             // The fill covers only the clip rectangle, so a partial repaint redraws just the
             // invalidated part; the label is then drawn over it at a fixed offset.
             e.Graphics.FillRectangle(IsSelected ? m_keyBackgroundBrushSelected : m_keyBackgroundBrushRegular, e.ClipRectangle);
-            e.Graphics.DrawString(m_functionKey.Name, m_keyLabelFont, m_keyLabelBrush, m_labelLoaction);
+            e.Graphics.DrawString(m_functionKey.Name, m_keyLabelFont, m_keyLabelBrush, m_labelLocation);
         }
 
         protected override void OnClick(EventArgs e)

@@ -137,15 +137,15 @@ namespace UcClient
                 return;
             }
 
-            int firstName = summaryAttributes.FindIndex(a => m_firstNameKeys.Contains(a.DisplayKey));
-            int lastName = summaryAttributes.FindIndex(a => m_lastNameKeys.Contains(a.DisplayKey));
-            int third = summaryAttributes.FindIndex(a => !m_firstNameKeys.Contains(a.DisplayKey) && !m_lastNameKeys.Contains(a.DisplayKey));
+            int firstNameIndex = summaryAttributes.FindIndex(a => m_firstNameKeys.Contains(a.DisplayKey));
+            int lastNameIndex = summaryAttributes.FindIndex(a => m_lastNameKeys.Contains(a.DisplayKey));
+            int thirdColumnIndex = summaryAttributes.FindIndex(a => !m_firstNameKeys.Contains(a.DisplayKey) && !m_lastNameKeys.Contains(a.DisplayKey));
 
             m_listView.BeginUpdate();
             m_listView.Items.Clear();
             foreach (UccAddressbookEntrySummary contact in contactSummaries)
             {
-                var item = new ListViewItem(new[] { SummaryValue(contact, firstName), SummaryValue(contact, lastName), SummaryValue(contact, third) }) { Tag = contact };
+                var item = new ListViewItem(new[] { SummaryValue(contact, firstNameIndex), SummaryValue(contact, lastNameIndex), SummaryValue(contact, thirdColumnIndex) }) { Tag = contact };
                 m_listView.Items.Add(item);
             }
             m_listView.EndUpdate();

@@ -329,24 +329,24 @@ namespace UcClient
                Image avatarBitmap = null;
                if (Properties.Settings.Default.ShowPopUpForNewChatMessages)
                {
-                  UccFunctionKey fk = null;
+                  UccFunctionKey functionKey = null;
                   // This polls up to 20 times with a 50 ms sleep, so it can block the calling
                   // thread for about one second while the session's function key for the peer
                   // appears. If none turns up, the popup shows without an avatar.
                   for (int i = 0; i < 20; ++i)
                   {
-                     fk = chatSessionWidget.GetFunctionKeyForJabberId(chatMessage.JabberIdPeer, false);
-                     if (fk != null)
+                     functionKey = chatSessionWidget.GetFunctionKeyForJabberId(chatMessage.JabberIdPeer, false);
+                     if (functionKey != null)
                      {
                         break;
                      }
                      Thread.Sleep(50);
                   }
 
-                  if (fk != null)
+                  if (functionKey != null)
                   {
                      // Use the WidgetBusyLampField to render the bitmap that will be shown in the alert popup
-                     WidgetBusyLampField blf = new WidgetBusyLampField(fk, m_serverConnection, m_mainForm, m_barManager, BlfVisualizationType.BlfChatBubble);
+                     WidgetBusyLampField blf = new WidgetBusyLampField(functionKey, m_serverConnection, m_mainForm, m_barManager, BlfVisualizationType.BlfChatBubble);
                      Rectangle bounds = new Rectangle(0, 0, blf.Width, blf.Height);
                      Bitmap bitmap = new Bitmap(bounds.Width, bounds.Height);
                      blf.DrawToBitmap(bitmap, bounds);
@@ -428,9 +428,9 @@ namespace UcClient
       private void ShowChatTabForSessionAndScrollToLastMessage(WidgetChatSession chatSessionWidget)
       {
          Control parent = this.Parent;
-         // The double negation means the parent's type is exactly ControlContainer; a subclass
-         // does not match.
-         if (parent != null && !(parent.GetType() != typeof(ControlContainer)))
+         // The check means the parent's type is exactly ControlContainer; a subclass does not
+         // match.
+         if (parent != null && parent.GetType() == typeof(ControlContainer))
          {
             DockPanel dockPanel = ((ControlContainer)parent).Panel;
             DockPanel parentPanel = dockPanel?.ParentPanel;
@@ -515,7 +515,7 @@ namespace UcClient
          }
 
          Control parent = this.Parent;
-         if (parent != null && !(parent.GetType() != typeof(ControlContainer)))
+         if (parent != null && parent.GetType() == typeof(ControlContainer))
          {
             DockPanel dockPanel = ((ControlContainer)parent).Panel;
             if (dockPanel != null)
@@ -629,7 +629,7 @@ namespace UcClient
 
 
 
-      private WidgetChatSession AddNewTabPage(string sessionId, bool selectNewTagPage, bool isMultiUserChat, bool wasCarbonCopy)
+      private WidgetChatSession AddNewTabPage(string sessionId, bool selectNewTabPage, bool isMultiUserChat, bool wasCarbonCopy)
       {
          XtraTabPage tabPage = new XtraTabPage();
          xtraTabControlChatSessions.TabPages.Add(tabPage);
@@ -649,7 +649,7 @@ namespace UcClient
          // tab. An explicit selection below updates the flag through SelectedPageChanged.
          newChatSessionWidget.IsSelectedChatSession = tabPage == this.xtraTabControlChatSessions.SelectedTabPage;
 
-         if (selectNewTagPage && !wasCarbonCopy)
+         if (selectNewTabPage && !wasCarbonCopy)
          {
             xtraTabControlChatSessions.SelectedTabPage = tabPage;
          }
@@ -671,8 +671,8 @@ namespace UcClient
 
       private void xtraTabControlChatSessions_SelectedPageChanged(object sender, DevExpress.XtraTab.TabPageChangedEventArgs e)
       {
-         XtraTabPage newlySelectedTab = (DevExpress.XtraTab.XtraTabPage)e.Page;
-         XtraTabPage formerlySelectedTab = (DevExpress.XtraTab.XtraTabPage)e.PrevPage;
+         XtraTabPage newlySelectedTab = e.Page;
+         XtraTabPage formerlySelectedTab = e.PrevPage;
 
          // The splitter position of the old tab is carried over to the new one, so all sessions
          // share one layout. A value of 0 means there was none, and it is not applied.

@@ -427,13 +427,13 @@ namespace UcClient
         {
             // The clicked menu item carries the number in its Tag; a missing or empty tag changes
             // nothing.
-            var item = ((e as ItemClickEventArgs)?.Item as BarButtonItem)?.Tag as string;
-            if (string.IsNullOrEmpty(item))
+            var number = ((e as ItemClickEventArgs)?.Item as BarButtonItem)?.Tag as string;
+            if (string.IsNullOrEmpty(number))
             {
                 return;
             }
 
-            textEditNumber.Text = item;
+            textEditNumber.Text = number;
         }
 
         void ctrl_FunctionKeyPressed(object sender, EventArgs e)
