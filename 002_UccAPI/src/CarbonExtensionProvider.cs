@@ -64,8 +64,7 @@ namespace UccAPI
                 throw new java.lang.Exception("sent/received must contain exactly one <forwarded> tag");
             }
 
-            var carbonPacketExtension = new CarbonExtension(messageDirection, forwardedMessage);
-            return carbonPacketExtension;
+            return new CarbonExtension(messageDirection, forwardedMessage);
         }
         #endregion
     }

@@ -493,9 +493,9 @@ namespace UccAPI
 							case "event":
 							{
 								// An unrecognised type leaves EventType at its default value.
-								string eventType2 = xpp.getAttributeValue("", "type").ToLower();
+								string eventTypeName = xpp.getAttributeValue("", "type").ToLower();
 
-								switch (eventType2)
+								switch (eventTypeName)
 								{
 									case "mouse-moved":
 									{

@@ -91,7 +91,7 @@ namespace UccAPI
                         // reports ready.
                         integrationService.ClientState = JabraHidTelephonyApi.ClientStateId.Offhook;
                         m_isSoftPhoneInFocus = integrationService.IsInFocus;
-                        integrationService.FocusChanged+= OnItegrationService_FocusChanged;
+                        integrationService.FocusChanged+= OnIntegrationService_FocusChanged;
                         m_logger.Trace("Integration service: Connect client and set client state done");
                     }
                     catch(Exception ex)
@@ -140,7 +140,7 @@ namespace UccAPI
             base.Dispose();
         }
 
-        private void OnItegrationService_FocusChanged(object sender, EventArgs e)
+        private void OnIntegrationService_FocusChanged(object sender, EventArgs e)
         {
             try
             {

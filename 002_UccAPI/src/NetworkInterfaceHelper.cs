@@ -98,15 +98,15 @@ namespace UccAPI
                 // Only the next hop is used below; the returned interface index is logged but not
                 // compared with the index from GetBestInterface.
                 string bestRouteNextHop = GetBestRoute(destinationAddress, out bestRouteInterfaceIndex);
-                string addresseForCompare;
+                string addressForCompare;
                 if (MyAdapterInfoCache.IsNullIpAddress(bestRouteNextHop) == false)
                 {
-                    addresseForCompare = bestRouteNextHop;
-                    m_logger.Info("Find best matching own IP with next hop: {0} on interface {1}", addresseForCompare, bestRouteInterfaceIndex);
+                    addressForCompare = bestRouteNextHop;
+                    m_logger.Info("Find best matching own IP with next hop: {0} on interface {1}", addressForCompare, bestRouteInterfaceIndex);
                 } else
                 {
-                    addresseForCompare = destinationAddress.ToString();
-                    m_logger.Info("Find best matching own IP with destination address: {0} on interface {1}", addresseForCompare, bestRouteInterfaceIndex);
+                    addressForCompare = destinationAddress.ToString();
+                    m_logger.Info("Find best matching own IP with destination address: {0} on interface {1}", addressForCompare, bestRouteInterfaceIndex);
                 }
 
                 string best = string.Empty;
@@ -114,9 +114,9 @@ namespace UccAPI
                 foreach (string candidate in indexedInfo.AddressList)
                 {
                     int match = 0;
-                    for(int i = 0; i < addresseForCompare.Length; i++)
+                    for(int i = 0; i < addressForCompare.Length; i++)
                     {
-                        if((i >= candidate.Length) || (candidate[i] != addresseForCompare[i]))
+                        if((i >= candidate.Length) || (candidate[i] != addressForCompare[i]))
                         {
                             break;
                         } else

@@ -363,15 +363,15 @@ namespace UccAPI
                     }
                     using (FileStream fs = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read))
                     {
-                        XmlDocument Document = new XmlDocument();
+                        XmlDocument document = new XmlDocument();
                         // A null resolver stops the document from fetching external entities or
                         // DTDs while loading.
-                        Document.XmlResolver = null;
-                        Document.Load(fs);
+                        document.XmlResolver = null;
+                        document.Load(fs);
 
-                        XmlNodeList PortNumbers = Document.GetElementsByTagName("PortNumber");
-                        if (PortNumbers.Count != 0)
-                            int.TryParse(PortNumbers[0].InnerText, out port);
+                        XmlNodeList portNumbers = document.GetElementsByTagName("PortNumber");
+                        if (portNumbers.Count != 0)
+                            int.TryParse(portNumbers[0].InnerText, out port);
                     }
                 }
                 catch (Exception e)

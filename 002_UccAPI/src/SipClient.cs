@@ -95,7 +95,7 @@ namespace UccAPI
         /// Number of full passes over the address list before the search gives up, so with 3
         /// addresses at most 9 registrations are tried.
         /// </summary>
-        private const int m_maxLoopCount = 3;
+        private const int MaxLoopCount = 3;
         private bool m_searchingServerAddress;
         /// <summary>
         /// Static lock around every call that adds, removes or configures accounts in the user
@@ -121,7 +121,7 @@ namespace UccAPI
                 }
                 // Only a drop from registered to unregistered with 408 is swallowed; a 408 during
                 // the first attempt still goes through.
-                if (IsHeadlessClient && IsRegistered && !registered && statusCode == 408)
+                if (IsHeadlessClient && IsRegistered && !registered && statusCode == (int)UccSipStatusCode.UCC_PJSIP_SC_REQUEST_TIMEOUT)
                 {
                     // Don't notify on lost connection when we are headless. The reason is that we produce
                     // 408 timeouts too often especially on flaky networks, or when connection is lost and
@@ -159,8 +159,8 @@ namespace UccAPI
                         switch (statusCode)
                         {
                             case 404:
-                            case 408:
-                            case 503:
+                            case (int)UccSipStatusCode.UCC_PJSIP_SC_REQUEST_TIMEOUT:
+                            case (int)UccSipStatusCode.UCC_PJSIP_SC_SERVICE_UNAVAILABLE:
                             case 504:
                                 retry = true;
                                 break;
@@ -184,7 +184,7 @@ namespace UccAPI
                                 ++m_loopCount;
                                 // With 2 addresses and 3 loops, the search stops after the sixth
                                 // failed attempt and reports the last real status.
-                                if (m_loopCount >= m_maxLoopCount)
+                                if (m_loopCount >= MaxLoopCount)
                                 {
                                     // tried to many times
                                     m_logger.Warn("Could not register SIP client on any server address.");
@@ -193,7 +193,7 @@ namespace UccAPI
                                 }
                             }
                             // start over with next entry
-                            lock (m_PjSipAccountInitializationLock) // bug 57563
+                            lock (m_PjSipAccountInitializationLock)
                             {
                                 // The failed account is removed before the next one is added, so
                                 // at most one account is registered at a time; m_accountId stays
@@ -203,7 +203,7 @@ namespace UccAPI
                                 m_accountId = -1;
                                 m_currentServerAddress = m_loginTrials[m_currentLoginTrial].ServerAddress;
                                 m_logger.Info("Try server address {0} ({1}/{2}, loop {3}/{4})", m_loginTrials[m_currentLoginTrial].ServerAddress,
-                                             m_currentLoginTrial + 1, m_loginTrials.Count, m_loopCount + 1, m_maxLoopCount);
+                                             m_currentLoginTrial + 1, m_loginTrials.Count, m_loopCount + 1, MaxLoopCount);
 
                                 m_logger.Info("Add SIP account. Server: {0}, port: {1}, realm: {2}, user: {3}", 
                                              m_loginTrials[m_currentLoginTrial].ServerAddress, m_connectionSettings.SipPort,
@@ -290,7 +290,7 @@ namespace UccAPI
                     return true;
                 }
 
-                // We do a logout first, because bug 75026 appeared. Don't know why, but it seems that leaving the pseudo 
+                // We do a logout first. Don't know why, but it seems that leaving the pseudo 
                 // NIC as ownIp (because Jabra settings set it earlier) is causing trouble. 
                 // So we make sure we always set the LAN IP if we do an Ucc Login, no matter what the app does
                 Logout(false);
@@ -409,7 +409,7 @@ namespace UccAPI
                 // An empty provided list leaves m_loginTrials empty, and this index throws.
                 m_currentServerAddress = m_loginTrials[m_currentLoginTrial].ServerAddress;
                 m_logger.Info("Try server address {0} ({1}/{2}, loop {3}/{4})", m_loginTrials[m_currentLoginTrial].ServerAddress,
-                             m_currentLoginTrial + 1, m_loginTrials.Count, m_loopCount + 1, m_maxLoopCount);
+                             m_currentLoginTrial + 1, m_loginTrials.Count, m_loopCount + 1, MaxLoopCount);
                 lock (m_PjSipAccountInitializationLock)
                 {
                     // A headless client sets its own IP only once per process, since its login
@@ -473,7 +473,7 @@ namespace UccAPI
                     return;
                 }
                 m_logger.Trace("Remove account");
-                lock (m_PjSipAccountInitializationLock) // bug 69656
+                lock (m_PjSipAccountInitializationLock)
                 {
                     m_sipUserAgent.RemoveAccount(m_accountId);
                 }

@@ -21,7 +21,7 @@ namespace UccAPI
 			MacAddress = macAddress;
 			ReceivedAutoProvResponse = false;
 			HostAddress = string.Empty;
-			UciPort = 5222;
+			UciPort = UccAutoProvisioning.defaultUciPort;
 		}
 
 		public System.Net.IPAddress LocalIpAddress

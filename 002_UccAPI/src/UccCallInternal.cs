@@ -182,7 +182,7 @@ namespace UccAPI
                 }
                 // Taken after the channel list may have been rebuilt. If the update brings no
                 // channel list, the count from the previous update stays in use.
-                var m_channelNamesCount = m_channelNames.Count;
+                var channelNamesCount = m_channelNames.Count;
 
                 // Matched as a substring of the joined trace text, so any channel name containing
                 // the local SIP device id counts as local. Skipped when the device id is empty,
@@ -229,7 +229,7 @@ namespace UccAPI
                             }
                             else if (m_channelNames.Count > 0)
                             {
-                                m_logger.LogWithUciCallId(LogLevel.Info, UciCallId, "Linked to {1} channels -> trust call state {0}", m_untrustedCallState, m_channelNamesCount);
+                                m_logger.LogWithUciCallId(LogLevel.Info, UciCallId, "Linked to {1} channels -> trust call state {0}", m_untrustedCallState, channelNamesCount);
                                 m_trustConnectedState = true;
                                 m_callState = m_untrustedCallState;
                             }
@@ -529,7 +529,7 @@ namespace UccAPI
             m_isSipCallMuted = (sipCallInfo.TxLevel == 0.0f);
 
             // check if the SIP call is ringing due to switch phone process
-            if (!string.IsNullOrEmpty(sipCallInfo.UciCallIdSwitchPhone) && m_pjSuaCallState == 3 && m_pjSuaCallReason == 180)
+            if (!string.IsNullOrEmpty(sipCallInfo.UciCallIdSwitchPhone) && m_pjSuaCallState == CallStates.UCC_PJSIP_INV_STATE_EARLY && m_pjSuaCallReason == (int)UccSipStatusCode.UCC_PJSIP_SC_RINGING)
             {
                 m_canAcceptSwitchPhoneCall = true;
             }

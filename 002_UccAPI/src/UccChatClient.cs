@@ -119,7 +119,7 @@ namespace UccAPI
         /// <summary>
         /// Known file transfers
         /// </summary>
-        private readonly Dictionary<string, FileTransferRequest> m_pendingFiletransferRequestes = new Dictionary<string, FileTransferRequest>();
+        private readonly Dictionary<string, FileTransferRequest> m_pendingFileTransferRequests = new Dictionary<string, FileTransferRequest>();
 
         /// <summary>
         /// Peers we subscribed to for remote control invitations
@@ -226,14 +226,14 @@ namespace UccAPI
         /// </summary>
         public bool IsLoggedIn
         {
-            get => m_isLoggegdIn;
+            get => m_isLoggedIn;
             set
             {
-                m_isLoggegdIn = value;
+                m_isLoggedIn = value;
                 SendOnChatClientLoggedInEvent(OwnPresenceState, OwnPresenceMessage);
             }
         }
-        private bool m_isLoggegdIn;
+        private bool m_isLoggedIn;
         public event OnChatClientLoginEventHandler ChatCliengLoggedInEvent;
 
         /// <summary>
@@ -531,13 +531,13 @@ namespace UccAPI
                         m_fileTransmitQueue.Clear();
                     }
 
-                    lock (m_pendingFiletransferRequestes)
+                    lock (m_pendingFileTransferRequests)
                     {
-                        foreach (var ftr in m_pendingFiletransferRequestes.Values)
+                        foreach (var ftr in m_pendingFileTransferRequests.Values)
                         {
                             ftr.reject();
                         }
-                        m_pendingFiletransferRequestes.Clear();
+                        m_pendingFileTransferRequests.Clear();
                     }
 
                     if (m_xmppConnection != null)
@@ -1642,14 +1642,14 @@ namespace UccAPI
                 if (LookupMultiUserChat(chatRoomName, out var multiUserChat))
                 {
                     // join the room
-                    var participateWithZeroHistory = new DiscussionHistory();
+                    var discussionHistory = new DiscussionHistory();
                     var today = DateTime.Now.Date;
                     var archiveDays = 7;
-                    var previousDayDayOnServer = today.AddDays(-(archiveDays - 1));
-                    var since = UccUtils.ConvertUciTimestampWithAdjustment(previousDayDayOnServer);
-                    participateWithZeroHistory.setSince(since);
-                    participateWithZeroHistory.setMaxStanzas(42);
-                    multiUserChat.join(OwnMultiUserChatNickName, String.Empty, participateWithZeroHistory, 20000);
+                    var firstArchiveDay = today.AddDays(-(archiveDays - 1));
+                    var since = UccUtils.ConvertUciTimestampWithAdjustment(firstArchiveDay);
+                    discussionHistory.setSince(since);
+                    discussionHistory.setMaxStanzas(42);
+                    multiUserChat.join(OwnMultiUserChatNickName, String.Empty, discussionHistory, 20000);
                     return multiUserChat;
                 }
 
@@ -2171,9 +2171,9 @@ namespace UccAPI
             IsLoggedIn = false;
         }
 
-        public void reconnectingIn(int i)
+        public void reconnectingIn(int seconds)
         {
-            m_logger.Trace($"Try reconnect in {i} sec.");
+            m_logger.Trace($"Try reconnect in {seconds} sec.");
         }
 
         public void reconnectionSuccessful()
@@ -2208,9 +2208,9 @@ namespace UccAPI
                     return true;
                 }
 
-                var packedClassName = receivedPacket.GetType().Name;
+                var packetClassName = receivedPacket.GetType().Name;
 
-                switch (packedClassName)
+                switch (packetClassName)
                 {
                     case nameof(IqCollectionListPacket):
                         return true;
@@ -2223,20 +2223,20 @@ namespace UccAPI
 
                     case nameof(Message):
                         var xmppMessage = receivedPacket as Message;
-                        PacketExtension remotecontrolEventMessage = xmppMessage?.getExtension("x-cyteren-remotecontrol", "urn:xmpp:x-cyteren-remotecontrol");
-                        PacketExtension pubsubEventMessage = xmppMessage?.getExtension("event", "http://jabber.org/protocol/pubsub#event");
-                        PacketExtension carboncopyMessage = xmppMessage?.getExtension("urn:xmpp:carbons:2");
+                        PacketExtension remoteControlExtension = xmppMessage?.getExtension("x-cyteren-remotecontrol", "urn:xmpp:x-cyteren-remotecontrol");
+                        PacketExtension pubSubEventExtension = xmppMessage?.getExtension("event", "http://jabber.org/protocol/pubsub#event");
+                        PacketExtension carbonCopyExtension = xmppMessage?.getExtension("urn:xmpp:carbons:2");
 
                         // Extension is available = this is what we are interested in...
-                        if (remotecontrolEventMessage != null)
+                        if (remoteControlExtension != null)
                         {
                             return true;
                         }
-                        if (pubsubEventMessage != null)
+                        if (pubSubEventExtension != null)
                         {
                             return true;
                         }
-                        if (carboncopyMessage != null)
+                        if (carbonCopyExtension != null)
                         {
                             return true;
                         }
@@ -2270,22 +2270,22 @@ namespace UccAPI
                 }
                 switch (receivedPacket)
                 {
-                    case IqCollectionListPacket packetcLP:
-                        OnIqCollectionListReceived(packetcLP);
+                    case IqCollectionListPacket collectionListPacket:
+                        OnIqCollectionListReceived(collectionListPacket);
                         break;
 
-                    case IqChatPacket packetcCP:
-                        OnIqChatReceived(packetcCP);
+                    case IqChatPacket chatPacket:
+                        OnIqChatReceived(chatPacket);
                         break;
 
-                    case IqPingRequest packetcPingReq:
-                        OnIqPingRequestReceived(packetcPingReq);
+                    case IqPingRequest pingRequest:
+                        OnIqPingRequestReceived(pingRequest);
                         break;
 
-                    case Message packetm:
-                        var rcExt = packetm.getExtension("x-cyteren-remotecontrol", "urn:xmpp:x-cyteren-remotecontrol") as CyterenRemotecontrolExtension;
-                        var rexExt = packetm.getExtension("event", "http://jabber.org/protocol/pubsub#event") as EventElement;
-                        var carbonCopyExtension = CarbonExtension.GetFrom(packetm);
+                    case Message message:
+                        var remoteControlExtension = message.getExtension("x-cyteren-remotecontrol", "urn:xmpp:x-cyteren-remotecontrol") as CyterenRemotecontrolExtension;
+                        var pubSubEventExtension = message.getExtension("event", "http://jabber.org/protocol/pubsub#event") as EventElement;
+                        var carbonCopyExtension = CarbonExtension.GetFrom(message);
                         
                         // Carbon copy of a message
                         if (carbonCopyExtension != null)
@@ -2295,15 +2295,15 @@ namespace UccAPI
                         }
                         
                         // Remote control content available at all?
-                        if (rcExt != null)
+                        if (remoteControlExtension != null)
                         {
-                            OnCyterenRemotecontrolEventReceived(rcExt);
+                            OnCyterenRemotecontrolEventReceived(remoteControlExtension);
                         }
 
                         // PubSub event available at all?
-                        if (rexExt != null)
+                        if (pubSubEventExtension != null)
                         {
-                            OnCyterenPubSubEventReceived(receivedPacket, rexExt);
+                            OnCyterenPubSubEventReceived(receivedPacket, pubSubEventExtension);
                         }
 
                         break;
@@ -2411,9 +2411,9 @@ namespace UccAPI
                     ftr.reject();
                     return;
                 }
-                lock (m_pendingFiletransferRequestes)
+                lock (m_pendingFileTransferRequests)
                 {
-                    m_pendingFiletransferRequestes[ftr.getStreamID()] = ftr;
+                    m_pendingFileTransferRequests[ftr.getStreamID()] = ftr;
                     m_logger.Info("Enqueue event");
                     ServerConnection.EventQueue.Enqueue(new UccFileReceiveRequestEvent(ftr.getFileName(), ftr.getDescription(), ftr.getStreamID(), ftr.getRequestor()));
                 }
@@ -2440,14 +2440,14 @@ namespace UccAPI
             m_logger.Info("AcceptFile {0}", streamID);
             try
             {
-                lock (m_pendingFiletransferRequestes)
+                lock (m_pendingFileTransferRequests)
                 {
-                    if (!m_pendingFiletransferRequestes.TryGetValue(streamID, out ftr))
+                    if (!m_pendingFileTransferRequests.TryGetValue(streamID, out ftr))
                     {
                         return;
                     }
                     m_logger.Info("Remove from pending transfer list {0}", streamID);
-                    m_pendingFiletransferRequestes.Remove(streamID);
+                    m_pendingFileTransferRequests.Remove(streamID);
                 }
                 m_logger.Info("Start worker thread");
                 Task.Factory.StartNew(() => { AcceptFileTransferRequest(ftr, destinationFolder); });
@@ -2473,14 +2473,14 @@ namespace UccAPI
             m_logger.Info("RejectFile {0}", streamID);
             try
             {
-                lock (m_pendingFiletransferRequestes)
+                lock (m_pendingFileTransferRequests)
                 {
-                    if (!m_pendingFiletransferRequestes.TryGetValue(streamID, out ftr))
+                    if (!m_pendingFileTransferRequests.TryGetValue(streamID, out ftr))
                     {
                         return;
                     }
                     m_logger.Info("Remove from pending transfer list {0}", streamID);
-                    m_pendingFiletransferRequestes.Remove(streamID);
+                    m_pendingFileTransferRequests.Remove(streamID);
                 }
                 m_logger.Info("Reject");
                 EnqueueSequentialAction(() => { ftr.reject(); }, "reject file transfer", false);

@@ -349,13 +349,13 @@ namespace UccAPI
 
         internal void OnConnectionClosedOnError(java.lang.Exception e)
         {
-            DateTime dateThreshholdForWarning = DateTime.Now.Subtract(new TimeSpan(0, 1, 0));
+            DateTime dateThresholdForWarning = DateTime.Now.Subtract(new TimeSpan(0, 1, 0));
 
             UccChatMessage messageWithError = null;
 
             lock (m_chatMessages)
             {
-                int i = m_chatMessages.FindLastIndex(msg => msg.Outbound && msg.Timestamp >= dateThreshholdForWarning);
+                int i = m_chatMessages.FindLastIndex(msg => msg.Outbound && msg.Timestamp >= dateThresholdForWarning);
                 if (i == -1)
                 {
                     return;
@@ -581,15 +581,15 @@ namespace UccAPI
         {
         }
 
-        public void adminGranted(string str)
+        public void adminGranted(string participant)
         {
         }
 
-        public void adminRevoked(string str)
+        public void adminRevoked(string participant)
         {
         }
 
-        public void banned(string str1, string str2, string str3)
+        public void banned(string participant, string actor, string reason)
         {
         }
 
@@ -611,7 +611,7 @@ namespace UccAPI
             MultiUserChatPeerJoined(resource, displayName, true);
         }
 
-        public void kicked(string str1, string str2, string str3)
+        public void kicked(string participant, string actor, string reason)
         {
         }
 
@@ -632,39 +632,39 @@ namespace UccAPI
             MultiUserChatPeerLeft(resource, displayName);
         }
 
-        public void membershipGranted(string str)
+        public void membershipGranted(string participant)
         {
         }
 
-        public void membershipRevoked(string str)
+        public void membershipRevoked(string participant)
         {
         }
 
-        public void moderatorGranted(string str)
+        public void moderatorGranted(string participant)
         {
         }
 
-        public void moderatorRevoked(string str)
+        public void moderatorRevoked(string participant)
         {
         }
 
-        public void nicknameChanged(string str1, string str2)
+        public void nicknameChanged(string participant, string newNickname)
         {
         }
 
-        public void ownershipGranted(string str)
+        public void ownershipGranted(string participant)
         {
         }
 
-        public void ownershipRevoked(string str)
+        public void ownershipRevoked(string participant)
         {
         }
 
-        public void voiceGranted(string str)
+        public void voiceGranted(string participant)
         {
         }
 
-        public void voiceRevoked(string str)
+        public void voiceRevoked(string participant)
         {
         }
         #endregion
@@ -737,10 +737,10 @@ namespace UccAPI
             else
             {
                 DateTime timeStamp = DateTime.Now;
-                DelayExtension delayedMessage = message.getExtension("x", "jabber:x:delay") as DelayExtension;
-                if (delayedMessage != null)
+                DelayExtension delayExtension = message.getExtension("x", "jabber:x:delay") as DelayExtension;
+                if (delayExtension != null)
                 {
-                    DateTime dt = delayedMessage.GetDate();
+                    DateTime dt = delayExtension.GetDate();
                     if (dt != DateTime.MinValue)
                     {
                         timeStamp = dt;
@@ -752,7 +752,7 @@ namespace UccAPI
             }
         }
 
-        internal string SendChatMessageInternal(string messageText, bool addNoficicationRequests, string threadId, ref bool wasError, ref int errorCode)
+        internal string SendChatMessageInternal(string messageText, bool addNotificationRequests, string threadId, ref bool wasError, ref int errorCode)
         {
             string packetId = string.Empty;
 
@@ -781,7 +781,7 @@ namespace UccAPI
                 }
 
                 // This will be packet extension of type composing
-                if (addNoficicationRequests)
+                if (addNotificationRequests)
                 {
                     MessageEventManager.addNotificationsRequests(message, true, true, false, true);
                 }
@@ -840,11 +840,11 @@ namespace UccAPI
             m_chatClient.SetChatState(isTyping ? ChatState.composing : ChatState.active, m_chat);
         }
 
-        public void stateChanged(Chat c, ChatState cs)
+        public void stateChanged(Chat chat, ChatState state)
         {
             // notify user
             // This is called by ChatStateManager as soon as we get a typing notification from the remote XMPP peer
-            ReceiveComposingNotification(this.JabberId, string.Empty, cs == ChatState.composing);
+            ReceiveComposingNotification(this.JabberId, string.Empty, state == ChatState.composing);
         }
 
         // Group chat
@@ -905,10 +905,10 @@ namespace UccAPI
                 PacketExtension packetExtension = message.getExtension("x", "jabber:x:delay");
                 if (packetExtension != null)
                 {
-                    DelayExtension delayedMessage = packetExtension as DelayExtension;
-                    if (delayedMessage != null)
+                    DelayExtension delayExtension = packetExtension as DelayExtension;
+                    if (delayExtension != null)
                     {
-                        DateTime dt = delayedMessage.GetDate();
+                        DateTime dt = delayExtension.GetDate();
                         if (dt != DateTime.MinValue)
                         {
                             isDelayedMessage = true;
@@ -990,9 +990,9 @@ namespace UccAPI
 
                 if (jabberIdOfParticipant.Contains("<") && jabberIdOfParticipant.EndsWith(">"))
                 {
-                    int openBrackeIndex = jabberIdOfParticipant.IndexOf("<");
-                    displayName = jabberIdOfParticipant.Substring(0, openBrackeIndex).Trim();
-                    realJabberId = jabberIdOfParticipant.Substring(openBrackeIndex + 1, jabberIdOfParticipant.Length - 1 - openBrackeIndex - 1).Trim();
+                    int openBracketIndex = jabberIdOfParticipant.IndexOf("<");
+                    displayName = jabberIdOfParticipant.Substring(0, openBracketIndex).Trim();
+                    realJabberId = jabberIdOfParticipant.Substring(openBracketIndex + 1, jabberIdOfParticipant.Length - 1 - openBracketIndex - 1).Trim();
                     return true;
                 }
 
@@ -1000,9 +1000,9 @@ namespace UccAPI
 
                 if (jabberIdOfParticipant.Contains("(") && jabberIdOfParticipant.EndsWith(")"))
                 {
-                    int openBrackeIndex = jabberIdOfParticipant.IndexOf("(");
-                    displayName = jabberIdOfParticipant.Substring(0, openBrackeIndex).Trim();
-                    realJabberId = jabberIdOfParticipant.Substring(openBrackeIndex + 1, jabberIdOfParticipant.Length - 1 - openBrackeIndex - 1).Trim();
+                    int openBracketIndex = jabberIdOfParticipant.IndexOf("(");
+                    displayName = jabberIdOfParticipant.Substring(0, openBracketIndex).Trim();
+                    realJabberId = jabberIdOfParticipant.Substring(openBracketIndex + 1, jabberIdOfParticipant.Length - 1 - openBracketIndex - 1).Trim();
                     return true;
                 }
 
@@ -1199,10 +1199,10 @@ namespace UccAPI
 
         #region SubjectUpdatedListener
 
-        public void subjectUpdated(string str1, string str2)
+        public void subjectUpdated(string subject, string from)
         {
-            m_logger.Trace("{0} / {1}", str1, str2);
-            this.Subject = str1;
+            m_logger.Trace("{0} / {1}", subject, from);
+            this.Subject = subject;
             this.ServerConnection.EventQueue.Enqueue(new UccChatSessionEvent(this.SessionId, UccChatSessionInfo.SubjectChanged, false, false, this.IsMultiUserChat, this.JabberId, string.Empty, this.Subject, false));
         }
 

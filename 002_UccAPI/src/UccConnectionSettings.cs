@@ -14,7 +14,7 @@ namespace UccAPI
             NetworkHost = string.Empty;
             LoginId = string.Empty;
             SecurePassword = new SecureString();
-            UciPort = 5222;
+            UciPort = UccAutoProvisioning.defaultUciPort;
             UciServerPort = 7222;
             RestPort = 7280;
             RestInterfacePath = string.Empty;

@@ -153,11 +153,11 @@ namespace UccAPI
 		{
 			// Queued on the sequential action processor, so the initial load does not overlap
 			// later queued actions; exceptions from the server call are not caught here.
-			EnqueueSequentialAction(GetAllIFmcSettingsFromServer, "GetAllIFmcSettingsFromServer", false);
+			EnqueueSequentialAction(GetAllFmcSettingsFromServer, "GetAllIFmcSettingsFromServer", false);
 		}
 
 		//---------------------------------------------------------------------
-		private void GetAllIFmcSettingsFromServer()
+		private void GetAllFmcSettingsFromServer()
 		{
 			m_logger.Trace("");
 

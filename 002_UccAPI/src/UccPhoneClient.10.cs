@@ -421,21 +421,21 @@ namespace UccAPI
 
             // The server API takes a java.util list, so the .NET ids are copied into a LinkedList,
             // skipping null and empty ids; nothing is sent when none remain.
-            var convertedVoicemailIds2 = new LinkedList();
+            var convertedVoicemailIds = new LinkedList();
 
             foreach (var voicemailId in voicemailIds)
             {
                 if (string.IsNullOrEmpty(voicemailId))
                     continue;
 
-                convertedVoicemailIds2.add(voicemailId);
+                convertedVoicemailIds.add(voicemailId);
             }
-            if (convertedVoicemailIds2.size() == 0)
+            if (convertedVoicemailIds.size() == 0)
                 return;
 
             try
             {
-                voicemailListRequests.deleteVoicemailListEntries(convertedVoicemailIds2);
+                voicemailListRequests.deleteVoicemailListEntries(convertedVoicemailIds);
                 ServerConnection.EventQueue.Enqueue(new UccVoicemailListChangedEvent());
 
 
@@ -466,25 +466,25 @@ namespace UccAPI
                 return;
 
             // Starts as INBOX so an unlisted folder value moves the entry to the inbox.
-            uci.java.v30.values.VoicemailListEntryFolder converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
+            uci.java.v30.values.VoicemailListEntryFolder convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
             switch (voicemailFolder)
             {
                 case UccVoicemailFolder.VoicemailInbox:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
                     break;
 
                 case UccVoicemailFolder.VoicemailPrivate:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Private;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Private;
                     break;
 
                 case UccVoicemailFolder.VoicemailOld:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Old;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Old;
                     break;
             }
 
             try
             {
-                voicemailListRequests.moveVoicemailListEntry(voicemailId, converteVoicemailFolder);
+                voicemailListRequests.moveVoicemailListEntry(voicemailId, convertedVoicemailFolder);
 
                 ServerConnection.EventQueue.Enqueue(new UccVoicemailListChangedEvent());
             }
@@ -512,37 +512,37 @@ namespace UccAPI
             if (voicemailListRequests == null)
                 return;
 
-            var convertedVoicemailIds2 = new LinkedList();
+            var convertedVoicemailIds = new LinkedList();
 
             foreach (var voicemailId in voicemailIds)
             {
                 if (string.IsNullOrEmpty(voicemailId))
                     continue;
 
-                convertedVoicemailIds2.add(voicemailId);
+                convertedVoicemailIds.add(voicemailId);
             }
-            if (convertedVoicemailIds2.size() == 0)
+            if (convertedVoicemailIds.size() == 0)
                 return;
 
-            uci.java.v30.values.VoicemailListEntryFolder converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
+            uci.java.v30.values.VoicemailListEntryFolder convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
             switch (voicemailFolder)
             {
                 case UccVoicemailFolder.VoicemailInbox:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.INBOX;
                     break;
 
                 case UccVoicemailFolder.VoicemailPrivate:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Private;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Private;
                     break;
 
                 case UccVoicemailFolder.VoicemailOld:
-                    converteVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Old;
+                    convertedVoicemailFolder = uci.java.v30.values.VoicemailListEntryFolder.Old;
                     break;
             }
 
             try
             {
-                voicemailListRequests.moveVoicemailListEntries(convertedVoicemailIds2, converteVoicemailFolder);
+                voicemailListRequests.moveVoicemailListEntries(convertedVoicemailIds, convertedVoicemailFolder);
 
                 ServerConnection.EventQueue.Enqueue(new UccVoicemailListChangedEvent());
             }

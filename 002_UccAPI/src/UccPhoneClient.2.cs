@@ -189,7 +189,7 @@ namespace UccAPI
 
         private readonly ConcurrentDictionary<string, string> m_downloadedRecordings =
             new ConcurrentDictionary<string, string>();
-        private readonly List<string> m_dowloadedRingingSounds = new List<string>();
+        private readonly List<string> m_downloadedRingingSounds = new List<string>();
         private readonly Dictionary<string, string> m_downloadedFaxes = new Dictionary<string, string>();
         private UccRecordingFileType m_currentVoicemailPlaybackFileType = UccRecordingFileType.None;
 
@@ -534,12 +534,12 @@ namespace UccAPI
             base.Dispose();
         }
 
-        internal void ConfigureLogging(int logLevel, bool logSipMessagegs, bool recordAudio,
+        internal void ConfigureLogging(int logLevel, bool logSipMessages, bool recordAudio,
             bool logCdr, bool logPresence)
         {
             m_logCdr = logCdr;
             m_logPresence = logPresence;
-            m_sipClient.ConfigureLogging(logLevel, logSipMessagegs, recordAudio);
+            m_sipClient.ConfigureLogging(logLevel, logSipMessages, recordAudio);
         }
         internal void SetRingingSound(bool playRingingSound, string soundFile)
         {

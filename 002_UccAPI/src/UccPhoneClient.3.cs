@@ -384,7 +384,7 @@ namespace UccAPI
             {
                 DeleteTempFileCollection(m_downloadedRecordings.Values);
                 DeleteTempFileCollection(m_downloadedFaxes.Values);
-                DeleteTempFileCollection(m_dowloadedRingingSounds);
+                DeleteTempFileCollection(m_downloadedRingingSounds);
             }
             catch (Exception e)
             {
@@ -394,7 +394,7 @@ namespace UccAPI
             {
                 m_downloadedRecordings.Clear();
                 m_downloadedFaxes.Clear();
-                m_dowloadedRingingSounds.Clear();
+                m_downloadedRingingSounds.Clear();
             }
         }
 
@@ -503,7 +503,7 @@ namespace UccAPI
 
                 String message = UccUtils.GetString("UciErrorNoSoftPhoneAutoProvisioningPrivilege");
 
-                m_serverConnection.OnSipConnectionStateChanged(UccSipConnectionState.SipConnectionStateFailed, message, (int)401);
+                m_serverConnection.OnSipConnectionStateChanged(UccSipConnectionState.SipConnectionStateFailed, message, 401);
             }
             catch (Exception e)
             {
@@ -521,7 +521,7 @@ namespace UccAPI
 
             // fix format errors in configuration and write a warning to the log
             m_configuredCodecs.CodecString = connectionSettings.Codecs;
-            string loggableCodecs = (string)m_configuredCodecs.CodecString;
+            string loggableCodecs = m_configuredCodecs.CodecString;
             if (loggableCodecs != connectionSettings.Codecs)
             {
                 UccUtils.WriteSupportLog(string.Format("Error in configured codec string {0}. Fixed codec string: {1}", connectionSettings.Codecs, loggableCodecs));

@@ -93,11 +93,11 @@ namespace UccAPI
                     new List<string>(m_phoneIds)));
         }
 
-        public void primaryPhoneChangedEvent(string str)
+        public void primaryPhoneChangedEvent(string phoneId)
         {
             m_logger.Trace("New primary phone: {0}",
-                str);
-            m_primaryPhone = str;
+                phoneId);
+            m_primaryPhone = phoneId;
 
             // The existing list is re-sorted so that the new primary phone's position is reflected
             // before the event is queued.
@@ -539,7 +539,7 @@ namespace UccAPI
                 }
                 
                 // Recorded only after a successful download.
-                m_dowloadedRingingSounds.Add(localFullPath);
+                m_downloadedRingingSounds.Add(localFullPath);
 
                 m_logger.Info("Downloaded: {0} -> {1}",
                     downloadLinkFromAlertInfoHeaderValue,

@@ -717,9 +717,9 @@ namespace UccAPI
 
         public void newCallListEntry(CallListEntry cle)
         {
-            var ucc = new UccCallListEntry(cle, m_groupNameDictionary);
-            UccUtils.WriteSupportLog($"New call list entry: {ucc}");
-            ServerConnection.EventQueue.Enqueue(new UccCdrListChangedEvent(ucc));
+            var callListEntry = new UccCallListEntry(cle, m_groupNameDictionary);
+            UccUtils.WriteSupportLog($"New call list entry: {callListEntry}");
+            ServerConnection.EventQueue.Enqueue(new UccCdrListChangedEvent(callListEntry));
         }
 
         /// <summary>

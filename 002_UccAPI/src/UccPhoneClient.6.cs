@@ -45,11 +45,11 @@ namespace UccAPI
                     // Note: The UCI call disiplays a call that is not realized by the primary SIP phone device. The SIP ID in case can be 0
                     // and just used to identify the call. Acutal UCI action are done via UCI ID.
 
-                    UccCallInternal uciCall = null;
+                    UccCallInternal uccCall = null;
                     // The lock only covers reading both dictionaries. The accept and
                     // HoldOrDisconnectPrimaryCall run after it is released, so another thread can
                     // change the call tables meanwhile.
-                    if (!m_uciCallIdDictionary.TryGetValue(uciCallId, out uciCall))
+                    if (!m_uciCallIdDictionary.TryGetValue(uciCallId, out uccCall))
                     {
                         m_logger.LogWithUciCallId(NLog.LogLevel.Warn, uciCallId, " Unknown UCI call ID -> AcceptCall not possible");
                         return;
@@ -57,15 +57,15 @@ namespace UccAPI
 
                     // This only logs. Execution continues and relies on the SIP call lookup below
                     // returning null when there is no local SIP call.
-                    if (!uciCall.HasLocalSipPhoneCall)
+                    if (!uccCall.HasLocalSipPhoneCall)
                     {
                         m_logger.LogWithUciCallId(NLog.LogLevel.Warn, uciCallId, "UCI call is not ringing on local SIP device -> AcceptCall not possible");
                     }
 
-                    m_logger.LogWithUciCallId(NLog.LogLevel.Info, uciCallId, $"Related SIP call {uciCall.LocalSipCallId}");
+                    m_logger.LogWithUciCallId(NLog.LogLevel.Info, uciCallId, $"Related SIP call {uccCall.LocalSipCallId}");
                     // A missing entry leaves sipCallInfo null, which the check after the lock
                     // turns into an early return.
-                    m_sipCallId2SipCallInfoDictionary.TryGetValue(uciCall.LocalSipCallId, out sipCallInfo);
+                    m_sipCallId2SipCallInfoDictionary.TryGetValue(uccCall.LocalSipCallId, out sipCallInfo);
                 }
 
                 if (sipCallInfo == null)
@@ -124,7 +124,7 @@ namespace UccAPI
             {
                 // Note: CTI Client "Agent" transfer a local SIP call to an external target, this call
                 // is not reflected as a UCI call (this is a design issue of the UCI interface), for
-                // that reason we search and hang up SIP calls, too if no UCI call is found (#241083).
+                // that reason we search and hang up SIP calls, too if no UCI call is found.
                 if(DoHangupConnectedSipCall())
                     return;
 
@@ -308,7 +308,7 @@ namespace UccAPI
                     // m_ccbsCallRequests throws and ends up in the catch, which fakes the hangup.
                     m_ccbsCallRequests.ccbs(uciCallId);
                 }
-                // If we want to hangup an unknown call or the current call state is CallHangup or the server is unreachable we do not send the hangup call (#240697)
+                // If we want to hangup an unknown call or the current call state is CallHangup or the server is unreachable we do not send the hangup call
                 // (e.g. if network connection was disrupted).
                 else if ((requests == null) || (call == null) || (call?.CallState == UccCallState.CallStateHangup) || (call?.HangupCalled == true))
                 {
@@ -433,7 +433,7 @@ namespace UccAPI
                 // sent later, by DoPlayDtmf, outside this lock.
                 lock (m_activeCallsLock)
                 {
-                    // Search SIP calls first (see issue #241484, if a call is transfered by a 3rd party client or the local CTI client does not have
+                    // Search SIP calls first (if a call is transfered by a 3rd party client or the local CTI client does not have
                     // a UCI call assigned to that SIP call managed in CTI client we still can send DTMFs to that call via SIP).
                     foreach (var sipCall in m_activeSipCalls)
                     {
@@ -591,9 +591,9 @@ namespace UccAPI
                 UccUtils.WriteSupportLog($"Play2ndCallNotification {accountId}, {callId}");
                 m_sipClient.Play2ndCallNotification(accountId, callId);
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                m_logger.ErrorException("AccPlay2ndCallNotificationeptCall", x);
+                m_logger.ErrorException("AccPlay2ndCallNotificationeptCall", ex);
             }
         }
 

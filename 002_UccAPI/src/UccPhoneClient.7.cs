@@ -72,13 +72,13 @@ namespace UccAPI
             m_logger.LogWithUciCallId(LogLevel.Info, uciCallId, $"{uciCallId}");
             // The same local copy pattern is used as in DoSwitchPhone. With no CCBS request
             // interface, the result is false.
-            UciCcbsCallRequests uciCallRequests = m_ccbsCallRequests;
-            if (uciCallRequests == null)
+            UciCcbsCallRequests ccbsCallRequests = m_ccbsCallRequests;
+            if (ccbsCallRequests == null)
                 return false;
             try
             {
                 UccUtils.WriteSupportLogWithUciCallId(uciCallId, $"ccbs({uciCallId})");
-                return uciCallRequests.ccbs(uciCallId);
+                return ccbsCallRequests.ccbs(uciCallId);
             }
             catch (Exception e)
             {
@@ -95,13 +95,13 @@ namespace UccAPI
         private void DoRemoveAvailableCcbs(string uciCallId)
         {
             m_logger.LogWithUciCallId(LogLevel.Info, uciCallId, $"{uciCallId}");
-            UciCcbsCallRequests uciCallRequests = m_ccbsCallRequests;
-            if (uciCallRequests == null)
+            UciCcbsCallRequests ccbsCallRequests = m_ccbsCallRequests;
+            if (ccbsCallRequests == null)
                 return;
             try
             {
                 UccUtils.WriteSupportLogWithUciCallId(uciCallId, $"RemoveAvailableCcbs({uciCallId})");
-                uciCallRequests.removeAvailableCcbs(uciCallId);
+                ccbsCallRequests.removeAvailableCcbs(uciCallId);
             }
             catch (Exception e)
             {

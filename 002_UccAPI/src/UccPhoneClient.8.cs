@@ -468,8 +468,8 @@ namespace UccAPI
                         // is removed.
                         foreach (var confCall in conferenceRoom.ConferenceCalls)
                         {
-                            UccCallInternal ucc = null;
-                            if (m_uciCallIdDictionary.TryGetValue(confCall.UciCallId, out ucc))
+                            UccCallInternal uccCall = null;
+                            if (m_uciCallIdDictionary.TryGetValue(confCall.UciCallId, out uccCall))
                             {
                                 knownCall = true;
                                 break;

@@ -502,15 +502,15 @@ namespace UccAPI
                 // Only accept video for certain calls.
                 switch (sipCallInfo.PjSuaCallState)
                 {
-                    case 0: // UNKNOWN
-                    case 1: // CALLING
-                    case 2: // INCOMING
-                    case 3: // EARLY
-                    case 6: // DISCONNECTED
+                    case CallStates.UCC_PJSIP_INV_STATE_NULL: // UNKNOWN
+                    case CallStates.UCC_PJSIP_INV_STATE_CALLING: // CALLING
+                    case CallStates.UCC_PJSIP_INV_STATE_INCOMING: // INCOMING
+                    case CallStates.UCC_PJSIP_INV_STATE_EARLY: // EARLY
+                    case CallStates.UCC_PJSIP_INV_STATE_DISCONNECTED: // DISCONNECTED
                         break;
                     // Add video if SIP call is confirmed / connected / happening now.
-                    case 4: // CONFIRMED
-                    case 5: // CONNECTING
+                    case CallStates.UCC_PJSIP_INV_STATE_CONNECTING: // CONNECTING
+                    case CallStates.UCC_PJSIP_INV_STATE_CONFIRMED: // CONFIRMED
                         {
                             UccUtils.WriteSupportLog(string.Format("AddVideo to SIP call: {0}", sipCallInfo.SipCallId));
                             try
@@ -548,14 +548,14 @@ namespace UccAPI
 
             m_logger.Info(string.Format("UCI call {0}, {1}", uciCallId, uccSipVideoDevice.Name));
 
-            UccCallInternal uciCall;
+            UccCallInternal uccCall;
             UccSipCallInfo sipCallInfo;
             // The UCI call and its SIP call are looked up under the lock. The device change and
             // the event are done outside it. Both the SIP and UCI records store the new device
             // before the state event is queued.
             lock (m_activeCallsLock)
             {
-                if (!m_uciCallIdDictionary.TryGetValue(uciCallId, out uciCall))
+                if (!m_uciCallIdDictionary.TryGetValue(uciCallId, out uccCall))
                 {
                     return;
                 }
@@ -567,8 +567,8 @@ namespace UccAPI
             {
                 m_sipClient.ChangeVideoCaptureDevice(sipCallInfo.PjSuaCallId, uccSipVideoDevice.DeviceId);
                 sipCallInfo.VideoCaptureDevice = uccSipVideoDevice.DeviceId;
-                uciCall.VideoCaptureDevice = uccSipVideoDevice.DeviceId;
-                var callEventParams = uciCall.GetCallEventParams();
+                uccCall.VideoCaptureDevice = uccSipVideoDevice.DeviceId;
+                var callEventParams = uccCall.GetCallEventParams();
                 ServerConnection.EventQueue.Enqueue(new UccCallStateChangedEvent(callEventParams));
             }
             catch (Exception ex)
@@ -783,15 +783,15 @@ namespace UccAPI
                         // Only remove video for certain calls.
                         switch (sipCallInfo.PjSuaCallState)
                         {
-                            case 0: // UNKNOWN
-                            case 1: // CALLING
-                            case 2: // INCOMING
-                            case 3: // EARLY
-                            case 6: // DISCONNECTED
+                            case CallStates.UCC_PJSIP_INV_STATE_NULL: // UNKNOWN
+                            case CallStates.UCC_PJSIP_INV_STATE_CALLING: // CALLING
+                            case CallStates.UCC_PJSIP_INV_STATE_INCOMING: // INCOMING
+                            case CallStates.UCC_PJSIP_INV_STATE_EARLY: // EARLY
+                            case CallStates.UCC_PJSIP_INV_STATE_DISCONNECTED: // DISCONNECTED
                                 break;
                             // Remove video if SIP call is confirmed / connected / happening now.
-                            case 4: // CONFIRMED
-                            case 5: // CONNECTING
+                            case CallStates.UCC_PJSIP_INV_STATE_CONNECTING: // CONNECTING
+                            case CallStates.UCC_PJSIP_INV_STATE_CONFIRMED: // CONFIRMED
                                 {
                                     UccUtils.WriteSupportLog(string.Format("RemoveVideo from SIP call: {0}", sipCallInfo.SipCallId));
                                     try
@@ -924,18 +924,18 @@ namespace UccAPI
                     m_logger.Trace(string.Format("SipCall {0} does not contain UCI Call ID, cannot update video state.", sipCallId));
                     return;
                 }
-                UccCallInternal uciCall = null;
-                if (!m_uciCallIdDictionary.TryGetValue(sipCallInfo.UciCallId, out uciCall))
+                UccCallInternal uccCall = null;
+                if (!m_uciCallIdDictionary.TryGetValue(sipCallInfo.UciCallId, out uccCall))
                 {
                     m_logger.Trace(string.Format("SipCall {0} referes to unknown UCI Call ID {1}, cannot update video state.", sipCallId, sipCallInfo.UciCallId));
                     return;
                 }
-                m_logger.Trace("Update UCI call {0} with video state from SIP call {1}", uciCall.UciCallId, sipCallId);
+                m_logger.Trace("Update UCI call {0} with video state from SIP call {1}", uccCall.UciCallId, sipCallId);
                 // Receiving is reported only once RTP video has actually arrived for this call.
                 // ReceivedVideoRtp is latched true and never reset here, so a negotiated but
                 // silent stream shows as not receiving.
-                uciCall.UpdateVideoMediaState(hWndPeer, width, height, receivingVideo && sipCallInfo.ReceivedVideoRtp, captureDevice, transmittingVideo);
-                var callEventParams = uciCall.GetCallEventParams();
+                uccCall.UpdateVideoMediaState(hWndPeer, width, height, receivingVideo && sipCallInfo.ReceivedVideoRtp, captureDevice, transmittingVideo);
+                var callEventParams = uccCall.GetCallEventParams();
                 ServerConnection.EventQueue.Enqueue(new UccCallStateChangedEvent(callEventParams));
 
                 // After the event is queued, the same call state is also sent to the TAPI link, if

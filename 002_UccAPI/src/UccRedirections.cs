@@ -485,12 +485,12 @@ namespace UccAPI
 		// UciRedirectEvents begin
 		//
 		//---------------------------------------------------------------------
-		public void redirectSettingsChanged(List l)
+		public void redirectSettingsChanged(List redirectSettings)
 		{
 			m_logger.Trace("");
 
 			// Server notices are merged into the cache and forwarded as an incremental event.
-			OnRedirectSettingsChanged(l, true);
+			OnRedirectSettingsChanged(redirectSettings, true);
 		}
 		#endregion internal - construction etc
 	}

@@ -634,8 +634,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorTagList = apiException1.ErrorCode;
-                            if (firstRun && (errorTagList == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -775,8 +774,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorTagList = apiException1.ErrorCode;
-                            if (firstRun && (errorTagList == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -895,8 +893,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorContactList = apiException1.ErrorCode;
-                            if (firstRun && (errorContactList == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -1099,8 +1096,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorContactList = apiException1.ErrorCode;
-                            if (firstRun && (errorContactList == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -1348,8 +1344,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorScheme = apiException1.ErrorCode;
-                            if (firstRun && (errorScheme == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -1504,8 +1499,7 @@ namespace UccAPI
                             }
                             catch (IO.Swagger.Client.ApiException apiException1)
                             {
-                                var errorDeleteContact = apiException1.ErrorCode;
-                                if (firstRun && (errorDeleteContact == 401))
+                                if (firstRun && (apiException1.ErrorCode == 401))
                                 {
                                     m_logger.Warn("Auth token became invalid. Login again.");
                                     firstRun = false;
@@ -1631,8 +1625,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -1756,8 +1749,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -1878,8 +1870,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2003,8 +1994,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2129,8 +2119,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2267,8 +2256,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2392,8 +2380,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2548,8 +2535,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -2958,8 +2944,7 @@ namespace UccAPI
                         }
                         catch (IO.Swagger.Client.ApiException apiException1)
                         {
-                            var errorDeleteContact = apiException1.ErrorCode;
-                            if (firstRun && (errorDeleteContact == 401))
+                            if (firstRun && (apiException1.ErrorCode == 401))
                             {
                                 m_logger.Warn("Auth token became invalid. Login again.");
                                 firstRun = false;
@@ -3152,9 +3137,9 @@ namespace UccAPI
             // missing start time counts as 0 and comes first.
             managedConferences.Sort(delegate (ManagedConferenceSummary mc1, ManagedConferenceSummary mc2)
             {
-                long e1 = mc1.StartTime ?? 0;
-                long e2 = mc2.StartTime ?? 0;
-                return e1.CompareTo(e2);
+                long startTime1 = mc1.StartTime ?? 0;
+                long startTime2 = mc2.StartTime ?? 0;
+                return startTime1.CompareTo(startTime2);
             });
             try
             {
@@ -3413,7 +3398,7 @@ namespace UccAPI
                 // There are at most two passes. The second pass runs after a successful re-login,
                 // or after a non-API exception, whose result is overwritten if the retry also
                 // fails.
-                for (var firstRun = 0; firstRun < 2; firstRun++)
+                for (var attempt = 0; attempt < 2; attempt++)
                 {
                     try
                     {
@@ -3431,7 +3416,7 @@ namespace UccAPI
                         var result = apiException.ErrorCode;
                         // Only the first pass may log in again. A 401 on the retry is reported to
                         // the handler.
-                        if ((firstRun == 0) && (result == 401))
+                        if ((attempt == 0) && (result == 401))
                         {
                             m_logger.Warn("Auth token became invalid. Login again.");
                             Connect(m_lastRestInterfacePath, m_lastLoginId, m_lastSecurePassword);

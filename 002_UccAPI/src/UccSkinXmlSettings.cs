@@ -51,12 +51,12 @@ namespace UccAPI
 
                 // deserialize the file
                 XmlSkin xmlSkin = null;
-                XmlSerializer x = new XmlSerializer(typeof(XmlSkin));
-                using (TextReader r = new StreamReader(panelContentXmlFilePath, Encoding.UTF8))
+                XmlSerializer serializer = new XmlSerializer(typeof(XmlSkin));
+                using (TextReader reader = new StreamReader(panelContentXmlFilePath, Encoding.UTF8))
                 {
                     // Formats read here have only their string attributes set. The typed fields
                     // stay at their zero values until ApplyFormatDefaults calculates them.
-                    xmlSkin = (XmlSkin)x.Deserialize(r);
+                    xmlSkin = (XmlSkin)serializer.Deserialize(reader);
                 }
 
                 if (xmlSkin == null)
