@@ -723,7 +723,7 @@ namespace OutlookConnector
 
                         // The full redial list is forwarded as one batch, in contrast to
                         // CdrListChanged, which forwards a single new entry.
-                        OnReceivedCallProtrocol(e.CallListEntries.ToList());
+                        OnReceivedCallProtocol(e.CallListEntries.ToList());
                         break;
                     }
 
@@ -786,23 +786,23 @@ namespace OutlookConnector
             LineConfigChanged?.Invoke();
         }
 
-        private void OnNewCall(UccCall args)
+        private void OnNewCall(UccCall call)
         {
             m_logger.Info("");
-            NewCall?.Invoke(args);
+            NewCall?.Invoke(call);
         }
 
-        private void OnCallStateChanged(UccCall args)
+        private void OnCallStateChanged(UccCall call)
         {
             m_logger.Info("");
-            CallStateChanged?.Invoke(args);
+            CallStateChanged?.Invoke(call);
         }
 
 
-        private void OnCallRemoved(string args)
+        private void OnCallRemoved(string callId)
         {
             m_logger.Info("");
-            CallRemoved?.Invoke(args);
+            CallRemoved?.Invoke(callId);
         }
 
         private void OnCallIdChanged(string oldId, string newId)
@@ -817,7 +817,7 @@ namespace OutlookConnector
             NewCdrEntry?.Invoke(callListEntry);
         }
 
-        private void OnReceivedCallProtrocol(List<UccCallListEntry> callListEntries)
+        private void OnReceivedCallProtocol(List<UccCallListEntry> callListEntries)
         {
             m_logger.Info("");
             NewCdrEntries?.Invoke(callListEntries);
@@ -994,23 +994,23 @@ namespace OutlookConnector
                             Connect();
                         }
 
-                        var searchResultStruct = m_uccFunctionKeyRequestsClient.SearchFunctionKeys(searchString, string.Empty, false);
+                        var searchResult = m_uccFunctionKeyRequestsClient.SearchFunctionKeys(searchString, string.Empty, false);
 
                         // A null result or null key list ends the retries with an empty list; this
                         // is treated as no match rather than a failure.
-                        if (searchResultStruct == null)
+                        if (searchResult == null)
                             break;
-                        if (searchResultStruct.FunctionKeys == null)
+                        if (searchResult.FunctionKeys == null)
                             break;
 
-                        foreach (var functionKey in searchResultStruct.FunctionKeys)
+                        foreach (var functionKey in searchResult.FunctionKeys)
                         {
                             result.Add(functionKey);
                         }
 
                         // The server-side search is ended only after the keys are copied; if
                         // copying throws, the next attempt starts a new search.
-                        m_uccFunctionKeyRequestsClient.TerminateSearchRequest(searchResultStruct.SearchId);
+                        m_uccFunctionKeyRequestsClient.TerminateSearchRequest(searchResult.SearchId);
 
                         return result;
                     }
@@ -1070,12 +1070,12 @@ namespace OutlookConnector
                         }
 
                         UccAddressbookAttribute[] attributes;
-                        UccAddressbookEntrySummary[] result2;
-                        m_uccAddressbookRequestsClient.GetSummaryTable(out attributes, out result2, string.Empty, searchString, 0, 50, "familyname", true);
+                        UccAddressbookEntrySummary[] entrySummaries;
+                        m_uccAddressbookRequestsClient.GetSummaryTable(out attributes, out entrySummaries, string.Empty, searchString, 0, 50, "familyname", true);
 
-                        if (result2 != null)
+                        if (entrySummaries != null)
                         {
-                            foreach (var entrySummary in result2)
+                            foreach (var entrySummary in entrySummaries)
                             {
                                 // SummaryValues is read by position: index 0 is the family name, 1
                                 // the forename, and an optional 2 the company.

@@ -501,7 +501,7 @@ namespace OutlookConnector.ViewModels
         {
             try
             {
-                Dispatcher.BeginInvoke((Action) (() => IsCyterenClientConnected = isConnected));
+                Dispatcher.BeginInvoke(() => IsCyterenClientConnected = isConnected);
             }
             catch (Exception ex)
             {
@@ -736,8 +736,8 @@ namespace OutlookConnector.ViewModels
                 {
                     return;
                 }
-                string pictureFile;
-                if (!m_phoneNumberCache.GetContactForNumber(callListEntry.PhoneNumber, null, out pictureFile, out contactInfo, false))
+                string resolvedName;
+                if (!m_phoneNumberCache.GetContactForNumber(callListEntry.PhoneNumber, null, out resolvedName, out contactInfo, false))
                 {
                     return;
                 }
@@ -793,7 +793,7 @@ namespace OutlookConnector.ViewModels
 
             // The collection is built off the UI thread and only assigned on it; the view then
             // swaps to the new list in one step.
-            Dispatcher.BeginInvoke((Action)(() => AssignResolvedCallListToView(newCallHistory)));
+            Dispatcher.BeginInvoke(() => AssignResolvedCallListToView(newCallHistory));
         }
 
         private void AssignResolvedCallListToView(ObservableCollection<OutlookCallHistoryViewModel> newCallHistory)
@@ -815,13 +815,13 @@ namespace OutlookConnector.ViewModels
         /// and CallViewModel objects that are bound to the view. Events for calls not in Calls are
         /// ignored.
         /// </summary>
-        private void CallController_CallStateChanged(UccCall args)
+        private void CallController_CallStateChanged(UccCall call)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
                                            {
                                                try
                                                {
-                                                   var callVm = Calls.SingleOrDefault(c => c.CallId == args.UciCallId);
+                                                   var callVm = Calls.SingleOrDefault(c => c.CallId == call.UciCallId);
                                                    if (callVm == null)
                                                        return;
 
@@ -830,18 +830,18 @@ namespace OutlookConnector.ViewModels
                                                    // and before the number below is updated, so it
                                                    // takes the number and name the view model had
                                                    // before this event.
-                                                   if (args.CallState == UccCallState.CsOffered)
+                                                   if (call.CallState == UccCallState.CsOffered)
                                                    {
                                                        callPopupVm = CreateCallPopupWhenFirstSeen(callVm.Number, callVm.FullName, callVm.CallId);
                                                    }
 
                                                    // Worked out before Number is overwritten; a changed
                                                    // peer number forces a fresh contact lookup.
-                                                   var numberChanged = args.PeerNumberWithoutPublicAccessPrefix != callVm.Number;
+                                                   var numberChanged = call.PeerNumberWithoutPublicAccessPrefix != callVm.Number;
 
-                                                   callVm.IsIncoming = !args.IsCaller;
-                                                   callVm.Number = args.PeerNumberWithoutPublicAccessPrefix;
-                                                   callVm.FullName = args.PeerName;
+                                                   callVm.IsIncoming = !call.IsCaller;
+                                                   callVm.Number = call.PeerNumberWithoutPublicAccessPrefix;
+                                                   callVm.FullName = call.PeerName;
 
                                                    // Looks up the contact only once per call unless the
                                                    // number changed or a popup was just opened, which
@@ -851,7 +851,7 @@ namespace OutlookConnector.ViewModels
                                                        if (!string.IsNullOrEmpty(callVm.Number))
                                                        {
                                                            callVm.TriedResolve = true;
-                                                           string pictureFile;
+                                                           string resolvedName;
                                                            UccResolvedContact contactInfo = null;
                                                            // The callback may run on another thread, so every
                                                            // update of view models is marshalled back to the
@@ -859,7 +859,7 @@ namespace OutlookConnector.ViewModels
                                                            // callback form; the out values are not used here.
                                                            m_phoneNumberCache.GetContactForNumber(callVm.Number, (contact) =>
                                                            {
-                                                               Dispatcher.Invoke((Action)(() =>
+                                                               Dispatcher.Invoke(() =>
                                                                {
                                                                    logger.Info("Update name from contact. Number: {0}. Name: {1}, Company name: {2}", callVm.Number, contact.FullName, contact.CompanyName);
                                                                    callVm.FullName = contact.FullName;
@@ -887,8 +887,8 @@ namespace OutlookConnector.ViewModels
                                                                            logger.Info("Picture: {0}", contact.PicturePath);
                                                                        }
                                                                    }
-                                                               }));
-                                                           }, out pictureFile, out contactInfo, true);
+                                                               });
+                                                           }, out resolvedName, out contactInfo, true);
                                                        }
                                                    }
 
@@ -896,9 +896,9 @@ namespace OutlookConnector.ViewModels
                                                    // started. Connected, connecting, alerting and
                                                    // originated calls count as active and run their
                                                    // timer; any other state stops it.
-                                                   callVm.State = args.CallState;
-                                                   callVm.ConnectedTimestamp = args.ConnectedTimestamp;
-                                                   switch (args.CallState)
+                                                   callVm.State = call.CallState;
+                                                   callVm.ConnectedTimestamp = call.ConnectedTimestamp;
+                                                   switch (call.CallState)
                                                    {
                                                        case UccCallState.CsConnected:
                                                        case UccCallState.CsConnecting:
@@ -921,7 +921,7 @@ namespace OutlookConnector.ViewModels
                                                {
                                                    logger.ErrorException("Error updating call", ex);
                                                }
-                                           }));
+                                           });
         }
 
         /// <summary>
@@ -930,7 +930,7 @@ namespace OutlookConnector.ViewModels
         /// </summary>
         private void CallController_CallIdChanged(string oldId, string newId)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
                                            {
                                                try
                                                {
@@ -957,21 +957,21 @@ namespace OutlookConnector.ViewModels
                                                {
                                                    logger.ErrorException("Error updating call", ex);
                                                }
-                                           }));
+                                           });
         }
 
         /// <summary>
         /// The argument is the call id. The state is set to Cls before the row is hidden and
         /// removed.
         /// </summary>
-        private void CallController_CallRemoved(string args)
+        private void CallController_CallRemoved(string callId)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
                                            {
                                                try
                                                {
-                                                   // args is the callId
-                                                   var callVm = Calls.SingleOrDefault(c => c.CallId == args);
+                                                   // callId is the id of the removed call
+                                                   var callVm = Calls.SingleOrDefault(c => c.CallId == callId);
                                                    if (callVm == null)
                                                        return;
 
@@ -982,30 +982,30 @@ namespace OutlookConnector.ViewModels
                                                {
                                                    logger.ErrorException("Error updating call", ex);
                                                }
-                                           }));
+                                           });
         }
 
         /// <summary>
         /// The same call can be reported more than once; a call id that is already listed is
         /// ignored.
         /// </summary>
-        private void CallController_NewCall(UccCall args)
+        private void CallController_NewCall(UccCall call)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
                                            {
                                                try
                                                {
                                                    // not really New when already added
-                                                   var vm = Calls.SingleOrDefault(c => c.CallId == args.UciCallId);
+                                                   var vm = Calls.SingleOrDefault(c => c.CallId == call.UciCallId);
                                                    if (vm != null)
                                                        return;
 
-                                                   vm = new CallViewModel(args,
+                                                   vm = new CallViewModel(call,
                                                                           this);
 
                                                    // This already runs on the dispatcher, so the nested
                                                    // Invoke runs AddCall straight away.
-                                                   Dispatcher.Invoke((Action)(() => AddCall(vm)));
+                                                   Dispatcher.Invoke(() => AddCall(vm));
 
                                                    // Calls without a number are listed but never looked
                                                    // up, so TriedResolve stays false until a state
@@ -1014,11 +1014,11 @@ namespace OutlookConnector.ViewModels
                                                    {
                                                        return;
                                                    }
-                                                   string pictureFile;
+                                                   string resolvedName;
                                                    UccResolvedContact contactInfo = null;
                                                    m_phoneNumberCache.GetContactForNumber(vm.Number, (contact) =>
                                                                                                          {
-                                                                                                             Dispatcher.Invoke((Action)(() =>
+                                                                                                             Dispatcher.Invoke(() =>
                                                                                                              {
                                                                                                                  // TriedResolve is set only when a contact is found;
                                                                                                                  // if nothing is found, the next state change tries
@@ -1034,14 +1034,14 @@ namespace OutlookConnector.ViewModels
                                                                                                                  vm.MapiStoreId = contact.MapiStoreId;
                                                                                                                  vm.AddressbookEntryId = contact.AddressbookEntryId;
                                                                                                                  vm.CompanyName = contact.CompanyName;
-                                                                                                             }));
-                                                                                                         }, out pictureFile, out contactInfo, true);
+                                                                                                             });
+                                                                                                         }, out resolvedName, out contactInfo, true);
                                                }
                                                catch (Exception ex)
                                                {
                                                    logger.ErrorException("Error adding new call", ex);
                                                }
-                                           }));
+                                           });
         }
 
         /// <summary>
@@ -1059,7 +1059,7 @@ namespace OutlookConnector.ViewModels
                                           try
                                           {
                                               Thread.Sleep(TimeSpan.FromSeconds(0.6));
-                                              Dispatcher.Invoke((Action)(() => Calls.Remove(callVm)));
+                                              Dispatcher.Invoke(() => Calls.Remove(callVm));
                                               lock (m_callPopUpViewModelsDictionary)
                                               {
                                                   m_callPopUpViewModelsDictionary.Remove(callVm.CallId);
@@ -1146,11 +1146,11 @@ namespace OutlookConnector.ViewModels
 
             // Invoke, not BeginInvoke, so that popup is set before the close subscription below
             // can use it.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 popup = new CallPopup { DataContext = callPopupVm, Topmost = true, ShowActivated = false };
                 popup.Show();
-            }));
+            });
 
             // Closes this popup on the first Cls or CsConnected event for the same call id.
             // FirstOrDefaultAsync ends the subscription, which also detaches the handler from
@@ -1244,23 +1244,23 @@ namespace OutlookConnector.ViewModels
             if (sortedResult == null)
                 return 0;
 
-            var res = 0;
+            var addedCount = 0;
             if (AddNumberIfNoDoublette(functionKey.InternalPhone, "BusinessTelephoneNumber", functionKey.Name, foundNumbers, sortedResult))
-                res++;
+                addedCount++;
 
             if (AddNumberIfNoDoublette(functionKey.Phone, "Business2TelephoneNumber", functionKey.Name, foundNumbers, sortedResult))
-                res++;
+                addedCount++;
 
             if (AddNumberIfNoDoublette(functionKey.HomePhone, "HomeTelephoneNumber", functionKey.Name, foundNumbers, sortedResult))
-                res++;
+                addedCount++;
 
             if (AddNumberIfNoDoublette(functionKey.MobilePhone, "MobileTelephoneNumber", functionKey.Name, foundNumbers, sortedResult))
-                res++;
+                addedCount++;
 
             if (AddNumberIfNoDoublette(functionKey.Phone2, "OtherTelephoneNumber", functionKey.Name, foundNumbers, sortedResult))
-                res++;
+                addedCount++;
 
-            return res;
+            return addedCount;
         }
 
         public IObservable<AutoCompleteContactItemViewModel> Search(string term)
