@@ -127,9 +127,9 @@ namespace CleanupInstallation
 				RegistryKey installerUserData = HKEY_LOCAL_MACHINE.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData");
 				if (installerUserData != null)
 				{
-					foreach (var subKey in installerUserData.GetSubKeyNames())
+					foreach (var userSid in installerUserData.GetSubKeyNames())
 					{
-						var subKeyString = $@"{subKey}\Components";
+						var subKeyString = $@"{userSid}\Components";
 						try
 						{
 							RegistryKey keyComponents = installerUserData.OpenSubKey(subKeyString, true);
@@ -137,7 +137,7 @@ namespace CleanupInstallation
 							{
 								// A component key is removed whole as soon as it has a value named
 								// after this product code, whatever other values it holds.
-								List<string> findProductCodes = new List<string>();
+								List<string> componentsWithProduct = new List<string>();
 								 // Get the sub keys, which contain "each feature's component group GUID"
 								foreach ( string subKeyComponent in keyComponents.GetSubKeyNames())
 								{
@@ -146,15 +146,15 @@ namespace CleanupInstallation
 									{
 										//Check if it contains the product code
 										if ( keySubComponent.GetValue(registryProductCode) != null )
-											findProductCodes.Add(subKeyComponent);
+											componentsWithProduct.Add(subKeyComponent);
 									}
 								}
-								foreach (string subkey in findProductCodes)
+								foreach (string componentKeyName in componentsWithProduct)
 								{
 									try
 									{
-										keyComponents.DeleteSubKeyTree(subkey);
-										CleanupProtocol.WriteProtocolEntry($"Removed key {keyComponents.ToString()}\\{subkey}");
+										keyComponents.DeleteSubKeyTree(componentKeyName);
+										CleanupProtocol.WriteProtocolEntry($"Removed key {keyComponents.ToString()}\\{componentKeyName}");
 									}
 									catch (Exception) { }
 								}
@@ -164,7 +164,7 @@ namespace CleanupInstallation
 
 						try
 						{
-							string installerUserDataProductsKey = $@"{subKey}\Products";
+							string installerUserDataProductsKey = $@"{userSid}\Products";
 							RegistryKey installerUserDataProducts = installerUserData.OpenSubKey(installerUserDataProductsKey, true);
 							if (installerUserDataProducts != null)
 							{
@@ -202,18 +202,18 @@ namespace CleanupInstallation
 		/// Converts an encoded product code from the registry format back to a Guid string;
 		/// returns an empty string if it is not valid.
 		/// </summary>
-		static string ConvertFromRegistryFormat(string upgradeCode)
+		static string ConvertFromRegistryFormat(string registryProductCode)
 		{
 			// The 32-character check guarantees that Reverse never reads past the end of the
 			// string.
-			if (upgradeCode == null || upgradeCode.Length != 32)
+			if (registryProductCode == null || registryProductCode.Length != 32)
 			{
 				return string.Empty;
 			}
 
 			try
 			{
-				Guid productCode = Guid.Parse(Reverse(upgradeCode, m_guidRegistryFormatPattern));
+				Guid productCode = Guid.Parse(Reverse(registryProductCode, m_guidRegistryFormatPattern));
 				return productCode.ToString();
 			}
 			catch (Exception) { }
@@ -236,11 +236,11 @@ namespace CleanupInstallation
 			var builder = new StringBuilder();
 
 			var index = 0;
-			foreach (int i in pattern)
+			foreach (int groupLength in pattern)
 			{
 				builder.Append(
-					target.Substring(index, i).Reverse().ToArray());
-				index += i;
+					target.Substring(index, groupLength).Reverse().ToArray());
+				index += groupLength;
 			}
 
 			return builder.ToString();
@@ -280,10 +280,10 @@ namespace CleanupInstallation
 		{
 			// HKEY_USERS lists only loaded hives, so profiles of users who are not logged on are
 			// not touched.
-			RegistryKey BaseKey = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64);
-			foreach (var name in BaseKey.GetSubKeyNames())
+			RegistryKey usersKey = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64);
+			foreach (var name in usersKey.GetSubKeyNames())
 			{
-				RemoveUserValues(BaseKey.OpenSubKey(name, true));
+				RemoveUserValues(usersKey.OpenSubKey(name, true));
 			}
 		}
 
@@ -301,17 +301,17 @@ namespace CleanupInstallation
 		}
 
 		/// <summary>
-		/// Works for any hive despite the variable name. A missing key throws, so only actual
+		/// Works for any hive. A missing key throws, so only actual
 		/// removals are logged.
 		/// </summary>
 		internal static void RemoveKey(RegistryHive hive, string subkey)
 		{
-			RegistryKey HKEY_LOCAL_MACHINE = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+			RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
 
 			try
 			{
-				HKEY_LOCAL_MACHINE.DeleteSubKeyTree(subkey);
-				CleanupProtocol.WriteProtocolEntry($"Removed key {HKEY_LOCAL_MACHINE?.ToString()}\\{subkey}");
+				baseKey.DeleteSubKeyTree(subkey);
+				CleanupProtocol.WriteProtocolEntry($"Removed key {baseKey?.ToString()}\\{subkey}");
 			}
 			catch (Exception) { }
 		}
@@ -344,11 +344,11 @@ namespace CleanupInstallation
 
 		internal static void RemoveValue(RegistryHive hive, string subkeyName, string valueName)
 		{
-			RegistryKey HKEY_LOCAL_MACHINE = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+			RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
 
 			try
 			{
-				var subKey = HKEY_LOCAL_MACHINE.OpenSubKey(subkeyName, true);
+				var subKey = baseKey.OpenSubKey(subkeyName, true);
 				if (subKey == null)
 					return;
 
