@@ -33,7 +33,7 @@ namespace Cyteren.Tsp.Telephony
         private string m_Id;
         private bool m_wasActiveHangup;
         private bool m_wasRemoved;
-        private bool m_wasConnectedStateWasIgnored;
+        private bool m_connectedStateWasIgnored;
         private bool m_signaledIdle;
         private bool m_wasCreatedByTapi;
         private uint m_hangupCallStateMode;
@@ -81,9 +81,9 @@ namespace Cyteren.Tsp.Telephony
             }
         }
 
-        private void SetInfoChanged(UccWrapper.UccServiceReference.UccForwardType s1, UccWrapper.UccServiceReference.UccForwardType s2, uint changedInfo)
+        private void SetInfoChanged(UccWrapper.UccServiceReference.UccForwardType oldValue, UccWrapper.UccServiceReference.UccForwardType newValue, uint changedInfo)
         {
-            if (s1 == s2)
+            if (oldValue == newValue)
                 return;
             this.m_InfoChanged |= changedInfo;
         }
@@ -91,14 +91,14 @@ namespace Cyteren.Tsp.Telephony
         /// <summary>
         /// Null and empty count as equal, so switching between them raises no change bit.
         /// </summary>
-        private void SetInfoChanged(string s1, string s2, uint changedInfo)
+        private void SetInfoChanged(string oldValue, string newValue, uint changedInfo)
         {
-            bool flag;
-            if (string.IsNullOrEmpty(s1))
-                flag = string.IsNullOrEmpty(s2);
+            bool unchanged;
+            if (string.IsNullOrEmpty(oldValue))
+                unchanged = string.IsNullOrEmpty(newValue);
             else
-                flag = s1.Equals(s2);
-            if (flag)
+                unchanged = oldValue.Equals(newValue);
+            if (unchanged)
                 return;
             this.m_InfoChanged |= changedInfo;
         }
@@ -111,16 +111,16 @@ namespace Cyteren.Tsp.Telephony
         {
             if (this.m_InfoChanged == 0U)
                 return;
-            HTAPICALL__* mTapiHandle = this.m_TapiHandle;
+            HTAPICALL__* tapiHandle = this.m_TapiHandle;
             if (Call.log.IsDebugEnabled)
-                Call.log.Trace("SignalInfo: TAPI  <---  TSP # LineEvent.CallInfo(tapiCallHandle=0x{0:X8}, infoChanged={1:X8})", (object)(uint)mTapiHandle, (object)this.m_InfoChanged);
-            this.m_Line.FireEvent(mTapiHandle, 1U, this.m_InfoChanged, 0U, 0U);
+                Call.log.Trace("SignalInfo: TAPI  <---  TSP # LineEvent.CallInfo(tapiCallHandle=0x{0:X8}, infoChanged={1:X8})", (object)(uint)tapiHandle, (object)this.m_InfoChanged);
+            this.m_Line.FireEvent(tapiHandle, 1U, this.m_InfoChanged, 0U, 0U);
             this.m_InfoChanged = 0U;
         }
 
         public unsafe void SignalState()
         {
-            HTAPICALL__* mTapiHandle = this.m_TapiHandle;
+            HTAPICALL__* tapiHandle = this.m_TapiHandle;
             switch (this.m_State)
             {
                 case CallState.Idle:
@@ -135,15 +135,15 @@ namespace Cyteren.Tsp.Telephony
                 case CallState.OnHoldPendTransfer:
                 case CallState.Conferenced:
                     if (Call.log.IsDebugEnabled)
-                        Call.log.Trace("SignalState: LineEvent.CallState(tapiCallHandle=0x{0:X8}, state={1})", (object)(uint)mTapiHandle, (object)Enum.GetName(typeof(CallState), (object)this.m_State));
+                        Call.log.Trace("SignalState: LineEvent.CallState(tapiCallHandle=0x{0:X8}, state={1})", (object)(uint)tapiHandle, (object)Enum.GetName(typeof(CallState), (object)this.m_State));
                     // The mode argument is passed as 0 here; only the disconnected state forwards
                     // the stored call-state mode.
-                    this.m_Line.FireEvent(mTapiHandle, 2U, (uint)this.m_State, 0U, 4U);
+                    this.m_Line.FireEvent(tapiHandle, 2U, (uint)this.m_State, 0U, 4U);
                     break;
                 case CallState.Disconnected:
                     if (Call.log.IsDebugEnabled)
-                        Call.log.Trace("SignalState: LineEvent.CallState(tapiCallHandle=0x{0:X8}, state={1})", (object)(uint)mTapiHandle, (object)Enum.GetName(typeof(CallState), (object)this.m_State));
-                    this.m_Line.FireEvent(mTapiHandle, 2U, (uint)this.m_State, this.m_CallStateMode, 4U);
+                        Call.log.Trace("SignalState: LineEvent.CallState(tapiCallHandle=0x{0:X8}, state={1})", (object)(uint)tapiHandle, (object)Enum.GetName(typeof(CallState), (object)this.m_State));
+                    this.m_Line.FireEvent(tapiHandle, 2U, (uint)this.m_State, this.m_CallStateMode, 4U);
                     break;
                 default:
                     Call.log.Error("SignalState: Trying to signal unknown state.");
@@ -289,12 +289,12 @@ namespace Cyteren.Tsp.Telephony
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return this.m_wasConnectedStateWasIgnored;
+                return this.m_connectedStateWasIgnored;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                this.m_wasConnectedStateWasIgnored = value;
+                this.m_connectedStateWasIgnored = value;
             }
         }
 
@@ -363,12 +363,12 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mPeerNumber = this.m_PeerNumber;
+                string oldPeerNumber = this.m_PeerNumber;
                 string number = this.i18nNumber(value);
                 this.m_PeerNumber = number;
                 // Peer and own number and name share one change bit, so a change in any of them is
                 // reported together.
-                this.SetInfoChanged(mPeerNumber, number, 98304U);
+                this.SetInfoChanged(oldPeerNumber, number, 98304U);
             }
         }
 
@@ -380,9 +380,9 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mPeerName = this.m_PeerName;
+                string oldPeerName = this.m_PeerName;
                 this.m_PeerName = value;
-                this.SetInfoChanged(mPeerName, value, 98304U);
+                this.SetInfoChanged(oldPeerName, value, 98304U);
             }
         }
 
@@ -394,10 +394,10 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mOwnNumber = this.m_OwnNumber;
+                string oldOwnNumber = this.m_OwnNumber;
                 string number = this.i18nNumber(value);
                 this.m_OwnNumber = number;
-                this.SetInfoChanged(mOwnNumber, number, 98304U);
+                this.SetInfoChanged(oldOwnNumber, number, 98304U);
             }
         }
 
@@ -409,9 +409,9 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mOwnName = this.m_OwnName;
+                string oldOwnName = this.m_OwnName;
                 this.m_OwnName = value;
-                this.SetInfoChanged(mOwnName, value, 98304U);
+                this.SetInfoChanged(oldOwnName, value, 98304U);
             }
         }
 
@@ -423,11 +423,11 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mForwarderNumber = this.m_ForwarderNumber;
+                string oldForwarderNumber = this.m_ForwarderNumber;
                 string number = this.i18nNumber(value);
                 this.m_ForwarderNumber = number;
                 // Forwarder number, name and forward type share the forwarding bit.
-                this.SetInfoChanged(mForwarderNumber, number, 524288U);
+                this.SetInfoChanged(oldForwarderNumber, number, 524288U);
             }
         }
 
@@ -439,9 +439,9 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mForwarderName = this.m_ForwarderName;
+                string oldForwarderName = this.m_ForwarderName;
                 this.m_ForwarderName = value;
-                this.SetInfoChanged(mForwarderName, value, 524288U);
+                this.SetInfoChanged(oldForwarderName, value, 524288U);
             }
         }
 
@@ -453,9 +453,9 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                UccWrapper.UccServiceReference.UccForwardType mForwardType = this.m_forwardType;
+                UccWrapper.UccServiceReference.UccForwardType oldForwardType = this.m_forwardType;
                 this.m_forwardType = value;
-                this.SetInfoChanged(mForwardType, value, 524288U);
+                this.SetInfoChanged(oldForwardType, value, 524288U);
             }
         }
 
@@ -467,10 +467,10 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mConnectedNumber = this.m_ConnectedNumber;
+                string oldConnectedNumber = this.m_ConnectedNumber;
                 string number = this.i18nNumber(value);
                 this.m_ConnectedNumber = number;
-                this.SetInfoChanged(mConnectedNumber, number, 131072U);
+                this.SetInfoChanged(oldConnectedNumber, number, 131072U);
             }
         }
 
@@ -482,9 +482,9 @@ namespace Cyteren.Tsp.Telephony
             }
             set
             {
-                string mConnectedName = this.m_ConnectedName;
+                string oldConnectedName = this.m_ConnectedName;
                 this.m_ConnectedName = value;
-                this.SetInfoChanged(mConnectedName, value, 131072U);
+                this.SetInfoChanged(oldConnectedName, value, 131072U);
             }
         }
 

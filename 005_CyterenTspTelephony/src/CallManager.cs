@@ -250,7 +250,7 @@ namespace Cyteren.Tsp.Telephony
         {
             get
             {
-                Call temp;
+                Call call;
                 Monitor.Enter(this);
                 try
                 {
@@ -260,11 +260,11 @@ namespace Cyteren.Tsp.Telephony
                         throw new TapiException(String.Format("Invalid call handle 0x{0:X8}", handle),
                                                 CallHandler.LINEERR_INVALCALLHANDLE);
 
-                    temp = m_Calls[handle];
+                    call = m_Calls[handle];
                 }
                 finally { Monitor.Exit(this); }
 
-                return temp;
+                return call;
             }
         }
 
@@ -377,9 +377,9 @@ namespace Cyteren.Tsp.Telephony
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 Cleanup();
             }

@@ -142,7 +142,7 @@ namespace Cyteren.Tsp.Telephony
                     // full reconnect instead of probing.
                     if (m_uccServerConnection != null)
                     {
-                        DateTime a = DateTime.Now;
+                        DateTime probeStart = DateTime.Now;
                         try
                         {
                             m_connectedToUcClient = m_uccServerConnection.IsCallbackRegistered();
@@ -163,8 +163,8 @@ namespace Cyteren.Tsp.Telephony
                         }
                         // Only probes slower than 500 ms are logged. For example, a round trip of
                         // 730 ms logs "Duration: 730 ms", while one of 120 ms logs nothing.
-                        DateTime b = DateTime.Now;
-                        var diff = b - a;
+                        DateTime probeEnd = DateTime.Now;
+                        var diff = probeEnd - probeStart;
                         double duration = diff.TotalMilliseconds;
                         if (duration > 500)
                         {

@@ -1362,10 +1362,10 @@ namespace Cyteren.Tsp.Telephony
         /// </summary>
         /// <param name="call">Call receiving the DTMF event</param>
         /// <param name="param1">Reserved for TAPI</param>
-        /// <param name="digit">DTMF digit</param>
+        /// <param name="digits">DTMF digit</param>
         /// <returns>0 on success, otherwise a TAPI error code
         /// </returns>
-        public unsafe int GenerateDigits(Call call, uint param1, string digit)
+        public unsafe int GenerateDigits(Call call, uint param1, string digits)
         {
             Exception exception = null;
 
@@ -1391,7 +1391,7 @@ namespace Cyteren.Tsp.Telephony
                 {
                     try
                     {
-                        if (!m_CyterenConnector.PlayDtmf(call.Id, digit))
+                        if (!m_CyterenConnector.PlayDtmf(call.Id, digits))
                         {
                             log.Info("ForwardCall: {0} tried to play DTMF without success.", this.Name);
                         }
@@ -1430,7 +1430,7 @@ namespace Cyteren.Tsp.Telephony
             {
                 if (m_Open)
                 {
-                    uint num = 0;
+                    uint activeCount = 0;
                     foreach (Call call in m_Calls.Values)
                     {
                         // Every state except Idle and the three hold states counts as active,
@@ -1443,9 +1443,9 @@ namespace Cyteren.Tsp.Telephony
                             case CallState.OnHoldPendTransfer:
                                 continue;
                         }
-                        num++;
+                        activeCount++;
                     }
-                    return num;
+                    return activeCount;
                 }
                 else
                 {
@@ -1466,7 +1466,7 @@ namespace Cyteren.Tsp.Telephony
             {
                 if (m_Open)
                 {
-                    uint num = 0;
+                    uint onHoldCount = 0;
                     foreach (Call call in m_Calls.Values)
                     {
 
@@ -1474,12 +1474,12 @@ namespace Cyteren.Tsp.Telephony
                         // holds are counted by GetNumCallsOnHoldPending.
                         if (call.State == CallState.OnHold)
                         {
-                            num++;
+                            onHoldCount++;
                         }
 
 
                     }
-                    return num;
+                    return onHoldCount;
                 }
                 else
                 {
@@ -1500,18 +1500,18 @@ namespace Cyteren.Tsp.Telephony
             {
                 if (m_Open)
                 {
-                    uint num = 0;
+                    uint onHoldPendingCount = 0;
                     foreach (Call call in m_Calls.Values)
                     {
                         switch (call.State)
                         {
                             case CallState.OnHoldPendConf:
                             case CallState.OnHoldPendTransfer:
-                                num++;
+                                onHoldPendingCount++;
                                 break;
                         }
                     }
-                    return num;
+                    return onHoldPendingCount;
                 }
                 else
                 {

@@ -88,9 +88,9 @@ namespace Cyteren.Tsp.Telephony
         private bool IsServerOs()
         {
             // Returns true only when IsOS reports exactly 1.
-            int num = NativeMethods.IsOS(0x1d);
-            log.Trace("Is any server: {0}", new object[] { num });
-            return (num == 1);
+            int isOsResult = NativeMethods.IsOS(0x1d);
+            log.Trace("Is any server: {0}", new object[] { isOsResult });
+            return (isOsResult == 1);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Cyteren.Tsp.Telephony
                 RsTspClient rsTspClient = this.rsTspClient;
                 if (rsTspClient != null)
                 {
-                    ((IDisposable)rsTspClient).Dispose();
+                    rsTspClient.Dispose();
                     this.rsTspClient = null;
                 }
                 // Once cleared, FireLineCreate has no object to lock on.
@@ -139,23 +139,23 @@ namespace Cyteren.Tsp.Telephony
                     ICollection<UccClientInformation> clients = this.rsTspClient.GetClients();
                     if (clients != null)
                     {
-                        foreach (UccClientInformation current in clients)
+                        foreach (UccClientInformation client in clients)
                         {
-                            Line line2 = this.CreateLineForClient(current);
-                            this.AddLine(line2);
+                            Line clientLine = this.CreateLineForClient(client);
+                            this.AddLine(clientLine);
                         }
                     }
                     return;
                 }
                 wcInfo = null;
-                ICollection<UccClientInformation> ws2 = this.rsTspClient.GetClients();
-                if (ws2 != null)
+                ICollection<UccClientInformation> registeredClients = this.rsTspClient.GetClients();
+                if (registeredClients != null)
                 {
-                    using (IEnumerator<UccClientInformation> enumerator2 = ws2.GetEnumerator())
+                    using (IEnumerator<UccClientInformation> enumerator = registeredClients.GetEnumerator())
                     {
-                        if (enumerator2.MoveNext())
+                        if (enumerator.MoveNext())
                         {
-                            wcInfo = enumerator2.Current;
+                            wcInfo = enumerator.Current;
                         }
                     }
                 }
@@ -190,19 +190,19 @@ namespace Cyteren.Tsp.Telephony
             try
             {
                 log.Trace("Update: Name {0}, URI {1}, Index {2}", new object[] { info.WindowsUserName, info.NamedPipe, info.Index });
-                Line item = null;
+                Line line = null;
                 // A null user name makes FindByWindowsName throw, because it lower-cases the name.
                 if (this.m_isMultilineTapi)
                 {
-                    item = this.FindByWindowsName(info.WindowsUserName);
+                    line = this.FindByWindowsName(info.WindowsUserName);
                 }
                 else if (this.linesList.Count > 0)
                 {
-                    item = this.linesList[0];
+                    line = this.linesList[0];
                 }
                 if (this.m_isMultilineTapi && registered)
                 {
-                    if (item == null)
+                    if (line == null)
                     {
                         log.Trace("Index {0}, lines count {1}", new object[] { info.Index, this.linesList.Count });
                         // An unknown user whose index fits the list reuses that slot instead of
@@ -225,21 +225,21 @@ namespace Cyteren.Tsp.Telephony
                         else
                         {
                             log.Info("Create new line");
-                            Line line2 = this.CreateLineForClient(info);
-                            this.AddLine(line2);
+                            Line newLine = this.CreateLineForClient(info);
+                            this.AddLine(newLine);
                             // Only lines created after start-up are announced to TAPI. Initial
                             // lines are counted through GetNumLines instead.
-                            this.FireLineCreate(line2);
+                            this.FireLineCreate(newLine);
                         }
                         // An unknown user is handled fully above, so the by-name update below runs
                         // only for a known user or an unregistration.
                         return;
                     }
                 }
-                if (item != null)
+                if (line != null)
                 {
                     log.Info("Update existing line, found by windows user name");
-                    item.UpdateWcInfo(info, registered);
+                    line.UpdateWcInfo(info, registered);
                 }
             }
             finally
@@ -257,8 +257,7 @@ namespace Cyteren.Tsp.Telephony
             {
                 IntPtr handle = line.Handle;
                 log.Trace("FireLineCreate: TAPI  <---  TSP # LineEvent.Create(providerHandle=0x{0:X8}, tempId=0x{1:X8}, ...)", new object[] { (uint) this.providerHandle, (uint) handle });
-                IntPtr handle2 = line.Handle;
-                NativeMethods.lineCreateProc(0, 0, 0x13, this.providerHandle, (uint) handle2, 0);
+                NativeMethods.lineCreateProc(0, 0, 0x13, this.providerHandle, (uint) handle, 0);
             }
             finally
             {
@@ -274,11 +273,11 @@ namespace Cyteren.Tsp.Telephony
             Monitor.Enter(this);
             try
             {
-                Line item = null;
-                this.linesByHandle.TryGetValue(handle, out item);
-                if (item != null)
+                Line line = null;
+                this.linesByHandle.TryGetValue(handle, out line);
+                if (line != null)
                 {
-                    return item;
+                    return line;
                 }
                 throw new TapiException(string.Format("Line with handle 0x{0:X8} not present", handle), -2147483605);
             }
@@ -293,11 +292,11 @@ namespace Cyteren.Tsp.Telephony
             Monitor.Enter(this);
             try
             {
-                Line item = null;
-                this.linesById.TryGetValue(deviceId, out item);
-                if (item != null)
+                Line line = null;
+                this.linesById.TryGetValue(deviceId, out line);
+                if (line != null)
                 {
-                    return item;
+                    return line;
                 }
                 throw new TapiException("Invalid line device id " + deviceId, -2147483605);
             }
@@ -310,14 +309,14 @@ namespace Cyteren.Tsp.Telephony
         /// <summary>
         /// Unlike the other finders, this one returns null for an unknown name.
         /// </summary>
-        public Line FindByWindowsName(string wci)
+        public Line FindByWindowsName(string windowsUserName)
         {
             Monitor.Enter(this);
             try
             {
-                Line item = null;
-                this.linesByWindowsName.TryGetValue(wci.ToLower(), out item);
-                return item;
+                Line line = null;
+                this.linesByWindowsName.TryGetValue(windowsUserName.ToLower(), out line);
+                return line;
             }
             finally
             {

@@ -19,7 +19,7 @@ namespace Cyteren.Tsp.Telephony
     {
         private static Logger log = LogManager.GetLogger("RsTspClient");
 
-        private IUccClientRegistryCallback _client;
+        private IUccClientRegistryCallback _callback;
         private UccClientRegistryClient m_server;
 
         private System.Timers.Timer _reconnectTimer;
@@ -62,7 +62,7 @@ namespace Cyteren.Tsp.Telephony
         private void Connect()
         {
             RegistryKey registryKey = null;
-            string str = null;
+            string serviceUri = null;
             Uri address = null;
             NetTcpBinding binding = null;
             UccClientRegistryClient server = null;
@@ -77,18 +77,18 @@ namespace Cyteren.Tsp.Telephony
                 registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CYTEREN\UC_CLIENT", false);
                 if (registryKey != null)
                 {
-                    str = (string)registryKey.GetValue("RegistryServiceTcpBinding", string.Empty);
-                    if (string.IsNullOrEmpty(str))
+                    serviceUri = (string)registryKey.GetValue("RegistryServiceTcpBinding", string.Empty);
+                    if (string.IsNullOrEmpty(serviceUri))
                     {
                         log.Warn("Registry service TCP Binding URI unknown. TAPI not supported.");
                     }
                     else
                     {
-                        address = new Uri(str);
+                        address = new Uri(serviceUri);
                         log.Trace("CreateProxy: Creating proxy for WCF service at {0}", address);
                         // The callback object handed to the service is the client passed into the
                         // constructor, so callbacks reach it and not this class.
-                        context = new InstanceContext((object)this._client);
+                        context = new InstanceContext(this._callback);
                         // Transport security with Windows credentials; the service endpoint has to
                         // be configured the same way or the first call below throws.
                         binding = new NetTcpBinding(SecurityMode.Transport);
@@ -191,10 +191,10 @@ namespace Cyteren.Tsp.Telephony
         /// Connects synchronously before the timer starts, so the first reconnect attempt comes 60
         /// seconds after construction.
         /// </summary>
-        public RsTspClient(IUccClientRegistryCallback client)
+        public RsTspClient(IUccClientRegistryCallback callback)
         {
             log.Trace("RsTspClient: RsTspClient initializing...");
-            this._client = client;
+            this._callback = callback;
             this.Connect();
             this._reconnectTimer = new System.Timers.Timer(60000.0);
             this._reconnectTimer.Elapsed += new ElapsedEventHandler(this.OnReconnectTimer);
@@ -211,7 +211,7 @@ namespace Cyteren.Tsp.Telephony
             log.Trace("RsTspClient: RsTspClient going down...");
             this._reconnectTimer.Enabled = false;
             this._reconnectTimer.Close();
-            this._reconnectTimer = (System.Timers.Timer)null;
+            this._reconnectTimer = null;
             this.Disconnect();
             log.Trace("RsTspClient: RsTspClient is down.");
         }
@@ -223,7 +223,7 @@ namespace Cyteren.Tsp.Telephony
         public List<UccClientInformation> GetClients()
         {
             List<UccClientInformation> clientInformationList = new List<UccClientInformation>();
-            UccClientInformation[] collection = null;
+            UccClientInformation[] clients = null;
             UccClientInformation clientInformation = null;
             Exception ex = null;
             Monitor.Enter(this);
@@ -231,12 +231,12 @@ namespace Cyteren.Tsp.Telephony
             {
                 if (this.m_server != null)
                 {
-                    collection = this.m_server.GetClients();
+                    clients = this.m_server.GetClients();
                     int index = 0;
-                    int length = collection.Length;
+                    int length = clients.Length;
                     while (index < length)
                     {
-                        clientInformation = collection[index];
+                        clientInformation = clients[index];
                         clientInformationList.Add(clientInformation);
                         ++index;
                     }
@@ -260,9 +260,9 @@ namespace Cyteren.Tsp.Telephony
         /// Only the disposing path does work; no finalizer is declared, so a false argument does
         /// nothing.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.Cleanup();
             }
@@ -271,7 +271,7 @@ namespace Cyteren.Tsp.Telephony
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
     }
 }
