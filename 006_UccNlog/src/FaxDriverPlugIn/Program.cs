@@ -50,7 +50,7 @@ namespace FaxDriverPlugIn
          }
 
          string folder = "";
-         string file = "";
+         string pdfFile = "";
          bool showConfig = false;
 
          foreach (string arg in args)
@@ -61,7 +61,7 @@ namespace FaxDriverPlugIn
             string argUpper = arg.ToUpperInvariant();
             if (argUpper.StartsWith(ParamFiles))
             {
-               file = arg.Substring(ParamFiles.Length).Trim('"');
+               pdfFile = arg.Substring(ParamFiles.Length).Trim('"');
             }
             else if (argUpper.StartsWith(ParamFolder))
             {
@@ -91,7 +91,7 @@ namespace FaxDriverPlugIn
             ShowMessage(string.Format("{0}\n\n{1}", GetString("ErrorNoFaxFolder"), GetString("Parameters")), MessageBoxIcon.Error);
             return;
          }
-         if (string.IsNullOrEmpty(file))
+         if (string.IsNullOrEmpty(pdfFile))
          {
             m_logger.Warn("No file name provided. Exit.");
             ShowMessage(string.Format("{0}\n\n{1}", GetString("ErrorNoFaxFile"), GetString("Parameters")), MessageBoxIcon.Error);
@@ -101,12 +101,12 @@ namespace FaxDriverPlugIn
          string textFile = string.Empty;
          // Case-sensitive and last occurrence: "a.pdf" gives "a.txt", while "A.PDF" gives no text
          // file, so textFile stays empty.
-         int indexOfPdf = file.LastIndexOf(".pdf");
+         int indexOfPdf = pdfFile.LastIndexOf(".pdf");
          if (indexOfPdf != -1)
          {
-            textFile = file.Substring(0, indexOfPdf) + ".txt";
+            textFile = pdfFile.Substring(0, indexOfPdf) + ".txt";
          }
-         string pdfFilePath = Path.Combine(folder, file);
+         string pdfFilePath = Path.Combine(folder, pdfFile);
          // With an empty textFile this is just the folder path, which File.Exists reports as
          // false, so the text file is then dropped.
          string textFilePath = Path.Combine(folder, textFile);
@@ -229,12 +229,12 @@ namespace FaxDriverPlugIn
          {
             return id;
          }
-         string str = m_resourceManager.GetString(id);
-         if (string.IsNullOrEmpty(str))
+         string text = m_resourceManager.GetString(id);
+         if (string.IsNullOrEmpty(text))
          {
             return id;
          }
-         return str;
+         return text;
       }
    }
 }

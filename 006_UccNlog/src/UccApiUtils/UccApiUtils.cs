@@ -34,7 +34,7 @@ namespace UccApiUtils
       static internal int FindFreeTcpPort(int startPort, int endPort, HashSet<int> excludedPortSet)
       {
          // Still checks startPort once even when startPort > endPort, because of the do-while.
-         int usedPort = startPort;
+         int candidatePort = startPort;
          int foundPort = 0;
 
          try
@@ -48,41 +48,41 @@ namespace UccApiUtils
 
             do
             {
-               bool addressIsInUse = excludedPortSet.Contains(usedPort);
-               if (!addressIsInUse)
+               bool portIsInUse = excludedPortSet.Contains(candidatePort);
+               if (!portIsInUse)
                {
-                  foreach (TcpConnectionInformation tcpi in tcpConnInfoArray)
+                  foreach (TcpConnectionInformation connection in tcpConnInfoArray)
                   {
-                     if (tcpi.LocalEndPoint.Port == usedPort)
+                     if (connection.LocalEndPoint.Port == candidatePort)
                      {
-                        m_logger.Trace(String.Format("TCP port {0} is in use.", usedPort));
-                        addressIsInUse = true;
+                        m_logger.Trace(String.Format("TCP port {0} is in use.", candidatePort));
+                        portIsInUse = true;
                         break;
                      }
                   }
                }
-               if (!addressIsInUse)
+               if (!portIsInUse)
                {
                   foreach (IPEndPoint endPoint in tcpEndPointArray)
                   {
-                     if (endPoint.Port == usedPort)
+                     if (endPoint.Port == candidatePort)
                      {
-                        m_logger.Trace(String.Format("TCP port {0} is in use for listening.", usedPort));
-                        addressIsInUse = true;
+                        m_logger.Trace(String.Format("TCP port {0} is in use for listening.", candidatePort));
+                        portIsInUse = true;
                         break;
                      }
                   }
                }
 
-               if (!addressIsInUse)
+               if (!portIsInUse)
                {
-                  m_logger.Trace(String.Format("TCP port {0} is available.", usedPort));
-                  foundPort = usedPort;
+                  m_logger.Trace(String.Format("TCP port {0} is available.", candidatePort));
+                  foundPort = candidatePort;
                   break;
                }
-               usedPort++;
+               candidatePort++;
             }
-            while (usedPort <= endPort);
+            while (candidatePort <= endPort);
          }
          catch (Exception ex)
          {
@@ -123,10 +123,10 @@ namespace UccApiUtils
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            string input = process.StandardOutput.ReadToEnd();
-            m_logger.Trace(input);
+            string netshOutput = process.StandardOutput.ReadToEnd();
+            m_logger.Trace(netshOutput);
 
-            foreach (string line in Regex.Split(input, "\r\n|\r|\n"))
+            foreach (string line in Regex.Split(netshOutput, "\r\n|\r|\n"))
             {
                if (!string.IsNullOrEmpty(line))
                {
@@ -143,12 +143,12 @@ namespace UccApiUtils
                   {
                      // Bounds are ordered so a reversed pair still adds every port; ports are
                      // added to the caller's set and existing entries are kept.
-                     int minGroup = Math.Min(beginPort, endPort);
-                     int maxGroup = Math.Max(beginPort, endPort);
-                     m_logger.Trace(string.Format("{0} - {1}", minGroup, maxGroup));
-                     for (int i = minGroup; i <= maxGroup; i++)
+                     int minPort = Math.Min(beginPort, endPort);
+                     int maxPort = Math.Max(beginPort, endPort);
+                     m_logger.Trace(string.Format("{0} - {1}", minPort, maxPort));
+                     for (int port = minPort; port <= maxPort; port++)
                      {
-                        excludedPortSet.Add(i);
+                        excludedPortSet.Add(port);
                      }
                   }
                }

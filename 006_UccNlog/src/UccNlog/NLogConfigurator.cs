@@ -38,19 +38,19 @@ namespace UccNlog
             return;
          }
 
-         LogLevel logLevelLog = LogLevel.Debug;
+         LogLevel nlogLevel = LogLevel.Debug;
          switch (logLevel)
          {
-            case 0: logLevelLog = LogLevel.Fatal; break;
-            case 1: logLevelLog = LogLevel.Error; break;
-            case 2: logLevelLog = LogLevel.Warn; break;
-            case 3: logLevelLog = LogLevel.Info; break;
-            case 4: logLevelLog = LogLevel.Debug; break;
-            case 5: logLevelLog = LogLevel.Trace; break;
-            default: logLevelLog = LogLevel.Trace; break;
+            case 0: nlogLevel = LogLevel.Fatal; break;
+            case 1: nlogLevel = LogLevel.Error; break;
+            case 2: nlogLevel = LogLevel.Warn; break;
+            case 3: nlogLevel = LogLevel.Info; break;
+            case 4: nlogLevel = LogLevel.Debug; break;
+            case 5: nlogLevel = LogLevel.Trace; break;
+            default: nlogLevel = LogLevel.Trace; break;
          }
 
-         LogManager.GlobalThreshold = logLevelLog;
+         LogManager.GlobalThreshold = nlogLevel;
       }
 
       /// <summary>

@@ -21,11 +21,11 @@ namespace UccApiRegistryService {
 
         #region IUccClientRegistar
 
-        public void RegisterClient(UccClientInformation UccClientInformation) {
+        public void RegisterClient(UccClientInformation clientInformation) {
             UccClientInformation entry;
             bool changed;
             lock (m_clients) {
-                string key = UccClientInformation.WindowsUserName ?? string.Empty;
+                string key = clientInformation.WindowsUserName ?? string.Empty;
                 changed = m_clients.TryGetValue(key, out entry);
                 if (!changed) {
                     entry = new UccClientInformation { WindowsUserName = key };
@@ -38,8 +38,8 @@ namespace UccApiRegistryService {
                     entry.PermanentLineId = lineId;
                     m_clients.Add(key, entry);
                 }
-                entry.NamedPipe = UccClientInformation.NamedPipe;
-                entry.TapiLineName = UccClientInformation.TapiLineName;
+                entry.NamedPipe = clientInformation.NamedPipe;
+                entry.TapiLineName = clientInformation.TapiLineName;
                 entry.TimeStamp = DateTime.Now;
             }
             m_logger.Info("{0} client {1}, index {2}, pipe {3}", changed ? "Changed" : "Registered", entry.WindowsUserName, entry.Index, entry.NamedPipe);
@@ -50,21 +50,21 @@ namespace UccApiRegistryService {
             }
         }
 
-        public void RefreshClientRegistration(UccClientInformation UccClientInformation) {
+        public void RefreshClientRegistration(UccClientInformation clientInformation) {
             lock (m_clients) {
-                if (m_clients.TryGetValue(UccClientInformation.WindowsUserName ?? string.Empty, out UccClientInformation entry)) {
+                if (m_clients.TryGetValue(clientInformation.WindowsUserName ?? string.Empty, out UccClientInformation entry)) {
                     entry.TimeStamp = DateTime.Now;
                     return;
                 }
             }
             // Unknown here, e.g. after a restart of the service: register it again.
-            RegisterClient(UccClientInformation);
+            RegisterClient(clientInformation);
         }
 
-        public void UnregisterClient(UccClientInformation UccClientInformation) {
+        public void UnregisterClient(UccClientInformation clientInformation) {
             UccClientInformation entry;
             lock (m_clients) {
-                string key = UccClientInformation.WindowsUserName ?? string.Empty;
+                string key = clientInformation.WindowsUserName ?? string.Empty;
                 if (!m_clients.TryGetValue(key, out entry)) {
                     return;
                 }
@@ -110,8 +110,8 @@ namespace UccApiRegistryService {
             }
         }
 
-        public void RemoveClient(UccClientInformation UccClientInformation) {
-            UnregisterClient(UccClientInformation);
+        public void RemoveClient(UccClientInformation clientInformation) {
+            UnregisterClient(clientInformation);
         }
 
         #endregion
