@@ -1,4 +1,4 @@
-// Stand-in for IKVM's java.text namespace: imported by the client (UccPhoneClient.4.cs) without using a type of it,
+// Stand-in for IKVM's java.text namespace: imported by the client (UccPhoneClient.Audio.cs) without using a type of it,
 // so it only needs to exist.
 namespace java.text
 {
