@@ -129,22 +129,8 @@ namespace UccAPI
 
                 foreach (var skinCategory in uccSkin.Categories)
                 {
-                    // The "default" category's main format was already calculated above. Its other
-                    // formats inherit from that main format here.
-                    if (skinCategory.Name.ToLower() == "default")
-                    {
-                        foreach (var format in skinCategory.Formats)
-                        {
-                            if (format.Name.ToLower() == "default")
-                            {
-                                continue;
-                            }
-                            UpdateFormatFromDefault(format, mainDefaultFormat);
-                            CalculateColors(format);
-                        }
-                        continue;
-                    }
-
+                    // In the "default" category the category default is the main format itself, so
+                    // updating it from itself changes nothing and its other formats inherit from it.
                     UccSkinFormat categoryDefaultFormat = skinCategory.GetFormat("default");
                     if (categoryDefaultFormat == null)
                     {
