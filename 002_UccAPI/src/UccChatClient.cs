@@ -2294,8 +2294,8 @@ namespace UccAPI
                             break;
                         }
                         
-                        // Remote control content available at all?
-                        if (remoteControlExtension != null)
+                        // Remote control content available at all? Only the peer allowed to control this desktop is followed.
+                        if (remoteControlExtension != null && UccUtils.RemoveResourceFromJabberId(message.getFrom()).ToLowerInvariant() == ServerConnection.RemoteControlAdapter.ControllingPeer)
                         {
                             OnCyterenRemotecontrolEventReceived(remoteControlExtension);
                         }

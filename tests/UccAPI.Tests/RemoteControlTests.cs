@@ -22,7 +22,19 @@ namespace UccAPI.Tests
             atBob.RemoteControlKeypressEvent += (pressed, wParam, lParam, character, flags) => { lock (input) input.Add($"key {pressed} {wParam:X} {lParam:X} {character} {flags:X}"); };
             atBob.RemoteControlCommandEvent += name => { lock (input) input.Add("command " + name); };
 
+            // input from alice is dropped until bob lets her control his desktop
             var fromAlice = alice.Connection.ChatClient;
+            var atBobsConnection = new ReceivedStanzas(bob);
+            fromAlice.SendMouseMoveEvent(Bob, 1, 1);
+            atBobsConnection.WaitFor(s => s.Contains("x-cyteren-remotecontrol"), "alice's input reaches bob's connection");
+            lock (input) Assert.Empty(input);
+
+            var subscribed = new ReceivedStanzas(alice);
+            alice.Connection.RemoteControlAdapter.AddVideoCallPeer(Bob);
+            subscribed.WaitFor(s => s.Contains("type='result'") && s.Contains("subscription=\"subscribed\""), "alice subscribed to bob's node");
+            bob.Connection.RemoteControlAdapter.EnableRemoteControlByPeer(Alice);
+            Until(() => alice.Connection.RemoteControlAdapter.IsRemoteControlOfferedByPeer(Bob), "bob's offer reaches alice");
+
             fromAlice.SendMouseMoveEvent(Bob, 10, 20);
             fromAlice.SendMouseButtonEvent(Bob, 10, 20, UccMouseButton.UccMouseButtonRight, true);
             fromAlice.SendMouseWheelEvent(Bob, 0, -120);
@@ -34,11 +46,6 @@ namespace UccAPI.Tests
             Assert.Equal(new[] { "move 10,20", "button 10,20 UccMouseButtonRight True", "wheel 0,-120", "key True 10 2A0001 \u0010 20000",
                                  "key True 41 1E0001 A 20000", "key False 10 C02A0001 \u0010 0", "command minimize" }, input);
 
-            var subscribed = new ReceivedStanzas(alice);
-            alice.Connection.RemoteControlAdapter.AddVideoCallPeer(Bob);
-            subscribed.WaitFor(s => s.Contains("type='result'") && s.Contains("subscription=\"subscribed\""), "alice subscribed to bob's node");
-            bob.Connection.RemoteControlAdapter.EnableRemoteControlByPeer(Alice);
-            Until(() => alice.Connection.RemoteControlAdapter.IsRemoteControlOfferedByPeer(Bob), "bob's offer reaches alice");
             bob.Connection.RemoteControlAdapter.DisableRemoteControlByPeer();
             Until(() => !alice.Connection.RemoteControlAdapter.IsRemoteControlOfferedByPeer(Bob), "bob withdraws the offer");
          }
