@@ -630,16 +630,20 @@ namespace UccAPI
 
                 m_logger.Info("{0} != priamry phone: {1} -> change primary phone", phoneId, m_primaryPhone);
 
+                m_phoneRequests.setPrimaryPhoneId(phoneId);
+
                 m_primaryPhone = phoneId;
 
                 UccUtils.SortPhoneIds(m_phoneIds, m_primaryPhone);
 
-                m_phoneRequests.setPrimaryPhoneId(phoneId);
-
                 ServerConnection.EventQueue.Enqueue(new UccPhoneSelectionChangedEvent(phoneId, new List<string>(m_phoneIds)));
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                // The server kept its primary phone: so does the client, and the selection shows it again.
+                m_logger.ErrorException("SetPrimaryPhoneId", e);
+                ServerConnection.EventQueue.Enqueue(new UccPhoneSelectionChangedEvent(m_primaryPhone, new List<string>(m_phoneIds)));
+            }
         }
 
         internal void GetPhoneIdsFromServerAsync()

@@ -107,6 +107,12 @@ namespace UccAPI.Tests
          using (var bob = TestClient.LoggedIn("bob", chat: false, softPhone: true))
          using (var carol = TestClient.LoggedIn("carol", chat: false))
          {
+            // a phone the server refuses leaves bob's primary phone as it was, and the selection shows it again
+            bob.ClearEvents();
+            bob.Connection.PhoneClient.SetPrimaryPhoneId("SIP/999");
+            bob.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == "SIP/102");
+            Assert.Equal("SIP/102", bob.Connection.PhoneClient.PrimaryPhoneId);
+
             string softPhone = bob.Connection.PhoneClient.SipDeviceNameWithPrefix;
             bob.Connection.PhoneClient.SetPrimaryPhoneId(softPhone);
             bob.WaitFor<UccPhoneSelectionChangedEvent>(e => e.PrimaryPhoneId == softPhone);
