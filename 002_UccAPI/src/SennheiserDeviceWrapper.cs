@@ -5,6 +5,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Win32;
 using System.Threading;
@@ -62,6 +63,9 @@ namespace UccAPI
         private const string SoftPhoneNameForSennheiserSdk = "Cyteren UCC";
         private bool m_socketConnectionEstablished = false;
         private readonly byte[] m_receiveBuffer = new byte[MaxReceiveBuffer];
+        // One message: the XML declaration and the root element up to its end tag.
+        private static readonly Regex m_xmlMessage = new Regex(@"<\?xml version[^>]*\?>\s*<(\w+)[\s\S]*?</\1\s*>");
+        private string m_unparsedReceivedData = string.Empty;
         private bool m_softPhoneRegistered = false;
         private string xmlFilePath;
         private string sdkCoreFolder;
@@ -215,6 +219,7 @@ namespace UccAPI
                 m_connectedTcpListenerPort = 0;
                 m_socketConnectionEstablished = false;
                 m_softPhoneRegistered = false;
+                m_unparsedReceivedData = string.Empty;
                 if (!closeSocket)
                 {
                     return;
@@ -446,8 +451,8 @@ namespace UccAPI
         }
 
         /// <summary>
-        /// Each read takes up to 2048 bytes and hands the decoded text to the queue, then re-arms
-        /// the read. The loop stops on zero bytes, shutdown or an error.
+        /// Each read takes up to 2048 bytes and hands each whole message read so far to the queue,
+        /// then re-arms the read. The loop stops on zero bytes, shutdown or an error.
         /// </summary>
         private void OnReceivedData(IAsyncResult asyncResult)
         {
@@ -483,7 +488,13 @@ namespace UccAPI
                     CleanUpSocket(false);
                     return;
                 }
-                OnMessageReceivedAsync(message);
+                // Messages are not delimited: one read can hold several, or part of one.
+                m_unparsedReceivedData += message;
+                for (Match xmlMessage = m_xmlMessage.Match(m_unparsedReceivedData); xmlMessage.Success; xmlMessage = m_xmlMessage.Match(m_unparsedReceivedData))
+                {
+                    m_unparsedReceivedData = m_unparsedReceivedData.Substring(xmlMessage.Index + xmlMessage.Length);
+                    OnMessageReceivedAsync(xmlMessage.Value);
+                }
                 try
                 {
                     socket.BeginReceive(m_receiveBuffer, 0, MaxReceiveBuffer, SocketFlags.None, OnReceivedData, socket);
@@ -526,7 +537,7 @@ namespace UccAPI
                 return;
             }
             m_logger.Trace($"\n<---\n{message}");
-            // Drops any bytes in front of the XML declaration. A read with no declaration is
+            // Drops any bytes in front of the XML declaration. A message with no declaration is
             // ignored completely.
             int index = message.IndexOf("<?xml version");
             if (index == -1)

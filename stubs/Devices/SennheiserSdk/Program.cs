@@ -215,11 +215,13 @@ namespace SennheiserSdk
             if (!request.StartsWith("Req"))
                 return;
             string ack = "Ack" + request.Substring(3);
-            Send(ack, $"<ReqID>{reqId}</ReqID>", $"<SFID>{s_softPhoneId}</SFID>", $"<ReturnCode>{(ok ? 0 : 1)}</ReturnCode>");
+            string answer = Message(ack, $"<ReqID>{reqId}</ReqID>", $"<SFID>{s_softPhoneId}</SFID>", $"<ReturnCode>{(ok ? 0 : 1)}</ReturnCode>");
             if (ok && request == "ReqTerminateConnection")
                 s_softPhoneId = string.Empty;
+            // The headset that is plugged in follows the log-in's answer in the same write.
             if (ok && request == "ReqSFLoggedIn" && s_headsetPlugged)
-                SendHeadset(true);
+                answer += HeadsetMessage(true);
+            SendText(answer);
         }
 
         /// <summary>The user's action on the headset, sent to the logged-in soft phone.</summary>
@@ -271,22 +273,36 @@ namespace SennheiserSdk
         private static void SendHeadset(bool connected)
         {
             if (s_softPhoneId.Length > 0)
-                Send(connected ? "EvtHeadsetConnected" : "EvtHeadsetDisconnected", $"<SFID>{s_softPhoneId}</SFID>",
-                    $"<HeadsetName>{HeadsetName}</HeadsetName>", $"<HeadsetType>{HeadsetType}</HeadsetType>", $"<HeadsetPath>{SecurityElement.Escape(HeadsetPath)}</HeadsetPath>");
+                SendText(HeadsetMessage(connected));
         }
 
-        /// <summary>One message as one XML document; the client reads each receive as a whole message,
-        /// so messages are spaced out rather than sent back to back.</summary>
+        private static string HeadsetMessage(bool connected)
+        {
+            return Message(connected ? "EvtHeadsetConnected" : "EvtHeadsetDisconnected", $"<SFID>{s_softPhoneId}</SFID>",
+                $"<HeadsetName>{HeadsetName}</HeadsetName>", $"<HeadsetType>{HeadsetType}</HeadsetType>", $"<HeadsetPath>{SecurityElement.Escape(HeadsetPath)}</HeadsetPath>");
+        }
+
+        /// <summary>One message as one XML document, without a delimiter: the client finds where each ends.</summary>
+        private static string Message(string name, params string[] elements)
+        {
+            return $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<{name}>\n{string.Join("\n", elements)}\n</{name}>\n";
+        }
+
         private static void Send(string name, params string[] elements)
+        {
+            SendText(Message(name, elements));
+        }
+
+        /// <summary>Sends one or more messages in one write, and prints the name of each.</summary>
+        private static void SendText(string text)
         {
             if (s_client == null)
                 return;
-            var text = $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<{name}>\n{string.Join("\n", elements)}\n</{name}>\n";
             try
             {
                 s_client.Send(Encoding.UTF8.GetBytes(text));
-                Console.WriteLine($"-> {name}");
-                Thread.Sleep(100);
+                foreach (Match message in s_document.Matches(text))
+                    Console.WriteLine($"-> {message.Groups[1].Value}");
             }
             catch (Exception e)
             {
