@@ -263,9 +263,9 @@ namespace UccAPI
             {
                 case UccCdrTimespanFilter.CdrToday:
                     tempEndDate = localEndDateTime;
-                    // Today means from local midnight of the end time; late in the evening the
-                    // one-hour shift can move that midnight to the next day.
-                    tempStartDate = new DateTime(localEndDateTime.Year, localEndDateTime.Month, localEndDateTime.Day, 0, 0, 0);
+                    // Today means from today's local midnight, not that of the end time, which the
+                    // one-hour shift moves to the next day late in the evening.
+                    tempStartDate = DateTime.Today;
                     break;
 
                 case UccCdrTimespanFilter.CdrLast7Days:
@@ -310,7 +310,7 @@ namespace UccAPI
             if (days == 1)
             {
                 till = localEndDateTime;
-                from = new DateTime(localEndDateTime.Year, localEndDateTime.Month, localEndDateTime.Day, 0, 0, 0);
+                from = DateTime.Today;
                 return;
             }
 
