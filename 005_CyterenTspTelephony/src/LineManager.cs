@@ -63,11 +63,10 @@ namespace Cyteren.Tsp.Telephony
                 if (!this.linesByHandle.ContainsKey(line.Handle))
                 {
                     this.linesByHandle.Add(line.Handle, line);
-                    // Dictionary.Add throws on a duplicate key, so two lines whose user names
-                    // differ only in case cannot both be added.
+                    // Of two lines whose user names differ only in case, the name finds the later one.
                     if ((line.WcInfo.WindowsUserName != null) && !string.IsNullOrEmpty(line.WcInfo.WindowsUserName))
                     {
-                        this.linesByWindowsName.Add(line.WcInfo.WindowsUserName.ToLower(), line);
+                        this.linesByWindowsName[line.WcInfo.WindowsUserName.ToLower()] = line;
                     }
                     this.linesList.Add(line);
                     log.Trace("AddLine: Added {0} with id {1}, count {2}", new object[] { line.Name, line.DeviceId, this.linesList.Count });
