@@ -53,13 +53,6 @@ namespace UccAPI
 
         public UccAddressbookWrapper()
 		{
-			// regardless of certificate sent by server, we accept it 
-			// it will probably be a self-signed certificate!
-
-			ServicePointManager.ServerCertificateValidationCallback += delegate
-			{
-				return true;
-			};
 		}
 		
 		public void ConnectAsync(string restInterfaceBasePath, string loginId, string protectedPassword, bool serverSupportsSecureLogin)
@@ -83,6 +76,9 @@ namespace UccAPI
             try
             {
                 m_defaultApi = new IO.Swagger.Api.DefaultApi(restInterfaceBasePath);
+                // regardless of certificate sent by the addressbook server, we accept it (for its requests only):
+                // it will probably be a self-signed certificate!
+                m_defaultApi.ApiClient.RestClient.RemoteCertificateValidationCallback = delegate { return true; };
                 m_authToken = string.Empty;
 
                 // we support up to rest interface defintion version 2. The return value of "login" is handled differently via v1 and v2
