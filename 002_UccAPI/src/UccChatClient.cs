@@ -2295,7 +2295,7 @@ namespace UccAPI
                         }
                         
                         // Remote control content available at all? Only the peer allowed to control this desktop is followed.
-                        if (remoteControlExtension != null && UccUtils.RemoveResourceFromJabberId(message.getFrom()).ToLowerInvariant() == ServerConnection.RemoteControlAdapter.ControllingPeer)
+                        if (remoteControlExtension != null && UccRemoteControlAdapter.BareJid(message.getFrom()) == ServerConnection.RemoteControlAdapter.ControllingPeer)
                         {
                             OnCyterenRemotecontrolEventReceived(remoteControlExtension);
                         }

@@ -635,15 +635,14 @@ namespace UccAPI
                 m_primaryPhone = phoneId;
 
                 UccUtils.SortPhoneIds(m_phoneIds, m_primaryPhone);
-
-                ServerConnection.EventQueue.Enqueue(new UccPhoneSelectionChangedEvent(phoneId, new List<string>(m_phoneIds)));
             }
             catch (Exception e)
             {
-                // The server kept its primary phone: so does the client, and the selection shows it again.
+                // The server kept its primary phone, and so does the client: the event below shows it again.
                 m_logger.ErrorException("SetPrimaryPhoneId", e);
-                ServerConnection.EventQueue.Enqueue(new UccPhoneSelectionChangedEvent(m_primaryPhone, new List<string>(m_phoneIds)));
             }
+
+            ServerConnection.EventQueue.Enqueue(new UccPhoneSelectionChangedEvent(m_primaryPhone, new List<string>(m_phoneIds)));
         }
 
         internal void GetPhoneIdsFromServerAsync()
